@@ -259,14 +259,14 @@ namespace VistaApi
 
         public void GetInterfaceConnectionState()
         {
-            
+            QueryInterfaceState();
         }
 
-        public unsafe int get_NumberOfDevices()
+        public unsafe int NumberOfDevices { get
         {
             // This returns 0 rather than dereferencing when the count pointer is null.
             return ((m_numberOfDevices == null) ? 0 : (*m_numberOfDevices));
-        }
+        } }
 
         public unsafe int GetNumberOfProfiles()
         {
@@ -323,16 +323,16 @@ namespace VistaApi
         }
 
 
-        public string[] get_DeviceDesc()
+        public string[] DeviceDesc { get
         {
             return m_DevDesc;
-        }
+        } }
 
-        public string get_AssociatedSsid()
+        public string AssociatedSsid { get
         {
             GetInterfaceConnectionAttributes();
             return this.m_ssid;
-        }
+        } }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
         {

@@ -1,0 +1,246 @@
+using System;
+using System.Runtime.InteropServices;
+
+// The native types of the Windows Native Wifi API (wlanapi.h, windot11.h) that WlanCfgApi uses,
+// with the Windows layouts and values.
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _GUID
+{
+    public uint Data1;
+    public ushort Data2;
+    public ushort Data3;
+    public fixed byte Data4[8];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _DOT11_SSID
+{
+    public uint uSSIDLength;
+    public fixed byte ucSSID[32];
+}
+
+public enum _DOT11_BSS_TYPE
+{
+    dot11_BSS_type_infrastructure = 1,
+    dot11_BSS_type_independent = 2,
+    dot11_BSS_type_any = 3
+}
+
+public enum _DOT11_AUTH_ALGORITHM : uint
+{
+    DOT11_AUTH_ALGO_80211_OPEN = 1,
+    DOT11_AUTH_ALGO_80211_SHARED_KEY = 2,
+    DOT11_AUTH_ALGO_WPA = 3,
+    DOT11_AUTH_ALGO_WPA_PSK = 4,
+    DOT11_AUTH_ALGO_WPA_NONE = 5,
+    DOT11_AUTH_ALGO_RSNA = 6,
+    DOT11_AUTH_ALGO_RSNA_PSK = 7,
+    DOT11_AUTH_ALGO_IHV_START = 0x80000000,
+    DOT11_AUTH_ALGO_IHV_END = 0xffffffff
+}
+
+public enum _DOT11_CIPHER_ALGORITHM : uint
+{
+    DOT11_CIPHER_ALGO_NONE = 0x00,
+    DOT11_CIPHER_ALGO_WEP40 = 0x01,
+    DOT11_CIPHER_ALGO_TKIP = 0x02,
+    DOT11_CIPHER_ALGO_CCMP = 0x04,
+    DOT11_CIPHER_ALGO_WEP104 = 0x05,
+    DOT11_CIPHER_ALGO_WPA_USE_GROUP = 0x100,
+    DOT11_CIPHER_ALGO_RSN_USE_GROUP = 0x100,
+    DOT11_CIPHER_ALGO_WEP = 0x101,
+    DOT11_CIPHER_ALGO_IHV_START = 0x80000000,
+    DOT11_CIPHER_ALGO_IHV_END = 0xffffffff
+}
+
+public enum _WLAN_INTERFACE_STATE
+{
+    wlan_interface_state_not_ready = 0,
+    wlan_interface_state_connected = 1,
+    wlan_interface_state_ad_hoc_network_formed = 2,
+    wlan_interface_state_disconnecting = 3,
+    wlan_interface_state_disconnected = 4,
+    wlan_interface_state_associating = 5,
+    wlan_interface_state_discovering = 6,
+    wlan_interface_state_authenticating = 7
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_RATE_SET
+{
+    public uint uRateSetLength;
+    public fixed ushort usRateSet[126];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_BSS_ENTRY
+{
+    public _DOT11_SSID dot11Ssid;
+    public uint uPhyId;
+    public fixed byte dot11Bssid[6];
+    public _DOT11_BSS_TYPE dot11BssType;
+    public uint dot11BssPhyType;
+    public int lRssi;
+    public uint uLinkQuality;
+    public byte bInRegDomain;
+    public ushort usBeaconPeriod;
+    public ulong ullTimestamp;
+    public ulong ullHostTimestamp;
+    public ushort usCapabilityInformation;
+    public uint ulChCenterFrequency;
+    public _WLAN_RATE_SET wlanRateSet;
+    public uint ulIeOffset;
+    public uint ulIeSize;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _WLAN_BSS_LIST
+{
+    public uint dwTotalSize;
+    public uint dwNumberOfItems;
+    public _WLAN_BSS_ENTRY wlanBssEntries; // the first of dwNumberOfItems entries
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _WLAN_MAC_FRAME_STATISTICS
+{
+    public ulong ullTransmittedFrameCount;
+    public ulong ullReceivedFrameCount;
+    public ulong ullWEPExcludedCount;
+    public ulong ullTKIPLocalMICFailures;
+    public ulong ullTKIPReplays;
+    public ulong ullTKIPICVErrorCount;
+    public ulong ullCCMPReplays;
+    public ulong ullCCMPDecryptErrors;
+    public ulong ullWEPUndecryptableCount;
+    public ulong ullWEPICVErrorCount;
+    public ulong ullDecryptSuccessCount;
+    public ulong ullDecryptFailureCount;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _WLAN_PHY_FRAME_STATISTICS
+{
+    public ulong ullTransmittedFrameCount;
+    public ulong ullMulticastTransmittedFrameCount;
+    public ulong ullFailedCount;
+    public ulong ullRetryCount;
+    public ulong ullMultipleRetryCount;
+    public ulong ullMaxTXLifetimeExceededCount;
+    public ulong ullTransmittedFragmentCount;
+    public ulong ullRTSSuccessCount;
+    public ulong ullRTSFailureCount;
+    public ulong ullACKFailureCount;
+    public ulong ullReceivedFrameCount;
+    public ulong ullMulticastReceivedFrameCount;
+    public ulong ullPromiscuousReceivedFrameCount;
+    public ulong ullMaxRXLifetimeExceededCount;
+    public ulong ullFrameDuplicateCount;
+    public ulong ullReceivedFragmentCount;
+    public ulong ullPromiscuousReceivedFragmentCount;
+    public ulong ullFCSErrorCount;
+}
+
+// 368 bytes with one PHY entry.
+[StructLayout(LayoutKind.Sequential)]
+public struct WLAN_STATISTICS
+{
+    public ulong ullFourWayHandshakeFailures;
+    public ulong ullTKIPCounterMeasuresInvoked;
+    public ulong ullReserved;
+    public _WLAN_MAC_FRAME_STATISTICS MacUcastCounters;
+    public _WLAN_MAC_FRAME_STATISTICS MacMcastCounters;
+    public uint dwNumberOfPhys;
+    public _WLAN_PHY_FRAME_STATISTICS PhyCounters; // the first of dwNumberOfPhys entries
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_INTERFACE_INFO
+{
+    public _GUID InterfaceGuid;
+    public fixed char strInterfaceDescription[256];
+    public _WLAN_INTERFACE_STATE isState;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _WLAN_INTERFACE_INFO_LIST
+{
+    public uint dwNumberOfItems;
+    public uint dwIndex;
+    public _WLAN_INTERFACE_INFO InterfaceInfo; // the first of dwNumberOfItems entries
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_PROFILE_INFO
+{
+    public fixed char strProfileName[256];
+    public uint dwFlags;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _WLAN_PROFILE_INFO_LIST
+{
+    public uint dwNumberOfItems;
+    public uint dwIndex;
+    public _WLAN_PROFILE_INFO ProfileInfo; // the first of dwNumberOfItems entries
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_ASSOCIATION_ATTRIBUTES
+{
+    public _DOT11_SSID dot11Ssid;
+    public _DOT11_BSS_TYPE dot11BssType;
+    public fixed byte dot11Bssid[6];
+    public uint dot11PhyType;
+    public uint uDot11PhyIndex;
+    public uint wlanSignalQuality;
+    public uint ulRxRate;
+    public uint ulTxRate;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _WLAN_SECURITY_ATTRIBUTES
+{
+    public int bSecurityEnabled;
+    public int bOneXEnabled;
+    public _DOT11_AUTH_ALGORITHM dot11AuthAlgorithm;
+    public _DOT11_CIPHER_ALGORITHM dot11CipherAlgorithm;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_CONNECTION_ATTRIBUTES
+{
+    public _WLAN_INTERFACE_STATE isState;
+    public _WLAN_CONNECTION_MODE wlanConnectionMode;
+    public fixed char strProfileName[256];
+    public _WLAN_ASSOCIATION_ATTRIBUTES wlanAssociationAttributes;
+    public _WLAN_SECURITY_ATTRIBUTES wlanSecurityAttributes;
+}
+
+public enum _WLAN_CONNECTION_MODE
+{
+    wlan_connection_mode_profile = 0,
+    wlan_connection_mode_temporary_profile = 1,
+    wlan_connection_mode_discovery_secure = 2,
+    wlan_connection_mode_discovery_unsecure = 3,
+    wlan_connection_mode_auto = 4
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _WLAN_CONNECTION_PARAMETERS
+{
+    public _WLAN_CONNECTION_MODE wlanConnectionMode;
+    public char* strProfile;
+    public _DOT11_SSID* pDot11Ssid;
+    public void* pDesiredBssidList;
+    public _DOT11_BSS_TYPE dot11BssType;
+    public uint dwFlags;
+}
+
+public enum _WLAN_INTF_OPCODE
+{
+    wlan_intf_opcode_interface_state = 6,
+    wlan_intf_opcode_current_connection = 7,
+    wlan_intf_opcode_statistics = 0x10000101
+}
