@@ -1680,7 +1680,7 @@ namespace WirelessNetworks
         // The passphrase is appended without URL encoding, so characters such as '&', '+' or '%'
         // change what the router receives. The group key rekey interval is always sent as 3600.
         this.postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&security_mode_last=&wl_wep_last=&security_mode2="
-            + (this.newPskMode == PSKMode.WPAPersonal ? "wpa_personal" : "wpa2_personal")
+            + (this.newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal")
         + "&wl_crypto=" + tempStr + "&wl_wpa_psk=" + this.newPskKey.PSKKey + "&wl_wpa_gtk_rekey=3600";
 
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);

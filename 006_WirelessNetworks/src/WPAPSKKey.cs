@@ -1,0 +1,42 @@
+using System;
+
+namespace WirelessNetworks
+{
+    /// <summary>
+    /// A WPA pre-shared key as the device pages and the posts carry it. Serializable, because the
+    /// console keeps it inside a saved profile. Two keys are equal when their PSKKey strings are.
+    /// </summary>
+    [Serializable]
+    public class WPAPSKKey
+    {
+        private string pskKey;
+        private bool passPhrase;    // true: pskKey is a pass phrase, not the hex key
+
+        public WPAPSKKey()
+        {
+        }
+
+        public WPAPSKKey(bool passPhrase, string key)
+        {
+            this.passPhrase = passPhrase;
+            this.pskKey = key;
+        }
+
+        public string PSKKey
+        {
+            get { return pskKey; }
+            set { pskKey = value; }
+        }
+
+        public override bool Equals(object obj)
+        {
+            WPAPSKKey other = obj as WPAPSKKey;
+            return other != null && string.Equals(pskKey, other.pskKey);
+        }
+
+        public override int GetHashCode()
+        {
+            return pskKey == null ? 0 : pskKey.GetHashCode();
+        }
+    }
+}
