@@ -93,8 +93,12 @@ namespace WAService
 		
 			if(succeed == true)
 			{
-				string tempKey=EncDec.EncDec.Encrypt(pwd,"ENCRYPTION_PASSPHRASE","ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_1",256);
+				string tempKey=EncDec.EncDec.Encrypt(pwd,"PLACEHOLDER_PASSPHRASE","PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_1",256);
 				regkey.SetValue("Password",tempKey,Microsoft.Win32.RegistryValueKind.String);
+
+				regkey.SetValue("UserName",EncDec.EncDec.Encrypt(System.Environment.MachineName,"PLACEHOLDER_PASSPHRASE","PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_1",256),Microsoft.Win32.RegistryValueKind.String);
+
+				regkey.SetValue("ARQ",0,Microsoft.Win32.RegistryValueKind.DWord);
 			
 				regkey.SetValue("key3",string.Empty,Microsoft.Win32.RegistryValueKind.String);
 

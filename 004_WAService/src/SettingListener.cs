@@ -40,8 +40,9 @@ namespace WAService
 		/// </summary>
 		/// 
 
-		public SettingListener()
+		public SettingListener(WAService wa)
 		{
+			this.wa=wa;
 		}
 
 		
@@ -283,7 +284,7 @@ namespace WAService
 
 					    RegistryKey regkey=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\WAService",true);	
 				
-			            string tmpKey=EncDec.EncDec.Encrypt(tmpPhyiscalAddress,"ENCRYPTION_PASSPHRASE","ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_1",256);
+			            string tmpKey=EncDec.EncDec.Encrypt(tmpPhyiscalAddress,"PLACEHOLDER_PASSPHRASE","PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_1",256);
 						regkey.SetValue("key19",tmpKey,Microsoft.Win32.RegistryValueKind.String);
 
 						regkey.Close();
@@ -332,15 +333,15 @@ namespace WAService
 			}			
 
 			
-		    pwd=EncDec.EncDec.Decrypt(tempPwd,@"ENCRYPTION_PASSPHRASE",@"ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_1",256);  
+		    pwd=EncDec.EncDec.Decrypt(tempPwd,@"PLACEHOLDER_PASSPHRASE",@"PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_1",256);  
 		        
-			string tKey=EncDec.EncDec.Encrypt(newKey,pwd,@"ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_1",256);         
-            string tSSID=EncDec.EncDec.Encrypt(ssid,pwd,@"ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_2",256);
+			string tKey=EncDec.EncDec.Encrypt(newKey,pwd,@"PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_1",256);         
+            string tSSID=EncDec.EncDec.Encrypt(ssid,pwd,@"PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_2",256);
 
             string tTime=nextTime.ToString();  
-			string stTime=EncDec.EncDec.Encrypt(tTime,pwd,@"ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_2",256);
+			string stTime=EncDec.EncDec.Encrypt(tTime,pwd,@"PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_2",256);
             
-			string savedSettings=EncDec.EncDec.Encrypt(nextSettings,pwd,@"ENCRYPTION_SALT","SHA1",1,"IV_PLACEHOLDER_2",256);
+			string savedSettings=EncDec.EncDec.Encrypt(nextSettings,pwd,@"PLACEHOLDER_SALT","SHA1",1,"PLACEHOLDER_IV_2",256);
 
 
             regkey.SetValue(@"key6",tKey,Microsoft.Win32.RegistryValueKind.String); 

@@ -237,7 +237,7 @@ namespace WAService
 				
 				myTimer.Change(30*1000, 30*1000); // 30 seconds delay before the first key check
 			
-				listener = new SettingListener();
+				listener = new SettingListener(this);
 				listener.IsDebug = bDebug;
 			
 				// Start a thread that listens for synchronous requests from the client
@@ -673,7 +673,7 @@ namespace WAService
 		static private void CheckARQ()
 		{
 			RegistryKey WAService = Registry.LocalMachine.OpenSubKey( "SYSTEM\\CurrentControlSet\\Services\\WAService", true );
-			int arq = (int)WAService.GetValue("ARQ");
+			int arq = (int)WAService.GetValue("ARQ", 0);
 			
 			if (arq > 0)
 			{
@@ -1434,7 +1434,7 @@ namespace WAService
 				return;
 			}
 			
-			if (enc_ip == null)
+			if (enc_ip == null || encUsername == null)
 			{
 				lastTimeSync = System.DateTime.Now;
 				bTimeSyncSuccessful = false;

@@ -1,0 +1,226 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using EncDec;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Tests
+{
+    // The station service (004): the setting listener on 13764, the time sync with the console on 13763,
+    // the key switch onto the WLAN stand-in, and the paths the code checks.
+    public class WAServiceTests : IClassFixture<WAServiceTests.Listener>
+    {
+        const string RegPath = @"SYSTEM\CurrentControlSet\Services\WAService";
+        const string Key = "station-key-1";
+
+        // the registry literals the service (and now its installer and listener) use
+        static string Enc(string s, string pass, string iv) => EncDec.EncDec.Encrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+        static string Dec(string s, string pass, string iv) => EncDec.EncDec.Decrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+
+        static readonly Type Svc = typeof(WAService.WAService);
+        static object Field(string name) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        static void SetField(string name, object v) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, v);
+        static void Call(string name) => Svc.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+        // a station as the installer leaves it: Password, UserName, ARQ and the empty setting values
+        static RegistryKey FreshStation(bool installed = true)
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(RegPath, false);
+            RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath);
+            if (installed)
+            {
+                k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                k.SetValue("UserName", Enc("station1", "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                k.SetValue("ARQ", 0, RegistryValueKind.DWord);
+                foreach (string v in new[] { "key3", "key6", "key11", "MacAddress", "key17" })
+                    k.SetValue(v, "");
+            }
+            return k;
+        }
+
+        // the settings as the console writes them (WWizard.5.cs), the station's MAC put in
+        static string ConsoleSettings(int rows, DateTime first)
+        {
+            var ds = new DataSetWlanSettings();
+            var cur = ds.DTCurrentSettings.NewDTCurrentSettingsRow();
+            ds.DTCurrentSettings.AddDTCurrentSettingsRow(cur);
+            for (int i = 0; i < rows; i++)
+            {
+                var r = ds.DTWlanSetting.NewDTWlanSettingRow();
+                r.SSID = "TemporaryNet" + i; r.Key = "psk-of-net-" + i; r.SwitchTime = first.AddMinutes(10 * i);
+                r.AuthType = "WPA2PSK"; r.Cipher = "AES"; r.MacAddress = "GG:HH:II:JJ:KK:LL";
+                ds.DTWlanSetting.AddDTWlanSettingRow(r);
+            }
+            ds.AcceptChanges();
+            var w = new StringWriter();
+            ds.WriteXml(w);
+            return w.ToString().Replace("<MacAddress>GG:HH:II:JJ:KK:LL</MacAddress>", "<MacAddress>02:00:00:00:00:01</MacAddress>");
+        }
+
+        // sends as the console's SendFutureSettingToSta does and returns all the station answered before it closed
+        static string Send(string text)
+        {
+            using (var c = new TcpClient())
+            {
+                c.Connect(IPAddress.Loopback, 13764);
+                var st = c.GetStream();
+                byte[] b = Encoding.UTF8.GetBytes(text);
+                st.Write(b, 0, b.Length);
+                st.ReadTimeout = 15000;
+                var sb = new StringBuilder();
+                var buf = new byte[512];
+                int n;
+                while ((n = st.Read(buf, 0, buf.Length)) > 0) sb.Append(Encoding.UTF8.GetString(buf, 0, n));
+                return sb.ToString();
+            }
+        }
+
+        [Fact]
+        public void ListenerStoresAReceivedSettingEncryptedAndTheConsoleAddress()
+        {
+            SetField("bTimeSyncSuccessful", false);
+            using (FreshStation()) { }
+            string xml = ConsoleSettings(2, new DateTime(2031, 1, 2, 3, 4, 5));
+
+            Assert.Equal("SUCCESS", Send("<BeginWlanSettingStrings>" + xml + "<EndWlanSettingStrings>"));
+
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+            {
+                Assert.Equal("psk-of-net-0", Dec((string)k.GetValue("key6"), Key, "PLACEHOLDER_IV_1"));
+                Assert.Equal("TemporaryNet0", Dec((string)k.GetValue("key9"), Key, "PLACEHOLDER_IV_2"));
+                Assert.Equal(new DateTime(2031, 1, 2, 3, 4, 5), DateTime.Parse(Dec((string)k.GetValue("key11"), Key, "PLACEHOLDER_IV_2")));
+                Assert.Equal(xml, Dec((string)k.GetValue("key17"), Key, "PLACEHOLDER_IV_2"));
+                Assert.Equal(("02:00:00:00:00:01", "WPA2PSK", "AES"), ((string)k.GetValue("MacAddress"), (string)k.GetValue("Authentication"), (string)k.GetValue("Cipher")));
+                // the console's address, read back by the time sync
+                Assert.Equal("127.0.0.1", Dec((string)k.GetValue("key19"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+            }
+        }
+
+        [Theory]
+        [InlineData("<BeginWlanSettingStrings><DataSetWlanSettings><DTWlanSetting><SSID>x</DTWlanSetting><EndWlanSettingStrings>", true, "FAILED")]
+        [InlineData("<BeginWlanSettingStrings><DataSetWlanSettings /><EndWlanSettingStrings>", true, "")]
+        [InlineData("<EndWlanSettingStrings>", true, "FAILED")]
+        [InlineData(null, false, "FAILED")]
+        public void ListenerRefusesWhatItCannotStore(string message, bool installed, string reply)
+        {
+            using (FreshStation(installed)) { }
+            message = message ?? "<BeginWlanSettingStrings>" + ConsoleSettings(1, DateTime.Now) + "<EndWlanSettingStrings>";
+
+            Assert.Equal(reply, Send(message));
+
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+                Assert.True(k.GetValue("key9") == null && k.GetValue("key19") == null);
+        }
+
+        // a console that answers a time request as 005's ProcessAccessRequest does (one request, the reply, then
+        // the socket closes), and keeps what else the station sent on that connection
+        sealed class Console13763 : IDisposable
+        {
+            readonly TcpListener l = new TcpListener(IPAddress.Loopback, 13763);
+            readonly Thread t;
+            public string Received = "", After = "";
+
+            public Console13763(string user, string pass, DateTime now, int grants)
+            {
+                l.Start();
+                t = new Thread(() =>
+                {
+                    using (Socket s = l.AcceptSocket())
+                    {
+                        s.ReceiveTimeout = 10000;
+                        var b = new byte[5120];
+                        Received = Encoding.UTF8.GetString(b, 0, s.Receive(b));
+                        if (Received != "What time is it?<USER>" + user + "</USER><PASSWORD>" + pass + "</PASSWORD>")
+                            return;
+                        s.Send(Encoding.UTF8.GetBytes(now.ToString() + "<NUMBEROFGRANTS>" + grants + "</NUMBEROFGRANTS>"));
+                        try { int n = s.Receive(b); After = Encoding.UTF8.GetString(b, 0, n); } catch (SocketException) { }
+                    }
+                });
+                t.Start();
+            }
+
+            public void Dispose() { t.Join(15000); l.Stop(); }
+        }
+
+        static void ConsoleAt(string ip)
+        {
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
+                k.SetValue("key19", Enc(ip, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+        }
+
+        [Fact]
+        public void TimeSyncTakesTheConsolesClockAndAsksForMissingSettings()
+        {
+            using (FreshStation()) { }
+            ConsoleAt("127.0.0.1");
+            using (var console = new Console13763("station1", Key, DateTime.Now.AddHours(-1), 3))
+            {
+                Call("DoTimeSync");
+                console.Dispose();
+                Assert.True((bool)Field("bTimeSyncSuccessful"));
+                Assert.Equal(3, (int)Field("numberOfGrantedSettings"));
+                Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalMinutes, 59, 61);
+                Assert.Equal("Setting update requesting<USER>station1</USER><PASSWORD>" + Key + "</PASSWORD>", console.After);
+            }
+        }
+
+        [Fact]
+        public void TimeSyncFailsWhenTheConsoleRefusesTheUser()
+        {
+            using (FreshStation()) { }
+            ConsoleAt("127.0.0.1");
+            SetField("bTimeSyncSuccessful", true);
+            using (var console = new Console13763("other-user", Key, DateTime.Now, 3))
+                Call("DoTimeSync");
+            Assert.False((bool)Field("bTimeSyncSuccessful"));
+        }
+
+        [Fact]
+        public void MissingRegistryValuesEndTheChecksWithoutAnException()
+        {
+            // no console address yet, a station installed before UserName and ARQ were written
+            using (RegistryKey k = FreshStation())
+            {
+                k.DeleteValue("UserName");
+                k.DeleteValue("ARQ");
+            }
+            SetField("bTimeSyncSuccessful", true);
+            Call("DoTimeSync");
+            Assert.False((bool)Field("bTimeSyncSuccessful"));
+            ConsoleAt("127.0.0.1");
+            Call("DoTimeSync");
+            Call("CheckARQ");
+            Assert.False((bool)Field("bTimeSyncSuccessful"));
+        }
+
+        // the service's setting listener, started as OnStart starts it, on its own thread for the whole class
+        public sealed class Listener : IDisposable
+        {
+            readonly WAService.SettingListener listener = new WAService.SettingListener(new WAService.WAService());
+            readonly Thread thread;
+
+            public Listener()
+            {
+                thread = new Thread(listener.DoWork);
+                thread.Start();
+                for (int i = 0; i < 50; i++)
+                {
+                    try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, 13764); } break; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+            }
+
+            public void Dispose()
+            {
+                listener.RequestStop();
+                using (var c = new TcpClient()) c.Connect(IPAddress.Loopback, 13764);
+                thread.Join(15000);
+            }
+        }
+    }
+}
