@@ -1,0 +1,128 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace WirelessWizard
+{
+    /// <summary>
+    /// Asks for the SSID to set on the selected access points.
+    /// </summary>
+    public class SSIDInfoForm : System.Windows.Forms.Form
+    {
+        private System.ComponentModel.IContainer components = null;
+        private Label labelSSID;
+        private TextBox textBoxSSID;
+        private Button m_okButton;
+        private Button m_cancelButton;
+
+        private bool m_bCancelled = true;
+
+        public SSIDInfoForm()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The SSID entered, or empty when the dialog was cancelled (the caller then does nothing).
+        /// </summary>
+        public string SSID
+        {
+            get
+            {
+                if (m_bCancelled)
+                    return string.Empty;
+                return textBoxSSID.Text;
+            }
+        }
+
+        private void m_okButton_Click(object sender, EventArgs e)
+        {
+            m_bCancelled = false;
+            Close();
+        }
+
+        private void m_cancelButton_Click(object sender, EventArgs e)
+        {
+            m_bCancelled = true;
+            Close();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+        private void InitializeComponent()
+        {
+            this.labelSSID = new System.Windows.Forms.Label();
+            this.textBoxSSID = new System.Windows.Forms.TextBox();
+            this.m_okButton = new System.Windows.Forms.Button();
+            this.m_cancelButton = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // labelSSID
+            // 
+            this.labelSSID.Location = new System.Drawing.Point(20, 20);
+            this.labelSSID.Name = "labelSSID";
+            this.labelSSID.Size = new System.Drawing.Size(290, 19);
+            this.labelSSID.TabIndex = 0;
+            this.labelSSID.Text = "SSID (network name, up to 32 characters):";
+            // 
+            // textBoxSSID
+            // 
+            this.textBoxSSID.Location = new System.Drawing.Point(23, 48);
+            this.textBoxSSID.MaxLength = 32;
+            this.textBoxSSID.Name = "textBoxSSID";
+            this.textBoxSSID.Size = new System.Drawing.Size(290, 22);
+            this.textBoxSSID.TabIndex = 1;
+            // 
+            // m_okButton
+            // 
+            this.m_okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.m_okButton.Location = new System.Drawing.Point(60, 92);
+            this.m_okButton.Name = "m_okButton";
+            this.m_okButton.Size = new System.Drawing.Size(90, 26);
+            this.m_okButton.TabIndex = 2;
+            this.m_okButton.Text = "OK";
+            this.m_okButton.Click += new System.EventHandler(this.m_okButton_Click);
+            // 
+            // m_cancelButton
+            // 
+            this.m_cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.m_cancelButton.Location = new System.Drawing.Point(183, 92);
+            this.m_cancelButton.Name = "m_cancelButton";
+            this.m_cancelButton.Size = new System.Drawing.Size(90, 26);
+            this.m_cancelButton.TabIndex = 3;
+            this.m_cancelButton.Text = "Cancel";
+            this.m_cancelButton.Click += new System.EventHandler(this.m_cancelButton_Click);
+            // 
+            // SSIDInfoForm
+            // 
+            this.AcceptButton = this.m_okButton;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.m_cancelButton;
+            this.ClientSize = new System.Drawing.Size(336, 138);
+            this.Controls.Add(this.labelSSID);
+            this.Controls.Add(this.textBoxSSID);
+            this.Controls.Add(this.m_okButton);
+            this.Controls.Add(this.m_cancelButton);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "SSIDInfoForm";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.Text = "Configure SSID";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+        #endregion
+    }
+}
