@@ -710,15 +710,15 @@ namespace WirelessWizard {
         }
         public PSKMode PskModeToUse {
             get {
-                PSKMode mode = PSKMode.PSK;
+                PSKMode mode = PSKMode.WPAPSK;
                 // Neither radio button is checked initially, so with no selection this falls
                 // through to BOTH.
                 if (radioButtonWpaPsk.Checked)
-                    mode = PSKMode.PSK;
+                    mode = PSKMode.WPAPSK;
                 else if (radioButtonWpa2Psk.Checked)
-                    mode = PSKMode.PSK2;
+                    mode = PSKMode.WPA2PSK;
                 else
-                    mode = PSKMode.BOTH;
+                    mode = PSKMode.WPAandWPA2PSK;
 
                 return mode ;
             }
@@ -732,7 +732,7 @@ namespace WirelessWizard {
                 else if (radioButtonAes.Checked)
                     mode = CipherMode.AES;
                 else
-                    mode = CipherMode.BOTH;
+                    mode = CipherMode.AESandTKIP;
 
                 return mode ;
             }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 using WirelessNetworks;
 using MWCommon;
+using PowerStatus = WirelessNetworks.PowerStatus;
 
 namespace WirelessWizard
 {
@@ -172,11 +173,11 @@ namespace WirelessWizard
 						PowerStatus		powerStatus	= ap.WirelessPower;
 						// A status outside on, off or unknown throws, and the catch below logs it
 						// as a query failure and ends the whole run.
-						if(powerStatus.CompareTo(PowerStatus.on) == 0)
+						if(powerStatus.CompareTo(PowerStatus.On) == 0)
 							this.AddAVtoDS("Radio Powering", "On");
-						else if(powerStatus.CompareTo(PowerStatus.off) == 0)
+						else if(powerStatus.CompareTo(PowerStatus.Off) == 0)
 							this.AddAVtoDS("Radio Powering", "Off");
-						else if(powerStatus.CompareTo(PowerStatus.unknown) == 0)
+						else if(powerStatus.CompareTo(PowerStatus.Unknown) == 0)
 							this.AddAVtoDS("Radio Powering", "Unknown");
 						else
 							throw new CDeviceCfgException("Wireless power status parameter is not understood");
@@ -256,7 +257,7 @@ namespace WirelessWizard
 					// The connection is opened only when the device is not already accessible,
 					// which avoids reopening a live session. QradioPower and the query methods
 					// that call Open always call it.
-					if(cnd.Status != NetworkDeviceStatus.accessible)
+					if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 						cnd.Open();
 
 					if(OnWorkChange != null)
@@ -516,22 +517,22 @@ namespace WirelessWizard
 						PowerStatus	powerStatus = ap.WirelessPower;
 						if(!returnValues)
 						{
-							if(powerStatus.CompareTo(PowerStatus.on) == 0)
+							if(powerStatus.CompareTo(PowerStatus.On) == 0)
 								mylog.Write("Access Point " + node.Node.Text + " at IP address " + ip + " has wireless radio powered up");
-							else if(powerStatus.CompareTo(PowerStatus.off) == 0)
+							else if(powerStatus.CompareTo(PowerStatus.Off) == 0)
 								mylog.Write("Access Point " + node.Node.Text + " at IP address " + ip + " has wireless radio powered down");
-							else if(powerStatus.CompareTo(PowerStatus.unknown) == 0)
+							else if(powerStatus.CompareTo(PowerStatus.Unknown) == 0)
 								mylog.Write("Access Point " + node.Node.Text + " at IP address " + ip + " wireless radio power status is unknown.");
 							else
 								throw new CDeviceCfgException("Wireless power status parameter is not understood");
 						}
 						else
 						{
-							if(powerStatus.CompareTo(PowerStatus.on) == 0)
+							if(powerStatus.CompareTo(PowerStatus.On) == 0)
 								this.AddAVtoDS("Radio Powering", "On");
-							else if(powerStatus.CompareTo(PowerStatus.off) == 0)
+							else if(powerStatus.CompareTo(PowerStatus.Off) == 0)
 								this.AddAVtoDS("Radio Powering", "Off");
-							else if(powerStatus.CompareTo(PowerStatus.unknown) == 0)
+							else if(powerStatus.CompareTo(PowerStatus.Unknown) == 0)
 								this.AddAVtoDS("Radio Powering", "Unknown");
 							else
 								throw new CDeviceCfgException("Wireless power status parameter is not understood");
@@ -570,7 +571,7 @@ namespace WirelessWizard
 				{
 					IMacFilter	ap = (IMacFilter)node.Node.Tag;
 					CNetworkDevice cnd = (CNetworkDevice)node.Node.Tag;
-					if(cnd.Status != NetworkDeviceStatus.accessible)
+					if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 						cnd.Open();
 
 					if(OnWorkChange != null)
@@ -756,11 +757,11 @@ namespace WirelessWizard
 					// For an unknown status, the device is opened. For any other status that is
 					// not accessible, the device info is refreshed. If the device is still not
 					// accessible after that, it is skipped and is not reported as a failure.
-					if(cnd.Status == NetworkDeviceStatus.unknown)
+					if(cnd.Status == NetworkDeviceStatus.NotInitialized)
 						cnd.Open();
-					else if(cnd.Status != NetworkDeviceStatus.accessible)
+					else if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 						cnd.UpdateDeviceInfo();
-					if(cnd.Status != NetworkDeviceStatus.accessible)
+					if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -859,8 +860,8 @@ namespace WirelessWizard
 		/// <summary>
 		/// Used by COpenTkipPsk. The defaults are wpa2 with automatic cipher selection.
 		/// </summary>
-		public PSKMode	pskModeToSet = PSKMode.wpa2;
-		public CipherMode cipherToSet = CipherMode.auto;
+		public PSKMode	pskModeToSet = PSKMode.WPA2PSK;
+		public CipherMode cipherToSet = CipherMode.AESandTKIP;
 		public void COpenTkipPsk()
 		{
 			try
@@ -1022,11 +1023,11 @@ namespace WirelessWizard
 					WirelessNetworks.IRadio		ap = (WirelessNetworks.IRadio)node.Node.Tag;
 					CNetworkDevice cnd = (CNetworkDevice)node.Node.Tag;
 					string		ip			= cnd.IPAddress;
-					if(cnd.Status == NetworkDeviceStatus.unknown)
+					if(cnd.Status == NetworkDeviceStatus.NotInitialized)
 						cnd.Open();
-					else if(cnd.Status != NetworkDeviceStatus.accessible)
+					else if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 						cnd.UpdateDeviceInfo();
-					if(cnd.Status != NetworkDeviceStatus.accessible)
+					if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1041,7 +1042,7 @@ namespace WirelessWizard
 					}
 					try 
 					{						
-						ap.WirelessPower = PowerStatus.off;
+						ap.WirelessPower = PowerStatus.Off;
 					}
 					catch(CDeviceCfgException ex)
 					{
@@ -1077,11 +1078,11 @@ namespace WirelessWizard
 					WirelessNetworks.IRadio		ap = (WirelessNetworks.IRadio)node.Node.Tag;
 					CNetworkDevice cnd = (CNetworkDevice)node.Node.Tag;
 					string		ip			= cnd.IPAddress;
-					if(cnd.Status == NetworkDeviceStatus.unknown)
+					if(cnd.Status == NetworkDeviceStatus.NotInitialized)
 						cnd.Open();
-					else if(cnd.Status != NetworkDeviceStatus.accessible)
+					else if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 						cnd.UpdateDeviceInfo();
-					if(cnd.Status != NetworkDeviceStatus.accessible)
+					if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1096,7 +1097,7 @@ namespace WirelessWizard
 					}
 					try 
 					{						
-						ap.WirelessPower = PowerStatus.on;
+						ap.WirelessPower = PowerStatus.On;
 					}
 					catch(CDeviceCfgException ex)
 					{
@@ -1133,11 +1134,11 @@ namespace WirelessWizard
 					IMacFilter	ap2 = (IMacFilter)node.Node.Tag;
 					CNetworkDevice cnd = (CNetworkDevice)node.Node.Tag;
 					string		ip			= cnd.IPAddress;
-					if(cnd.Status == NetworkDeviceStatus.unknown)
+					if(cnd.Status == NetworkDeviceStatus.NotInitialized)
 						cnd.Open();
-					else if(cnd.Status != NetworkDeviceStatus.accessible)
+					else if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 						cnd.UpdateDeviceInfo();
-					if(cnd.Status != NetworkDeviceStatus.accessible)
+					if(cnd.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1190,11 +1191,11 @@ namespace WirelessWizard
 					IApBss			ap1	= (IApBss)node.Node.Tag;
 					CNetworkDevice ap = (CNetworkDevice)node.Node.Tag;
 					string		ip			= ap.IPAddress;
-					if(ap.Status == NetworkDeviceStatus.unknown)
+					if(ap.Status == NetworkDeviceStatus.NotInitialized)
 						ap.Open();
-					else if(ap.Status != NetworkDeviceStatus.accessible)
+					else if(ap.Status != NetworkDeviceStatus.HttpAccessible)
 						ap.UpdateDeviceInfo();
-					if(ap.Status != NetworkDeviceStatus.accessible)
+					if(ap.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1242,11 +1243,11 @@ namespace WirelessWizard
 					IMacFilter		ap2 = (IMacFilter)node.Node.Tag;
 					CNetworkDevice ap0_1 = (CNetworkDevice)node.Node.Tag;
 					string ip = ap0_1.IPAddress;
-					if(ap0_1.Status == NetworkDeviceStatus.unknown)
+					if(ap0_1.Status == NetworkDeviceStatus.NotInitialized)
 						ap0_1.Open();
-					else if(ap0_1.Status != NetworkDeviceStatus.accessible)
+					else if(ap0_1.Status != NetworkDeviceStatus.HttpAccessible)
 						ap0_1.UpdateDeviceInfo();
-					if(ap0_1.Status != NetworkDeviceStatus.accessible)
+					if(ap0_1.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1325,11 +1326,11 @@ namespace WirelessWizard
 					IMacFilter		ap2		= (IMacFilter)node.Node.Tag;	
 					CNetworkDevice ap0_2 = (CNetworkDevice)node.Node.Tag;
 					string ip = ap0_2.IPAddress;
-					if(ap0_2.Status == NetworkDeviceStatus.unknown)
+					if(ap0_2.Status == NetworkDeviceStatus.NotInitialized)
 						ap0_2.Open();
-					else if(ap0_2.Status != NetworkDeviceStatus.accessible)
+					else if(ap0_2.Status != NetworkDeviceStatus.HttpAccessible)
 						ap0_2.UpdateDeviceInfo();
-					if(ap0_2.Status != NetworkDeviceStatus.accessible)
+					if(ap0_2.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1410,11 +1411,11 @@ namespace WirelessWizard
 					IMacFilter		ap2 = (IMacFilter)node.Node.Tag;
 					CNetworkDevice ap0_2 = (CNetworkDevice)node.Node.Tag;
 					string ip = ap0_2.IPAddress;
-					if(ap0_2.Status == NetworkDeviceStatus.unknown)
+					if(ap0_2.Status == NetworkDeviceStatus.NotInitialized)
 						ap0_2.Open();
-					else if(ap0_2.Status != NetworkDeviceStatus.accessible)
+					else if(ap0_2.Status != NetworkDeviceStatus.HttpAccessible)
 						ap0_2.UpdateDeviceInfo();
-					if(ap0_2.Status != NetworkDeviceStatus.accessible)
+					if(ap0_2.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1495,11 +1496,11 @@ namespace WirelessWizard
 					IApBss			ssid	= (IApBss)node.Node.Tag;
 					CNetworkDevice cndx = (CNetworkDevice)node.Node.Tag;
 					string		ip			= cndx.IPAddress;
-					if(cndx.Status == NetworkDeviceStatus.unknown)
+					if(cndx.Status == NetworkDeviceStatus.NotInitialized)
 						cndx.Open();
-					else if(cndx.Status != NetworkDeviceStatus.accessible)
+					else if(cndx.Status != NetworkDeviceStatus.HttpAccessible)
 						cndx.UpdateDeviceInfo();
-					if(cndx.Status != NetworkDeviceStatus.accessible)
+					if(cndx.Status != NetworkDeviceStatus.HttpAccessible)
 					{
 						mylog.Write("Nothing will be performed since the device is not accessible.");
 						continue;
@@ -1528,37 +1529,37 @@ namespace WirelessWizard
 						// keeps its own key.
 						if(curAuthType.CompareTo(profileToBePasted.AuthType) != 0 || curEncType.CompareTo(profileToBePasted.EncType) != 0)
 						{
-							if(profileToBePasted.AuthType == AuthenticationType.auto)
+							if(profileToBePasted.AuthType == AuthenticationType.OpenSystem)
 							{
-								if(profileToBePasted.EncType == EncryptionType.wep40 || profileToBePasted.EncType == EncryptionType.wep104)
+								if(profileToBePasted.EncType == EncryptionType.WEP40Only || profileToBePasted.EncType == EncryptionType.WEP128Only)
 								{
 									MessageBox.Show("No Support for configuration of WEP settings!");
 								}
 							}
-							else if(profileToBePasted.AuthType == AuthenticationType.wpa_tkip_psk || profileToBePasted.AuthType == AuthenticationType.wpa_aes_psk || profileToBePasted.AuthType == AuthenticationType.wpa2_psk)
+							else if(profileToBePasted.AuthType == AuthenticationType.WPAPSK || profileToBePasted.AuthType == AuthenticationType.WPAPSK || profileToBePasted.AuthType == AuthenticationType.WPA2PSK)
 							{
 								// The defaults (wpa2 with automatic cipher) stand for wpa2_psk.
 								// The PSK mode follows the authentication type, and the cipher
 								// follows the encryption type on its own. For example,
-								// wpa_tkip_psk with aes encryption gives PSKMode.wpa with
-								// CipherMode.aes.
-								PSKMode		pskMode		  = PSKMode.wpa2;
-								CipherMode	pskCipherMode = CipherMode.auto;
-								if(profileToBePasted.AuthType == AuthenticationType.wpa_tkip_psk)
+								// wpa_tkip_psk with aes encryption gives PSKMode.WPAPSK with
+								// CipherMode.AES.
+								PSKMode		pskMode		  = PSKMode.WPA2PSK;
+								CipherMode	pskCipherMode = CipherMode.AESandTKIP;
+								if(profileToBePasted.AuthType == AuthenticationType.WPAPSK)
 								{
-									pskMode		= PSKMode.wpa;
+									pskMode		= PSKMode.WPAPSK;
 								}
-								else if(profileToBePasted.AuthType == AuthenticationType.wpa_aes_psk)
+								else if(profileToBePasted.AuthType == AuthenticationType.WPAPSK)
 								{
-									pskMode		= PSKMode.wpa_aes;
+									pskMode		= PSKMode.WPAPSK;
 								}
-								if(profileToBePasted.EncType == EncryptionType.tkip)
+								if(profileToBePasted.EncType == EncryptionType.TKIPOnly)
 								{
-									pskCipherMode = CipherMode.tkip;
+									pskCipherMode = CipherMode.TKIP;
 								}
-								else if(profileToBePasted.EncType == EncryptionType.aes)
+								else if(profileToBePasted.EncType == EncryptionType.AESCCMP)
 								{
-									pskCipherMode = CipherMode.aes;
+									pskCipherMode = CipherMode.AES;
 								}
 
 								ssid.SetWpaPsk(profileToBePasted.WPA_PSK_Key, pskMode, pskCipherMode);
@@ -1566,11 +1567,11 @@ namespace WirelessWizard
 							// These two checks are not chained to the branches above. For auto
 							// authentication with WEP encryption, only the WEP alert is shown and
 							// nothing is set.
-							if(profileToBePasted.AuthType == AuthenticationType.auto && profileToBePasted.EncType == EncryptionType.tkip)
+							if(profileToBePasted.AuthType == AuthenticationType.OpenSystem && profileToBePasted.EncType == EncryptionType.TKIPOnly)
 							{
 								MessageBox.Show("Can not set profile using Radius server!", "Alert", MessageBoxButtons.OK);
 							}
-							if(profileToBePasted.AuthType == AuthenticationType.auto && profileToBePasted.EncType == EncryptionType.none)
+							if(profileToBePasted.AuthType == AuthenticationType.OpenSystem && profileToBePasted.EncType == EncryptionType.NoEncryption)
 							{
 								ssid.SetNoEncryption();
 							}
@@ -1631,17 +1632,17 @@ namespace WirelessWizard
 						
 				// A key is captured only for wpa_tkip_psk. For any other PSK type, only SSID,
 				// modes and the broadcast flag are copied.
-				if(ssid.AuthType.CompareTo(AuthenticationType.auto) == 0)
+				if(ssid.AuthType.CompareTo(AuthenticationType.OpenSystem) == 0)
 				{
-					if(ssid.EncryptionState.CompareTo(EncryptionType.wep40)==0 || ssid.EncryptionState.CompareTo(EncryptionType.wep104)==0)
+					if(ssid.EncryptionState.CompareTo(EncryptionType.WEP40Only)==0 || ssid.EncryptionState.CompareTo(EncryptionType.WEP128Only)==0)
 					{
 						MessageBox.Show("No support for WEP configurations!");
 					}
 				}
-				else if(ssid.AuthType.CompareTo(AuthenticationType.wpa_tkip_psk)==0)
+				else if(ssid.AuthType.CompareTo(AuthenticationType.WPAPSK)==0)
 				{
 					// For WPA-PSK ...
-					if(ssid.EncryptionState.CompareTo(EncryptionType.tkip)==0 || ssid.EncryptionState.CompareTo(EncryptionType.wep104)==0)
+					if(ssid.EncryptionState.CompareTo(EncryptionType.TKIPOnly)==0 || ssid.EncryptionState.CompareTo(EncryptionType.WEP128Only)==0)
 					{
 						profileCopied.UseWPA_PSK_TKIP = true;
 						profileCopied.WPA_PSK_Key		= ssid.WpaPskKeyValue;

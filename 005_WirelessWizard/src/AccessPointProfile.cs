@@ -37,8 +37,8 @@ namespace WirelessWizard
 
         public SSIDProfile()
         {
-            authentication = AuthenticationType.AUTH_OPEN;
-            encryption = EncryptionType.WEP;
+            authentication = AuthenticationType.OpenSystem;
+            encryption = EncryptionType.WEP40or128;
 
             ssidBroadcasting = false;
             usingMACFForwarding = false;
@@ -106,8 +106,8 @@ namespace WirelessWizard
 
         public void Clear()
         {
-            authentication = AuthenticationType.AUTH_OPEN;
-            encryption = EncryptionType.WEP;
+            authentication = AuthenticationType.OpenSystem;
+            encryption = EncryptionType.WEP40or128;
 
             ssidBroadcasting = false;
             usingMACFForwarding = false;

@@ -466,7 +466,7 @@ namespace WirelessWizard
                                         str.Append("<SSID>" + prof.SSID + "</SSID>");
                                         str.Append("<AUTHTYPE>" + WZCAuthenticationTypeString.AuthenticationTypeString[(int)prof.AuthType] + "</AUTHTYPE>");
                                         str.Append("<CIPHER>" + WZCEncryptionTypeString.EncryptionTypeInString[(int)prof.EncType] + "</CIPHER>");
-                                        if (prof.AuthType == AuthenticationType.AUTH_TYPE_WPA || prof.AuthType == AuthenticationType.AUTH_TYPE_WPA_PSK || prof.AuthType == AuthenticationType.AUTH_TYPE_WPA2_PSK)
+                                        if (prof.AuthType == AuthenticationType.WPA || prof.AuthType == AuthenticationType.WPAPSK || prof.AuthType == AuthenticationType.WPA2PSK)
                                         {
                                             if (prof.WPA_PSK_Key != null)
                                             {

@@ -8,7 +8,6 @@ using WirelessNetworks;
 using System.ServiceProcess;
 using MWCommon;
 using MWControls;
-using st = Utility.StringTokenizer;
 
 namespace WirelessWizard
 {
@@ -716,7 +715,7 @@ namespace WirelessWizard
             CNetworkDevice networkDevice = (CNetworkDevice) snode.Node.Tag;
             networkDevice.Open();
             networkDevice.UpdateDeviceInfo( );
-            if (networkDevice.Status == NetworkDeviceStatus.Accessible) {
+            if (networkDevice.Status == NetworkDeviceStatus.HttpAccessible) {
                 // Only the wrapper's icon is updated here, not the TreeNode's.
                 snode.ImageIndex = 2; //Accessible
                 return true;
@@ -1051,15 +1050,15 @@ namespace WirelessWizard
             else if (authentication == AuthEncry.OpenRadius)
                 Log("Sorry, Radius related configurations are not supported.");
             else if (authentication == AuthEncry.TkipMixedTkip)
-                OpenTkipPsk(PSKMode.Mixed, CipherMode.Mixed);
+                OpenTkipPsk(PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP);
             else if (authentication == AuthEncry.TkipPskTkip)
-                OpenTkipPsk(PSKMode.Personal, CipherMode.Tkip);
+                OpenTkipPsk(PSKMode.WPAPSK, CipherMode.TKIP);
             else if (authentication == AuthEncry.TkipPskAes)
-                OpenTkipPsk(PSKMode.Personal, CipherMode.Aes);
+                OpenTkipPsk(PSKMode.WPAPSK, CipherMode.AES);
             else if (authentication == AuthEncry.TkipEnterTkip)
-                OpenTkipPsk(PSKMode.Enterprise, CipherMode.Tkip);
+                OpenTkipPsk(PSKMode.WPA2PSK, CipherMode.TKIP);
             else if (authentication == AuthEncry.TkipEnterAes)
-                OpenTkipPsk(PSKMode.Enterprise, CipherMode.Aes);
+                OpenTkipPsk(PSKMode.WPA2PSK, CipherMode.AES);
             else if (authentication == AuthEncry.AesRadius)
                 Log("Sorry, Radius and AES not implemented yet.");
             else

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using WirelessNetworks;
 using MWCommon;
 using MWControls;
-using Utility;
+using EncDec;
 
 namespace WirelessWizard
 {
@@ -874,38 +874,38 @@ namespace WirelessWizard
             switch (form.AuthEnc)
             {
                 case AuthEncry.OPENWeb:
-                    p.AuthType = AuthenticationType.Open;
-                    p.EncType = EncryptionType.None;
+                    p.AuthType = AuthenticationType.OpenSystem;
+                    p.EncType = EncryptionType.NoEncryption;
                     break;
 
                 case AuthEncry.WEP64:
-                    p.AuthType = AuthenticationType.Open;
-                    p.EncType = EncryptionType.Wep;
+                    p.AuthType = AuthenticationType.OpenSystem;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WEP128:
-                    p.AuthType = AuthenticationType.Open;
-                    p.EncType = EncryptionType.Wep;
+                    p.AuthType = AuthenticationType.OpenSystem;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WEP64ASCII:
-                    p.AuthType = AuthenticationType.Open;
-                    p.EncType = EncryptionType.Wpa;
+                    p.AuthType = AuthenticationType.OpenSystem;
+                    p.EncType = EncryptionType.TKIPOnly;
                     break;
 
                 case AuthEncry.WEPHEX:
-                    p.AuthType = AuthenticationType.Open;
-                    p.EncType = EncryptionType.WpaAes;
+                    p.AuthType = AuthenticationType.OpenSystem;
+                    p.EncType = EncryptionType.AESCCMP;
                     break;
 
                 case AuthEncry.WPAPSK:
-                    p.AuthType = AuthenticationType.Shared;
-                    p.EncType = EncryptionType.Wep;
+                    p.AuthType = AuthenticationType.SharedKey;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WPA2PSK:
-                    p.AuthType = AuthenticationType.Wpa2;
-                    p.EncType = EncryptionType.WpaAes;
+                    p.AuthType = AuthenticationType.WPA2PSK;
+                    p.EncType = EncryptionType.AESCCMP;
                     break;
 
                 case AuthEncry.NONE:
@@ -1005,8 +1005,8 @@ namespace WirelessWizard
 
             SSIDProfile p = new SSIDProfile();
             p.SSID = passPhraseSwitchSSID;
-            p.AuthType = (pskModeToUse == PSKMode.WPAPSK)?AuthenticationType.Wpa:((pskModeToUse == PSKMode.WPA2PSK)?AuthenticationType.Wpa2:AuthenticationType.Auto);
-            p.EncType = (cipherModeToUse == CipherMode.TKIP) ? EncryptionType.Wpa : (cipherModeToUse == CipherMode.AES) ? EncryptionType.WpaAes : EncryptionType.WpaAuto;
+            p.AuthType = (pskModeToUse == PSKMode.WPAPSK)?AuthenticationType.WPAPSK:((pskModeToUse == PSKMode.WPA2PSK)?AuthenticationType.WPA2PSK:AuthenticationType.WPAPSKorWPA2PSK);
+            p.EncType = (cipherModeToUse == CipherMode.TKIP) ? EncryptionType.TKIPOnly : (cipherModeToUse == CipherMode.AES) ? EncryptionType.AESCCMP : EncryptionType.TKIPOrAESCCMP;
             p.WPA_PSK_Key = new WPAPSKKey(true, passPhraseSwitchKey);
 
             return p;

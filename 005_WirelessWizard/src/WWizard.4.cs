@@ -10,9 +10,9 @@ using System.Windows.Forms;
 using EncDec;
 using MWCommon;
 using MWControls;
-using NetworkUtility;
 using VistaApi;
 using WirelessNetworks;
+using PowerStatus = WirelessNetworks.PowerStatus;
 
 namespace WirelessWizard
 {
@@ -737,7 +737,7 @@ namespace WirelessWizard
                   if (tnGroup.ImageIndex == (int)MWTreeView.ImageIndices.AP)
                   {
                      IRadio apControl = (IRadio)tnGroup.Tag;
-                     apControl.WirelessPower = PowerStatus.BP_OFF;
+                     apControl.WirelessPower = PowerStatus.Off;
                   }
                }
 
@@ -752,7 +752,7 @@ namespace WirelessWizard
                   if (tnGroup.ImageIndex == (int)MWTreeView.ImageIndices.AP)
                   {
                      IRadio apControl = (IRadio)tnGroup.Tag;
-                     apControl.WirelessPower = PowerStatus.BP_ON;
+                     apControl.WirelessPower = PowerStatus.On;
                   }
                }
       }
@@ -819,19 +819,19 @@ namespace WirelessWizard
 
          switch (configForm.ItemToConfig)
          {
-            case ConfigItemIds.SSID:
+            case ConfigItemIds.ssid:
                Cssid();
                break;
-            case ConfigItemIds.AuthenticationEncryption:
+            case ConfigItemIds.authenc:
                CauthenticationEncryption();
                break;
-            case ConfigItemIds.SsidBroadcast:
+            case ConfigItemIds.broadcasting:
                CssidBroadcast();
                break;
-            case ConfigItemIds.ChannelFrequency:
+            case ConfigItemIds.channel:
                CchannelFrequency();
                break;
-            case ConfigItemIds.RadioPower:
+            case ConfigItemIds.radiopower:
                CradioPower();
                break;
             case ConfigItemIds.Miscellaneous:

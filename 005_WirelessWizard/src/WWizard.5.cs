@@ -829,7 +829,7 @@ namespace WirelessWizard
                                     {
                                         MessageBox.Show("There is exception when trying to open the device", "Warning", MessageBoxButtons.OK);
                                     }
-                                    if (netDev.Status != NetworkDeviceStatus.DeviceReady)
+                                    if (netDev.Status != NetworkDeviceStatus.HttpAccessible)
                                     {
                                         ap = new TreeNode(apInfo.apName, 5, 5);
                                     }

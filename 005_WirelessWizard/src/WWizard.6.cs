@@ -16,7 +16,7 @@ namespace WirelessWizard
 		private void LoadWlanFromFile(string fileLoad)
 		{
 			if (dsWlanSettings == null)
-				dsWlanSettings = new WirelessWizard.EncDec.DataSetWlanSettings();
+				dsWlanSettings = new EncDec.DataSetWlanSettings();
 
 			if (!File.Exists(fileLoad))
 				return;
@@ -173,7 +173,7 @@ namespace WirelessWizard
 			}
 
 			// get the current settings including, getAutoupdate setting, and update time and preset number
-			WirelessWizard.EncDec.DataSetWlanSettings.DTCurrentSettingsRow myCurSetting;
+			EncDec.DataSetWlanSettings.DTCurrentSettingsRow myCurSetting;
 			if (dsWlanSettings.DTCurrentSettings.Count > 0)
 			{
 			    myCurSetting = (EncDec.DataSetWlanSettings.DTCurrentSettingsRow)dsWlanSettings.DTCurrentSettings.Rows[0];
@@ -589,9 +589,9 @@ namespace WirelessWizard
 			sb.Append("<AUTHTYPE>" + WZCAuthenticationTypeString.AuthenticationTypeString[(int)myProfile.AuthType]
 				+ "</AUTHTYPE>");
 			sb.Append("<CIPHER>" + WZCEncryptionTypeString.EncryptionTypeInString[(int)myProfile.EncType] + "</CIPHER>");
-			if (myProfile.AuthType == AuthenticationType.Wpa_Psk ||
-				myProfile.AuthType == AuthenticationType.WPA2_Psk ||
-				myProfile.AuthType == AuthenticationType.WpaNone)
+			if (myProfile.AuthType == AuthenticationType.WPAPSK ||
+				myProfile.AuthType == AuthenticationType.WPA2PSK ||
+				myProfile.AuthType == AuthenticationType.WPAPSKorWPA2PSK)
 			{
 				if (myProfile.WPA_PSK_Key != null && myProfile.WPA_PSK_Key.PSKKey != null)
 				{
@@ -628,7 +628,7 @@ namespace WirelessWizard
 				else
 				{
 					// encrypt the string with the User-Password pair
-					string encodeString = WirelessWizard.EncDec.EncDec.Encrypt(resultString, userPassword, "SALT_PLACEHOLDER", "SHA1", 1, "1234567890abcdef", 256);
+					string encodeString = EncDec.EncDec.Encrypt(resultString, userPassword, "SALT_PLACEHOLDER", "SHA1", 1, "1234567890abcdef", 256);
 					// save as a file
 					if (File.Exists(saveFileName))
 					{

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Drawing;
-using ESI;
-using MWComponents;
-using MWInterface;
-using NDIS;
-using NativeWifi;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -18,8 +13,6 @@ using System.Management;
 
 namespace WirelessWizard
 {
-    [LicenseProvider(typeof(MyLicenseProvider))]
-    [System.Runtime.InteropServices.Guid("26b3f5e1-3617-9234-a4c2-39179e3d8ed9")]
     public partial class WWizard : Form
     {
         #region DESIGNER_FILE_INIT_FOR_UI
