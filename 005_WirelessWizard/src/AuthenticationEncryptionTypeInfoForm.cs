@@ -184,7 +184,7 @@ namespace WirelessWizard
             this.radioButtonTkipPskTkip.Name = "radioButtonTkipPskTkip";
             this.radioButtonTkipPskTkip.Size = new System.Drawing.Size(352, 22);
             this.radioButtonTkipPskTkip.TabIndex = 6;
-            this.radioButtonTkipPskTkip.Text = "WPA personal (PSK), TKIP";
+            this.radioButtonTkipPskTkip.Text = "WPA-PSK, TKIP";
             // 
             // radioButtonTkipPskAes
             // 
@@ -192,7 +192,7 @@ namespace WirelessWizard
             this.radioButtonTkipPskAes.Name = "radioButtonTkipPskAes";
             this.radioButtonTkipPskAes.Size = new System.Drawing.Size(352, 22);
             this.radioButtonTkipPskAes.TabIndex = 7;
-            this.radioButtonTkipPskAes.Text = "WPA personal (PSK), AES";
+            this.radioButtonTkipPskAes.Text = "WPA-PSK, AES";
             // 
             // radioButtonTkipEnterTkip
             // 
@@ -200,7 +200,7 @@ namespace WirelessWizard
             this.radioButtonTkipEnterTkip.Name = "radioButtonTkipEnterTkip";
             this.radioButtonTkipEnterTkip.Size = new System.Drawing.Size(352, 22);
             this.radioButtonTkipEnterTkip.TabIndex = 8;
-            this.radioButtonTkipEnterTkip.Text = "WPA2 (PSK), TKIP";
+            this.radioButtonTkipEnterTkip.Text = "WPA2-PSK, TKIP";
             // 
             // radioButtonTkipEnterAes
             // 
@@ -208,7 +208,7 @@ namespace WirelessWizard
             this.radioButtonTkipEnterAes.Name = "radioButtonTkipEnterAes";
             this.radioButtonTkipEnterAes.Size = new System.Drawing.Size(352, 22);
             this.radioButtonTkipEnterAes.TabIndex = 9;
-            this.radioButtonTkipEnterAes.Text = "WPA2 (PSK), AES";
+            this.radioButtonTkipEnterAes.Text = "WPA2-PSK, AES";
             // 
             // radioButtonAesRadius
             // 
