@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using WirelessNetworks;
 using MWCommon;
 using PowerStatus = WirelessNetworks.PowerStatus;
+using CustomExceptions;
 
 namespace WirelessWizard
 {
