@@ -1,0 +1,34 @@
+// Stand-in for the .NET setup engine's System.Configuration.Install.InstallContext on Windows (Mono's does not
+// read /Name=Value arguments): the parameters an installer reads from Context.Parameters.
+using System.Collections.Specialized;
+
+namespace System.Configuration.Install
+{
+    public class InstallContext
+    {
+        private StringDictionary parameters = new StringDictionary();
+
+        // Each "/Name=Value" or "-Name=Value" argument becomes a parameter (names are case-insensitive);
+        // "/Name" alone is the value "true".
+        public InstallContext(string logFilePath, string[] commandLine)
+        {
+            if (commandLine == null)
+                return;
+            foreach (string arg in commandLine)
+            {
+                if (arg.Length < 2 || (arg[0] != '/' && arg[0] != '-'))
+                    continue;
+                int eq = arg.IndexOf('=');
+                if (eq < 0)
+                    parameters[arg.Substring(1)] = "true";
+                else
+                    parameters[arg.Substring(1, eq - 1)] = arg.Substring(eq + 1);
+            }
+        }
+
+        public StringDictionary Parameters
+        {
+            get { return parameters; }
+        }
+    }
+}

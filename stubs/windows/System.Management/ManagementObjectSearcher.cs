@@ -1,0 +1,195 @@
+// Stand-in for Windows Management Instrumentation (System.Management; Mono's Get() throws NotImplementedException),
+// for the one query the code makes: "Select * from Win32_NetworkAdapterConfiguration". Each of this machine's
+// network interfaces (loopback aside) is one adapter, followed by the wireless interface of stubs/wlanapi
+// ($WINHOST_STATE/wlan.txt, format at the top of stubs/wlanapi/wlanapi.c). Properties: Description, MACAddress
+// (Windows form, "00:1B:2C:3D:4E:5F"; null without one) and IPAddress (IPv4 addresses, then IPv6; null when the
+// adapter has none). The wireless interface carries the loopback address 127.0.0.1 while wlan.txt holds a
+// connection (the stand-in networks are played on loopback), none otherwise.
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
+using WinHost;
+
+namespace System.Management
+{
+    public class ManagementObjectSearcher : Component
+    {
+        private const string AdapterClass = "Win32_NetworkAdapterConfiguration";
+        private string queryString;
+
+        public ManagementObjectSearcher(string queryString)
+        {
+            this.queryString = queryString;
+        }
+
+        public ManagementObjectCollection Get()
+        {
+            string[] words = queryString.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length != 4 || !words[0].Equals("select", StringComparison.OrdinalIgnoreCase) || words[1] != "*"
+                || !words[2].Equals("from", StringComparison.OrdinalIgnoreCase)
+                || !words[3].Equals(AdapterClass, StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("Invalid query: " + queryString);
+
+            var adapters = new List<ManagementBaseObject>();
+            foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (ni.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                    continue;
+                var ips = new List<string>();
+                foreach (AddressFamily family in new[] { AddressFamily.InterNetwork, AddressFamily.InterNetworkV6 })
+                    foreach (UnicastIPAddressInformation a in ni.GetIPProperties().UnicastAddresses)
+                        if (a.Address.AddressFamily == family)
+                            ips.Add(a.Address.ToString());
+                adapters.Add(Adapter(ni.Description, MacAddress(ni.GetPhysicalAddress().GetAddressBytes()),
+                    ips.Count > 0 ? ips.ToArray() : null));
+            }
+            adapters.Add(WirelessAdapter());
+            return new ManagementObjectCollection(adapters);
+        }
+
+        private static ManagementBaseObject Adapter(string description, string mac, string[] ips)
+        {
+            var properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            properties["Description"] = description;
+            properties["MACAddress"] = mac;
+            properties["IPAddress"] = ips;
+            return new ManagementObject(properties);
+        }
+
+        private static string MacAddress(byte[] bytes)
+        {
+            if (bytes.Length == 0)
+                return null;
+            var sb = new StringBuilder();
+            foreach (byte b in bytes)
+                sb.Append(sb.Length == 0 ? "" : ":").Append(b.ToString("X2"));
+            return sb.ToString();
+        }
+
+        // The interface line and, while connected, the connection line of the wlanapi stand-in's state; without
+        // the file, the interface it writes on its first call.
+        private static ManagementBaseObject WirelessAdapter()
+        {
+            string file = Path.Combine(HostState.Folder(""), "wlan.txt");
+            string[] lines = File.Exists(file) ? File.ReadAllLines(file, Encoding.UTF8)
+                : new[] { "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter" };
+            string[] intf = lines[0].Split('\t');
+            bool connected = false;
+            foreach (string line in lines)
+                if (line.StartsWith("connection\t"))
+                    connected = true;
+            return Adapter(intf[3], intf[2], connected ? new[] { "127.0.0.1" } : null);
+        }
+    }
+
+    public class ManagementObjectCollection : ICollection, IEnumerable, IDisposable
+    {
+        private List<ManagementBaseObject> objects;
+
+        internal ManagementObjectCollection(List<ManagementBaseObject> objects)
+        {
+            this.objects = objects;
+        }
+
+        public int Count
+        {
+            get { return objects.Count; }
+        }
+
+        public bool IsSynchronized
+        {
+            get { return false; }
+        }
+
+        public object SyncRoot
+        {
+            get { return this; }
+        }
+
+        public void CopyTo(Array array, int index)
+        {
+            ((ICollection)objects).CopyTo(array, index);
+        }
+
+        public ManagementObjectEnumerator GetEnumerator()
+        {
+            return new ManagementObjectEnumerator(objects);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+        }
+
+        public class ManagementObjectEnumerator : IEnumerator, IDisposable
+        {
+            private List<ManagementBaseObject> objects;
+            private int index = -1;
+
+            internal ManagementObjectEnumerator(List<ManagementBaseObject> objects)
+            {
+                this.objects = objects;
+            }
+
+            public ManagementBaseObject Current
+            {
+                get { return objects[index]; }
+            }
+
+            object IEnumerator.Current
+            {
+                get { return Current; }
+            }
+
+            public bool MoveNext()
+            {
+                return ++index < objects.Count;
+            }
+
+            public void Reset()
+            {
+                index = -1;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+
+    public class ManagementBaseObject : Component
+    {
+        private Dictionary<string, object> properties;
+
+        internal ManagementBaseObject(Dictionary<string, object> properties)
+        {
+            this.properties = properties;
+        }
+
+        public object this[string propertyName]
+        {
+            get
+            {
+                object value;
+                if (!properties.TryGetValue(propertyName, out value))
+                    throw new ArgumentException("Not found: " + propertyName);
+                return value;
+            }
+        }
+    }
+
+    public class ManagementObject : ManagementBaseObject
+    {
+        internal ManagementObject(Dictionary<string, object> properties) : base(properties)
+        {
+        }
+    }
+}
