@@ -2,8 +2,8 @@
 // for the one query the code makes: "Select * from Win32_NetworkAdapterConfiguration". Each of this machine's
 // network interfaces (loopback aside) is one adapter, followed by the wireless interface of stubs/wlanapi
 // ($WINHOST_STATE/wlan.txt, format at the top of stubs/wlanapi/wlanapi.c). Properties: Description, MACAddress
-// (Windows form, "00:1B:2C:3D:4E:5F"; null without one) and IPAddress (IPv4 addresses, then IPv6; null when the
-// adapter has none). The wireless interface carries the loopback address 127.0.0.1 while wlan.txt holds a
+// (Windows form, "00:1B:2C:3D:4E:5F"; null without one) and IPAddress (IPv4 addresses, then IPv6 without zone; null
+// when the adapter has none). The wireless interface carries the loopback address 127.0.0.1 while wlan.txt holds a
 // connection (the stand-in networks are played on loopback), none otherwise.
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +43,7 @@ namespace System.Management
                 foreach (AddressFamily family in new[] { AddressFamily.InterNetwork, AddressFamily.InterNetworkV6 })
                     foreach (UnicastIPAddressInformation a in ni.GetIPProperties().UnicastAddresses)
                         if (a.Address.AddressFamily == family)
-                            ips.Add(a.Address.ToString());
+                            ips.Add(a.Address.ToString().Split('%')[0]);
                 adapters.Add(Adapter(ni.Description, MacAddress(ni.GetPhysicalAddress().GetAddressBytes()),
                     ips.Count > 0 ? ips.ToArray() : null));
             }

@@ -79,9 +79,13 @@ namespace System.ServiceProcess
                 MarkStopped();
                 return false;
             }
+            // A stop asked for while OnStart ran is kept: the wait in Run sees it.
             r = ServiceRecord.Load(serviceName);
-            r.Status = ServiceControllerStatus.Running;
-            r.Save();
+            if (r.Status == ServiceControllerStatus.StartPending)
+            {
+                r.Status = ServiceControllerStatus.Running;
+                r.Save();
+            }
             return true;
         }
 
