@@ -1042,6 +1042,7 @@ namespace WirelessNetworks
             byte[] bytes = encoding.GetBytes(postData);
             requeststream.Write(bytes, 0, postData.Length);
             requeststream.Close();
+            request.GetResponse().Close(); // the buffered post goes out only when the response is asked for
         }
         /// <summary>
         /// Writes macList back to the device packed from page 0, 10 entries per page. For example,
@@ -1098,6 +1099,7 @@ namespace WirelessNetworks
                 byte[] bytes = encoding.GetBytes(postData);
                 requeststream.Write(bytes, 0, postData.Length);
                 requeststream.Close();
+                request.GetResponse().Close(); // the buffered post goes out only when the response is asked for
                 // The pause gives the device time to store each page before the next post.
                 Thread.Sleep(1000);
                 visitID++;

@@ -18,6 +18,12 @@ namespace Routers
         /// <summary>The models this server plays: one line per model.</summary>
         public static readonly Dictionary<string, Func<RouterModel>> Models = new Dictionary<string, Func<RouterModel>>
         {
+            { "LinksysWRT54GL", () => new LinksysWRT54GL() },
+            { "LinksysWRT300N", () => new LinksysWRT300N() },
+            { "LinksysWRT310N", () => new LinksysWRT310N() },
+            { "LinksysWRT610N", () => new LinksysWRT610N() },
+            { "LinksysWRT54G2", () => new LinksysWRT54G2() },
+            { "LinksysWRT51AB", () => new LinksysWRT51AB() },
         };
 
         readonly HttpListener listener = new HttpListener();

@@ -1,0 +1,172 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using CustomExceptions;
+using LinksysRouter = Routers.LinksysRouter;
+using RouterServer = Routers.RouterServer;
+using WirelessNetworks;
+using Xunit;
+
+namespace Tests
+{
+    // The Linksys drivers of 006 against the router stand-in (stubs/routers) on loopback: each opens the device,
+    // reads what it offers, changes SSID and WPA-PSK key together and reads them back.
+    public class RouterLinksysTests
+    {
+        // One router model played on a free loopback port; ping.exe (stubs/windows) on PATH as .ci/test sets it.
+        sealed class Device : IDisposable
+        {
+            public int Port;
+            public RouterServer Server;
+            public string Address { get { return "127.0.0.1:" + Port; } }
+
+            public Device(string model)
+            {
+                PingOnPath();
+                Port = FreePort();
+                Server = RouterServer.Start(model + "=" + Port);
+            }
+
+            public void Dispose()
+            {
+                Server.Dispose();
+            }
+        }
+
+        static void PingOnPath()
+        {
+            string windows = Path.Combine(Run.Root, "stubs", "windows");
+            string path = Environment.GetEnvironmentVariable("PATH") ?? "";
+            if (!path.Split(':').Contains(windows))
+                Environment.SetEnvironmentVariable("PATH", windows + ":" + path);
+        }
+
+        static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        // The job 005 runs on each access point: open it, read its wireless settings and clients, switch SSID and
+        // pass phrase together (SetWpaPskWithSSID) and read them back.
+        static void OpenChangeReadBack(string model, Func<string, string, string, CNetworkDevice> create, bool onlyWirelessClients)
+        {
+            using (Device d = new Device(model))
+            {
+                LinksysRouter router = (LinksysRouter)d.Server[d.Port];
+                CNetworkDevice dev = create(d.Address, router.User, router.Password);
+                dev.Open();
+                Assert.Equal(NetworkDeviceStatus.HttpAccessible, dev.Status);
+                Assert.Equal(router.Model, dev.ModelName);
+                Assert.Equal(router.Firmware, dev.Firmware);
+
+                IApBss bss = (IApBss)dev;
+                IRadio radio = (IRadio)dev;
+                Assert.Equal(router.Ssid, bss.SSID);
+                Assert.Equal(router.Channel, radio.ChannelNumber);
+                Assert.Equal(AuthenticationType.OpenSystem, bss.AuthType);
+                Assert.Equal(EncryptionType.NoEncryption, bss.EncryptionState);
+                Assert.True(bss.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.On, radio.WirelessPower);
+                Assert.True(((IDhcpServer)dev).IsDhcpServerOn);
+
+                string[] leases = router.Leases.Where(c => c.Wireless || !onlyWirelessClients)
+                    .Select(c => c.Mac.Replace(":", "")).ToArray();
+                Assert.Equal(leases, ((IDhcpServer)dev).GetDhcpClients().Cast<MacIPAddressPair>()
+                    .Select(p => p.MacAddress.Replace(":", "")).ToArray());
+                ArrayList stations = ((IAssociation)dev).GetAssociationMacAddresses();
+                Assert.Equal(leases, stations.Cast<AssociationInformation>().Select(a => a.MAC.ToString()).ToArray());
+
+                Assert.True(((ISetByWireless)dev).SetWpaPskWithSSID("office-ap", new WPAPSKKey(true, "Pass-2Phrase"),
+                    PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.Equal("office-ap", bss.SSID);
+                Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, bss.AuthType);
+                Assert.Equal(EncryptionType.TKIPOrAESCCMP, bss.EncryptionState);
+                Assert.Equal("Pass-2Phrase", bss.WpaPskKeyValue.PSKKey);
+            }
+        }
+
+        [Fact]
+        public void WRT54GLOpensChangesAndReadsBack()
+        {
+            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false);
+        }
+
+        [Fact]
+        public void WRT300NOpensChangesAndReadsBack()
+        {
+            OpenChangeReadBack("LinksysWRT300N", (ip, user, pass) => new LinksysWRT300N(ip, user, pass), true);
+        }
+
+        [Fact]
+        public void WRT310NOpensChangesAndReadsBack()
+        {
+            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false);
+        }
+
+        [Fact]
+        public void WRT610NOpensChangesAndReadsBack()
+        {
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false);
+        }
+
+        [Fact]
+        public void WRT54G2OpensChangesAndReadsBack()
+        {
+            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false);
+        }
+
+        // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and
+        // to forwarding, and an address added to and dropped from the forward list (pages of 10, written back by POST).
+        [Fact]
+        public void WRT51ABReadsRadiusAndKeepsTheForwardList()
+        {
+            using (Device d = new Device("LinksysWRT51AB"))
+            {
+                Routers.LinksysWRT51AB router = (Routers.LinksysWRT51AB)d.Server[d.Port];
+                WirelessNetworks.LinksysWRT51AB ap = new WirelessNetworks.LinksysWRT51AB(d.Address, router.User, router.Password);
+                ap.Open();
+                Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
+                Assert.Equal(router.Firmware, ap.Firmware);
+
+                ap.Get8021xInfo();
+                Assert.Equal(router.RadiusIp, ap.radius.IPAddress);
+                Assert.Equal(router.RadiusPort, ap.radius.Port);
+                Assert.Equal(router.RadiusSecret, ap.radius.SecretKey);
+
+                Assert.False(ap.IsUsingMACFiltering);
+                ap.IsUsingMACFiltering = true;
+                ap.IsUsingMACFilterForwarding = true;
+                Assert.True(ap.IsUsingMACFiltering);
+
+                MACAddress mac = new MACAddress("00:1B:63:A1:02:03");
+                Assert.True(ap.AddMacFilterForward(mac));
+                Assert.True(ap.AddMacFilterForward(new MACAddress("00:16:CB:0A:0B:0C")));
+                Assert.Equal(2, ap.ForwardList.Count);
+                Assert.True(ap.DropMacFilterForward(mac));
+                ap.GetMACFilteringInfo();
+                Assert.False(ap.ForwardList.Contains(mac));
+                Assert.Equal(1, ap.ForwardList.Count);
+            }
+        }
+
+        // A device that does not answer: ping.exe reports time-outs, Open leaves it OffLine, and every read
+        // refuses with CDeviceWebAccessException instead of trying HTTP.
+        [Fact]
+        public void DeviceThatDoesNotAnswerStaysOffLine()
+        {
+            PingOnPath();
+            LinksysWRT54GL ap = new LinksysWRT54GL("127.0.0.1:" + FreePort(), "admin", "admin");
+            ap.Open();
+            Assert.Equal(NetworkDeviceStatus.OffLine, ap.Status);
+            Assert.Throws<CDeviceWebAccessException>(() => ap.SSID);
+            Assert.Throws<CDeviceWebAccessException>(() => ap.ChannelNumber);
+        }
+    }
+}
