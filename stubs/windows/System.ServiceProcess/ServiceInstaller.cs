@@ -1,5 +1,5 @@
 // Stand-in for the Windows service installers (System.ServiceProcess.ServiceInstaller, ServiceProcessInstaller;
-// Mono's throw NotImplementedException): installing registers the service in the control manager's records
+// Mono's throw NotImplementedException): installing registers a new service in the control manager's records
 // (ServiceRecord.cs) with the executable the setup engine names in Context.Parameters["assemblypath"], then the
 // child installers run and AfterInstall is raised (System.Configuration.Install stand-in); uninstalling stops the
 // service and removes its record.
@@ -58,10 +58,12 @@ namespace System.ServiceProcess
 
         public override void Install(IDictionary stateSaver)
         {
-            ServiceRecord r = ServiceRecord.Load(serviceName);
-            stateSaver["ServiceCreated"] = r == null;
-            if (r == null)
-                r = ServiceRecord.Create(serviceName);
+            // As on Windows, a service is registered once (ERROR_SERVICE_EXISTS); it has to be uninstalled first.
+            stateSaver["ServiceCreated"] = false;
+            if (ServiceRecord.Load(serviceName) != null)
+                throw new System.ComponentModel.Win32Exception(1073, "The specified service already exists");
+            ServiceRecord r = ServiceRecord.Create(serviceName);
+            stateSaver["ServiceCreated"] = true;
             r["ImagePath"] = System.IO.Path.GetFullPath(Context.Parameters["assemblypath"]);
             r["DisplayName"] = displayName == string.Empty ? serviceName : displayName;
             r["Description"] = description;
