@@ -75,6 +75,7 @@ namespace Tests
                 Assert.True(bss.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.On, radio.WirelessPower);
                 Assert.True(((IDhcpServer)dev).IsDhcpServerOn);
+                Assert.Equal(router.MacFilterEnabled, ((IMacFilter)dev).IsUsingMACFiltering);
 
                 string[] leases = router.Leases.Where(c => c.Wireless || !onlyWirelessClients)
                     .Select(c => c.Mac.Replace(":", "")).ToArray();
