@@ -1,6 +1,6 @@
-// Stand-in for the web admin of a Linksys WAP51AB access point (the 006 driver LinksysWRT51AB): the setup summary
-// with the firmware, the RADIUS page, the filter page (MAC filter on/off, allow/deny) and the MAC filter list in
-// 5 pages of 10, all rendered from and applied to its state. Pages ask for HTTP Basic; its forms are taken without.
+// Stand-in for the web admin of the Linksys WRT51AB (as the 006 driver LinksysWRT51AB reads and posts it): the setup
+// summary with the firmware, the RADIUS page, the filter page (MAC filter on/off, allow/deny) and the MAC filter list
+// in 5 pages of 10, all rendered from and applied to its state. Pages ask for HTTP Basic; its forms are taken without.
 using System.Text;
 
 namespace Routers
@@ -21,7 +21,7 @@ namespace Routers
 
         public override string BasicRealm(RouterRequest r)
         {
-            return r.Method == "POST" ? null : "WAP51AB";
+            return r.Method == "POST" ? null : "WRT51AB";
         }
 
         public override RouterResponse Handle(RouterRequest r)
