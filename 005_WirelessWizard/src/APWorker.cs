@@ -1483,14 +1483,14 @@ namespace WirelessWizard
 			{
 				foreach(MWTreeNodeWrapper node in APnodes)
 				{
-					// Applying a profile is for access point nodes only, so subnet, network-group
-					// and plain device nodes are skipped. The access point node's Tag is cast
-					// below to both IApBss and CNetworkDevice, so the check relies on the exact
-					// runtime type of the Tag and not on the interfaces it implements.
+					// Applying a profile is for access point nodes only, so subnet and network-group
+					// nodes, and any node whose Tag is not a device, are skipped. Every access point
+					// node's Tag is a CNetworkDevice, and it is cast below to both IApBss and
+					// CNetworkDevice.
 					Type	t1		= typeof(CSubNetworks);
 					Type	t2		= typeof(CMyNetworks);
 					Type	t3		= typeof(CNetworkDevice);
-					if(t1.IsInstanceOfType(node.Node.Tag) || t2.IsInstanceOfType(node.Node.Tag) || t3.IsInstanceOfType(node.Node.Tag))
+					if(t1.IsInstanceOfType(node.Node.Tag) || t2.IsInstanceOfType(node.Node.Tag) || !t3.IsInstanceOfType(node.Node.Tag))
 					{
 						continue;
 					}
