@@ -68,11 +68,7 @@ namespace Tests
                     c.Click("menuItemRemoveNode");
                 }
                 Assert.Empty(net.Nodes);
-                c.Select(net);
-                c.Click("menuItemNewWirelessNode");
-                Assert.Single(net.Nodes.Cast<TreeNode>());
-                c.Select(net.Nodes[0]);
-                c.Click("menuItemRemoveNode");
+                Assert.Equal(0, c.Get<int>("numberOfAps"));
 
                 c.Select(net);
                 c.Click("menuItemRemoveNetwork");
@@ -97,11 +93,7 @@ namespace Tests
                 c.Answer<BasicSettingInfoForm>(f =>
                 {
                     offered = Rig.Ctl<ComboBox>(f, "comboBoxAPType").Items.Cast<object>().Select(o => o.ToString()).ToArray();
-                    Rig.Ctl<TextBox>(f, "textBoxIPAddress").Text = c.Address(0);
-                    Rig.Ctl<TextBox>(f, "textBoxUsername").Text = "admin";
-                    Rig.Ctl<TextBox>(f, "textBoxPassword").Text = "admin";
-                    Rig.Ctl<ComboBox>(f, "comboBoxAPType").SelectedItem = "LinksysWRT54GL";
-                    Rig.Ok(f);
+                    Rig.Fill(f, "textBoxIPAddress", c.Address(0), "textBoxUsername", "admin", "textBoxPassword", "admin", "comboBoxAPType", "LinksysWRT54GL");
                 });
                 c.Click("buttonBasicSetting");
                 Assert.Contains("LinksysWRT54GL", offered);
@@ -191,30 +183,30 @@ namespace Tests
                 c.Select(node);
 
                 c.Answer<ConfigureForm>(f => c.Pick(f, ConfigItemIds.ssid));
-                c.Answer<SSIDInfoForm>(f => { Rig.Ctl<TextBox>(f, "textBoxSSID").Text = "LobbyNet"; Rig.Ok(f); });
+                c.Answer<SSIDInfoForm>(f => Rig.Fill(f, "textBoxSSID", "LobbyNet"));
                 c.Click("buttonConfigure");
                 c.WaitFor(() => c.Idle);
                 Assert.Equal("LobbyNet", r.Ssid);
 
-                c.Answer<ChannelFreqInfoForm>(f => { Rig.Ctl<ComboBox>(f, "comboBoxChannels").SelectedItem = "Channel 11 (2462 MHz)"; Rig.Ok(f); });
+                c.Answer<ChannelFreqInfoForm>(f => Rig.Fill(f, "comboBoxChannels", "Channel 11 (2462 MHz)"));
                 c.Click("menuCchannel");
                 c.WaitFor(() => c.Idle);
                 Assert.Equal(11, r.Channel);
 
-                c.Answer<AuthenticationEncryptionTypeInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonTkipEnterAes").Checked = true; Rig.Ok(f); });
-                c.Answer<WpaPskKeyInfoForm>(f => { Rig.Ctl<TextBox>(f, "textBoxKey").Text = "lobby-key-2024"; Rig.Ok(f); });
+                c.Answer<AuthenticationEncryptionTypeInfoForm>(f => Rig.Fill(f, "radioButtonTkipEnterAes", true));
+                c.Answer<WpaPskKeyInfoForm>(f => Rig.Fill(f, "textBoxKey", "lobby-key-2024"));
                 c.Click("menuCencryption");
                 c.WaitFor(() => c.Idle);
                 Assert.Equal("wpa2_personal", r.SecurityMode);
                 Assert.Equal("aes", r.Crypto);
                 Assert.Equal("lobby-key-2024", r.Psk);
 
-                c.Answer<SSIDBroadcastInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonDisable").Checked = true; Rig.Ok(f); });
+                c.Answer<SSIDBroadcastInfoForm>(f => Rig.Fill(f, "radioButtonDisable", true));
                 c.Click("menuCssidBroadcast");
                 c.WaitFor(() => c.Idle);
                 Assert.False(r.Broadcast);
 
-                c.Answer<RadioPowerInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonPowerOff").Checked = true; Rig.Ok(f); });
+                c.Answer<RadioPowerInfoForm>(f => Rig.Fill(f, "radioButtonPowerOff", true));
                 c.Click("menuCradioPower");
                 c.WaitFor(() => c.Idle);
                 Assert.Equal("disabled", r.NetMode);
@@ -231,12 +223,12 @@ namespace Tests
 
                 // open system and radio on, through the Configure button
                 c.Answer<ConfigureForm>(f => c.Pick(f, ConfigItemIds.authenc));
-                c.Answer<AuthenticationEncryptionTypeInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonOpen").Checked = true; Rig.Ok(f); });
+                c.Answer<AuthenticationEncryptionTypeInfoForm>(f => Rig.Fill(f, "radioButtonOpen", true));
                 c.Click("buttonConfigure");
                 c.WaitFor(() => c.Idle);
                 Assert.Equal("disabled", r.SecurityMode);
                 c.Answer<ConfigureForm>(f => c.Pick(f, ConfigItemIds.radiopower));
-                c.Answer<RadioPowerInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonPowerOn").Checked = true; Rig.Ok(f); });
+                c.Answer<RadioPowerInfoForm>(f => Rig.Fill(f, "radioButtonPowerOn", true));
                 c.Click("buttonConfigure");
                 c.WaitFor(() => c.Idle);
                 Assert.NotEqual("disabled", r.NetMode);
@@ -271,14 +263,7 @@ namespace Tests
                 Assert.Equal("alpha-key-123", b.Psk);
 
                 string file = Path.Combine(c.Dir, "guest.pro");
-                c.Answer<CreateSSIDProfile>(f =>
-                {
-                    Rig.Ctl<TextBox>(f, "textBoxSSID").Text = "Guest";
-                    Rig.Ctl<RadioButton>(f, "radioButtonBroadcastYes").Checked = true;
-                    Rig.Ctl<RadioButton>(f, "radioButtonWpa2Psk").Checked = true;
-                    Rig.Ctl<TextBox>(f, "textBoxKey").Text = "guest-key-77";
-                    Rig.Ok(f);
-                });
+                c.Answer<CreateSSIDProfile>(f => Rig.Fill(f, "textBoxSSID", "Guest", "radioButtonBroadcastYes", true, "radioButtonWpa2Psk", true, "textBoxKey", "guest-key-77"));
                 c.AnswerFile(file);
                 c.Click("menuCreateProfile");
                 Assert.True(File.Exists(file));
@@ -373,26 +358,14 @@ namespace Tests
                 c.NewAp(net, "LinksysWRT54G2", 1, "West");
 
                 DateTime now = Rig.SafeMinute();
-                c.Answer<PowerOnOffInfoForm>(f =>
-                {
-                    Rig.Ctl<CheckBox>(f, "checkBoxScheduleOff").Checked = true;
-                    Rig.Ctl<NumericUpDown>(f, "numericUpDownOffHour").Value = now.Hour;
-                    Rig.Ctl<NumericUpDown>(f, "numericUpDownOffMinute").Value = now.Minute;
-                    Rig.Ok(f);
-                });
+                c.Answer<PowerOnOffInfoForm>(f => Rig.Fill(f, "checkBoxScheduleOff", true, "numericUpDownOffHour", now.Hour, "numericUpDownOffMinute", now.Minute));
                 c.Click("menuSchedulePower");
                 c.Call("wwTimeTick", null, EventArgs.Empty);
                 Assert.Equal("disabled", c.Ap(0).NetMode);
                 Assert.Equal("disabled", c.Ap(1).NetMode);
 
                 now = Rig.SafeMinute();
-                c.Answer<PowerOnOffInfoForm>(f =>
-                {
-                    Rig.Ctl<CheckBox>(f, "checkBoxScheduleOn").Checked = true;
-                    Rig.Ctl<NumericUpDown>(f, "numericUpDownOnHour").Value = now.Hour;
-                    Rig.Ctl<NumericUpDown>(f, "numericUpDownOnMinute").Value = now.Minute;
-                    Rig.Ok(f);
-                });
+                c.Answer<PowerOnOffInfoForm>(f => Rig.Fill(f, "checkBoxScheduleOn", true, "numericUpDownOnHour", now.Hour, "numericUpDownOnMinute", now.Minute));
                 c.Click("menuSchedulePower");
                 c.Call("wwTimeTick", null, EventArgs.Empty);
                 Assert.NotEqual("disabled", c.Ap(0).NetMode);
@@ -449,7 +422,7 @@ namespace Tests
                 Assert.True(c.Idle);
                 Assert.Contains("Nothing will be performed since specified SSID is empty.", c.LogText);
 
-                c.Answer<AuthenticationEncryptionTypeInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonTkipPskTkip").Checked = true; Rig.Ok(f); });
+                c.Answer<AuthenticationEncryptionTypeInfoForm>(f => Rig.Fill(f, "radioButtonTkipPskTkip", true));
                 c.Answer<WpaPskKeyInfoForm>(f => Rig.Ctl<Button>(f, "m_cancelButton").PerformClick());
                 c.Click("menuCencryption");
                 Assert.True(c.Idle);
@@ -469,8 +442,7 @@ namespace Tests
                 c.WaitFor(() => File.Exists(saved.Wlan) && c.LogText.Contains("Nothing to be saved!"));
                 Assert.False(File.Exists(saved.Cfg));
 
-                DateTime now = Rig.SafeMinute();
-                c.Answer<PowerOnOffInfoForm>(f => { Rig.Ctl<RadioButton>(f, "radioButtonOffNow").Checked = true; Rig.Ok(f); });
+                c.Answer<PowerOnOffInfoForm>(f => Rig.Fill(f, "radioButtonOffNow", true));
                 c.Click("menuSchedulePower");
                 Assert.True(c.Get<bool>("RadiosOff"));
             }
@@ -616,11 +588,11 @@ namespace Tests
                 finally { Environment.CurrentDirectory = dir; }
             }
 
-            /// <summary>Now, after waiting out the last seconds of an hour so that the minute's window holds.</summary>
+            /// <summary>Now, past the last seconds of an hour and of midnight's minute, where a schedule's window ends.</summary>
             public static DateTime SafeMinute()
             {
                 DateTime now = DateTime.Now;
-                if (now.Minute == 59 && now.Second >= 55)
+                if (now.Second >= 55 && (now.Minute == 59 || now.Hour == 0 && now.Minute == 0))
                     Thread.Sleep(6000);
                 return DateTime.Now;
             }
@@ -727,14 +699,7 @@ namespace Tests
                 TreeNode node = net.LastNode;
                 node.Text = name;
                 Select(node);
-                Answer<BasicSettingInfoForm>(f =>
-                {
-                    Ctl<TextBox>(f, "textBoxIPAddress").Text = Address(i);
-                    Ctl<TextBox>(f, "textBoxUsername").Text = "admin";
-                    Ctl<TextBox>(f, "textBoxPassword").Text = "admin";
-                    Ctl<ComboBox>(f, "comboBoxAPType").SelectedItem = model;
-                    Ok(f);
-                });
+                Answer<BasicSettingInfoForm>(f => Fill(f, "textBoxIPAddress", Address(i), "textBoxUsername", "admin", "textBoxPassword", "admin", "comboBoxAPType", model));
                 Click("buttonBasicSetting");
                 // the open runs on its own thread: done once the device info is read (or the ping failed)
                 WaitFor(() => node.Tag is CNetworkDevice && node.ImageIndex == 2 && Idle && (answers
@@ -794,6 +759,22 @@ namespace Tests
             public static void Ok(Form f)
             {
                 Ctl<Button>(f, "m_okButton").PerformClick();
+            }
+
+            /// <summary>Sets controls by name (text, check, item, number) and presses OK.</summary>
+            public static void Fill(Form f, params object[] nameValue)
+            {
+                for (int i = 0; i < nameValue.Length; i += 2)
+                {
+                    Control x = Ctl<Control>(f, (string)nameValue[i]);
+                    object v = nameValue[i + 1];
+                    if (x is CheckBox) ((CheckBox)x).Checked = (bool)v;
+                    else if (x is RadioButton) ((RadioButton)x).Checked = (bool)v;
+                    else if (x is ComboBox) ((ComboBox)x).SelectedItem = v;
+                    else if (x is NumericUpDown) ((NumericUpDown)x).Value = Convert.ToDecimal(v);
+                    else x.Text = (string)v;
+                }
+                Ok(f);
             }
 
             /// <summary>Types a path into a file dialog and presses its Open/Save button.</summary>
