@@ -1533,6 +1533,7 @@ namespace WirelessNetworks
 				{
 					string str = this.GetMyContent("http://"+ipAddress+"/cgi-bin/wladv.html");
 					GetPowerStatus(str);
+					GetSSIDBroadcasting(str);
 
 					if(!wirelessPowerStatus.Equals(value))
 						SetWirelessPowerStatus(value);
