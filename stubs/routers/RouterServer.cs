@@ -24,6 +24,10 @@ namespace Routers
             { "LinksysWRT610N", () => new LinksysWRT610N() },
             { "LinksysWRT54G2", () => new LinksysWRT54G2() },
             { "LinksysWRT51AB", () => new LinksysWRT51AB() },
+            { "NetgearWGT624", () => new NetgearWGT624() },
+            { "NetgearWPN824", () => new NetgearWPN824() },
+            { "DLinkDIR655", () => new DLinkDIR655() },
+            { "DLinkDIR625", () => new DLinkDIR625() },
         };
 
         readonly HttpListener listener = new HttpListener();

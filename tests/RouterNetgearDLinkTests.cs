@@ -1,0 +1,210 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using CustomExceptions;
+using WirelessNetworks;
+using Xunit;
+
+namespace Tests
+{
+    // The Netgear and D-Link drivers of 006 against the router stand-in (stubs/routers), each model on its own
+    // loopback port, through the calls the console makes: open, read, change, read back.
+    public class RouterNetgearDLinkTests
+    {
+        static RouterNetgearDLinkTests()
+        {
+            // CNetworkDevice.Open runs ping.exe: the stand-in in stubs/windows.
+            string windows = Path.Combine(Run.Root, "stubs", "windows");
+            Environment.SetEnvironmentVariable("PATH", windows + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        static Routers.RouterServer Serve(string model, out int port)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return Routers.RouterServer.Start("--user", "admin", "--password", "pw", model + "=" + port);
+        }
+
+        // The driver's setters sleep 10 to 15 s after each post, so the two forms of the router (wireless and
+        // advanced) are changed at once through two instances of the driver.
+        [Fact]
+        public void NetgearWGT624OpensChangesAndReadsBack()
+        {
+            int port;
+            using (Serve("NetgearWGT624", out port))
+            {
+                var ap = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
+                ap.Open();
+                Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
+                Assert.Equal("V2.0.26_2.0.26NA", ap.Firmware);
+                Assert.Equal("NETGEAR", ap.SSID);
+                Assert.Equal(11, ap.ChannelNumber);
+                Assert.Equal(AuthenticationType.OpenSystem, ap.AuthType);
+                Assert.Equal(EncryptionType.NoEncryption, ap.EncryptionState);
+                Assert.True(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.On, ap.WirelessPower);
+                Assert.True(ap.IsDhcpServerOn);
+                ArrayList stations = ap.GetAssociationMacAddresses();
+                Assert.Equal(2, stations.Count);
+                Assert.Equal("192.168.1.2", ((AssociationInformation)stations[0]).IP);
+                Assert.Equal("001F665341E0", ((AssociationInformation)stations[0]).MAC.ToString());
+
+                var adv = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
+                adv.Open();
+                Task advanced = Task.Run(() =>
+                {
+                    adv.IsSSIDBroadcasting = false;
+                    adv.WirelessPower = PowerStatus.Off;
+                });
+                ap.SSID = "office";
+                ap.ChannelNumber = 6;
+                Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                advanced.Wait();
+
+                Assert.Equal("office-2", ap.SSID);
+                Assert.Equal(6, ap.ChannelNumber);
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
+                Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
+                Assert.False(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.Off, ap.WirelessPower);
+            }
+        }
+
+        // As for the WGT624. Switching the radio keeps the broadcast setting the driver had not read before.
+        [Fact]
+        public void NetgearWPN824OpensChangesAndReadsBack()
+        {
+            int port;
+            using (Serve("NetgearWPN824", out port))
+            {
+                var ap = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + port, "admin", "pw");
+                ap.Open();
+                Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
+                Assert.Equal("V1.0.5_1.1.10", ap.Firmware);
+                Assert.Equal("NETGEAR", ap.SSID);
+                Assert.Equal(0, ap.ChannelNumber);
+                Assert.Equal(AuthenticationType.OpenSystem, ap.AuthType);
+                Assert.True(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.On, ap.WirelessPower);
+                Assert.True(ap.IsDhcpServerOn);
+
+                var adv = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + port, "admin", "pw");
+                adv.Open();
+                Task advanced = Task.Run(() =>
+                {
+                    adv.WirelessPower = PowerStatus.Off;
+                    Assert.True(adv.IsSSIDBroadcasting);
+                    adv.IsSSIDBroadcasting = false;
+                });
+                ap.SSID = "office";
+                ap.ChannelNumber = 6;
+                Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                advanced.Wait();
+
+                Assert.Equal("office-2", ap.SSID);
+                Assert.Equal(6, ap.ChannelNumber);
+                Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, ap.AuthType);
+                Assert.Equal(EncryptionType.TKIPOrAESCCMP, ap.EncryptionState);
+                Assert.False(ap.IsSSIDBroadcasting);
+            }
+        }
+
+        [Fact]
+        public void DLinkDIR655OpensChangesAndReadsBack()
+        {
+            int port;
+            using (Serve("DLinkDIR655", out port))
+            {
+                var ap = new WirelessNetworks.DLinkDIR655("127.0.0.1:" + port, "admin", "pw");
+                ap.Open();
+                Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
+                Assert.Equal("1.21", ap.Firmware);
+                Assert.Equal("dlink", ap.SSID);
+                Assert.Equal(6, ap.ChannelNumber);
+                Assert.Equal(AuthenticationType.OpenSystem, ap.AuthType);
+                Assert.True(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.On, ap.WirelessPower);
+                Assert.True(ap.IsDhcpServerOn);
+                AssociationInformation station = (AssociationInformation)Assert.Single(ap.GetAssociationMacAddresses());
+                Assert.Equal("192.168.0.100", station.IP);
+                Assert.Equal("001F665341E0", station.MAC.ToString());
+                ArrayList leases = ap.GetDhcpClients();
+                Assert.Equal(2, leases.Count);
+                Assert.Equal("desktop", ((MacIPAddressPair)leases[1]).HostName);
+                Assert.Equal("0016cb0a0b0c", ((MacIPAddressPair)leases[1]).MacAddress);
+
+                Assert.True(ap.SetWpaPskWithSSID("office", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal("office", ap.SSID);
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
+                Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
+                Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
+
+                // The setters read the page back and throw when it does not show the change.
+                ap.ChannelNumber = 11;
+                ap.IsSSIDBroadcasting = false;
+                ap.WirelessPower = PowerStatus.Off;
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                ap.UpdateMacFilterForwarding();
+                Assert.True(ap.IsUsingMACFilterForwarding);
+                Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(ap.ForwardList.macs));
+            }
+        }
+
+        [Fact]
+        public void DLinkDIR625OpensChangesAndReadsBack()
+        {
+            int port;
+            using (Serve("DLinkDIR625", out port))
+            {
+                var ap = new WirelessNetworks.DLinkDIR625("127.0.0.1:" + port, "admin", "pw");
+                ap.Open();
+                Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
+                Assert.Equal("1.05", ap.Firmware);
+                Assert.Equal("dlink", ap.SSID);
+                Assert.Equal(6, ap.ChannelNumber);
+                Assert.True(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.On, ap.WirelessPower);
+                Assert.Single(ap.GetAssociationMacAddresses());
+                Assert.Equal(2, ap.GetDhcpClients().Count);
+
+                Assert.True(ap.SetWpaPskWithSSID("office", new WPAPSKKey(true, "correct horse"), PSKMode.WPAPSK, CipherMode.TKIP));
+                Assert.Equal("office", ap.SSID);
+                Assert.Equal(AuthenticationType.WPAPSK, ap.AuthType);
+                Assert.Equal(EncryptionType.TKIPOnly, ap.EncryptionState);
+                Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
+
+                // The setters read the page back and throw when it does not show the change.
+                ap.SSID = "office-2";
+                ap.ChannelNumber = 11;
+                ap.IsSSIDBroadcasting = false;
+                ap.WirelessPower = PowerStatus.Off;
+                Assert.True(ap.SetNoEncryption());
+            }
+        }
+
+        // The D-Link checks the login hash against its password: with a wrong one the driver gets the login page
+        // for every page it asks for, reads no firmware, finds no settings, and its posts change nothing.
+        [Fact]
+        public void DLinkRefusesAWrongPassword()
+        {
+            int port;
+            using (Routers.RouterServer server = Serve("DLinkDIR655", out port))
+            {
+                var ap = new WirelessNetworks.DLinkDIR655("127.0.0.1:" + port, "admin", "wrong");
+                ap.Open();
+                Assert.Equal("Unknown Firmware version information", ap.Firmware);
+                Assert.Throws<CDeviceCfgException>(() => ap.SSID);
+                ap.SetWpaPskWithSSID("taken", new WPAPSKKey(true, "not mine"), PSKMode.WPA2PSK, CipherMode.AES);
+                Routers.DLinkDIR655 router = (Routers.DLinkDIR655)server[port];
+                Assert.Equal("dlink", router.Ssid);
+                Assert.Equal("", router.WpaPsk);
+            }
+        }
+    }
+}
