@@ -36,7 +36,7 @@ namespace Tests
         public void NetgearWGT624OpensChangesAndReadsBack()
         {
             int port;
-            using (Serve("NetgearWGT624", out port))
+            using (Routers.RouterServer server = Serve("NetgearWGT624", out port))
             {
                 var ap = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
                 ap.Open();
@@ -72,6 +72,8 @@ namespace Tests
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
                 Assert.False(ap.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.Off, ap.WirelessPower);
+                // The driver reads no key back (WpaPskKeyValue is null): the router holds the one it was sent.
+                Assert.Equal("correct horse", ((Routers.NetgearWGT624)server[port]).Passphrase);
             }
         }
 
@@ -80,7 +82,7 @@ namespace Tests
         public void NetgearWPN824OpensChangesAndReadsBack()
         {
             int port;
-            using (Serve("NetgearWPN824", out port))
+            using (Routers.RouterServer server = Serve("NetgearWPN824", out port))
             {
                 var ap = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + port, "admin", "pw");
                 ap.Open();
@@ -111,6 +113,7 @@ namespace Tests
                 Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOrAESCCMP, ap.EncryptionState);
                 Assert.False(ap.IsSSIDBroadcasting);
+                Assert.Equal("correct horse", ((Routers.NetgearWPN824)server[port]).Passphrase);
             }
         }
 
