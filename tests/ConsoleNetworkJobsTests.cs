@@ -20,7 +20,7 @@ namespace Tests
     // The console's network jobs (tree, basic settings, query, configure, profiles, settings files, radio schedule)
     // through its own handlers, against APs played by the router stand-in on 127.0.0.1:PORT. Each test begins behind
     // the licence check: the form is created, the check refuses, and the constructor's remaining steps run through
-    // the form's own members.
+    // the form's own members (ConsoleForm). The drivers' ping.exe is the stand-in .ci/test puts on PATH.
     public class ConsoleNetworkJobsTests
     {
         [Fact]
@@ -521,10 +521,6 @@ namespace Tests
             {
                 Routers = routers;
                 Ports = ports;
-                string stubs = Path.Combine(Run.Root, "stubs", "windows");
-                string path = Environment.GetEnvironmentVariable("PATH") ?? "";
-                if (!path.Split(':').Contains(stubs))
-                    Environment.SetEnvironmentVariable("PATH", stubs + ":" + path);
                 foreach (string m in models)
                 {
                     int port = FreePort();
