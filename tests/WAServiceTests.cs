@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Configuration.Install;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -7,6 +10,7 @@ using System.Text;
 using System.Threading;
 using EncDec;
 using Microsoft.Win32;
+using System.ServiceProcess;
 using Xunit;
 
 namespace Tests
@@ -44,7 +48,7 @@ namespace Tests
         }
 
         // the settings as the console writes them (WWizard.5.cs), the station's MAC put in
-        static string ConsoleSettings(int rows, DateTime first)
+        internal static string ConsoleSettings(int rows, DateTime first)
         {
             var ds = new DataSetWlanSettings();
             var cur = ds.DTCurrentSettings.NewDTCurrentSettingsRow();
@@ -117,8 +121,8 @@ namespace Tests
                 Assert.True(k.GetValue("key9") == null && k.GetValue("key19") == null);
         }
 
-        // a console that answers a time request as 005's ProcessAccessRequest does (one request, the reply, then
-        // the socket closes), and keeps what else the station sent on that connection
+        // a console that answers a time request as 005's ProcessAccessRequest does, but then, unlike the console,
+        // which closes the socket after one request, keeps what else the station sends on that connection
         sealed class Console13763 : IDisposable
         {
             readonly TcpListener l = new TcpListener(IPAddress.Loopback, 13763);
@@ -153,20 +157,43 @@ namespace Tests
                 k.SetValue("key19", Enc(ip, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
         }
 
+        // the console's own access listener (TCP 13763) with an account for this station
+        static ConsoleForm ConsoleWithAccount(string user, string pass, int grants)
+        {
+            ConsoleForm c = ConsoleForm.Create(startListener: true);
+            var clients = new WirelessNetworks.DataSetClientInfo();
+            clients.DTUserPassword.Rows.Add(user, pass);
+            c.Set("dsClients", clients);
+            c.Set("autoUpdateNumberOfFutureKeys", grants);
+            for (int i = 0; i < 50; i++)
+            {
+                try { using (var t = new TcpClient()) t.Connect(IPAddress.Loopback, 13763); break; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            return c;
+        }
+
+        // the console ends its request (the peer check and the log line after the reply) before it is closed
+        static void ConsoleDone()
+        {
+            FieldInfo open = typeof(WirelessWizard.ProcessAccessRequest).GetField("connections", BindingFlags.NonPublic | BindingFlags.Static);
+            for (int i = 0; i < 100 && (int)open.GetValue(null) > 0; i++) Thread.Sleep(100);
+        }
+
         [Fact]
-        public void TimeSyncTakesTheConsolesClockAndAsksForMissingSettings()
+        public void TimeSyncAsksTheConsoleForItsTimeAndTheNumberOfGrants()
         {
             using (FreshStation()) { }
             ConsoleAt("127.0.0.1");
-            using (var console = new Console13763("station1", Key, DateTime.Now.AddHours(-1), 3))
+            SetField("diffMineSubtractServers", TimeSpan.FromHours(5));
+            using (ConsoleWithAccount("station1", Key, 4))
             {
                 Call("DoTimeSync");
-                console.Dispose();
-                Assert.True((bool)Field("bTimeSyncSuccessful"));
-                Assert.Equal(3, (int)Field("numberOfGrantedSettings"));
-                Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalMinutes, 59, 61);
-                Assert.Equal("Setting update requesting<USER>station1</USER><PASSWORD>" + Key + "</PASSWORD>", console.After);
+                ConsoleDone();
             }
+            Assert.True((bool)Field("bTimeSyncSuccessful"));
+            Assert.Equal(4, (int)Field("numberOfGrantedSettings"));
+            Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalSeconds, -5, 5);
         }
 
         [Fact]
@@ -175,9 +202,26 @@ namespace Tests
             using (FreshStation()) { }
             ConsoleAt("127.0.0.1");
             SetField("bTimeSyncSuccessful", true);
-            using (var console = new Console13763("other-user", Key, DateTime.Now, 3))
+            using (ConsoleWithAccount("other-station", Key, 4))
+            {
                 Call("DoTimeSync");
+                ConsoleDone();
+            }
             Assert.False((bool)Field("bTimeSyncSuccessful"));
+        }
+
+        [Fact]
+        public void TimeSyncAsksForAnUpdateWhenItHoldsFewerSettingsThanGranted()
+        {
+            using (FreshStation()) { }
+            ConsoleAt("127.0.0.1");
+            using (var console = new Console13763("station1", Key, DateTime.Now.AddHours(-1), 3))
+            {
+                Call("DoTimeSync");
+                console.Dispose();
+                Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalMinutes, 59, 61);
+                Assert.Equal("Setting update requesting<USER>station1</USER><PASSWORD>" + Key + "</PASSWORD>", console.After);
+            }
         }
 
         [Fact]
@@ -220,6 +264,151 @@ namespace Tests
                 listener.RequestStop();
                 using (var c = new TcpClient()) c.Connect(IPAddress.Loopback, 13764);
                 thread.Join(15000);
+            }
+        }
+    }
+
+    // The service on the Windows host stand-ins (stubs/windows, loaded through MONO_PATH as .ci/test does): installed
+    // by its ProjectInstaller, started as a service host (waservice.exe), stopped through the service control manager.
+    // Each test keeps the host's state (service records, the WLAN interface) in a folder of its own.
+    public class WAServiceHostTests : IDisposable
+    {
+        const string RegPath = @"SYSTEM\CurrentControlSet\Services\WAService";
+        const string NetClass = @"SYSTEM\CurrentControlSet\Control\Class\{4D36E972-E325-11CE-BFC1-08002bE10318}";
+        const string Key = "station-key-2";
+        const string WlanMac = "02:00:00:00:00:01", WlanDesc = "Wireless Network Adapter";
+        static readonly string Exe = Path.Combine(Run.Root, "004_WAService/bin/Debug/net48/waservice.exe");
+
+        readonly string oldState = Environment.GetEnvironmentVariable("WINHOST_STATE");
+        readonly string state = Path.Combine(Path.GetTempPath(), "winhost-" + Guid.NewGuid().ToString("N"));
+        Process service;
+
+        public WAServiceHostTests()
+        {
+            Directory.CreateDirectory(state);
+            File.WriteAllText(Path.Combine(state, "wlan.txt"), "interface\t{0A1B2C3D-4E5F-4061-8293-A4B5C6D7E8F9}\t" + WlanMac + "\t" + WlanDesc + "\n");
+            Environment.SetEnvironmentVariable("WINHOST_STATE", state);
+            // the machine's network adapter class key, which the service reads the adapter's hardware ID from
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(NetClass + @"\0000"))
+            {
+                k.SetValue("DriverDesc", WlanDesc);
+                k.SetValue("ComponentId", "pci\\ven_168c&dev_002a");
+                k.Flush();
+            }
+            // Mono saves registry changes 3 s late unless flushed: settle this process's earlier ones first
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
+                if (k != null) k.Flush();
+            Registry.LocalMachine.DeleteSubKeyTree(RegPath, false);
+        }
+
+        public void Dispose()
+        {
+            if (service != null && !service.WaitForExit(0))
+                service.Kill();
+            Environment.SetEnvironmentVariable("WINHOST_STATE", oldState);
+            Directory.Delete(state, true);
+        }
+
+        static string Enc(string s, string pass, string iv) => EncDec.EncDec.Encrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+        static string Dec(string s, string pass, string iv) => EncDec.EncDec.Decrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+
+        // waservice.exe as the README starts it, with this test's host state
+        void StartService()
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false };
+            psi.EnvironmentVariables["WINHOST_STATE"] = state;
+            service = Process.Start(psi);
+        }
+
+        static bool ListenerAnswers()
+        {
+            try { using (var c = new TcpClient()) c.Connect(IPAddress.Loopback, 13764); return true; }
+            catch (SocketException) { return false; }
+        }
+
+        static bool Within(int seconds, Func<bool> done)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(200))
+                if (done()) return true;
+            return done();
+        }
+
+        void StopService()
+        {
+            new ServiceController("WAService").Stop();
+            Assert.True(service.WaitForExit(20000));
+            Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("WAService").Status);
+        }
+
+        [Fact]
+        public void InstallerRegistersTheServiceAndWritesTheKeyEnteredInItsDialog()
+        {
+            var installer = new WAService.ProjectInstaller();
+            installer.Context = new InstallContext(null, new[] { "/assemblypath=" + Exe });
+            var shown = ConsoleForm.CloseDialogsWhile(() => installer.Install(new Hashtable()), f =>
+            {
+                if (!(f is WAService.Password)) return;
+                var box = (System.Windows.Forms.TextBox)typeof(WAService.Password).GetField("m_passwordBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+                box.Text = Key;
+                typeof(WAService.Password).GetMethod("m_okButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+            });
+
+            Assert.Single(shown);
+            Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("WAService").Status);
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+            {
+                Assert.Equal(Key, Dec((string)k.GetValue("Password"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                Assert.Equal(Environment.MachineName, Dec((string)k.GetValue("UserName"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                Assert.Equal(0, k.GetValue("ARQ"));
+                Assert.Equal("", k.GetValue("key11"));
+            }
+        }
+
+        [Fact]
+        public void ServiceStartsItsListenerAndEndsOnAStopRequest()
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
+            {
+                k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                k.SetValue("MacAddress", WlanMac);
+                k.Flush();
+            }
+            StartService();
+            Assert.True(Within(30, () => ListenerAnswers() && new ServiceController("WAService").Status == ServiceControllerStatus.Running));
+            StopService();
+            Assert.False(ListenerAnswers());
+        }
+
+        [Fact]
+        public void KeySwitchPutsTheDueSettingOnTheWlanAndMovesTheNextOneForward()
+        {
+            DateTime due = DateTime.Now.AddMinutes(-1);
+            string xml = WAServiceTests.ConsoleSettings(2, due).Replace("02:00:00:00:00:01", WlanMac);
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
+            {
+                k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                k.SetValue("MacAddress", WlanMac);
+                // as the listener stores a received setting
+                k.SetValue("key6", Enc("psk-of-net-0", Key, "PLACEHOLDER_IV_1"));
+                k.SetValue("key9", Enc("TemporaryNet0", Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key11", Enc(due.ToString(), Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key17", Enc(xml, Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("Authentication", "WPA2PSK");
+                k.SetValue("Cipher", "AES");
+                k.Flush();
+            }
+            StartService();
+            string wlan = Path.Combine(state, "wlan.txt");
+            Assert.True(Within(30, () => File.ReadAllText(wlan).Contains("connection\tTemporaryNet0\tTemporaryNet0\t")), File.ReadAllText(wlan));
+            Assert.Contains("profile\tTemporaryNet0\tTemporaryNet0\tESS\tWPA2PSK\tAES\tpsk-of-net-0\n", File.ReadAllText(wlan));
+            StopService();
+
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+            {
+                Assert.Equal("TemporaryNet1", Dec((string)k.GetValue("key9"), Key, "PLACEHOLDER_IV_2"));
+                Assert.Equal("psk-of-net-1", Dec((string)k.GetValue("key6"), Key, "PLACEHOLDER_IV_1"));
+                Assert.DoesNotContain("TemporaryNet0", Dec((string)k.GetValue("key17"), Key, "PLACEHOLDER_IV_2"));
+                Assert.Equal("<ssid>TemporaryNet0</ssid>", k.GetValue("key31"));
             }
         }
     }
