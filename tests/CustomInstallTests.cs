@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -53,12 +54,14 @@ namespace Tests
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["WINHOST_STATE"] = state;
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(state, "registry");
+            // dialogs of that title already on the display (this process's own, from other tests) are not this one
+            var shown = KeyDialog.Windows("Inputing Key");
             using (var p = Process.Start(psi))
             {
                 var output = p.StandardOutput.ReadToEndAsync();
                 var err = p.StandardError.ReadToEndAsync();
                 if (key != null)
-                    new Thread(() => KeyDialog.Fill("Inputing Key", key)) { IsBackground = true }.Start();
+                    new Thread(() => KeyDialog.Fill("Inputing Key", key, shown)) { IsBackground = true }.Start();
                 if (!p.WaitForExit(90000))
                     p.Kill();
                 Assert.True(p.HasExited && output.Wait(5000) && err.Wait(5000), "installutil.exe did not end");
@@ -111,8 +114,8 @@ namespace Tests
             Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("WAService").Status);
         }
 
-        // Types into a dialog of another process on the X display (Xvfb): finds its window by title and sends
-        // the key presses to it (lower-case letters and digits, then Tab to the OK button and Space to press it).
+        // Types into a dialog of another process on the X display (Xvfb): finds its window by title, a new one,
+        // and sends the key presses to it (lower-case letters and digits, then Tab to the OK button and Space to press it).
         static class KeyDialog
         {
             [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(string name);
@@ -135,36 +138,46 @@ namespace Tests
                 [MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)] public IntPtr[] pad;  // the rest of XEvent
             }
 
-            static IntPtr Find(IntPtr d, IntPtr w, string title)
+            static void Find(IntPtr d, IntPtr w, string title, List<IntPtr> found)
             {
                 if (XFetchName(d, w, out IntPtr name) != 0 && name != IntPtr.Zero)
                 {
-                    string s = Marshal.PtrToStringAnsi(name);
+                    if (Marshal.PtrToStringAnsi(name) == title)
+                        found.Add(w);
                     XFree(name);
-                    if (s == title)
-                        return w;
                 }
                 if (XQueryTree(d, w, out _, out _, out IntPtr children, out uint n) == 0)
-                    return IntPtr.Zero;
-                IntPtr found = IntPtr.Zero;
-                for (int i = 0; i < n && found == IntPtr.Zero; i++)
-                    found = Find(d, Marshal.ReadIntPtr(children, i * IntPtr.Size), title);
+                    return;
+                for (int i = 0; i < n; i++)
+                    Find(d, Marshal.ReadIntPtr(children, i * IntPtr.Size), title, found);
                 if (children != IntPtr.Zero)
                     XFree(children);
+            }
+
+            public static List<IntPtr> Windows(string title)
+            {
+                IntPtr d = XOpenDisplay(null);
+                var found = new List<IntPtr>();
+                Find(d, XDefaultRootWindow(d), title, found);
+                XCloseDisplay(d);
                 return found;
             }
 
-            public static void Fill(string title, string text)
+            public static void Fill(string title, string text, List<IntPtr> except)
             {
                 IntPtr d = XOpenDisplay(null);
                 try
                 {
                     IntPtr w = IntPtr.Zero;
                     for (DateTime end = DateTime.Now.AddSeconds(45); w == IntPtr.Zero && DateTime.Now < end; Thread.Sleep(200))
-                        w = Find(d, XDefaultRootWindow(d), title);
+                    {
+                        var found = new List<IntPtr>();
+                        Find(d, XDefaultRootWindow(d), title, found);
+                        w = found.Find(f => !except.Contains(f));
+                    }
                     // the window is named as soon as it is made; its dialog loop takes the keys once it runs
                     Thread.Sleep(1500);
-                    var keys = new System.Collections.Generic.List<string>();
+                    var keys = new List<string>();
                     foreach (char c in text)
                         keys.Add(c == '-' ? "minus" : c.ToString());
                     keys.Add("Tab");
