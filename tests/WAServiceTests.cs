@@ -282,6 +282,7 @@ namespace Tests
         readonly string oldState = Environment.GetEnvironmentVariable("WINHOST_STATE");
         readonly string state = Path.Combine(Path.GetTempPath(), "winhost-" + Guid.NewGuid().ToString("N"));
         Process service;
+        readonly StringBuilder errors = new StringBuilder();
 
         public WAServiceHostTests()
         {
@@ -315,9 +316,11 @@ namespace Tests
         // waservice.exe as the README starts it, with this test's host state
         void StartService()
         {
-            var psi = new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false };
+            var psi = new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false, RedirectStandardError = true };
             psi.EnvironmentVariables["WINHOST_STATE"] = state;
             service = Process.Start(psi);
+            service.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
+            service.BeginErrorReadLine();
         }
 
         static bool ListenerAnswers()
@@ -338,6 +341,8 @@ namespace Tests
             new ServiceController("WAService").Stop();
             Assert.True(service.WaitForExit(20000));
             Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("WAService").Status);
+            // the host reports a start or stop that threw (OnStart/OnStop)
+            lock (errors) Assert.DoesNotContain("Service WAService", errors.ToString());
         }
 
         [Fact]
