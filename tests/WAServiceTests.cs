@@ -274,7 +274,6 @@ namespace Tests
     public class WAServiceHostTests : IDisposable
     {
         const string RegPath = @"SYSTEM\CurrentControlSet\Services\WAService";
-        const string NetClass = @"SYSTEM\CurrentControlSet\Control\Class\{4D36E972-E325-11CE-BFC1-08002bE10318}";
         const string Key = "station-key-2";
         const string WlanMac = "02:00:00:00:00:01", WlanDesc = "Wireless Network Adapter";
         static readonly string Exe = Path.Combine(Run.Root, "004_WAService/bin/Debug/net48/waservice.exe");
@@ -289,13 +288,6 @@ namespace Tests
             Directory.CreateDirectory(state);
             File.WriteAllText(Path.Combine(state, "wlan.txt"), "interface\t{0A1B2C3D-4E5F-4061-8293-A4B5C6D7E8F9}\t" + WlanMac + "\t" + WlanDesc + "\n");
             Environment.SetEnvironmentVariable("WINHOST_STATE", state);
-            // the machine's network adapter class key, which the service reads the adapter's hardware ID from
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(NetClass + @"\0000"))
-            {
-                k.SetValue("DriverDesc", WlanDesc);
-                k.SetValue("ComponentId", "pci\\ven_168c&dev_002a");
-                k.Flush();
-            }
             // Mono saves registry changes 3 s late unless flushed: settle this process's earlier ones first
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
                 if (k != null) k.Flush();

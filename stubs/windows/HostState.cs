@@ -1,10 +1,12 @@
 // Part of the stand-in for the Windows host (stubs/windows): the folder where the stand-ins keep the machine's
 // state (service records, device states), named by the environment variable WINHOST_STATE (else the current
 // folder, as for stubs/wlanapi), so that console, service and installer processes see one machine. Records are
-// text files of "Name=Value" lines.
+// text files of "Name=Value" lines. The machine's registry is Mono's own (MONO_REGISTRY_PATH).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using Microsoft.Win32;
 
 namespace WinHost
 {
@@ -46,6 +48,31 @@ namespace WinHost
                 File.Replace(tmp, file, null);
             else
                 File.Move(tmp, file);
+        }
+
+        // Windows keeps a subkey for each network adapter under the network adapter class key (DriverDesc, the
+        // adapter's description; ComponentId, its hardware ID). Made for the wireless interface of stubs/wlanapi
+        // ($WINHOST_STATE/wlan.txt, or its default interface before the first WLAN call) when no subkey holds it.
+        public static void RegisterWirelessAdapter()
+        {
+            string file = Path.Combine(Folder(""), "wlan.txt");
+            string[] intf = (File.Exists(file) ? File.ReadAllLines(file, Encoding.UTF8)[0]
+                : "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter").Split('\t');
+            using (RegistryKey root = Registry.LocalMachine.CreateSubKey(
+                @"SYSTEM\CurrentControlSet\Control\Class\{4D36E972-E325-11CE-BFC1-08002bE10318}"))
+            {
+                string[] subs = root.GetSubKeyNames();
+                foreach (string sub in subs)
+                    using (RegistryKey dev = root.OpenSubKey(sub))
+                        if (intf[3].Equals(dev.GetValue("DriverDesc")))
+                            return;
+                using (RegistryKey dev = root.CreateSubKey(subs.Length.ToString("0000")))
+                {
+                    dev.SetValue("DriverDesc", intf[3]);
+                    dev.SetValue("ComponentId", @"root\wlan_" + intf[1].Trim('{', '}').ToLowerInvariant());
+                    dev.Flush();
+                }
+            }
         }
     }
 }

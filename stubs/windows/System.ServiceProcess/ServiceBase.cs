@@ -34,6 +34,7 @@ namespace System.ServiceProcess
 
         public static void Run(ServiceBase[] services)
         {
+            WinHost.HostState.RegisterWirelessAdapter();
             UnixSignal[] signals = { new UnixSignal(Signum.SIGTERM), new UnixSignal(Signum.SIGINT) };
             bool[] running = new bool[services.Length];
             int left = 0;
