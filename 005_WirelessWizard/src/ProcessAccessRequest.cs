@@ -174,7 +174,7 @@ namespace WirelessWizard
                             theWizard.WizardLog.Write("Received request of setting update from " + ipaddress);
                             if (ValidUserPass(user, pass))
                             {
-                                theWizard.UserRequestSettings(macaddress,ipaddress,user,pass);
+                                theWizard.UserRequestSettings(new MACAddress(macaddress).ToStringWithFiveColons(),ipaddress,user,pass);
                             }
                             return;
                         }
