@@ -49,6 +49,7 @@ namespace Tests
             public readonly RouterServer Routers = new RouterServer();
             public readonly LinksysRouter[] Aps;
             readonly string cfg = Path.GetTempFileName();
+            readonly bool listening;
 
             public Console(int aps = 1, bool listen = false)
             {
@@ -56,10 +57,14 @@ namespace Tests
                 string path = Environment.GetEnvironmentVariable("PATH") ?? "";
                 if (!path.Split(':').Contains(windows))
                     Environment.SetEnvironmentVariable("PATH", windows + ":" + path);
-                Form = ConsoleForm.Create(listen);
+                Form = ConsoleForm.Create(listening = listen);
                 W = Form.Form;
                 if (listen)
+                {
                     WaitForPort(AccessListener.PORTNUMBER);
+                    // arp -a on the host knows the station, which connects from loopback
+                    File.WriteAllText(Path.Combine(HostState, "arp.txt"), "127.0.0.1 " + StationMac.Replace(':', '-') + "\n");
+                }
 
                 // the saved files WWizardLoad reads: the network with the APs, no accounts, no settings
                 var ns = new NetSetting();
@@ -111,6 +116,7 @@ namespace Tests
                 Form.Dispose();    // stops the access listener as the form does
                 Routers.Dispose();
                 File.Delete(cfg);
+                if (listening) File.Delete(Path.Combine(HostState, "arp.txt"));
             }
         }
 
@@ -286,6 +292,26 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TheApThisPcIsJoinedToComesLastAndIsNotSwitchedWhenItsModelSetsSsidAndKeyApart()
+        {
+            using (var c = new Console())
+            {
+                Preset(c, 2, "NextNet", "next-pass-phrase");
+                // the AP lists this PC's wireless adapter among its clients
+                c.Aps[0].Leases.Add(new DhcpClient("console", "127.0.0.1", "00:1B:2C:3D:4E:5F", "1 day 00:00:00", true));
+                Set(c.W, "bUsingWirelessConnectionToAP", true);
+                Set(c.W, "wirelessInterfaceDesc", "Wireless Network Adapter");
+                Set(c.W, "wirelessMACAddress", "00:1B:2C:3D:4E:5F");
+                Set(c.W, "passPhraseSwitchTime", DateTime.Now.AddSeconds(5));
+                Click(c.W, "wwTimeTick");
+                Assert.True(((Thread)Get(c.W, "myApUpdatingThread")).Join(60000));
+
+                Assert.Equal(("OfficeNet", "current-office-key"), (c.Aps[0].Ssid, c.Aps[0].Psk));
+                Assert.Contains("The AP requires setting SSID and encryption settings separately", c.Log);
+            }
+        }
+
         // ---- 3. future settings sent to the stations ----
 
         // waservice.exe as the station, with the registry values its installer leaves
@@ -294,7 +320,6 @@ namespace Tests
             const string RegPath = @"SYSTEM\CurrentControlSet\Services\WAService";
             public const string Key = "station-key-1";
             readonly Process p;
-            public readonly StringBuilder Output = new StringBuilder();
 
             public Station()
             {
@@ -308,16 +333,10 @@ namespace Tests
                         k.SetValue(v, "");
                 }
                 var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Run.Root, "004_WAService", "bin", "Debug", "net48", "waservice.exe") + "\"")
-                {
-                    UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
-                };
+                { UseShellExecute = false };
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
                 psi.EnvironmentVariables["MONO_PATH"] = Path.Combine(Run.Root, "stubs", "windows", "bin");
                 p = Process.Start(psi);
-                p.OutputDataReceived += (s, e) => { lock (Output) Output.AppendLine(e.Data); };
-                p.ErrorDataReceived += (s, e) => { lock (Output) Output.AppendLine(e.Data); };
-                p.BeginOutputReadLine();
-                p.BeginErrorReadLine();
                 WaitForPort(WWizard.SETTINGLISTENERPORTNUMBER);
             }
 
@@ -359,7 +378,7 @@ namespace Tests
                 Click(c.W, "wwTimeTick");
                 Assert.True(((Thread)Get(c.W, "presetThread")).Join(60000));
 
-                Assert.True(row.KeyUpdated, station.Output.ToString() + c.Log);
+                Assert.True(row.KeyUpdated, c.Log);
                 Assert.Equal((2, "AP1", "127.0.0.1"), (row.ValidFutureKeys, row.AssociatedAP, row.IPAddress));
                 // the station stored them: the first setting to switch to, and the whole list
                 Assert.Equal("GuestNet", station.Stored("key9", "PLACEHOLDER_IV_2"));
@@ -404,8 +423,6 @@ namespace Tests
         [Fact]
         public void TheAccessListenerAnswersTimeAndSettingRequestsOfValidAccounts()
         {
-            // arp -a on the host knows the station (it connects from loopback)
-            File.WriteAllText(Path.Combine(HostState, "arp.txt"), "127.0.0.1 " + StationMac.Replace(':', '-') + "\n");
             using (var c = new Console(listen: true))
             {
                 Account(c, "station1", "secret-1");
@@ -436,7 +453,6 @@ namespace Tests
         [Fact]
         public void TheAccessListenerRefusesWrongPasswordsAndSkipsMalformedRequests()
         {
-            File.WriteAllText(Path.Combine(HostState, "arp.txt"), "127.0.0.1 " + StationMac.Replace(':', '-') + "\n");
             using (var c = new Console(listen: true))
             {
                 Account(c, "station1", "secret-1");
@@ -552,8 +568,31 @@ namespace Tests
 
         // ---- 8. tray icon, minimise, About, licence ----
 
+        // Xvfb runs no window manager: what one does is done here through Xlib. Asked to minimise a window, it marks
+        // the window hidden in its _NET_WM_STATE (read back by Mono as FormWindowState.Minimized); once the window
+        // is withdrawn (Hide), it removes that property.
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr d, string name, bool onlyIfExists);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XChangeProperty(IntPtr d, IntPtr w, IntPtr property, IntPtr type, int format, int mode, IntPtr[] data, int n);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XDeleteProperty(IntPtr d, IntPtr w, IntPtr property);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr d);
+
+        static void WindowManager(Form f, bool minimised)
+        {
+            Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
+            object h = hwnd.GetMethod("ObjectFromHandle", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, new object[] { f.Handle });
+            IntPtr window = (IntPtr)hwnd.GetField("whole_window", All).GetValue(h);
+            IntPtr d = XOpenDisplay(IntPtr.Zero);
+            IntPtr state = XInternAtom(d, "_NET_WM_STATE", false);
+            if (minimised)
+                XChangeProperty(d, window, state, (IntPtr)4 /* ATOM */, 32, 0, new[] { XInternAtom(d, "_NET_WM_STATE_HIDDEN", false) }, 1);
+            else
+                XDeleteProperty(d, window, state);
+            XCloseDisplay(d);
+        }
+
         [Fact]
-        public void HelpShowsAboutAndOpensTheVendorPageAndTheTrayMenuBringsTheWindowBack()
+        public void HelpShowsAboutAndOpensTheVendorPageAndMinimisingHidesToTheTray()
         {
             using (var c = new Console())
             {
@@ -567,20 +606,31 @@ namespace Tests
                 for (int i = 0; i < 100 && !File.Exists(opened); i++) Thread.Sleep(100);
                 Assert.Equal("http://www.vendor.example", File.ReadAllText(opened).Trim());
 
-                // the tray icon stays, with its menu, while the window is minimised (hidden by WW_resize); the menu's
-                // Open brings the window back, showing it loads as at start-up (its dialogs closed)
+                // shown (it loads as at start-up; the dialogs of the load closed), then minimised: WW_resize hides the
+                // window, the tray icon stays, and its menu's Open brings the window back
                 var icon = Ctl<NotifyIcon>(c.W, "notifyIcon1");
                 Assert.True(icon.Visible);
                 Assert.Equal(new[] { "Open Wi-Fi Access Manager", "Exit Wi-Fi Access Manager" }, icon.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text));
-                Assert.False(c.W.Visible);
-                EventHandler idle = (s, e) =>
+                Action<Action> closingOthers = a =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                        if (f != c.W && f.Visible) f.Close();
+                    EventHandler idle = (o, e) =>
+                    {
+                        foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                            if (f != c.W && f.Visible) f.Close();
+                    };
+                    Application.Idle += idle;
+                    try { a(); }
+                    finally { Application.Idle -= idle; }
                 };
-                Application.Idle += idle;
-                try { Ctl<ToolStripMenuItem>(c.W, "openWiFiAccessManagerToolStripMenuItem").PerformClick(); }
-                finally { Application.Idle -= idle; }
+                closingOthers(() => c.W.Show());
+                Assert.True(c.W.Visible);
+                c.W.WindowState = FormWindowState.Minimized;
+                WindowManager(c.W, true);
+                for (int i = 0; i < 100 && c.W.Visible; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                Assert.False(c.W.Visible);
+                WindowManager(c.W, false);
+                Application.DoEvents();
+                closingOthers(() => Ctl<ToolStripMenuItem>(c.W, "openWiFiAccessManagerToolStripMenuItem").PerformClick());
                 Assert.True(c.W.Visible);
                 Assert.Equal(FormWindowState.Normal, c.W.WindowState);
             }
