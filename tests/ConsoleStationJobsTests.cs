@@ -320,6 +320,9 @@ namespace Tests
             const string RegPath = @"SYSTEM\CurrentControlSet\Services\WAService";
             public const string Key = "station-key-1";
             readonly Process p;
+            // the service record the service host makes for a service started without being installed
+            readonly string record = Path.Combine(HostState, "services", "waservice.txt");
+            readonly bool installed;
 
             public Station()
             {
@@ -336,6 +339,7 @@ namespace Tests
                 { UseShellExecute = false };
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
                 psi.EnvironmentVariables["MONO_PATH"] = Path.Combine(Run.Root, "stubs", "windows", "bin");
+                installed = File.Exists(record);
                 p = Process.Start(psi);
                 WaitForPort(WWizard.SETTINGLISTENERPORTNUMBER);
             }
@@ -354,9 +358,11 @@ namespace Tests
             public void Dispose()
             {
                 // the service host stops the service on SIGTERM
-                using (var kill = Process.Start("kill", "-TERM " + p.Id)) kill.WaitForExit();
+                try { using (var kill = Process.Start("kill", "-TERM " + p.Id)) kill.WaitForExit(); }
+                catch (System.ComponentModel.Win32Exception) { }
                 if (!p.WaitForExit(15000)) p.Kill();
                 p.Dispose();
+                if (!installed) File.Delete(record);
             }
         }
 
