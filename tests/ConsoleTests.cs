@@ -80,5 +80,29 @@ namespace Tests
             g.CreateRandomSSID();
             Assert.Equal(new string('h', 31), g.SSID);
         }
+
+        [Fact]
+        public void AnAccountTypedIntoTheGridsNewRowIsTheOnlyRowOkAdds()
+        {
+            var table = new WirelessNetworks.DataSetClientInfo().DTUserPassword;
+            var d = new AccountManage(ref table);
+            var grid = (DataGridView)d.Controls["dataGridViewAccounts"];
+            d.Shown += (s, e) =>
+            {
+                // as a user: into the new row's cells, type, on to the next cell, type, OK
+                grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells["Username"];
+                foreach (var (column, text) in new[] { ("Username", "station1"), ("Password", "secret-1") })
+                {
+                    grid.CurrentCell = grid.CurrentRow.Cells[column];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = text;
+                    grid.NotifyCurrentCellDirty(true);
+                }
+                ((Button)d.Controls["m_okButton"]).PerformClick();
+            };
+            using (d)
+                d.ShowDialog();
+            Assert.Equal(new[] { ("station1", "secret-1") }, table.Cast<WirelessNetworks.DataSetClientInfo.DTUserPasswordRow>().Select(r => (r.Username, r.Password)));
+        }
     }
 }

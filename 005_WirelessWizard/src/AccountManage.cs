@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Data;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -34,6 +36,11 @@ namespace WirelessWizard
         {
             dataGridViewAccounts.EndEdit();
             this.BindingContext[m_table].EndCurrentEdit();
+            // Mono's grid commits the row it adds when the new row is entered (and EndCurrentEdit the one
+            // pending): the rows still as a new row starts were never typed into, they are not kept
+            object[] blank = m_table.NewRow().ItemArray;
+            foreach (DataRow row in m_table.Select("", "", DataViewRowState.Added))
+                if (row.ItemArray.SequenceEqual(blank)) row.Delete();
             Close();
         }
 
