@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Email (003) against the SMTP stand-in; SmtpClient's port comes from tests/App.config as in the console's.
+    // Email (003) against the SMTP stand-in. Email is a MarshalByRefObject: it is made in an application domain with
+    // the console's own configuration (WiFiAccessManager.exe.config), whose mail settings give SmtpClient its port.
     public class EmailTests : IDisposable
     {
         readonly string mailDir = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N"));
@@ -18,7 +19,7 @@ namespace Tests
             string exe = Path.Combine(Run.Root, "stubs/smtp/bin/Debug/net48/SmtpStandIn.exe");
             smtp = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 2525 \"" + mailDir + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
-            smtp.StandardOutput.ReadLine();
+            Assert.StartsWith("SMTP stand-in on", smtp.StandardOutput.ReadLine());
         }
 
         public void Dispose()
@@ -29,11 +30,17 @@ namespace Tests
 
         Email Message(string attachment)
         {
-            return new Email
-            {
-                SendFrom = "console@example.org", SendTo = "admin@example.org", Subject = "Weekly report",
-                MessageBody = "Settings attached.", SmtpServer = "127.0.0.1", Attachment = attachment
-            };
+            string bin = Path.Combine(Run.Root, "005_WirelessWizard/bin/Debug/net48/");
+            AppDomain console = AppDomain.CreateDomain("console", null, new AppDomainSetup
+            { ApplicationBase = bin, ConfigurationFile = bin + "WiFiAccessManager.exe.config" });
+            var mail = (Email)console.CreateInstanceFromAndUnwrap(bin + "WiFiAccessManager.exe", typeof(Email).FullName);
+            mail.SendFrom = "console@example.org";
+            mail.SendTo = "admin@example.org";
+            mail.Subject = "Weekly report";
+            mail.MessageBody = "Settings attached.";
+            mail.SmtpServer = "127.0.0.1";
+            mail.Attachment = attachment;
+            return mail;
         }
 
         [Fact]
