@@ -279,6 +279,42 @@ namespace Tests
                     Assert.Equal("aes", ap.Crypto);
                     Assert.Equal("guest-key-77", ap.Psk);
                 }
+
+                c.Answer<CreateSSIDProfile>(f => Rig.Fill(f, "textBoxSSID", "Guest", "radioButtonBroadcastYes", true, "radioButtonWpaPsk", true, "textBoxKey", "wpa-key-4567"));
+                c.AnswerFile(file);
+                c.Click("menuCreateProfile");
+                c.Select(nodeA);
+                c.AnswerFile(file);
+                c.Click("menuLoadProfile");
+                c.WaitFor(() => c.Idle);
+                Assert.Equal("wpa_personal", a.SecurityMode);
+                Assert.Equal("tkip", a.Crypto);
+                Assert.Equal("wpa-key-4567", a.Psk);
+            }
+        }
+
+        [Fact]
+        public void SettingsLoadedIntoAConsoleThatHoldsApsBringEveryApBack()
+        {
+            using (var c = new Rig("LinksysWRT54GL", "LinksysWRT54GL", "LinksysWRT54GL"))
+            {
+                TreeNode net = c.NewNetwork();
+                for (int i = 0; i < 3; i++)
+                    c.NewAp(net, "LinksysWRT54GL", i, "AP" + i);
+                string file = Path.Combine(c.Dir, "settings.xml");
+                c.Call("WWSaveNetworkSettings", file);
+
+                c.AnswerFile(file);
+                c.InBaseDirectory(() => c.Click("menuItemLoadSettings"));
+
+                Assert.Empty(c.Messages);
+                TreeNode[] aps = Assert.Single(c.Root.Nodes.Cast<TreeNode>()).Nodes.Cast<TreeNode>().ToArray();
+                Assert.Equal(new[] { "AP0", "AP1", "AP2" }, aps.Select(n => n.Text));
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.Equal(c.Address(i), ((CNetworkDevice)aps[i].Tag).IPAddress);
+                    Assert.Equal(NetworkDeviceStatus.HttpAccessible, ((CNetworkDevice)aps[i].Tag).Status);
+                }
             }
         }
 

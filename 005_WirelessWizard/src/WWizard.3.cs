@@ -899,8 +899,8 @@ namespace WirelessWizard
                     break;
 
                 case AuthEncry.WPAPSK:
-                    p.AuthType = AuthenticationType.SharedKey;
-                    p.EncType = EncryptionType.WEP40or128;
+                    p.AuthType = AuthenticationType.WPAPSK;
+                    p.EncType = EncryptionType.TKIPOnly;
                     break;
 
                 case AuthEncry.WPA2PSK:

@@ -733,6 +733,7 @@ namespace WirelessWizard
         private void LoadFromFile(string fileLoad)
         {
             treeViewWizard.Nodes.Clear();
+            numberOfAps = 0;
 
             TreeNode tn = new TreeNode("My Network", 0, 0);
             tn.Tag = new CMyNetworks();
