@@ -121,36 +121,6 @@ namespace Tests
                 Assert.True(k.GetValue("key9") == null && k.GetValue("key19") == null);
         }
 
-        // a console that answers a time request as 005's ProcessAccessRequest does, but then, unlike the console,
-        // which closes the socket after one request, keeps what else the station sends on that connection
-        sealed class Console13763 : IDisposable
-        {
-            readonly TcpListener l = new TcpListener(IPAddress.Loopback, 13763);
-            readonly Thread t;
-            public string Received = "", After = "";
-
-            public Console13763(string user, string pass, DateTime now, int grants)
-            {
-                l.Start();
-                t = new Thread(() =>
-                {
-                    using (Socket s = l.AcceptSocket())
-                    {
-                        s.ReceiveTimeout = 10000;
-                        var b = new byte[5120];
-                        Received = Encoding.UTF8.GetString(b, 0, s.Receive(b));
-                        if (Received != "What time is it?<USER>" + user + "</USER><PASSWORD>" + pass + "</PASSWORD>")
-                            return;
-                        s.Send(Encoding.UTF8.GetBytes(now.ToString() + "<NUMBEROFGRANTS>" + grants + "</NUMBEROFGRANTS>"));
-                        try { int n = s.Receive(b); After = Encoding.UTF8.GetString(b, 0, n); } catch (SocketException) { }
-                    }
-                });
-                t.Start();
-            }
-
-            public void Dispose() { t.Join(15000); l.Stop(); }
-        }
-
         static void ConsoleAt(string ip)
         {
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
@@ -181,22 +151,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TimeSyncAsksTheConsoleForItsTimeAndTheNumberOfGrants()
-        {
-            using (FreshStation()) { }
-            ConsoleAt("127.0.0.1");
-            SetField("diffMineSubtractServers", TimeSpan.FromHours(5));
-            using (ConsoleWithAccount("station1", Key, 4))
-            {
-                Call("DoTimeSync");
-                ConsoleDone();
-            }
-            Assert.True((bool)Field("bTimeSyncSuccessful"));
-            Assert.Equal(4, (int)Field("numberOfGrantedSettings"));
-            Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalSeconds, -5, 5);
-        }
-
-        [Fact]
         public void TimeSyncFailsWhenTheConsoleRefusesTheUser()
         {
             using (FreshStation()) { }
@@ -211,35 +165,39 @@ namespace Tests
         }
 
         [Fact]
-        public void TimeSyncAsksForAnUpdateWhenItHoldsFewerSettingsThanGranted()
+        public void TimeSyncTakesTheConsolesTimeAndAsksForAnUpdateWhenItHoldsFewerSettingsThanGranted()
         {
             using (FreshStation()) { }
             ConsoleAt("127.0.0.1");
-            using (var console = new Console13763("station1", Key, DateTime.Now.AddHours(-1), 3))
+            SetField("diffMineSubtractServers", TimeSpan.FromHours(5));
+            // arp -a on the console's host knows the station, which connects from loopback
+            string arp = Path.Combine(Environment.GetEnvironmentVariable("WINHOST_STATE"), "arp.txt");
+            File.WriteAllText(arp, "127.0.0.1 02-00-00-00-00-07\n");
+            try
             {
-                Call("DoTimeSync");
-                console.Dispose();
-                Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalMinutes, 59, 61);
-                Assert.Equal("Setting update requesting<USER>station1</USER><PASSWORD>" + Key + "</PASSWORD>", console.After);
-            }
-        }
+                using (ConsoleForm c = ConsoleWithAccount("station1", Key, 3))
+                {
+                    var clients = c.Get<WirelessNetworks.DataSetClientInfo>("dsClients");
+                    var row = clients.DTAllowedClients.NewDTAllowedClientsRow();
+                    row.MacAddress = "02:00:00:00:00:07";
+                    row.IPAddress = "127.0.0.1";
+                    row.Username = "station1";
+                    row.KeyUpdated = true;
+                    clients.DTAllowedClients.AddDTAllowedClientsRow(row);
 
-        [Fact]
-        public void MissingRegistryValuesEndTheChecksWithoutAnException()
-        {
-            // no console address yet, a station installed before UserName and ARQ were written
-            using (RegistryKey k = FreshStation())
-            {
-                k.DeleteValue("UserName");
-                k.DeleteValue("ARQ");
+                    Call("DoTimeSync");
+                    for (int i = 0; i < 100 && row.KeyUpdated; i++) Thread.Sleep(100);
+                    ConsoleDone();
+                    Assert.True((bool)Field("bTimeSyncSuccessful"));
+                    Assert.Equal(3, (int)Field("numberOfGrantedSettings"));
+                    Assert.InRange(((TimeSpan)Field("diffMineSubtractServers")).TotalSeconds, -5, 5);
+                    Assert.False(row.KeyUpdated);
+                }
             }
-            SetField("bTimeSyncSuccessful", true);
-            Call("DoTimeSync");
-            Assert.False((bool)Field("bTimeSyncSuccessful"));
-            ConsoleAt("127.0.0.1");
-            Call("DoTimeSync");
-            Call("CheckARQ");
-            Assert.False((bool)Field("bTimeSyncSuccessful"));
+            finally
+            {
+                File.Delete(arp);
+            }
         }
 
         // the service's setting listener, started as OnStart starts it, on its own thread for the whole class

@@ -673,7 +673,7 @@ namespace WAService
 		static private void CheckARQ()
 		{
 			RegistryKey WAService = Registry.LocalMachine.OpenSubKey( "SYSTEM\\CurrentControlSet\\Services\\WAService", true );
-			int arq = (int)WAService.GetValue("ARQ", 0);
+			int arq = (int)WAService.GetValue("ARQ");
 			
 			if (arq > 0)
 			{
@@ -1434,7 +1434,7 @@ namespace WAService
 				return;
 			}
 			
-			if (enc_ip == null || encUsername == null)
+			if (enc_ip == null)
 			{
 				lastTimeSync = System.DateTime.Now;
 				bTimeSyncSuccessful = false;
@@ -1551,6 +1551,10 @@ namespace WAService
 					
 					count = bytes.Length;
 					
+					// the console takes one command per connection, so the request goes on a connection of its own
+					tcp.Close();
+					tcp = new System.Net.Sockets.TcpClient(ip, TIMESYNCPORTNUMBER);
+					strm = tcp.GetStream();
 					strm.Write(bytes, 0, count);
 				}
 			}
