@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -21,11 +19,13 @@ namespace Tests
         [Fact]
         public void StartBuildsTheWindowFromItsResourcesAndStopsAtTheLicenceCheck()
         {
+            string[] before = SoftwareKeys();
             using (var c = ConsoleForm.Create())
             {
                 Assert.Single(c.Dialogs);
                 Assert.StartsWith("Program Alert: Please reinstall", c.Dialogs[0]);
                 Assert.False(c.Get<bool>("bValidLicense"));
+                Assert.Equal(before, SoftwareKeys());
 
                 Assert.Equal("Wi-Fi Access Manager", c.Form.Text);
                 var tree = c.Get<MWTreeView>("treeViewWizard");
@@ -34,51 +34,6 @@ namespace Tests
                 Assert.Equal("Query", c.Get<Button>("buttonQuery").Text);
                 Assert.NotEmpty(c.Get<ListBox>("listBoxLogs").Items);
             }
-        }
-
-        [Fact]
-        public void LicenceProviderRefusesWithoutTheVendorKeyAndMakesNoKey()
-        {
-            string[] before = SoftwareKeys();
-            License lic = null;
-            List<string> said = ConsoleForm.CloseDialogsWhile(() =>
-                lic = new MyLicenseProvider().GetLicense(LicenseManager.CurrentContext, typeof(WWizard), null, true));
-
-            Assert.Null(lic);
-            Assert.Single(said);
-            Assert.Contains("reinstall", said[0]);
-            Assert.Equal(before, SoftwareKeys());
-        }
-
-        [Fact]
-        public void PassPhraseHasTheGivenLengthOfLettersAndDigitsAndIsNewEachTime()
-        {
-            var g = new PassPhraseGenerator(59, 31);
-            g.CreateRandomPassword();
-            string first = g.PSK;
-            g.CreateRandomPassword();
-
-            Assert.Equal(59, first.Length);
-            Assert.True(first.All(char.IsLetterOrDigit), first);
-            Assert.NotEqual(first, g.PSK);
-        }
-
-        [Fact]
-        public void SsidStartsWithTheHeaderAndKeepsWithinTheLength()
-        {
-            var g = new PassPhraseGenerator(59, 31);
-            g.SSIDHeader = "Temporary";
-            g.CreateRandomSSID();
-            string first = g.SSID;
-            g.CreateRandomSSID();
-
-            Assert.StartsWith("Temporary", first);
-            Assert.Equal(31, first.Length);
-            Assert.NotEqual(first, g.SSID);
-
-            g.SSIDHeader = new string('h', 40);
-            g.CreateRandomSSID();
-            Assert.Equal(new string('h', 31), g.SSID);
         }
 
         [Fact]

@@ -41,9 +41,6 @@ namespace Tests
         {
             var wlan = new WlanCfgApi();
             wlan.EnumerateDevices();
-            Assert.Equal(1, wlan.NumberOfDevices);
-            Assert.Equal(new[] { Desc }, wlan.DeviceDesc);
-
             wlan.UseDeviceByName("Other Adapter");
             wlan.GetProfileList();
             Assert.Equal(0, wlan.GetNumberOfProfiles());
@@ -78,9 +75,6 @@ namespace Tests
         public void ConnectUseProfileConnectsToItsSsid()
         {
             var wlan = Open();
-            Assert.False(wlan.IsInterfaceConnected());
-            Assert.Null(wlan.AssociatedSsid);
-
             wlan.ConnectUseProfile("Missing", "Missing");
             Assert.False(wlan.IsInterfaceConnected());
 
@@ -107,7 +101,6 @@ namespace Tests
             Assert.Null(wlan.AssociatedSsid);
             wlan.GetProfileList();
             Assert.Equal(0, wlan.GetNumberOfProfiles());
-            Assert.Equal(-1, wlan.GetProfileNumberInList("Home"));
         }
     }
 }

@@ -66,93 +66,13 @@ public enum _WLAN_INTERFACE_STATE
     wlan_interface_state_authenticating = 7
 }
 
-[StructLayout(LayoutKind.Sequential)]
-public unsafe struct _WLAN_RATE_SET
-{
-    public uint uRateSetLength;
-    public fixed ushort usRateSet[126];
-}
-
-[StructLayout(LayoutKind.Sequential)]
-public unsafe struct _WLAN_BSS_ENTRY
-{
-    public _DOT11_SSID dot11Ssid;
-    public uint uPhyId;
-    public fixed byte dot11Bssid[6];
-    public _DOT11_BSS_TYPE dot11BssType;
-    public uint dot11BssPhyType;
-    public int lRssi;
-    public uint uLinkQuality;
-    public byte bInRegDomain;
-    public ushort usBeaconPeriod;
-    public ulong ullTimestamp;
-    public ulong ullHostTimestamp;
-    public ushort usCapabilityInformation;
-    public uint ulChCenterFrequency;
-    public _WLAN_RATE_SET wlanRateSet;
-    public uint ulIeOffset;
-    public uint ulIeSize;
-}
-
-[StructLayout(LayoutKind.Sequential)]
+// WlanCfgApi only holds pointers to these two (and allocates the statistics by size), so no fields are laid out.
 public struct _WLAN_BSS_LIST
 {
-    public uint dwTotalSize;
-    public uint dwNumberOfItems;
-    public _WLAN_BSS_ENTRY wlanBssEntries; // the first of dwNumberOfItems entries
 }
 
-[StructLayout(LayoutKind.Sequential)]
-public struct _WLAN_MAC_FRAME_STATISTICS
-{
-    public ulong ullTransmittedFrameCount;
-    public ulong ullReceivedFrameCount;
-    public ulong ullWEPExcludedCount;
-    public ulong ullTKIPLocalMICFailures;
-    public ulong ullTKIPReplays;
-    public ulong ullTKIPICVErrorCount;
-    public ulong ullCCMPReplays;
-    public ulong ullCCMPDecryptErrors;
-    public ulong ullWEPUndecryptableCount;
-    public ulong ullWEPICVErrorCount;
-    public ulong ullDecryptSuccessCount;
-    public ulong ullDecryptFailureCount;
-}
-
-[StructLayout(LayoutKind.Sequential)]
-public struct _WLAN_PHY_FRAME_STATISTICS
-{
-    public ulong ullTransmittedFrameCount;
-    public ulong ullMulticastTransmittedFrameCount;
-    public ulong ullFailedCount;
-    public ulong ullRetryCount;
-    public ulong ullMultipleRetryCount;
-    public ulong ullMaxTXLifetimeExceededCount;
-    public ulong ullTransmittedFragmentCount;
-    public ulong ullRTSSuccessCount;
-    public ulong ullRTSFailureCount;
-    public ulong ullACKFailureCount;
-    public ulong ullReceivedFrameCount;
-    public ulong ullMulticastReceivedFrameCount;
-    public ulong ullPromiscuousReceivedFrameCount;
-    public ulong ullMaxRXLifetimeExceededCount;
-    public ulong ullFrameDuplicateCount;
-    public ulong ullReceivedFragmentCount;
-    public ulong ullPromiscuousReceivedFragmentCount;
-    public ulong ullFCSErrorCount;
-}
-
-// 368 bytes with one PHY entry.
-[StructLayout(LayoutKind.Sequential)]
 public struct WLAN_STATISTICS
 {
-    public ulong ullFourWayHandshakeFailures;
-    public ulong ullTKIPCounterMeasuresInvoked;
-    public ulong ullReserved;
-    public _WLAN_MAC_FRAME_STATISTICS MacUcastCounters;
-    public _WLAN_MAC_FRAME_STATISTICS MacMcastCounters;
-    public uint dwNumberOfPhys;
-    public _WLAN_PHY_FRAME_STATISTICS PhyCounters; // the first of dwNumberOfPhys entries
 }
 
 [StructLayout(LayoutKind.Sequential)]

@@ -5,7 +5,6 @@
 // (Windows form, "00:1B:2C:3D:4E:5F"; null without one) and IPAddress (IPv4 addresses, then IPv6 without zone; null
 // when the adapter has none). The wireless interface carries the loopback address 127.0.0.1 while wlan.txt holds a
 // connection (the stand-in networks are played on loopback), none otherwise.
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -86,7 +85,8 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : ICollection, IEnumerable, IDisposable
+    // foreach is all the callers do with the result
+    public class ManagementObjectCollection
     {
         private List<ManagementBaseObject> objects;
 
@@ -95,41 +95,12 @@ namespace System.Management
             this.objects = objects;
         }
 
-        public int Count
-        {
-            get { return objects.Count; }
-        }
-
-        public bool IsSynchronized
-        {
-            get { return false; }
-        }
-
-        public object SyncRoot
-        {
-            get { return this; }
-        }
-
-        public void CopyTo(Array array, int index)
-        {
-            ((ICollection)objects).CopyTo(array, index);
-        }
-
         public ManagementObjectEnumerator GetEnumerator()
         {
             return new ManagementObjectEnumerator(objects);
         }
 
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        public void Dispose()
-        {
-        }
-
-        public class ManagementObjectEnumerator : IEnumerator, IDisposable
+        public class ManagementObjectEnumerator : IDisposable
         {
             private List<ManagementBaseObject> objects;
             private int index = -1;
@@ -144,19 +115,9 @@ namespace System.Management
                 get { return objects[index]; }
             }
 
-            object IEnumerator.Current
-            {
-                get { return Current; }
-            }
-
             public bool MoveNext()
             {
                 return ++index < objects.Count;
-            }
-
-            public void Reset()
-            {
-                index = -1;
             }
 
             public void Dispose()
