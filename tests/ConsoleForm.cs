@@ -25,8 +25,8 @@ namespace Tests
     //   }
     // ConsoleForm.Create(startListener: true) also starts the access listener (TCP 13763 on every address) as the
     // constructor does; Dispose stops it (the form's Dispose connects to 127.0.0.1:13763 and joins the thread).
-    // The log file the constructor opens (WiFiAccessManager.log, in the current folder) is made in workDir, a new
-    // temporary folder unless given. Handlers that open dialogs (MessageBox or the console's forms) run inside
+    // The log file the constructor opens (WiFiAccessManager.log, in the current folder) is made in WorkDir, a new
+    // temporary folder. Handlers that open dialogs (MessageBox or the console's forms) run inside
     // CloseDialogsWhile, whose onDialog callback may fill a dialog and set its DialogResult before it is closed.
     public sealed class ConsoleForm : IDisposable
     {
@@ -44,11 +44,11 @@ namespace Tests
             WorkDir = workDir;
         }
 
-        public static ConsoleForm Create(bool startListener = false, string workDir = null)
+        public static ConsoleForm Create(bool startListener = false)
         {
             WWizard form = null;
             List<string> dialogs = CloseDialogsWhile(() => form = new WWizard());
-            var c = new ConsoleForm(form, dialogs, workDir ?? Directory.CreateDirectory(
+            var c = new ConsoleForm(form, dialogs, Directory.CreateDirectory(
                 Path.Combine(Path.GetTempPath(), "console-" + Guid.NewGuid().ToString("N"))).FullName);
             c.RunConstructorRest(startListener);
             return c;

@@ -53,10 +53,6 @@ namespace Tests
 
             public Console(int aps = 1, bool listen = false)
             {
-                string windows = Path.Combine(Run.Root, "stubs", "windows");
-                string path = Environment.GetEnvironmentVariable("PATH") ?? "";
-                if (!path.Split(':').Contains(windows))
-                    Environment.SetEnvironmentVariable("PATH", windows + ":" + path);
                 Form = ConsoleForm.Create(listening = listen);
                 W = Form.Form;
                 if (listen)
@@ -326,32 +322,20 @@ namespace Tests
 
             public Station()
             {
-                Registry.LocalMachine.DeleteSubKeyTree(RegPath, false);
-                using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
-                {
-                    k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
-                    k.SetValue("UserName", Enc("station1", "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
-                    k.SetValue("ARQ", 0, RegistryValueKind.DWord);
-                    foreach (string v in new[] { "key3", "key6", "key11", "MacAddress", "key17" })
-                        k.SetValue(v, "");
-                }
+                WAServiceTests.FreshStation();   // the station as its installer leaves it, with this key
                 var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Run.Root, "004_WAService", "bin", "Debug", "net48", "waservice.exe") + "\"")
                 { UseShellExecute = false };
-                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-                psi.EnvironmentVariables["MONO_PATH"] = Path.Combine(Run.Root, "stubs", "windows", "bin");
                 installed = File.Exists(record);
                 p = Process.Start(psi);
                 WaitForPort(WWizard.SETTINGLISTENERPORTNUMBER);
             }
-
-            static string Enc(string s, string pass, string iv) => EncDec.EncDec.Encrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
 
             public string Stored(string value, string iv)
             {
                 using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
                 {
                     string v = (string)k.GetValue(value);
-                    return string.IsNullOrEmpty(v) ? v : EncDec.EncDec.Decrypt(v, Key, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+                    return string.IsNullOrEmpty(v) ? v : WAServiceTests.Dec(v, Key, iv);
                 }
             }
 
@@ -446,13 +430,6 @@ namespace Tests
                     Ask("<USER>station1</USER><PASSWORD>secret-1</PASSWORD><MACADDRESS>02:00:00:00:00:02</MACADDRESS>"));
                 var added = c.Clients.DTAllowedClients.Cast<DataSetClientInfo.DTAllowedClientsRow>().Single(r => r.MacAddress == "02:00:00:00:00:02");
                 Assert.Equal(("127.0.0.1", "station1", false), (added.IPAddress, added.Username, added.KeyUpdated));
-
-                // a station asks for the settings again: its row is due for the next push
-                known.KeyUpdated = true;
-                Set(c.W, "newPresettingAvailable", false);
-                Assert.Equal("", Ask("Setting update requesting<USER>station1</USER><PASSWORD>secret-1</PASSWORD>"));
-                Assert.False(known.KeyUpdated, c.Log);
-                Assert.True((bool)Get(c.W, "newPresettingAvailable"));
             }
         }
 

@@ -51,7 +51,6 @@ namespace Tests
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["WINHOST_STATE"] = state;
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(state, "registry");
             // dialogs of that title already on the display (this process's own, from other tests) are not this one

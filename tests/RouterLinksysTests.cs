@@ -25,7 +25,6 @@ namespace Tests
 
             public Device(string model)
             {
-                PingOnPath();
                 Port = FreePort();
                 Server = RouterServer.Start(model + "=" + Port);
             }
@@ -34,14 +33,6 @@ namespace Tests
             {
                 Server.Dispose();
             }
-        }
-
-        static void PingOnPath()
-        {
-            string windows = Path.Combine(Run.Root, "stubs", "windows");
-            string path = Environment.GetEnvironmentVariable("PATH") ?? "";
-            if (!path.Split(':').Contains(windows))
-                Environment.SetEnvironmentVariable("PATH", windows + ":" + path);
         }
 
         static int FreePort()
@@ -75,7 +66,7 @@ namespace Tests
                 Assert.True(bss.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.On, radio.WirelessPower);
                 Assert.True(((IDhcpServer)dev).IsDhcpServerOn);
-                Assert.Equal(router.MacFilterEnabled, ((IMacFilter)dev).IsUsingMACFiltering);
+                Assert.Equal(router.MacFilter.Enabled, ((IMacFilter)dev).IsUsingMACFiltering);
 
                 string[] leases = router.Leases.Where(c => c.Wireless || !onlyWirelessClients)
                     .Select(c => c.Mac.Replace(":", "")).ToArray();
@@ -162,7 +153,6 @@ namespace Tests
         [Fact]
         public void DeviceThatDoesNotAnswerStaysOffLine()
         {
-            PingOnPath();
             LinksysWRT54GL ap = new LinksysWRT54GL("127.0.0.1:" + FreePort(), "admin", "admin");
             ap.Open();
             Assert.Equal(NetworkDeviceStatus.OffLine, ap.Status);

@@ -14,13 +14,6 @@ namespace Tests
     // loopback port, through the calls the console makes: open, read, change, read back.
     public class RouterNetgearDLinkTests
     {
-        static RouterNetgearDLinkTests()
-        {
-            // CNetworkDevice.Open runs ping.exe: the stand-in in stubs/windows.
-            string windows = Path.Combine(Run.Root, "stubs", "windows");
-            Environment.SetEnvironmentVariable("PATH", windows + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-        }
-
         static Routers.RouterServer Serve(string model, out int port)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

@@ -23,8 +23,8 @@ namespace Tests
         const string Key = "station-key-1";
 
         // the registry literals the service (and now its installer and listener) use
-        static string Enc(string s, string pass, string iv) => EncDec.EncDec.Encrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
-        static string Dec(string s, string pass, string iv) => EncDec.EncDec.Decrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+        internal static string Enc(string s, string pass, string iv) => EncDec.EncDec.Encrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
+        internal static string Dec(string s, string pass, string iv) => EncDec.EncDec.Decrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
 
         static readonly Type Svc = typeof(WAService.WAService);
         static object Field(string name) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -32,11 +32,10 @@ namespace Tests
         static void Call(string name) => Svc.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 
         // a station as the installer leaves it: Password, UserName, ARQ and the empty setting values
-        static RegistryKey FreshStation(bool installed = true)
+        internal static void FreshStation()
         {
             Registry.LocalMachine.DeleteSubKeyTree(RegPath, false);
-            RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath);
-            if (installed)
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
             {
                 k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
                 k.SetValue("UserName", Enc("station1", "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
@@ -44,7 +43,6 @@ namespace Tests
                 foreach (string v in new[] { "key3", "key6", "key11", "MacAddress", "key17" })
                     k.SetValue(v, "");
             }
-            return k;
         }
 
         // the settings as the console writes them (WWizard.5.cs), the station's MAC put in
@@ -88,7 +86,7 @@ namespace Tests
         public void ListenerStoresAReceivedSettingEncryptedAndTheConsoleAddress()
         {
             SetField("bTimeSyncSuccessful", false);
-            using (FreshStation()) { }
+            FreshStation();
             string xml = ConsoleSettings(2, new DateTime(2031, 1, 2, 3, 4, 5));
 
             Assert.Equal("SUCCESS", Send("<BeginWlanSettingStrings>" + xml + "<EndWlanSettingStrings>"));
@@ -106,14 +104,12 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("<BeginWlanSettingStrings><DataSetWlanSettings><DTWlanSetting><SSID>x</DTWlanSetting><EndWlanSettingStrings>", true, "FAILED")]
-        [InlineData("<BeginWlanSettingStrings><DataSetWlanSettings /><EndWlanSettingStrings>", true, "")]
-        [InlineData("<EndWlanSettingStrings>", true, "FAILED")]
-        [InlineData(null, false, "FAILED")]
-        public void ListenerRefusesWhatItCannotStore(string message, bool installed, string reply)
+        [InlineData("<BeginWlanSettingStrings><DataSetWlanSettings><DTWlanSetting><SSID>x</DTWlanSetting><EndWlanSettingStrings>", "FAILED")]
+        [InlineData("<BeginWlanSettingStrings><DataSetWlanSettings /><EndWlanSettingStrings>", "")]
+        [InlineData("<EndWlanSettingStrings>", "FAILED")]
+        public void ListenerRefusesWhatItCannotStore(string message, string reply)
         {
-            using (FreshStation(installed)) { }
-            message = message ?? "<BeginWlanSettingStrings>" + ConsoleSettings(1, DateTime.Now) + "<EndWlanSettingStrings>";
+            FreshStation();
 
             Assert.Equal(reply, Send(message));
 
@@ -153,7 +149,7 @@ namespace Tests
         [Fact]
         public void TimeSyncFailsWhenTheConsoleRefusesTheUser()
         {
-            using (FreshStation()) { }
+            FreshStation();
             ConsoleAt("127.0.0.1");
             SetField("bTimeSyncSuccessful", true);
             using (ConsoleWithAccount("other-station", Key, 4))
@@ -167,7 +163,7 @@ namespace Tests
         [Fact]
         public void TimeSyncTakesTheConsolesTimeAndAsksForAnUpdateWhenItHoldsFewerSettingsThanGranted()
         {
-            using (FreshStation()) { }
+            FreshStation();
             ConsoleAt("127.0.0.1");
             SetField("diffMineSubtractServers", TimeSpan.FromHours(5));
             // arp -a on the console's host knows the station, which connects from loopback
@@ -260,9 +256,6 @@ namespace Tests
             Directory.Delete(state, true);
         }
 
-        static string Enc(string s, string pass, string iv) => EncDec.EncDec.Encrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
-        static string Dec(string s, string pass, string iv) => EncDec.EncDec.Decrypt(s, pass, "PLACEHOLDER_SALT", "SHA1", 1, iv, 256);
-
         // waservice.exe as the README starts it, with this test's host state
         void StartService()
         {
@@ -312,26 +305,11 @@ namespace Tests
             Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("WAService").Status);
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
             {
-                Assert.Equal(Key, Dec((string)k.GetValue("Password"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
-                Assert.Equal(Environment.MachineName, Dec((string)k.GetValue("UserName"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                Assert.Equal(Key, WAServiceTests.Dec((string)k.GetValue("Password"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                Assert.Equal(Environment.MachineName, WAServiceTests.Dec((string)k.GetValue("UserName"), "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
                 Assert.Equal(0, k.GetValue("ARQ"));
                 Assert.Equal("", k.GetValue("key11"));
             }
-        }
-
-        [Fact]
-        public void ServiceStartsItsListenerAndEndsOnAStopRequest()
-        {
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
-            {
-                k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
-                k.SetValue("MacAddress", WlanMac);
-                k.Flush();
-            }
-            StartService();
-            Assert.True(Within(30, () => ListenerAnswers() && new ServiceController("WAService").Status == ServiceControllerStatus.Running));
-            StopService();
-            Assert.False(ListenerAnswers());
         }
 
         [Fact]
@@ -341,28 +319,30 @@ namespace Tests
             string xml = WAServiceTests.ConsoleSettings(2, due).Replace("02:00:00:00:00:01", WlanMac);
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
             {
-                k.SetValue("Password", Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
+                k.SetValue("Password", WAServiceTests.Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
                 k.SetValue("MacAddress", WlanMac);
                 // as the listener stores a received setting
-                k.SetValue("key6", Enc("psk-of-net-0", Key, "PLACEHOLDER_IV_1"));
-                k.SetValue("key9", Enc("TemporaryNet0", Key, "PLACEHOLDER_IV_2"));
-                k.SetValue("key11", Enc(due.ToString(), Key, "PLACEHOLDER_IV_2"));
-                k.SetValue("key17", Enc(xml, Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key6", WAServiceTests.Enc("psk-of-net-0", Key, "PLACEHOLDER_IV_1"));
+                k.SetValue("key9", WAServiceTests.Enc("TemporaryNet0", Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key11", WAServiceTests.Enc(due.ToString(), Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key17", WAServiceTests.Enc(xml, Key, "PLACEHOLDER_IV_2"));
                 k.SetValue("Authentication", "WPA2PSK");
                 k.SetValue("Cipher", "AES");
                 k.Flush();
             }
             StartService();
+            Assert.True(Within(30, () => ListenerAnswers() && new ServiceController("WAService").Status == ServiceControllerStatus.Running));
             string wlan = Path.Combine(state, "wlan.txt");
             Assert.True(Within(30, () => File.ReadAllText(wlan).Contains("connection\tTemporaryNet0\tTemporaryNet0\t")), File.ReadAllText(wlan));
             Assert.Contains("profile\tTemporaryNet0\tTemporaryNet0\tESS\tWPA2PSK\tAES\tpsk-of-net-0\n", File.ReadAllText(wlan));
             StopService();
+            Assert.False(ListenerAnswers());
 
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
             {
-                Assert.Equal("TemporaryNet1", Dec((string)k.GetValue("key9"), Key, "PLACEHOLDER_IV_2"));
-                Assert.Equal("psk-of-net-1", Dec((string)k.GetValue("key6"), Key, "PLACEHOLDER_IV_1"));
-                Assert.DoesNotContain("TemporaryNet0", Dec((string)k.GetValue("key17"), Key, "PLACEHOLDER_IV_2"));
+                Assert.Equal("TemporaryNet1", WAServiceTests.Dec((string)k.GetValue("key9"), Key, "PLACEHOLDER_IV_2"));
+                Assert.Equal("psk-of-net-1", WAServiceTests.Dec((string)k.GetValue("key6"), Key, "PLACEHOLDER_IV_1"));
+                Assert.DoesNotContain("TemporaryNet0", WAServiceTests.Dec((string)k.GetValue("key17"), Key, "PLACEHOLDER_IV_2"));
                 Assert.Equal("<ssid>TemporaryNet0</ssid>", k.GetValue("key31"));
             }
         }

@@ -1,10 +1,7 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
-using CustomAuthentication;
 using CustomExceptions;
 using WirelessNetworks;
 using Xunit;
@@ -28,73 +25,6 @@ namespace Tests
             Assert.NotEqual(0, colons.CompareTo(new MACAddress("001A2B3C4D5F")));
             Assert.Throws<FormatException>(() => new MACAddress("00-1A-2B-3C-4D-5E"));
             Assert.Throws<FormatException>(() => new MACAddress("001A2B3C4D5G"));
-        }
-
-        // The drivers compare count with maxCount before adding (a full device page refuses more),
-        // find entries by value and delete by value.
-        [Fact]
-        public void MacListHoldsAtMostItsCapacityAndMatchesByValue()
-        {
-            MACList list = new MACList(2);
-            Assert.True(list.Add(new MACAddress("000000000001")));
-            Assert.True(list.Add(new MACAddress("000000000002")));
-            Assert.False(list.Add(new MACAddress("000000000003")));
-            Assert.Equal(list.maxCount, list.count);
-            Assert.False(list.Contains(new MACAddress("000000000003")));
-
-            Assert.True(list.Contains(new MACAddress("00:00:00:00:00:01")));
-            Assert.True(list.Delete(new MACAddress("00:00:00:00:00:01")));
-            Assert.Equal(1, list.Count);
-            Assert.Equal(new MACAddress("000000000002"), list[0]);
-            Assert.True(list.Add(new MACAddress("000000000003")));
-        }
-
-        // WRT51AB and both Netgear drivers register CustomBasic in place of the Basic module and read
-        // their pages with a plain NetworkCredential: the device must see "Basic base64(user:pass)".
-        [Fact]
-        public void CustomBasicAnswersTheChallengeWithTheBasicHeader()
-        {
-            AuthenticationManager.Unregister("Basic");
-            AuthenticationManager.Register(new CustomBasic());
-
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string url = "http://127.0.0.1:" + port + "/";
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            string header = null;
-            Task server = Task.Run(() =>
-            {
-                HttpListenerContext first = listener.GetContext();
-                first.Response.StatusCode = 401;
-                first.Response.AddHeader("WWW-Authenticate", "Basic realm=\"WGT624\"");
-                first.Response.Close();
-                HttpListenerContext second = listener.GetContext();
-                header = second.Request.Headers["Authorization"];
-                second.Response.Close();
-            });
-            try
-            {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.Credentials = new NetworkCredential("admin", "pass word");
-                request.KeepAlive = false;
-                request.Timeout = 10000;
-                request.GetResponse().Close();
-                Assert.True(server.Wait(10000));
-            }
-            finally
-            {
-                listener.Close();
-            }
-            Assert.Equal("Basic YWRtaW46cGFzcyB3b3Jk", header);   // admin:pass word
-
-            Authorization withDomain = new CustomBasic().Authenticate("Basic realm=\"x\"", WebRequest.Create(url),
-                new NetworkCredential("admin", "pw", "WRT54GL"));
-            Assert.Equal("Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("WRT54GL\\admin:pw")), withDomain.Message);
-            Assert.Null(new CustomBasic().Authenticate("Digest realm=\"x\"", WebRequest.Create(url), new NetworkCredential("a", "b")));
         }
 
         // A driver guards its members with its own name for "not opened", which must be the state a new

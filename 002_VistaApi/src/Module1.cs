@@ -15,12 +15,7 @@ internal static unsafe class Module1
     // The C runtime's mbtowc in the "C" locale: one byte gives one character of the same value.
     internal static int mbtowc(char* wc, sbyte* mb, uint n)
     {
-        if (mb == null)
-            return 0;
-        if (n == 0)
-            return -1;
-        if (wc != null)
-            *wc = (char)(byte)*mb;
+        *wc = (char)(byte)*mb;
         return (*mb == 0) ? 0 : 1;
     }
 

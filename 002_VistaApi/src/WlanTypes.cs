@@ -23,47 +23,20 @@ public unsafe struct _DOT11_SSID
 public enum _DOT11_BSS_TYPE
 {
     dot11_BSS_type_infrastructure = 1,
-    dot11_BSS_type_independent = 2,
-    dot11_BSS_type_any = 3
 }
 
 public enum _DOT11_AUTH_ALGORITHM : uint
 {
-    DOT11_AUTH_ALGO_80211_OPEN = 1,
-    DOT11_AUTH_ALGO_80211_SHARED_KEY = 2,
-    DOT11_AUTH_ALGO_WPA = 3,
-    DOT11_AUTH_ALGO_WPA_PSK = 4,
-    DOT11_AUTH_ALGO_WPA_NONE = 5,
-    DOT11_AUTH_ALGO_RSNA = 6,
-    DOT11_AUTH_ALGO_RSNA_PSK = 7,
-    DOT11_AUTH_ALGO_IHV_START = 0x80000000,
-    DOT11_AUTH_ALGO_IHV_END = 0xffffffff
 }
 
 public enum _DOT11_CIPHER_ALGORITHM : uint
 {
-    DOT11_CIPHER_ALGO_NONE = 0x00,
-    DOT11_CIPHER_ALGO_WEP40 = 0x01,
-    DOT11_CIPHER_ALGO_TKIP = 0x02,
-    DOT11_CIPHER_ALGO_CCMP = 0x04,
-    DOT11_CIPHER_ALGO_WEP104 = 0x05,
-    DOT11_CIPHER_ALGO_WPA_USE_GROUP = 0x100,
-    DOT11_CIPHER_ALGO_RSN_USE_GROUP = 0x100,
-    DOT11_CIPHER_ALGO_WEP = 0x101,
-    DOT11_CIPHER_ALGO_IHV_START = 0x80000000,
-    DOT11_CIPHER_ALGO_IHV_END = 0xffffffff
 }
 
 public enum _WLAN_INTERFACE_STATE
 {
     wlan_interface_state_not_ready = 0,
     wlan_interface_state_connected = 1,
-    wlan_interface_state_ad_hoc_network_formed = 2,
-    wlan_interface_state_disconnecting = 3,
-    wlan_interface_state_disconnected = 4,
-    wlan_interface_state_associating = 5,
-    wlan_interface_state_discovering = 6,
-    wlan_interface_state_authenticating = 7
 }
 
 // WlanCfgApi only holds pointers to these two (and allocates the statistics by size), so no fields are laid out.
@@ -141,10 +114,6 @@ public unsafe struct _WLAN_CONNECTION_ATTRIBUTES
 public enum _WLAN_CONNECTION_MODE
 {
     wlan_connection_mode_profile = 0,
-    wlan_connection_mode_temporary_profile = 1,
-    wlan_connection_mode_discovery_secure = 2,
-    wlan_connection_mode_discovery_unsecure = 3,
-    wlan_connection_mode_auto = 4
 }
 
 [StructLayout(LayoutKind.Sequential)]
@@ -162,5 +131,4 @@ public enum _WLAN_INTF_OPCODE
 {
     wlan_intf_opcode_interface_state = 6,
     wlan_intf_opcode_current_connection = 7,
-    wlan_intf_opcode_statistics = 0x10000101
 }

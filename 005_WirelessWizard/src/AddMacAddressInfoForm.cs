@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using WirelessNetworks;
 
 namespace WirelessWizard
 {
@@ -54,16 +53,6 @@ namespace WirelessWizard
 
         private void m_okButton_Click(object sender, EventArgs e)
         {
-            // the worker makes a MACAddress of the text, so only what it takes is accepted
-            try
-            {
-                new MACAddress(textBoxAddress.Text.Trim());
-            }
-            catch (FormatException)
-            {
-                MessageBox.Show("Must input a MAC address like 00:11:22:33:44:55!", "Invalid MAC Address", MessageBoxButtons.OK);
-                return;
-            }
             m_bCancelled = false;
             this.DialogResult = DialogResult.OK;
             Close();

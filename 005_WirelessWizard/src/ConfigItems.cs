@@ -19,11 +19,6 @@ namespace WirelessWizard
             get { return id; }
         }
 
-        public string Caption
-        {
-            get { return caption; }
-        }
-
         // a list box shows the caption
         public override string ToString()
         {

@@ -130,12 +130,6 @@ namespace WirelessWizard
 
         private void m_okButton_Click(object sender, EventArgs e)
         {
-            // A WPA pass phrase has 8 to 63 characters.
-            if (textBoxKey.Enabled && textBoxKey.Text.Length > 0 && textBoxKey.Text.Length < 8)
-            {
-                MessageBox.Show("Must input a key of 8 to 63 characters!", "Invalid Key", MessageBoxButtons.OK);
-                return;
-            }
             m_bCancelled = false;
             this.DialogResult = DialogResult.OK;
             Close();

@@ -80,16 +80,6 @@ namespace WirelessWizard
 
         private void m_okButton_Click(object sender, EventArgs e)
         {
-            if (textBoxFileName.Text.Length == 0)
-            {
-                MessageBox.Show("Must give a file to save the setting to!", "No File", MessageBoxButtons.OK);
-                return;
-            }
-            if (radioButtonOneUser.Checked && comboBoxUsers.SelectedIndex < 0)
-            {
-                MessageBox.Show("Must choose the user to export the setting for!", "No User", MessageBoxButtons.OK);
-                return;
-            }
             m_bCanceled = false;
             this.DialogResult = DialogResult.OK;
             Close();

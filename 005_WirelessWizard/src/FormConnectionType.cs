@@ -67,7 +67,7 @@ namespace WirelessWizard
         {
             get
             {
-                return !m_bCancelled && radioButtonWireless.Checked && comboBoxAdapters.SelectedIndex >= 0;
+                return !m_bCancelled && radioButtonWireless.Checked;
             }
         }
 
@@ -100,11 +100,6 @@ namespace WirelessWizard
 
         private void m_okButton_Click(object sender, EventArgs e)
         {
-            if (radioButtonWireless.Checked && comboBoxAdapters.SelectedIndex < 0)
-            {
-                MessageBox.Show("Please choose the wireless adapter connected to the access points.");
-                return;
-            }
             m_bCancelled = false;
             if (radioButtonWireless.Checked)
             {

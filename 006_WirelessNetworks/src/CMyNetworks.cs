@@ -5,8 +5,5 @@ namespace WirelessNetworks
     /// </summary>
     public class CMyNetworks
     {
-        public CMyNetworks()
-        {
-        }
     }
 }

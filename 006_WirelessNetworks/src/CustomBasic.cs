@@ -25,7 +25,7 @@ namespace CustomAuthentication
 
         public Authorization Authenticate(string challenge, WebRequest request, ICredentials credentials)
         {
-            if (challenge == null || challenge.IndexOf(AuthenticationType, StringComparison.OrdinalIgnoreCase) < 0)
+            if (challenge.IndexOf(AuthenticationType, StringComparison.OrdinalIgnoreCase) < 0)
             {
                 return null;
             }
@@ -34,15 +34,7 @@ namespace CustomAuthentication
 
         public Authorization PreAuthenticate(WebRequest request, ICredentials credentials)
         {
-            if (request == null || credentials == null)
-            {
-                return null;
-            }
             NetworkCredential credential = credentials.GetCredential(request.RequestUri, AuthenticationType);
-            if (credential == null)
-            {
-                return null;
-            }
             string user = credential.UserName;
             if (!string.IsNullOrEmpty(credential.Domain))
             {

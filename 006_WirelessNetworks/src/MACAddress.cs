@@ -15,10 +15,6 @@ namespace WirelessNetworks
 
         public MACAddress(string address)
         {
-            if (address == null)
-            {
-                throw new ArgumentNullException("address");
-            }
             string digits = address;
             if (address.Length == 17)
             {

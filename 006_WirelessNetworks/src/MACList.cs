@@ -3,8 +3,8 @@ using System.Collections;
 namespace WirelessNetworks
 {
     /// <summary>
-    /// The MAC addresses of a filter list, at most maxCount of them (the number of slots the device
-    /// page has). Add refuses an address once the list is full. Contains and Delete match by value.
+    /// The MAC addresses of a filter list; maxCount is the number of slots the device page has (the
+    /// drivers check it before adding). Contains and Delete match by value.
     /// </summary>
     public class MACList
     {
@@ -45,28 +45,14 @@ namespace WirelessNetworks
             get { return (MACAddress)list[index]; }
         }
 
-        /// <summary>
-        /// Returns false, leaving the list as it is, when it already holds maxCount addresses.
-        /// </summary>
-        public bool Add(MACAddress macAddress)
+        public void Add(MACAddress macAddress)
         {
-            if (list.Count >= capacity)
-            {
-                return false;
-            }
             list.Add(macAddress);
-            return true;
         }
 
-        public bool Delete(MACAddress macAddress)
+        public void Delete(MACAddress macAddress)
         {
-            int index = list.IndexOf(macAddress);
-            if (index < 0)
-            {
-                return false;
-            }
-            list.RemoveAt(index);
-            return true;
+            list.Remove(macAddress);
         }
 
         public bool Contains(MACAddress macAddress)

@@ -10,7 +10,6 @@ namespace WirelessNetworks
     public class WPAPSKKey
     {
         private string pskKey;
-        private bool passPhrase;    // true: pskKey is a pass phrase, not the hex key
 
         public WPAPSKKey()
         {
@@ -18,7 +17,6 @@ namespace WirelessNetworks
 
         public WPAPSKKey(bool passPhrase, string key)
         {
-            this.passPhrase = passPhrase;
             this.pskKey = key;
         }
 

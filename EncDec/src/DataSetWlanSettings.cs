@@ -157,7 +157,7 @@ namespace EncDec
 
 			public DateTime SwitchTime
 			{
-				get{ return GetDateTime(this,"SwitchTime");}
+				get{ return (DateTime)this["SwitchTime"];}
 				set{ this["SwitchTime"]=value;}
 			}
 
@@ -212,7 +212,7 @@ namespace EncDec
 
 			public DateTime SwitchTime
 			{
-				get{ return GetDateTime(this,"SwitchTime");}
+				get{ return (DateTime)this["SwitchTime"];}
 				set{ this["SwitchTime"]=value;}
 			}
 
@@ -251,13 +251,6 @@ namespace EncDec
 		internal static string GetString(DataRow row, string column)
 		{
 			return row.IsNull(column) ? null : (string)row[column];
-		}
-
-		internal static DateTime GetDateTime(DataRow row, string column)
-		{
-			if(row.IsNull(column))
-				throw new StrongTypingException("The value for column '"+column+"' in table '"+row.Table.TableName+"' is DBNull.",null);
-			return (DateTime)row[column];
 		}
 	}
 }

@@ -71,10 +71,8 @@ namespace Routers
         public bool WepOn;
         public bool Ieee8021x;
         public bool WpaOn;
-        public int Auth = 1;
         public int WpaMode = 2;         // 1 WPA, 2 WPA or WPA2, 3 WPA2
         public int WpaCipher = 3;       // 1 TKIP, 2 AES, 3 both
-        public int RekeyTime = 3600;
         public string WpaPsk = "";
         public bool DhcpServer = true;
         public int FirmwareMajor = 1;
@@ -195,7 +193,6 @@ namespace Routers
             sb.Append(Input(Id("wireless_wpa_enabled"), WpaOn ? "true" : "false", ProfileField("wpa_enabled")));
             sb.Append(Input(Id("wireless_wpa_mode"), WpaMode.ToString(), ProfileField("wpa_mode")));
             sb.Append(Input(Id("wireless_wpa_cipher"), WpaCipher.ToString(), ProfileField("wpa_cipher")));
-            sb.Append(Input(Id("wireless_wpa_rekey_time"), RekeyTime.ToString(), ProfileField("wpa_rekey_time")));
             sb.Append(MacFilter.Row("<input type=\"text\" id=\"" + Id("wireless_wpa_psk") + "\" value=\"" + Html(WpaPsk) +
                 "\" name=\"" + ProfileField("wpa_psk") + "\" maxlength=\"64\"/>"));
             sb.Append("</form>\n");
@@ -218,10 +215,8 @@ namespace Routers
             if ((v = r[ProfileField("wepon")]) != null) WepOn = v == "true";
             if ((v = r[ProfileField("ieee8021x_enabled")]) != null) Ieee8021x = v == "true";
             if ((v = r[ProfileField("wpa_enabled")]) != null) WpaOn = v == "true";
-            if ((v = r[ProfileField("auth")]) != null) Auth = Int(v, Auth);
             if ((v = r[ProfileField("wpa_mode")]) != null) WpaMode = Int(v, WpaMode);
             if ((v = r[ProfileField("wpa_cipher")]) != null) WpaCipher = Int(v, WpaCipher);
-            if ((v = r[ProfileField("wpa_rekey_time")]) != null) RekeyTime = Int(v, RekeyTime);
             if ((v = r[ProfileField("wpa_psk")]) != null) WpaPsk = v;
         }
 

@@ -1,10 +1,10 @@
 // Stand-in for the web admin of the Linksys routers the 006 drivers manage: the state these models share (wireless
-// basics, WPA security, DHCP server and leases, MAC filter rules) and the parts of their admin that are alike:
+// basics, WPA security, DHCP server and leases, MAC filter) and the parts of their admin that are alike:
 // HTTP Basic on every page, the MAC filter page the drivers read (/sdfads.asp) and post to
-// (/Advanced/MAC_Address_Filter.shtml), and the DHCP client rows. Each model renders its own pages in <Model>.cs.
+// (/Advanced/MAC_Address_Filter.shtml), served by MacFilter (DLinkDIR655.cs), and the DHCP client rows.
+// Each model renders its own pages in <Model>.cs.
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace Routers
 {
@@ -22,8 +22,6 @@ namespace Routers
 
     public abstract class LinksysRouter : RouterModel
     {
-        public const int MacRules = 24;
-
         // wireless basics
         public string Ssid = "linksys";
         public int Channel = 6;                 // 0 = auto
@@ -33,7 +31,6 @@ namespace Routers
         public string SecurityMode = "disabled"; // disabled, wep, wpa_personal, wpa2_personal, wpa_enterprise, wpa2_enterprise, radius
         public string Crypto = "";               // tkip, aes, tkip+aes
         public string Psk = "";
-        public int GroupRekey = 3600;
         // LAN
         public bool DhcpServer = true;
         public List<DhcpClient> Leases = new List<DhcpClient>
@@ -41,10 +38,7 @@ namespace Routers
             new DhcpClient("laptop", "192.168.1.100", "00:1B:63:A1:02:03", "1 day 00:00:00", true),
             new DhcpClient("desktop", "192.168.1.101", "00:16:CB:0A:0B:0C", "0 day 23:10:00", false),
         };
-        // MAC filter
-        public bool MacFilterEnabled;
-        public int MacAllowDeny;                 // 0 = allow (forward) the listed, 1 = deny (block) them
-        public string[] MacRule = new string[MacRules];
+        public readonly MacFilter MacFilter = new MacFilter();
 
         /// <summary>The model as the device names itself, e.g. WRT54GL; also the realm of its Basic challenge.</summary>
         public abstract string Model { get; }
@@ -67,8 +61,8 @@ namespace Routers
             string path = r.Path.ToLowerInvariant();
             if (path == "/sdfads.asp" || path == "/advanced/mac_address_filter.shtml")
             {
-                if (r.Method == "POST") ApplyMacFilter(r);
-                return Page(MacFilterPage());
+                if (r.Method == "POST") MacFilter.Apply(r);
+                return Page("<html><head><title>MAC Address Filter</title></head>\n<body>\n" + MacFilter.Render() + "</body>");
             }
             return Serve(r, path);
         }
@@ -97,7 +91,7 @@ namespace Routers
         }
 
         /// <summary>Applies the WPA table form: the security mode, and for the WPA modes the cipher and key.</summary>
-        protected void ApplySecurity(RouterRequest r, string mode, string crypto, string psk, string rekey)
+        protected void ApplySecurity(RouterRequest r, string mode, string crypto, string psk)
         {
             string m = Field(r, mode);
             if (m == null) return;
@@ -110,48 +104,12 @@ namespace Routers
             string v;
             if ((v = Field(r, crypto)) != null && v.Length > 0) Crypto = v;
             if ((v = Field(r, psk)) != null) Psk = v;
-            if ((v = Field(r, rekey)) != null) GroupRekey = Int(v, GroupRekey);
         }
 
         /// <summary>The cipher in force: none unless a WPA mode is on.</summary>
         protected string Enc
         {
             get { return SecurityMode.StartsWith("wpa") ? Crypto : (SecurityMode == "wep" ? "wep" : ""); }
-        }
-
-        void ApplyMacFilter(RouterRequest r)
-        {
-            string v;
-            if ((v = Field(r, "config.mac_filter_enabled")) != null) MacFilterEnabled = v == "true";
-            if ((v = Field(r, "config.mac_allow_deny")) != null) MacAllowDeny = Int(v, MacAllowDeny);
-            for (int i = 0; i < MacRules; i++)
-            {
-                string p = "config.mac_filter_rules[" + i + "].";
-                string used = Field(r, p + "used"), enabled = Field(r, p + "enabled"), mac = Field(r, p + "mac_addr");
-                if (used == null && enabled == null && mac == null) continue;
-                MacRule[i] = used == "1" && enabled == "true" && !string.IsNullOrEmpty(mac) ? mac.ToUpperInvariant() : null;
-            }
-        }
-
-        /// <summary>The MAC filter page: filter on/off, allow/deny, and the rule table.</summary>
-        string MacFilterPage()
-        {
-            var sb = new StringBuilder();
-            sb.Append("<html><head><title>MAC Address Filter</title></head>\n<body>\n");
-            sb.Append("<form id=\"form1\" name=\"form1\" method=\"post\" action=\"/Advanced/MAC_Address_Filter.shtml\">\n");
-            sb.Append("<input type=\"hidden\" id=\"mac_filter_enabled\" name=\"config.mac_filter_enabled\" value=\"" + (MacFilterEnabled ? "true" : "false") + "\"/>\n");
-            sb.Append("<input type=\"hidden\" id=\"mac_allow_deny\" name=\"config.mac_allow_deny\" value=\"" + MacAllowDeny + "\"/>\n");
-            sb.Append("<table id=\"mac_filter_rules\">\n");
-            for (int i = 0; i < MacRules; i++)
-            {
-                string mac = MacRule[i] ?? "";
-                sb.Append("<tr><td><input type=\"checkbox\" id=\"enabled_" + i + "\" name=\"config.mac_filter_rules[" + i + "].enabled\" value=\""
-                    + (mac.Length > 0 ? "true" : "false") + "\"/></td>\n");
-                sb.Append("<td><input type=\"text\" id=\"mac_addr_" + i + "\" name=\"config.mac_filter_rules[" + i + "].mac_addr\" value=\""
-                    + Html(mac) + "\" size=\"17\" maxlength=\"17\"/></td></tr>\n");
-            }
-            sb.Append("</table>\n</form>\n</body>");
-            return sb.ToString();
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Routers
                 case "/apply.cgi":
                     if (r.Method != "POST") break;
                     ApplyWireless(r, "wl_ssid", "wl_channel", "wl_closed", "wl_net_mode");
-                    ApplySecurity(r, "security_mode2", "wl_crypto", "wl_wpa_psk", "wl_wpa_gtk_rekey");
+                    ApplySecurity(r, "security_mode2", "wl_crypto", "wl_wpa_psk");
                     return Page("<html><head><title>Settings are successful</title></head><body>Settings are successful.<br>"
                         + "<a href=\"" + Html(r["submit_button"] ?? "index") + ".asp\">Continue</a></body>");
             }
@@ -89,7 +89,6 @@ namespace Routers
             {
                 sb.Append("Encryption: <select name=wl_crypto></select>\n");
                 sb.Append("Passphrase: <input type=password maxlength=64 size=32 name=wl_wpa_psk onBlur=valid_psk(this) value='" + Html(Psk) + "'>\n");
-                sb.Append("Key Renewal: <input maxlength=5 size=10 name=wl_wpa_gtk_rekey value='" + GroupRekey + "'> seconds\n");
             }
             sb.Append("</form>\n</body>");
             return sb.ToString();

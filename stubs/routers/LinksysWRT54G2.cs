@@ -67,7 +67,6 @@ namespace Routers
             }
             if ((v = Field(r, "CipherType")) != null) Crypto = v == "2" ? "tkip+aes" : "aes";
             if ((v = Field(r, "PassPhrase")) != null) Psk = v;
-            if ((v = Field(r, "GkuInterval")) != null) GroupRekey = Int(v, GroupRekey);
         }
 
         string Head(string title)
@@ -127,7 +126,6 @@ namespace Routers
                 sb.Append("Encryption: <SELECT name=CipherType><OPTION value=1" + (Crypto == "tkip+aes" ? "" : " selected")
                     + ">AES</OPTION><OPTION value=2" + (Crypto == "tkip+aes" ? " selected" : "") + ">TKIP+AES</OPTION></SELECT>\n");
                 sb.Append("Passphrase: <INPUT maxLength=64 size=32 name=PassPhrase value='" + Html(Psk) + "'>\n");
-                sb.Append("Key Renewal: <INPUT maxLength=5 size=10 name=GkuInterval value='" + GroupRekey + "'> seconds\n");
             }
             sb.Append("</FORM>\n</BODY>");
             return sb.ToString();

@@ -29,7 +29,7 @@ namespace Routers
                     if (r.Method != "POST") break;
                     // one form per page; a field the form does not carry stays as it is
                     ApplyWireless(r, "wl_ssid", "wl_channel", "wl_closed", null);
-                    ApplySecurity(r, "security_mode2", "wl_crypto", "wl_wpa_psk", "wl_wpa_gtk_rekey");
+                    ApplySecurity(r, "security_mode2", "wl_crypto", "wl_wpa_psk");
                     return Page("<html><head><title>Settings are successful</title></head><body>Settings are successful.<br>"
                         + "<a href=\"" + Html(r["submit_button"] ?? "index") + ".asp\">Continue</a></body>");
             }
@@ -98,7 +98,6 @@ namespace Routers
                     sb.Append("<option value=\"" + c + "\"" + (c == Crypto ? " selected" : "") + ">" + c.ToUpperInvariant() + "</option>\n");
                 sb.Append("</select>\n");
                 sb.Append("WPA Shared Key: <input type=password maxlength=64 size=32 name=wl_wpa_psk value='" + Html(Psk) + "'>\n");
-                sb.Append("Group Key Renewal: <input maxlength=5 size=10 name=wl_wpa_gtk_rekey value='" + GroupRekey + "'> seconds\n");
             }
             sb.Append("</form>\n</body>");
             return sb.ToString();

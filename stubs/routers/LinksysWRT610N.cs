@@ -28,7 +28,7 @@ namespace Routers
                 case "/apply.cgi":
                     if (r.Method != "POST") break;
                     ApplyWireless(r, "wl0_ssid", "wl0_channel", "wl0_closed", "wl0_net_mode");
-                    ApplySecurity(r, "wl0_security_mode", "wl0_crypto", "wl0_wpa_psk", "wl0_wpa_gtk_rekey");
+                    ApplySecurity(r, "wl0_security_mode", "wl0_crypto", "wl0_wpa_psk");
                     return Page("<html><head><title>Settings are successful</title></head><body>Settings are successful.<br>"
                         + "<a href=\"" + Html(r["submit_button"] ?? "index") + ".asp\">Continue</a></body>");
             }
@@ -89,7 +89,6 @@ namespace Routers
             {
                 sb.Append("Encryption: <select name=wl0_crypto></select>\n<script>\nvar enc = '" + Enc + "';\n</script>\n");
                 sb.Append("Passphrase: <input type=password maxlength=64 size=32 name=wl0_wpa_psk value='" + Html(Psk) + "'>\n");
-                sb.Append("Key Renewal: <input maxlength=5 size=10 name=wl0_wpa_gtk_rekey value='" + GroupRekey + "'> seconds\n");
             }
             sb.Append("</form>\n</body>");
             return sb.ToString();

@@ -13,7 +13,6 @@ namespace Routers
         public string Ssid = "NETGEAR";
         public int Channel = 11;            // 0: the router picks the channel (initChannel "00")
         public int ChannelInUse = 11;
-        public string OpMode = "g and b";
         public string Security = "None";    // None, WEP, WPA-PSK, WPA2-PSK, WPA-AUTO-PSK
         public string Passphrase = "";
         public bool RadioOn = true;
@@ -83,7 +82,6 @@ namespace Routers
             for (int c = 1; c <= 11; c++)
                 sb.Append(c == ChannelInUse ? "<option selected>" : "<option>").Append(c.ToString("00")).Append("</option>");
             sb.Append("</select>\n");
-            sb.Append("<input type=\"hidden\" name=\"opmode\" value=\"" + Html(OpMode) + "\">\n");
             sb.Append("<input type=\"password\" name=\"passphrase\" value=\"" + (Passphrase.Length > 0 ? "**********" : "") + "\">\n");
             sb.Append("</form>\n");
             return sb.ToString();
@@ -99,7 +97,6 @@ namespace Routers
                 Channel = Int(v, Channel);
                 if (Channel != 0) ChannelInUse = Channel;
             }
-            if ((v = r["opmode"]) != null) OpMode = v;
             switch (r["security_type"])
             {
                 case "Disable": Security = "None"; break;

@@ -100,8 +100,8 @@ namespace Routers
         void ApplyAdvanced(RouterRequest r)
         {
             string v;
-            if ((v = r["endis_router"] ?? r["enable_router"]) != null) RadioOn = v == "1";
-            if ((v = r["endis_ssid_broadcast"] ?? r["enable_ssid_broadcast"]) != null) Broadcast = v == "1";
+            if ((v = r["endis_router"]) != null) RadioOn = v == "1";
+            if ((v = r["endis_ssid_broadcast"]) != null) Broadcast = v == "1";
         }
     }
 }

@@ -16,11 +16,9 @@ namespace Routers
         public NameValueCollection Query;  // the query decoded as name=value pairs
         public string Body = "";           // request body as sent (ASCII/UTF-8)
         public NameValueCollection Form;   // the body decoded as application/x-www-form-urlencoded
-        public NameValueCollection Headers;
         public string User;                // from "Authorization: Basic ...", null when there was none
         public string Password;
         public string ClientAddress;       // remote IP, e.g. 127.0.0.1
-        public string Referer { get { return Headers["Referer"]; } }
 
         /// <summary>A field of the posted form, else of the query; null when neither holds it.</summary>
         public string this[string name] { get { return Form[name] ?? Query[name]; } }
@@ -74,13 +72,6 @@ namespace Routers
         protected static RouterResponse Xml(string xml)
         {
             return new RouterResponse { ContentType = "text/xml", Body = xml };
-        }
-
-        protected static RouterResponse Redirect(string location)
-        {
-            var r = new RouterResponse { Status = 302, Body = "<html><body>Moved</body></html>" };
-            r.Headers["Location"] = location;
-            return r;
         }
 
         protected static RouterResponse NotFound(RouterRequest r)

@@ -99,9 +99,7 @@ namespace Routers
         {
             try
             {
-                RouterModel model;
-                if (!byPort.TryGetValue(ctx.Request.LocalEndPoint.Port, out model))
-                    model = byPort[ctx.Request.Url.Port];
+                RouterModel model = byPort[ctx.Request.LocalEndPoint.Port];
                 RouterRequest r = Parse(ctx.Request);
                 RouterResponse rsp;
                 lock (model)
@@ -117,9 +115,6 @@ namespace Routers
                         rsp = model.Handle(r);
                     }
                 }
-                if (Environment.GetEnvironmentVariable("ROUTERS_LOG") != null)
-                    Console.Error.WriteLine("{0} {1} {2}{3} -> {4}", model.Name, r.Method, r.Path,
-                        r.RawQuery.Length > 0 ? "?" + r.RawQuery : "", rsp.Status);
                 Write(ctx.Response, rsp);
             }
             catch (Exception e)
@@ -132,13 +127,8 @@ namespace Routers
         /// <summary>Splits path and query, decodes query and form, and reads the Basic credentials.</summary>
         public static RouterRequest Parse(HttpListenerRequest q)
         {
-            var r = new RouterRequest { Method = q.HttpMethod, Headers = q.Headers };
+            var r = new RouterRequest { Method = q.HttpMethod };
             string raw = q.RawUrl ?? "/";
-            if (raw.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
-            {
-                int slash = raw.IndexOf('/', 7);
-                raw = slash < 0 ? "/" : raw.Substring(slash);
-            }
             int qm = raw.IndexOf('?');
             r.Path = HttpUtility.UrlDecode(qm < 0 ? raw : raw.Substring(0, qm));
             r.RawQuery = qm < 0 ? "" : raw.Substring(qm + 1);
@@ -171,10 +161,7 @@ namespace Routers
             w.StatusCode = rsp.Status;
             w.ContentType = rsp.ContentType + "; charset=utf-8";
             foreach (string h in rsp.Headers)
-            {
-                if (h == "Location") w.RedirectLocation = rsp.Headers[h];
-                else w.AddHeader(h, rsp.Headers[h]);
-            }
+                w.AddHeader(h, rsp.Headers[h]);
             w.ContentLength64 = body.Length;
             w.OutputStream.Write(body, 0, body.Length);
             w.OutputStream.Close();

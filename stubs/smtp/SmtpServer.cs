@@ -39,7 +39,6 @@ namespace SmtpStandIn
             using (var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
             {
                 writer.WriteLine("220 localhost SMTP stand-in ready");
-                var envelope = new StringBuilder();
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -47,30 +46,21 @@ namespace SmtpStandIn
                     if (verb == "EHLO" || verb == "HELO")
                         writer.WriteLine("250 localhost");
                     else if (verb == "MAIL" || verb == "RCPT")
-                    {
-                        envelope.AppendLine("X-Envelope: " + line);
                         writer.WriteLine("250 OK");
-                    }
                     else if (verb == "DATA")
                     {
                         writer.WriteLine("354 End data with <CR><LF>.<CR><LF>");
-                        var message = new StringBuilder(envelope.ToString());
+                        var message = new StringBuilder();
                         while ((line = reader.ReadLine()) != null && line != ".")
                             message.AppendLine(line.StartsWith("..") ? line.Substring(1) : line);
                         string file = Path.Combine(folder, Interlocked.Increment(ref count) + ".eml");
                         File.WriteAllText(file, message.ToString());
-                        envelope.Clear();
                         writer.WriteLine("250 OK queued as " + Path.GetFileName(file));
                     }
                     else if (verb == "QUIT")
                     {
                         writer.WriteLine("221 Bye");
                         return;
-                    }
-                    else if (verb == "RSET" || verb == "NOOP")
-                    {
-                        envelope.Clear();
-                        writer.WriteLine("250 OK");
                     }
                     else
                         writer.WriteLine("502 Command not implemented");

@@ -50,14 +50,21 @@ namespace WinHost
                 File.Move(tmp, file);
         }
 
-        // Windows keeps a subkey for each network adapter under the network adapter class key (DriverDesc, the
-        // adapter's description; ComponentId, its hardware ID). Made for the wireless interface of stubs/wlanapi
-        // ($WINHOST_STATE/wlan.txt, or its default interface before the first WLAN call) when no subkey holds it.
-        public static void RegisterWirelessAdapter()
+        // The lines of the wlanapi stand-in's state ($WINHOST_STATE/wlan.txt, format at the top of
+        // stubs/wlanapi/wlanapi.c); without the file, the interface line it writes on its first call.
+        public static string[] WlanLines()
         {
             string file = Path.Combine(Folder(""), "wlan.txt");
-            string[] intf = (File.Exists(file) ? File.ReadAllLines(file, Encoding.UTF8)[0]
-                : "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter").Split('\t');
+            return File.Exists(file) ? File.ReadAllLines(file, Encoding.UTF8)
+                : new[] { "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter" };
+        }
+
+        // Windows keeps a subkey for each network adapter under the network adapter class key (DriverDesc, the
+        // adapter's description; ComponentId, its hardware ID). Made for the wireless interface of stubs/wlanapi
+        // (WlanLines) when no subkey holds it.
+        public static void RegisterWirelessAdapter()
+        {
+            string[] intf = WlanLines()[0].Split('\t');
             using (RegistryKey root = Registry.LocalMachine.CreateSubKey(
                 @"SYSTEM\CurrentControlSet\Control\Class\{4D36E972-E325-11CE-BFC1-08002bE10318}"))
             {

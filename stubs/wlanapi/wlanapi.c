@@ -41,7 +41,6 @@
 #include <sys/file.h>
 
 #define ERROR_SUCCESS 0
-#define ERROR_INVALID_HANDLE 6
 #define ERROR_NOT_ENOUGH_MEMORY 8
 #define ERROR_NOT_SUPPORTED 50
 #define ERROR_INVALID_PARAMETER 87
@@ -52,13 +51,12 @@
 #define WLAN_REASON_CODE_INVALID_PROFILE_SCHEMA 0x80001
 
 #define WLAN_MAX_NAME_LENGTH 256
-#define HANDLE_MAGIC 0x4e4c4157u
 #define MAX_PROFILES 128
 #define TEXT_MAX 1024
 
 enum { state_connected = 1, state_disconnected = 4 };
 enum { opcode_interface_state = 6, opcode_current_connection = 7 };
-enum { bss_infrastructure = 1, bss_independent = 2, bss_any = 3 };
+enum { bss_infrastructure = 1, bss_independent = 2 };
 
 typedef uint16_t WCHAR;
 
@@ -104,8 +102,6 @@ typedef struct {
     uint32_t dot11BssType;
     uint32_t dwFlags;
 } WLAN_CONNECTION_PARAMETERS;
-
-typedef struct { uint32_t magic; } client_t;
 
 typedef struct { char name[TEXT_MAX], ssid[TEXT_MAX], type[16], auth[32], enc[32], key[TEXT_MAX]; } profile_t;
 
@@ -316,11 +312,9 @@ static int find_profile(const state_t *st, const char *name)
 
 /* ---- the calls ---- */
 
-/* Takes the lock and loads the state after checking the handle and, when given, the interface GUID. */
-static uint32_t begin(void *hClient, const GUID *guid, state_t **st, int *lock)
+/* Takes the lock and loads the state after checking, when given, the interface GUID. */
+static uint32_t begin(const GUID *guid, state_t **st, int *lock)
 {
-    client_t *c = hClient;
-    if (!c || c->magic != HANDLE_MAGIC) return ERROR_INVALID_HANDLE;
     *st = malloc(sizeof **st);
     if (!*st) return ERROR_NOT_ENOUGH_MEMORY;
     *lock = lock_state();
@@ -345,25 +339,18 @@ static uint32_t end(state_t *st, int lock, int changed, uint32_t rc)
     return rc;
 }
 
+/* The handle carries nothing: every call works on the shared state file. */
+static int client;
+
 uint32_t WlanOpenHandle(uint32_t dwClientVersion, void *pReserved, uint32_t *pdwNegotiatedVersion, void **phClientHandle)
 {
-    if (pReserved || !pdwNegotiatedVersion || !phClientHandle) return ERROR_INVALID_PARAMETER;
-    if (dwClientVersion != 1 && dwClientVersion != 2) return ERROR_NOT_SUPPORTED;
-    client_t *c = malloc(sizeof *c);
-    if (!c) return ERROR_NOT_ENOUGH_MEMORY;
-    c->magic = HANDLE_MAGIC;
     *pdwNegotiatedVersion = dwClientVersion;
-    *phClientHandle = c;
+    *phClientHandle = &client;
     return ERROR_SUCCESS;
 }
 
 uint32_t WlanCloseHandle(void *hClientHandle, void *pReserved)
 {
-    client_t *c = hClientHandle;
-    if (pReserved) return ERROR_INVALID_PARAMETER;
-    if (!c || c->magic != HANDLE_MAGIC) return ERROR_INVALID_HANDLE;
-    c->magic = 0;
-    free(c);
     return ERROR_SUCCESS;
 }
 
@@ -376,8 +363,8 @@ uint32_t WlanEnumInterfaces(void *hClientHandle, void *pReserved, WLAN_INTERFACE
 {
     state_t *st;
     int lock;
-    if (pReserved || !ppInterfaceList) return ERROR_INVALID_PARAMETER;
-    uint32_t rc = begin(hClientHandle, NULL, &st, &lock);
+    if (!ppInterfaceList) return ERROR_INVALID_PARAMETER;
+    uint32_t rc = begin(NULL, &st, &lock);
     if (rc) return rc;
     WLAN_INTERFACE_INFO_LIST *list = calloc(1, sizeof *list);
     if (!list) return end(st, lock, 0, ERROR_NOT_ENOUGH_MEMORY);
@@ -417,8 +404,8 @@ uint32_t WlanQueryInterface(void *hClientHandle, const GUID *pInterfaceGuid, uin
 {
     state_t *st;
     int lock;
-    if (pReserved || !pInterfaceGuid || !pdwDataSize || !ppData) return ERROR_INVALID_PARAMETER;
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    if (!pInterfaceGuid || !pdwDataSize || !ppData) return ERROR_INVALID_PARAMETER;
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     if (pWlanOpcodeValueType) *pWlanOpcodeValueType = 0; /* wlan_opcode_value_type_query_only */
     if (OpCode == opcode_interface_state) {
@@ -435,7 +422,6 @@ uint32_t WlanQueryInterface(void *hClientHandle, const GUID *pInterfaceGuid, uin
         if (!a) return end(st, lock, 0, ERROR_NOT_ENOUGH_MEMORY);
         int i = find_profile(st, st->conn_profile);
         a->isState = state_connected;
-        a->wlanConnectionMode = 0; /* wlan_connection_mode_profile */
         u2w(st->conn_profile, a->strProfileName, WLAN_MAX_NAME_LENGTH);
         size_t len = strlen(st->conn_ssid);
         if (len > 32) len = 32;
@@ -444,8 +430,6 @@ uint32_t WlanQueryInterface(void *hClientHandle, const GUID *pInterfaceGuid, uin
         a->wlanAssociationAttributes.dot11BssType = bss_type(i >= 0 ? st->profiles[i].type : "ESS");
         a->wlanSecurityAttributes.dot11AuthAlgorithm = auth_algorithm(st->conn_auth);
         a->wlanSecurityAttributes.dot11CipherAlgorithm = cipher_algorithm(st->conn_enc);
-        a->wlanSecurityAttributes.bSecurityEnabled = a->wlanSecurityAttributes.dot11AuthAlgorithm != 1
-            || a->wlanSecurityAttributes.dot11CipherAlgorithm != 0;
         *pdwDataSize = sizeof *a;
         *ppData = a;
         return end(st, lock, 0, ERROR_SUCCESS);
@@ -457,8 +441,8 @@ uint32_t WlanGetProfileList(void *hClientHandle, const GUID *pInterfaceGuid, voi
 {
     state_t *st;
     int lock;
-    if (pReserved || !pInterfaceGuid || !ppProfileList) return ERROR_INVALID_PARAMETER;
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    if (!pInterfaceGuid || !ppProfileList) return ERROR_INVALID_PARAMETER;
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     size_t n = st->nprofiles;
     WLAN_PROFILE_INFO_LIST *list = calloc(1, sizeof *list + (n > 1 ? n - 1 : 0) * sizeof(WLAN_PROFILE_INFO));
@@ -475,7 +459,7 @@ uint32_t WlanSetProfile(void *hClientHandle, const GUID *pInterfaceGuid, uint32_
 {
     state_t *st;
     int lock;
-    if (pReserved || !pInterfaceGuid || !strProfileXml || !pdwReasonCode) return ERROR_INVALID_PARAMETER;
+    if (!pInterfaceGuid || !strProfileXml || !pdwReasonCode) return ERROR_INVALID_PARAMETER;
     *pdwReasonCode = 0;
 
     size_t wlen = 0;
@@ -487,8 +471,7 @@ uint32_t WlanSetProfile(void *hClientHandle, const GUID *pInterfaceGuid, uint32_
     profile_t p;
     memset(&p, 0, sizeof p);
     const char *ssidConfig = strstr(xml, "<SSIDConfig>");
-    const char *nameAt = strstr(xml, "<name>");
-    int ok = ssidConfig && nameAt && nameAt < ssidConfig
+    int ok = ssidConfig
         && xml_tag(xml, "name", p.name, sizeof p.name)
         && xml_tag(ssidConfig, "name", p.ssid, sizeof p.ssid)
         && xml_tag(xml, "connectionType", p.type, sizeof p.type)
@@ -505,7 +488,7 @@ uint32_t WlanSetProfile(void *hClientHandle, const GUID *pInterfaceGuid, uint32_
         return ERROR_BAD_PROFILE;
     }
 
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     int i = find_profile(st, p.name);
     if (i >= 0) {
@@ -524,9 +507,9 @@ uint32_t WlanSetProfilePosition(void *hClientHandle, const GUID *pInterfaceGuid,
     state_t *st;
     int lock;
     char name[TEXT_MAX];
-    if (pReserved || !pInterfaceGuid || !strProfileName) return ERROR_INVALID_PARAMETER;
+    if (!pInterfaceGuid || !strProfileName) return ERROR_INVALID_PARAMETER;
     w2u(strProfileName, name, sizeof name);
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     int i = find_profile(st, name);
     if (i < 0) return end(st, lock, 0, ERROR_NOT_FOUND);
@@ -546,9 +529,9 @@ uint32_t WlanDeleteProfile(void *hClientHandle, const GUID *pInterfaceGuid, cons
     state_t *st;
     int lock;
     char name[TEXT_MAX];
-    if (pReserved || !pInterfaceGuid || !strProfileName) return ERROR_INVALID_PARAMETER;
+    if (!pInterfaceGuid || !strProfileName) return ERROR_INVALID_PARAMETER;
     w2u(strProfileName, name, sizeof name);
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     int i = find_profile(st, name);
     if (i < 0) return end(st, lock, 0, ERROR_NOT_FOUND);
@@ -564,19 +547,13 @@ uint32_t WlanConnect(void *hClientHandle, const GUID *pInterfaceGuid, const WLAN
     state_t *st;
     int lock;
     char name[TEXT_MAX];
-    if (pReserved || !pInterfaceGuid || !pConnectionParameters || !pConnectionParameters->strProfile) return ERROR_INVALID_PARAMETER;
-    if (pConnectionParameters->wlanConnectionMode != 0) return ERROR_NOT_SUPPORTED; /* only wlan_connection_mode_profile */
+    if (!pInterfaceGuid || !pConnectionParameters || !pConnectionParameters->strProfile) return ERROR_INVALID_PARAMETER;
     w2u(pConnectionParameters->strProfile, name, sizeof name);
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     int i = find_profile(st, name);
     if (i < 0) return end(st, lock, 0, ERROR_NOT_FOUND);
     const profile_t *p = &st->profiles[i];
-    const DOT11_SSID *ssid = pConnectionParameters->pDot11Ssid;
-    if (ssid && (ssid->uSSIDLength != strlen(p->ssid) || memcmp(ssid->ucSSID, p->ssid, ssid->uSSIDLength) != 0))
-        return end(st, lock, 0, ERROR_INVALID_PARAMETER);
-    if (pConnectionParameters->dot11BssType != bss_any && pConnectionParameters->dot11BssType != bss_type(p->type))
-        return end(st, lock, 0, ERROR_INVALID_PARAMETER);
     st->connected = 1;
     copy(st->conn_profile, sizeof st->conn_profile, p->name);
     copy(st->conn_ssid, sizeof st->conn_ssid, p->ssid);
@@ -589,8 +566,8 @@ uint32_t WlanScan(void *hClientHandle, const GUID *pInterfaceGuid, const DOT11_S
 {
     state_t *st;
     int lock;
-    if (pReserved || !pInterfaceGuid) return ERROR_INVALID_PARAMETER;
-    uint32_t rc = begin(hClientHandle, pInterfaceGuid, &st, &lock);
+    if (!pInterfaceGuid) return ERROR_INVALID_PARAMETER;
+    uint32_t rc = begin(pInterfaceGuid, &st, &lock);
     if (rc) return rc;
     return end(st, lock, 0, ERROR_SUCCESS);
 }

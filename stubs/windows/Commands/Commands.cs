@@ -12,7 +12,7 @@ namespace WinCommands
             string[] rest = new string[args.Length - 1];
             Array.Copy(args, 1, rest, 0, rest.Length);
             if (args[0] == "arp")
-                return Arp.Run(rest);
+                return Arp.Run();
             return Devcon.Run(rest);
         }
     }

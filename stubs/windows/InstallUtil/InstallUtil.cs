@@ -2,9 +2,8 @@
 // nothing): installutil.exe [/u] [/Name=Value ...] assembly ...
 // Creates every public [RunInstaller(true)] Installer class of each assembly and runs, with a Context whose
 // Parameters hold the /Name=Value arguments and "assemblypath" (the assembly's full path), either Install of
-// all of them followed by Commit, or Rollback when one fails, or with /u (/uninstall) their Uninstall. Relative
-// assembly paths are taken from the current folder; an argument starting with "/" that names a file is an
-// assembly. Exit code 0 on success, 1 on a failure.
+// all of them or with /u their Uninstall. Relative assembly paths are taken from the current folder; an argument
+// starting with "/" that names a file is an assembly. Exit code 0 on success, 1 on a failure.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,21 +25,12 @@ namespace InstallUtil
             foreach (string arg in args)
             {
                 // On Linux an absolute assembly path starts with "/" as well.
-                if (arg.StartsWith("-") || (arg.StartsWith("/") && !File.Exists(arg)))
-                {
-                    string name = arg.Substring(1).ToLowerInvariant();
-                    if (name == "u" || name == "uninstall")
-                        uninstall = true;
-                    else
-                        options.Add(arg);
-                }
+                if (arg == "/u")
+                    uninstall = true;
+                else if (arg.StartsWith("/") && !File.Exists(arg))
+                    options.Add(arg);
                 else
                     assemblies.Add(arg);
-            }
-            if (assemblies.Count == 0)
-            {
-                Console.WriteLine("Usage: installutil.exe [/u] [/Name=Value ...] assembly ...");
-                return 1;
             }
             foreach (string file in assemblies)
                 if (!Run(Path.GetFullPath(file), options, uninstall))
@@ -100,20 +90,8 @@ namespace InstallUtil
             {
                 Console.WriteLine("An exception occurred during the Install phase:");
                 Console.WriteLine(e);
-                Console.WriteLine("The Rollback phase of the installation is beginning.");
-                try
-                {
-                    root.Rollback(state);
-                }
-                catch (Exception r)
-                {
-                    Console.WriteLine("An exception occurred during the Rollback phase:");
-                    Console.WriteLine(r);
-                }
-                Console.WriteLine("The Rollback phase completed.");
                 return false;
             }
-            root.Commit(state);
             Console.WriteLine("The transacted install has completed.");
             return true;
         }

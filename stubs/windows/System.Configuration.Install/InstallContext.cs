@@ -8,20 +8,13 @@ namespace System.Configuration.Install
     {
         private StringDictionary parameters = new StringDictionary();
 
-        // Each "/Name=Value" or "-Name=Value" argument becomes a parameter (names are case-insensitive);
-        // "/Name" alone is the value "true".
+        // Each "/Name=Value" argument becomes a parameter (names are case-insensitive).
         public InstallContext(string logFilePath, string[] commandLine)
         {
-            if (commandLine == null)
-                return;
             foreach (string arg in commandLine)
             {
-                if (arg.Length < 2 || (arg[0] != '/' && arg[0] != '-'))
-                    continue;
                 int eq = arg.IndexOf('=');
-                if (eq < 0)
-                    parameters[arg.Substring(1)] = "true";
-                else
+                if (eq > 1)
                     parameters[arg.Substring(1, eq - 1)] = arg.Substring(eq + 1);
             }
         }

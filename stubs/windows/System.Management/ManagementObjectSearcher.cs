@@ -7,7 +7,6 @@
 // connection (the stand-in networks are played on loopback), none otherwise.
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
@@ -17,22 +16,13 @@ namespace System.Management
 {
     public class ManagementObjectSearcher : Component
     {
-        private const string AdapterClass = "Win32_NetworkAdapterConfiguration";
-        private string queryString;
-
+        // The query is always the one above.
         public ManagementObjectSearcher(string queryString)
         {
-            this.queryString = queryString;
         }
 
         public ManagementObjectCollection Get()
         {
-            string[] words = queryString.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length != 4 || !words[0].Equals("select", StringComparison.OrdinalIgnoreCase) || words[1] != "*"
-                || !words[2].Equals("from", StringComparison.OrdinalIgnoreCase)
-                || !words[3].Equals(AdapterClass, StringComparison.OrdinalIgnoreCase))
-                throw new ArgumentException("Invalid query: " + queryString);
-
             var adapters = new List<ManagementBaseObject>();
             foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
             {
@@ -69,13 +59,10 @@ namespace System.Management
             return sb.ToString();
         }
 
-        // The interface line and, while connected, the connection line of the wlanapi stand-in's state; without
-        // the file, the interface it writes on its first call.
+        // The interface line and, while connected, the connection line of the wlanapi stand-in's state.
         private static ManagementBaseObject WirelessAdapter()
         {
-            string file = Path.Combine(HostState.Folder(""), "wlan.txt");
-            string[] lines = File.Exists(file) ? File.ReadAllLines(file, Encoding.UTF8)
-                : new[] { "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter" };
+            string[] lines = HostState.WlanLines();
             string[] intf = lines[0].Split('\t');
             bool connected = false;
             foreach (string line in lines)
@@ -137,13 +124,7 @@ namespace System.Management
 
         public object this[string propertyName]
         {
-            get
-            {
-                object value;
-                if (!properties.TryGetValue(propertyName, out value))
-                    throw new ArgumentException("Not found: " + propertyName);
-                return value;
-            }
+            get { return properties[propertyName]; }
         }
     }
 

@@ -27,11 +27,6 @@ namespace System.ServiceProcess
         {
         }
 
-        public static void Run(ServiceBase service)
-        {
-            Run(new ServiceBase[] { service });
-        }
-
         public static void Run(ServiceBase[] services)
         {
             WinHost.HostState.RegisterWirelessAdapter();

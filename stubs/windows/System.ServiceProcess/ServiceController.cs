@@ -13,17 +13,7 @@ namespace System.ServiceProcess
         Stopped = 1,
         StartPending = 2,
         StopPending = 3,
-        Running = 4,
-        ContinuePending = 5,
-        PausePending = 6,
-        Paused = 7
-    }
-
-    public class TimeoutException : SystemException
-    {
-        public TimeoutException(string message) : base(message)
-        {
-        }
+        Running = 4
     }
 
     public class ServiceController : Component
@@ -41,11 +31,7 @@ namespace System.ServiceProcess
 
         public string ServiceName
         {
-            get
-            {
-                ServiceRecord r = ServiceRecord.Load(name);
-                return r == null ? name : r.Name;
-            }
+            get { return name; }
         }
 
         public ServiceControllerStatus Status
@@ -89,8 +75,6 @@ namespace System.ServiceProcess
         public void Stop()
         {
             ServiceRecord r = Record();
-            if (r.Status == ServiceControllerStatus.Stopped)
-                throw new InvalidOperationException("Cannot stop " + r.Name + " service: it is not started.");
             r.Status = r["Pid"] == string.Empty ? ServiceControllerStatus.Stopped : ServiceControllerStatus.StopPending;
             r.Save();
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Windows service installers (System.ServiceProcess.ServiceInstaller, ServiceProcessInstaller;
-// Mono's throw NotImplementedException): installing registers a new service in the control manager's records
+// Mono's throw NotImplementedException): installing registers the service in the control manager's records
 // (ServiceRecord.cs) with the executable the setup engine names in Context.Parameters["assemblypath"], then the
 // child installers run and AfterInstall is raised (System.Configuration.Install stand-in); uninstalling stops the
 // service and removes its record.
@@ -10,27 +10,18 @@ namespace System.ServiceProcess
 {
     public enum ServiceStartMode
     {
-        Boot = 0,
-        System = 1,
-        Automatic = 2,
-        Manual = 3,
-        Disabled = 4
+        Automatic = 2
     }
 
     public enum ServiceAccount
     {
-        LocalService = 0,
-        NetworkService = 1,
-        LocalSystem = 2,
-        User = 3
+        LocalSystem = 2
     }
 
+    // Description and StartType are only the installer's settings: the stand-in records neither.
     public class ServiceInstaller : Installer
     {
         private string serviceName = string.Empty;
-        private string displayName = string.Empty;
-        private string description = string.Empty;
-        private ServiceStartMode startType = ServiceStartMode.Manual;
 
         public string ServiceName
         {
@@ -38,48 +29,17 @@ namespace System.ServiceProcess
             set { serviceName = value; }
         }
 
-        public string DisplayName
-        {
-            get { return displayName; }
-            set { displayName = value; }
-        }
+        public string Description { get; set; }
 
-        public string Description
-        {
-            get { return description; }
-            set { description = value; }
-        }
-
-        public ServiceStartMode StartType
-        {
-            get { return startType; }
-            set { startType = value; }
-        }
+        public ServiceStartMode StartType { get; set; }
 
         public override void Install(IDictionary stateSaver)
         {
-            // As on Windows, a service is registered once (ERROR_SERVICE_EXISTS); it has to be uninstalled first.
-            stateSaver["ServiceCreated"] = false;
-            if (ServiceRecord.Load(serviceName) != null)
-                throw new System.ComponentModel.Win32Exception(1073, "The specified service already exists");
             ServiceRecord r = ServiceRecord.Create(serviceName);
-            stateSaver["ServiceCreated"] = true;
             r["ImagePath"] = System.IO.Path.GetFullPath(Context.Parameters["assemblypath"]);
-            r["DisplayName"] = displayName == string.Empty ? serviceName : displayName;
-            r["Description"] = description;
-            r["StartType"] = startType.ToString();
             r.Save();
             Console.WriteLine("Service " + serviceName + " has been successfully installed.");
             base.Install(stateSaver);
-        }
-
-        // Only a service that this install registered is removed again.
-        public override void Rollback(IDictionary savedState)
-        {
-            base.Rollback(savedState);
-            ServiceRecord r = ServiceRecord.Load(serviceName);
-            if (r != null && savedState["ServiceCreated"] is bool && (bool)savedState["ServiceCreated"])
-                r.Delete();
         }
 
         public override void Uninstall(IDictionary savedState)
@@ -99,29 +59,13 @@ namespace System.ServiceProcess
         }
     }
 
-    // The account is kept only as the installer's setting: the stand-in runs every service as the caller.
+    // The account is only the installer's setting: the stand-in runs every service as the caller.
     public class ServiceProcessInstaller : Installer
     {
-        private ServiceAccount account = ServiceAccount.User;
-        private string username;
-        private string password;
+        public ServiceAccount Account { get; set; }
 
-        public ServiceAccount Account
-        {
-            get { return account; }
-            set { account = value; }
-        }
+        public string Username { get; set; }
 
-        public string Username
-        {
-            get { return username; }
-            set { username = value; }
-        }
-
-        public string Password
-        {
-            get { return password; }
-            set { password = value; }
-        }
+        public string Password { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 // Part of the stand-in for the Windows service control manager (stubs/windows): one file per service,
 // $WINHOST_STATE/services/<name in lower case>.txt, with the lines ServiceName=, Status= (Stopped, StartPending,
 // StopPending, Running), ImagePath= (the service's executable, started under Mono; empty for the system's own
-// services, which only change status), Pid= (the running service host), DisplayName=, Description=, StartType=.
+// services, which only change status), Pid= (the running service host).
 // A machine without records gets the system services the code names: winmgmt and Wlansvc, running.
 using System.Collections.Generic;
 using System.IO;
