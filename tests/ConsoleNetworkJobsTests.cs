@@ -416,7 +416,7 @@ namespace Tests
             using (var saved = new SavedFiles())
             using (var c = new Rig())
             {
-                c.Ports.Add(Rig.FreePort());   // nothing listens there
+                c.Ports.Add(Run.FreePort());   // nothing listens there
                 TreeNode net = c.NewNetwork();
                 TreeNode node = c.NewAp(net, "LinksysWRT54GL", 0, "Dead", false);
                 Assert.Equal(NetworkDeviceStatus.OffLine, ((CNetworkDevice)node.Tag).Status);
@@ -559,7 +559,7 @@ namespace Tests
                 Ports = ports;
                 foreach (string m in models)
                 {
-                    int port = FreePort();
+                    int port = Run.FreePort();
                     Routers.Add(m, port, null, null);
                     Ports.Add(port);
                 }
@@ -645,15 +645,6 @@ namespace Tests
             public LinksysRouter Ap(int i)
             {
                 return (LinksysRouter)Routers[Ports[i]];
-            }
-
-            public static int FreePort()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                return port;
             }
 
             // ---- the form's members

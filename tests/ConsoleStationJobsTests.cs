@@ -73,7 +73,7 @@ namespace Tests
                 Aps = new LinksysRouter[aps];
                 for (int i = 0; i < aps; i++)
                 {
-                    int port = FreePort();
+                    int port = Run.FreePort();
                     Aps[i] = (LinksysRouter)Routers.Add("LinksysWRT54GL", port, null, null);
                     Aps[i].Ssid = "OfficeNet";
                     Aps[i].SecurityMode = "wpa2_personal";
@@ -114,15 +114,6 @@ namespace Tests
                 File.Delete(cfg);
                 if (listening) File.Delete(Path.Combine(HostState, "arp.txt"));
             }
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         static void WaitForPort(int port)

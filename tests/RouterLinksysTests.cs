@@ -25,7 +25,7 @@ namespace Tests
 
             public Device(string model)
             {
-                Port = FreePort();
+                Port = Run.FreePort();
                 Server = RouterServer.Start(model + "=" + Port);
             }
 
@@ -33,15 +33,6 @@ namespace Tests
             {
                 Server.Dispose();
             }
-        }
-
-        static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         // The job 005 runs on each access point: open it, read its wireless settings and clients, switch SSID and
@@ -153,7 +144,7 @@ namespace Tests
         [Fact]
         public void DeviceThatDoesNotAnswerStaysOffLine()
         {
-            LinksysWRT54GL ap = new LinksysWRT54GL("127.0.0.1:" + FreePort(), "admin", "admin");
+            LinksysWRT54GL ap = new LinksysWRT54GL("127.0.0.1:" + Run.FreePort(), "admin", "admin");
             ap.Open();
             Assert.Equal(NetworkDeviceStatus.OffLine, ap.Status);
             Assert.Throws<CDeviceWebAccessException>(() => ap.SSID);

@@ -16,10 +16,7 @@ namespace Tests
     {
         static Routers.RouterServer Serve(string model, out int port)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = Run.FreePort();
             return Routers.RouterServer.Start("--user", "admin", "--password", "pw", model + "=" + port);
         }
 
