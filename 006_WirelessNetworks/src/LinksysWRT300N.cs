@@ -1344,19 +1344,30 @@ namespace WirelessNetworks
             RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
             HttpWebRequest request = myRequestState.request;
 
-            // End the Asynchronous request.
-            System.IO.Stream requestStream = request.EndGetRequestStream(asynchronousResult);
+            try
+            {
+                // End the Asynchronous request.
+                System.IO.Stream requestStream = request.EndGetRequestStream(asynchronousResult);
 
-            // create some bytes for posting parameters
-            ASCIIEncoding encode = new ASCIIEncoding();
-            // This is ASCII encoding, so for ASCII text the byte count equals postString.Length.
-            // That is why the string length is used as the write length.
-            byte[] formData = encode.GetBytes(postString);
+                // create some bytes for posting parameters
+                ASCIIEncoding encode = new ASCIIEncoding();
+                // This is ASCII encoding, so for ASCII text the byte count equals postString.Length.
+                // That is why the string length is used as the write length.
+                byte[] formData = encode.GetBytes(postString);
 
-            requestStream.Write(formData, 0, postString.Length);
-            requestStream.Close();
-            // Releases the thread waiting in the POST method, which then calls GetResponse.
-            allDone.Set();
+                requestStream.Write(formData, 0, postString.Length);
+                requestStream.Close();
+            }
+            catch (WebException)
+            {
+                // The router could not be reached: the POST method's GetResponse throws the same
+                // failure on the caller's thread.
+            }
+            finally
+            {
+                // Releases the thread waiting in the POST method, which then calls GetResponse.
+                allDone.Set();
+            }
         }
 
 
