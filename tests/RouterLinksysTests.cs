@@ -107,7 +107,7 @@ namespace Tests
         [Fact]
         public void WRT310NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false);
+            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false, LostRouter);
         }
 
         [Fact]

@@ -1403,7 +1403,8 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Runs on the thread pool once the request stream is ready. It writes the shared
-        /// postString as ASCII and then sets allDone, which releases the caller blocked in WaitOne.
+        /// postString as ASCII and then sets allDone (also when the device cannot be reached),
+        /// which releases the caller blocked in WaitOne.
         /// postString and allDone are instance fields, so only one post may be in flight per
         /// instance; a second concurrent post would overwrite the body and share the event.
         /// </summary>
@@ -1412,23 +1413,33 @@ namespace WirelessNetworks
             RequestState state = (RequestState)asynchronousResult.AsyncState;
             HttpWebRequest webrequest = state.request;
 
-            // End the operation
-            Stream postStream = webrequest.EndGetRequestStream(asynchronousResult);
+            try
+            {
+                // End the operation
+                Stream postStream = webrequest.EndGetRequestStream(asynchronousResult);
 
-            // Convert the string into a byte array.
-            ASCIIEncoding encoding = new ASCIIEncoding();
-            // ASCII encoding gives one byte per character, so postString.Length equals the byte
-            // count written below. This holds only while the body stays ASCII, for example after
-            // URL-encoding "[" as %5B.
-            byte[] byteArray = encoding.GetBytes(postString);
+                // Convert the string into a byte array.
+                ASCIIEncoding encoding = new ASCIIEncoding();
+                // ASCII encoding gives one byte per character, so postString.Length equals the byte
+                // count written below. This holds only while the body stays ASCII, for example after
+                // URL-encoding "[" as %5B.
+                byte[] byteArray = encoding.GetBytes(postString);
 
-            // Write the request data.
-            postStream.Write(byteArray, 0, postString.Length);
-            postStream.Close();
-
-            // Signals the waiting setter that the body is fully written. Until this point the
-            // setter must not call GetResponse.
-            allDone.Set();
+                // Write the request data.
+                postStream.Write(byteArray, 0, postString.Length);
+                postStream.Close();
+            }
+            catch (WebException)
+            {
+                // The device could not be reached: the setter's GetResponse throws the same
+                // failure on the setter's thread.
+            }
+            finally
+            {
+                // Signals the waiting setter that the body is written or the post failed. Until
+                // this point the setter must not call GetResponse.
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
