@@ -119,7 +119,7 @@ namespace Tests
         [Fact]
         public void WRT54G2OpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false);
+            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, LostRouter);
         }
 
         // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and

@@ -1444,7 +1444,8 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Runs on a thread-pool thread once the request stream is ready. It writes the shared
-        /// postString field as ASCII and then signals allDone. The calling method is blocked on
+        /// postString field as ASCII and then signals allDone, also when the router cannot be
+        /// reached. The calling method is blocked on
         /// allDone.WaitOne() until then, so postString must be assigned before
         /// BeginGetRequestStream and must not change until the wait returns. Only one post can be
         /// in flight per instance.
@@ -1453,16 +1454,26 @@ namespace WirelessNetworks
         {
             RequestState rs = (RequestState)asynchronousResult.AsyncState;
             HttpWebRequest PostRequest = rs.request;
-            Stream postStream = PostRequest.EndGetRequestStream(asynchronousResult);
-            // get the POST command going to the router
-            ASCIIEncoding encod = new ASCIIEncoding();
-            byte[] byte1 = encod.GetBytes(postString);
-            // The byte count comes from postString.Length. That equals the byte count only because
-            // ASCIIEncoding emits exactly one byte per char.
-            postStream.Write(byte1, 0, postString.Length);
-            postStream.Close();
-            // Signal the task complete
-            allDone.Set();
+            try
+            {
+                Stream postStream = PostRequest.EndGetRequestStream(asynchronousResult);
+                // get the POST command going to the router
+                ASCIIEncoding encod = new ASCIIEncoding();
+                byte[] byte1 = encod.GetBytes(postString);
+                // The byte count comes from postString.Length. That equals the byte count only because
+                // ASCIIEncoding emits exactly one byte per char.
+                postStream.Write(byte1, 0, postString.Length);
+                postStream.Close();
+            }
+            catch (WebException)
+            {
+                // the router could not be reached: the caller's GetResponse throws the same failure
+            }
+            finally
+            {
+                // Signal the task complete
+                allDone.Set();
+            }
         }
 
         /// <summary>
