@@ -80,10 +80,18 @@ namespace Tests
             }
         }
 
-        // The router goes away once a setter has read it, before the setter posts (PreparePost notes the time of its
-        // read a second before the post): the setter throws the failure instead of waiting for ever.
-        static void LostRouter(CNetworkDevice dev, Device d)
+        // An address added to the MAC filter's forward list and posted; then the router goes away once a setter has
+        // read it, before the setter posts (PreparePost notes the time of its read a second before the post): the
+        // setter throws the failure instead of waiting for ever.
+        static void FilterAndLostRouter(CNetworkDevice dev, Device d)
         {
+            IMacFilter filter = (IMacFilter)dev;
+            MACAddress laptop = new MACAddress("00:1B:63:A1:02:03");
+            Assert.True(filter.AddMacFilterForwardToList(laptop));
+            filter.UpdateMacFilterForwarding();
+            Assert.True(filter.IsUsingMACFilterForwarding);
+            Assert.True(filter.ForwardList.Contains(laptop));
+
             FieldInfo read = dev.GetType().GetField("lastLoginTime", BindingFlags.NonPublic | BindingFlags.Instance);
             object before = read.GetValue(dev);
             Task set = Task.Run(() => ((IApBss)dev).SSID = "lobby");
@@ -101,13 +109,13 @@ namespace Tests
         [Fact]
         public void WRT300NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT300N", (ip, user, pass) => new LinksysWRT300N(ip, user, pass), true, LostRouter);
+            OpenChangeReadBack("LinksysWRT300N", (ip, user, pass) => new LinksysWRT300N(ip, user, pass), true, FilterAndLostRouter);
         }
 
         [Fact]
         public void WRT310NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false, LostRouter);
+            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false, FilterAndLostRouter);
         }
 
         [Fact]
@@ -119,7 +127,7 @@ namespace Tests
         [Fact]
         public void WRT54G2OpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, LostRouter);
+            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, FilterAndLostRouter);
         }
 
         // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and

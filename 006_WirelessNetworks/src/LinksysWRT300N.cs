@@ -1481,6 +1481,7 @@ namespace WirelessNetworks
             request.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             request.Method = "POST";
             PreparePost();
+            request.Credentials = netCredential;
             request.ContentType = "application/x-www-form-urlencoded";
             request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             request.PreAuthenticate = true;

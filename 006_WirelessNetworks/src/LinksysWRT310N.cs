@@ -1606,6 +1606,7 @@ namespace WirelessNetworks
 
 	        PreparePost();
 
+             request.Credentials = netCredential;
              request.ContentType = "application/x-www-form-urlencoded";
              request.AuthenticationLevel = AuthenticationLevel.MutualAuthRequested;
              request.PreAuthenticate = true;

@@ -1617,6 +1617,7 @@ namespace WirelessNetworks
             NewMacFRequest.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             NewMacFRequest.Method = "POST";
             PreparePost();
+            NewMacFRequest.Credentials = netCredential;
             NewMacFRequest.ContentType = "application/x-www-form-urlencoded";
 
             NewMacFRequest.AuthenticationLevel = AuthenticationLevel.MutualAuthRequested;
