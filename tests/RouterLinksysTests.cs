@@ -80,9 +80,9 @@ namespace Tests
             }
         }
 
-        // An address added to the MAC filter's forward list and posted; then the router goes away once a setter has
-        // read it, before the setter posts (PreparePost notes the time of its read a second before the post): the
-        // setter throws the failure instead of waiting for ever.
+        // An address added to the MAC filter's forward list and posted, filtering switched off again; then the router
+        // goes away once a setter has read it, before the setter posts (PreparePost notes the time of its read a second
+        // before the post): the setter throws the failure instead of waiting for ever.
         static void FilterAndLostRouter(CNetworkDevice dev, Device d)
         {
             IMacFilter filter = (IMacFilter)dev;
@@ -91,6 +91,8 @@ namespace Tests
             filter.UpdateMacFilterForwarding();
             Assert.True(filter.IsUsingMACFilterForwarding);
             Assert.True(filter.ForwardList.Contains(laptop));
+            filter.DisableMacFForwarding();
+            Assert.False(filter.IsUsingMACFiltering);
 
             FieldInfo read = dev.GetType().GetField("lastLoginTime", BindingFlags.NonPublic | BindingFlags.Instance);
             object before = read.GetValue(dev);

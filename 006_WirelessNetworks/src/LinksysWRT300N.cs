@@ -806,6 +806,7 @@ namespace WirelessNetworks
             request.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             request.Method = "POST";
             PreparePost();
+            request.Credentials = netCredential;
             request.ContentType = "application/x-www-form-urlencoded";
             request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             request.PreAuthenticate = true;
@@ -820,7 +821,14 @@ namespace WirelessNetworks
             allDone.WaitOne();
             allDone.Reset();
 
-            request.Abort();
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+
+            System.IO.Stream receiveStream = response.GetResponseStream();
+            System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream);
+            readStream.ReadToEnd();
+            receiveStream.Close();
+            readStream.Close();
+            response.Close();
 
             Thread.Sleep(1000);
         }

@@ -734,6 +734,7 @@ namespace WirelessNetworks
 
 		        PreparePost();
 
+                request.Credentials = netCredential;
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.AuthenticationLevel = AuthenticationLevel.MutualAuthRequested;
                 request.PreAuthenticate = true;
@@ -751,12 +752,18 @@ namespace WirelessNetworks
 		        postString = "config.mac_filter_enabled=false&config.mac_allow_deny=0&mode=0";
                 request.BeginGetRequestStream(generic_Callback, state);
 
-                // Waits only for the body to be written, then aborts without reading a response,
-                // so no reply is checked.
+                // Waits for the body to be written, then reads the reply; a failed post throws here.
                 allDone.WaitOne();
                 allDone.Reset();
 
-                request.Abort();
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                Stream responsestream = response.GetResponseStream();
+                StreamReader reader2 = new StreamReader(responsestream);
+                reader2.ReadToEnd();
+
+                responsestream.Close();
+                reader2.Close();
+                response.Close();
 
                 Thread.Sleep(1000);
         }

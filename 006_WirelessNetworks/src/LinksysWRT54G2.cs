@@ -862,8 +862,7 @@ namespace WirelessNetworks
         }
 
         /// <summary>
-        /// Posts filter off and allow/deny 0, then aborts the request without reading a response.
-        /// Completion is assumed after the stream write and the one-second pause.
+        /// Posts filter off and allow/deny 0 and reads the response; a failed post throws.
         /// </summary>
         public void DisableMacFForwarding()
         {
@@ -872,6 +871,7 @@ namespace WirelessNetworks
             MacAllowAllRequest.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             MacAllowAllRequest.Method = "POST";
             PreparePost();
+            MacAllowAllRequest.Credentials = netCredential;
             MacAllowAllRequest.ContentType = "application/x-www-form-urlencoded";
 
             MacAllowAllRequest.AuthenticationLevel = AuthenticationLevel.MutualAuthRequested;
@@ -886,7 +886,14 @@ namespace WirelessNetworks
             MacAllowAllRequest.BeginGetRequestStream(new AsyncCallback(generic_Callback), rs);
             allDone.WaitOne();
             allDone.Reset();
-            MacAllowAllRequest.Abort();
+            HttpWebResponse response = (HttpWebResponse)MacAllowAllRequest.GetResponse();
+            Stream readStream = response.GetResponseStream();
+            StreamReader objReader = new StreamReader(readStream);
+
+            string dataDriverReturned = objReader.ReadToEnd();
+            readStream.Close();
+            objReader.Close();
+            response.Close();
 
             Thread.Sleep(1000);
         }
