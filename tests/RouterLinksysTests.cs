@@ -80,17 +80,18 @@ namespace Tests
             }
         }
 
-        // An address added to the MAC filter's forward list and posted, filtering switched off again; then the router
-        // goes away once a setter has read it, before the setter posts (PreparePost notes the time of its read a second
-        // before the post): the setter throws the failure instead of waiting for ever.
+        // Two addresses added to the MAC filter's forward list and posted together, filtering switched off again; then
+        // the router goes away once a setter has read it, before the setter posts (PreparePost notes the time of its
+        // read a second before the post): the setter throws the failure instead of waiting for ever.
         static void FilterAndLostRouter(CNetworkDevice dev, Device d)
         {
             IMacFilter filter = (IMacFilter)dev;
-            MACAddress laptop = new MACAddress("00:1B:63:A1:02:03");
+            MACAddress laptop = new MACAddress("00:1B:63:A1:02:03"), desktop = new MACAddress("00:16:CB:0A:0B:0C");
             Assert.True(filter.AddMacFilterForwardToList(laptop));
+            Assert.True(filter.AddMacFilterForwardToList(desktop));
             filter.UpdateMacFilterForwarding();
             Assert.True(filter.IsUsingMACFilterForwarding);
-            Assert.True(filter.ForwardList.Contains(laptop));
+            Assert.Equal(new[] { laptop, desktop }, filter.ForwardList.macs.Cast<MACAddress>());
             filter.DisableMacFForwarding();
             Assert.False(filter.IsUsingMACFiltering);
 

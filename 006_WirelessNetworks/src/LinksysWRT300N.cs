@@ -1456,9 +1456,10 @@ namespace WirelessNetworks
 
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            // The local list is refreshed from the device first, so additions are made to the
-            // current device list. Nothing is sent until UpdateMacFilterForwarding is called.
-            GetMACFilteringInfo();
+            // The local list is read from the device only while it is empty, so additions not yet
+            // posted are kept. Nothing is sent until UpdateMacFilterForwarding is called.
+            if (macList.count == 0)
+                GetMACFilteringInfo();
             if (macList.Contains(macAddress))
                 return true;
             // A full list rejects the address. A duplicate is reported as success without being

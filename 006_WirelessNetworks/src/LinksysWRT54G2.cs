@@ -1567,13 +1567,14 @@ namespace WirelessNetworks
         }
 
         /// <summary>
-        /// Changes only the local list after a fresh read from the device. Nothing reaches the
-        /// router until UpdateMacFilterForwarding posts it. Returns true when the address is
+        /// Changes only the local list, which is read from the device only while it is empty, so
+        /// additions not yet posted are kept. Nothing reaches the router until
+        /// UpdateMacFilterForwarding posts it. Returns true when the address is
         /// already present, and false only when the list is at maxCount.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();
+            if (macList.count == 0) GetMACFilteringInfo();
             if (macList.Contains(macAddress))
             {
                 return true;
