@@ -1563,9 +1563,10 @@ namespace WirelessNetworks
 
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            // Re-reads the device list first, so any local additions not yet posted are discarded
-            // before this address is added.
-            GetMACFilteringInfo();
+            // Reads the device list only while the local list is empty, so local additions not yet
+            // posted are kept.
+            if (macList.count == 0)
+                GetMACFilteringInfo();
             if (macList.Contains(macAddress))
             {
                 return true;
