@@ -80,11 +80,16 @@ namespace Tests
             }
         }
 
-        // Two addresses added to the MAC filter's forward list and posted together, filtering switched off again; then
-        // the router goes away once a setter has read it, before the setter posts (PreparePost notes the time of its
-        // read a second before the post): the setter throws the failure instead of waiting for ever.
-        static void FilterAndLostRouter(CNetworkDevice dev, Device d)
+        // An SSID with characters a form gives a meaning to; two addresses added to the MAC filter's forward list and
+        // posted together, filtering switched off again; then the router goes away once a setter has read it, before
+        // the setter posts (PreparePost notes the time of its read a second before the post): the setter throws the
+        // failure instead of waiting for ever.
+        static void NamesFilterAndLostRouter(CNetworkDevice dev, Device d)
         {
+            IApBss bss = (IApBss)dev;
+            bss.SSID = "office ap+2";
+            Assert.Equal("office ap+2", bss.SSID);
+
             IMacFilter filter = (IMacFilter)dev;
             MACAddress laptop = new MACAddress("00:1B:63:A1:02:03"), desktop = new MACAddress("00:16:CB:0A:0B:0C");
             Assert.True(filter.AddMacFilterForwardToList(laptop));
@@ -97,7 +102,7 @@ namespace Tests
 
             FieldInfo read = dev.GetType().GetField("lastLoginTime", BindingFlags.NonPublic | BindingFlags.Instance);
             object before = read.GetValue(dev);
-            Task set = Task.Run(() => ((IApBss)dev).SSID = "lobby");
+            Task set = Task.Run(() => bss.SSID = "lobby");
             Assert.True(SpinWait.SpinUntil(() => !read.GetValue(dev).Equals(before), 30000));
             d.Server.Dispose();
             Assert.IsType<WebException>(Assert.Throws<AggregateException>(() => set.Wait(30000)).InnerException);
@@ -112,13 +117,13 @@ namespace Tests
         [Fact]
         public void WRT300NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT300N", (ip, user, pass) => new LinksysWRT300N(ip, user, pass), true, FilterAndLostRouter);
+            OpenChangeReadBack("LinksysWRT300N", (ip, user, pass) => new LinksysWRT300N(ip, user, pass), true, NamesFilterAndLostRouter);
         }
 
         [Fact]
         public void WRT310NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false, FilterAndLostRouter);
+            OpenChangeReadBack("LinksysWRT310N", (ip, user, pass) => new LinksysWRT310N(ip, user, pass), false, NamesFilterAndLostRouter);
         }
 
         [Fact]
@@ -130,7 +135,7 @@ namespace Tests
         [Fact]
         public void WRT54G2OpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, FilterAndLostRouter);
+            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, NamesFilterAndLostRouter);
         }
 
         // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and

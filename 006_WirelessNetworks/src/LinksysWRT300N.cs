@@ -318,9 +318,8 @@ namespace WirelessNetworks
             RequestState requestState = new RequestState();
             requestState.request = request;
             processName = "Linksys WRT300N set SSID";
-            // Only wl_ssid is sent with the Apply action. The value is appended as is, without URL
-            // encoding.
-            postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&commit=1&wl_ssid=" + newSSID;
+            // Only wl_ssid is sent with the Apply action. The value is URL-encoded.
+            postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&commit=1&wl_ssid=" + Uri.EscapeDataString(newSSID);
             // The body is written on the callback thread. WaitOne blocks until generic_Callback
             // has closed the request stream, and GetResponse must not be called before that.
             request.BeginGetRequestStream(new AsyncCallback(generic_Callback), requestState);
