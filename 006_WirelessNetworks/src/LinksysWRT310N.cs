@@ -311,7 +311,7 @@ namespace WirelessNetworks
 
 
             processName = "Linksys WRT310N set SSID";
-            postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&commit=1&wl_ssid=" + newSSID;
+            postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&commit=1&wl_ssid=" + Uri.EscapeDataString(newSSID);
             request.BeginGetRequestStream(generic_Callback, state);
 
 
