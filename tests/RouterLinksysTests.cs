@@ -80,15 +80,17 @@ namespace Tests
             }
         }
 
-        // An SSID with characters a form gives a meaning to; two addresses added to the MAC filter's forward list and
-        // posted together, filtering switched off again; then the router goes away once a setter has read it, before
-        // the setter posts (PreparePost notes the time of its read a second before the post): the setter throws the
-        // failure instead of waiting for ever.
+        // An SSID and a pass phrase with characters a form gives a meaning to; two addresses added to the MAC filter's
+        // forward list and posted together, filtering switched off again; then the router goes away once a setter has
+        // read it, before the setter posts (PreparePost notes the time of its read a second before the post): the
+        // setter throws the failure instead of waiting for ever.
         static void NamesFilterAndLostRouter(CNetworkDevice dev, Device d)
         {
             IApBss bss = (IApBss)dev;
             bss.SSID = "office ap+2";
             Assert.Equal("office ap+2", bss.SSID);
+            Assert.True(bss.SetWpaPsk(new WPAPSKKey(true, "Pass+2 Phrase%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+            Assert.Equal("Pass+2 Phrase%", bss.WpaPskKeyValue.PSKKey);
 
             IMacFilter filter = (IMacFilter)dev;
             MACAddress laptop = new MACAddress("00:1B:63:A1:02:03"), desktop = new MACAddress("00:16:CB:0A:0B:0C");

@@ -1430,14 +1430,14 @@ namespace WirelessNetworks
             else if (newCipherMode == CipherMode.AESandTKIP)
                 cryptoStr = "tkip%2Baes";
             processName = "Linksys WRT300N set WPA PSK";
-            // The key is sent both as wsc_nwkey and as wl_wpa_psk, without URL encoding. Any
+            // The key is sent both as wsc_nwkey and as wl_wpa_psk, URL-encoded. Any
             // PSKMode other than WPAPSK is posted as wpa2_personal. The group key rekey interval
             // is fixed at 3600 seconds.
             postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&security_mode_last=&wl_wep_last=&wait_time=3&wsc_nwkey=" +
-                newPskKey.PSKKey +
+                Uri.EscapeDataString(newPskKey.PSKKey) +
                 "&security_mode2=" + (newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal") +
                 "&wl_crypto=&wl_crypto=" + cryptoStr + "&wl_wpa_psk=" +
-                newPskKey.PSKKey + "&wl_wpa_gtk_rekey=3600";
+                Uri.EscapeDataString(newPskKey.PSKKey) + "&wl_wpa_gtk_rekey=3600";
             request.BeginGetRequestStream(new AsyncCallback(generic_Callback), requestState);
             allDone.WaitOne();
             allDone.Reset();
