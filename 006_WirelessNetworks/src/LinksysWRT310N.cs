@@ -1523,16 +1523,16 @@ namespace WirelessNetworks
 
             
             processName = "Linksys WRT310N set WPA PSK";
-            // The passphrase is concatenated unencoded into both wsc_nwkey and wl_wpa_psk.
-            // Characters such as & or + in a passphrase would change the posted fields. Any mode
+            // The passphrase is URL-encoded into both wsc_nwkey and wl_wpa_psk, so characters
+            // such as & or + cannot change the posted fields. Any mode
             // other than WPAPSK is posted as wpa2_personal.
             postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&"
                        + "security_mode_last=&wl_wep_last=&wait_time=3&wsc_nwkey="
-                       + newPskKey.PSKKey
+                       + Uri.EscapeDataString(newPskKey.PSKKey)
                        + "&wl_wsc_mode=enabled&wsc_security_auto=0&security_mode2="
                        + ((newPskMode == PSKMode.WPAPSK) ? "wpa_personal" : "wpa2_personal")
                        + "&wl_crypto=&wl_crypto=" + wpaModeString
-                       + "&wl_wpa_psk=" + newPskKey.PSKKey
+                       + "&wl_wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey)
                        + "&wl_wpa_gtk_rekey=3600";
 
 
