@@ -307,9 +307,9 @@ namespace WirelessNetworks
             RequestState rs = new RequestState();
             rs.request = NewSSIDRequest;
             processName = "Linksys WRT54G2 set SSID";
-            // The SSID is appended without URL encoding. Channel and mode fields are also sent
+            // The SSID is appended URL-encoded. Channel and mode fields are also sent
             // with fixed values in the same WBasic post.
-            postString = "submit_type=&action=apply&wsc_smode=1&channelno=11&OldWirelessMode=3&Mode=3&SSID=" + newSSID + "&layout=en";
+            postString = "submit_type=&action=apply&wsc_smode=1&channelno=11&OldWirelessMode=3&Mode=3&SSID=" + Uri.EscapeDataString(newSSID) + "&layout=en";
             NewSSIDRequest.BeginGetRequestStream(new AsyncCallback(generic_Callback), rs);
             allDone.WaitOne();
             // when the async call returns, it will wait manual reset to false
@@ -1548,8 +1548,8 @@ namespace WirelessNetworks
             processName = "Linksys WRT54G2 set WPA PSK";
             // SecurityMode=3 selects the personal WPA mode on this page. CipherType is 2 for
             // AESandTKIP and 1 for any other CipherMode. newPskMode is stored by SetWpaPsk but not
-            // used in this post. The passphrase is appended without URL encoding.
-            postString = "SecurityMode=3&CipherType=" + (newCipherMode == CipherMode.AESandTKIP ? "2" : "1") + "&PassPhrase=" + newPskKey.PSKKey + "&GkuInterval=3600&layout=en";
+            // used in this post. The passphrase is appended URL-encoded.
+            postString = "SecurityMode=3&CipherType=" + (newCipherMode == CipherMode.AESandTKIP ? "2" : "1") + "&PassPhrase=" + Uri.EscapeDataString(newPskKey.PSKKey) + "&GkuInterval=3600&layout=en";
             NewPskRequest.BeginGetRequestStream(new AsyncCallback(generic_Callback), rs);
             allDone.WaitOne();
             // when the async call returns, it will wait manual reset to false
