@@ -137,7 +137,16 @@ namespace Tests
         [Fact]
         public void WRT54G2OpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, NamesFilterAndLostRouter);
+            OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false, (dev, d) =>
+            {
+                // WEP and RADIUS, the mode's name written right after the selected option's opening
+                LinksysRouter router = (LinksysRouter)d.Server[d.Port];
+                router.SecurityMode = "wep";
+                Assert.Equal(EncryptionType.WEP40or128, ((IApBss)dev).EncryptionState);
+                router.SecurityMode = "radius";
+                Assert.True(((IApBss)dev).Is8021XEnabled);
+                NamesFilterAndLostRouter(dev, d);
+            });
         }
 
         // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and

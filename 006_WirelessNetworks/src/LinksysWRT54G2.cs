@@ -1145,11 +1145,11 @@ namespace WirelessNetworks
             if (currentMode > SecModeLoc)
             {
                 securityMode = str.Substring(currentMode + "selected>\"+".Length, 30);
-                if (securityMode.IndexOf("wlansec.wep", 0) > 0)
+                if (securityMode.IndexOf("wlansec.wep", 0) > -1)
                     wepEnabled = true;
-                else if ((securityMode.IndexOf("wlansec.wpapersharekey", 0) > 0) || (securityMode.IndexOf("wlansec.wpa2personal", 0) > 0))
+                else if ((securityMode.IndexOf("wlansec.wpapersharekey", 0) > -1) || (securityMode.IndexOf("wlansec.wpa2personal", 0) > -1))
                     wpapskEnabled = true;
-                else if ((securityMode.IndexOf("wlansec.wparadius", 0) > 0) || (securityMode.IndexOf("wlansec.wpa2enterprise", 0) > 0) || (securityMode.IndexOf("wlansec.radius", 0) > 0))
+                else if ((securityMode.IndexOf("wlansec.wparadius", 0) > -1) || (securityMode.IndexOf("wlansec.wpa2enterprise", 0) > -1) || (securityMode.IndexOf("wlansec.radius", 0) > -1))
                     use8021x = true;
 
             }

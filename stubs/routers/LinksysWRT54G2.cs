@@ -119,7 +119,7 @@ namespace Routers
             sb.Append("Security Mode: <SELECT onchange=SelMode(this.form) name=SecurityMode>\n<SCRIPT>\n");
             int mode = System.Array.IndexOf(Modes, SecurityMode);
             for (int i = 0; i < Modes.Length; i++)
-                sb.Append("document.write(\"<OPTION value=" + i + (i == mode ? " selected" : "") + ">\"+ " + ModeText[i] + " +\"</OPTION>\");\n");
+                sb.Append("document.write(\"<OPTION value=" + i + (i == mode ? " selected" : "") + ">\"+" + ModeText[i] + "+\"</OPTION>\");\n");
             sb.Append("</SCRIPT>\n</SELECT>\n");
             if (SecurityMode.EndsWith("_personal"))
             {
