@@ -39,19 +39,18 @@ namespace CustomInstall
                 // entry (for example C:\App inside C:\App2) counts as already present.
                 int idx = oldVal.IndexOf(newVal, StringComparison.CurrentCultureIgnoreCase);
                 // If the installation directory is already in the Path variable
-                // there is nothing to do...
-                if (idx > 0)
-                    return;
+                // there is nothing to add; the service is still registered below.
+                if (idx < 0)
+                {
+                    // Only add a separator when one is missing, so a Path ending in ";" does not get
+                    // an empty entry.
+                    if (oldVal.EndsWith(";"))
+                        oldVal += newVal;
+                    else
+                        oldVal = oldVal + ";" + newVal;
 
-                // Only add a separator when one is missing, so a Path ending in ";" does not get
-                // an empty entry.
-                if (oldVal.EndsWith(";"))
-                    oldVal += newVal;
-                else
-                    oldVal = oldVal + ";" + newVal;
-                
-                
-                System.Environment.SetEnvironmentVariable("Path", oldVal, EnvironmentVariableTarget.Machine);
+                    System.Environment.SetEnvironmentVariable("Path", oldVal, EnvironmentVariableTarget.Machine);
+                }
                     }catch(Exception ex){
                         
                       // A missing directory or a failed Path write is only printed; service
