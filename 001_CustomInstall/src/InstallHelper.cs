@@ -35,9 +35,9 @@ namespace CustomInstall
                     throw new Exception("The installation directory " + dir + " does not exist!");
 
                 newVal = dir;
-                // This is a plain substring test, so a directory that is a prefix of an existing
-                // entry (for example C:\App inside C:\App2) counts as already present.
-                int idx = oldVal.IndexOf(newVal, StringComparison.CurrentCultureIgnoreCase);
+                // Whole entries are compared, so a directory that is a prefix of an existing
+                // entry (for example C:\App inside C:\App2) does not count as present.
+                int idx = (";" + oldVal + ";").IndexOf(";" + newVal + ";", StringComparison.CurrentCultureIgnoreCase);
                 // If the installation directory is already in the Path variable
                 // there is nothing to add; the service is still registered below.
                 if (idx < 0)
@@ -133,7 +133,8 @@ namespace CustomInstall
             proCMD.WaitForExit();
             // Remove the installation directory from the Path variable
             try{
-            int idx = oldVal.IndexOf(dir, StringComparison.CurrentCultureIgnoreCase);
+            // The index of the whole entry, not of a longer entry that starts with dir.
+            int idx = (";" + oldVal + ";").IndexOf(";" + dir + ";", StringComparison.CurrentCultureIgnoreCase);
 
             if (idx >= 0)
             {
