@@ -96,9 +96,9 @@ namespace Tests
         }
 
         // Install prints the missing folder and goes on without a service to register; Uninstall stops the
-        // service first and then refuses, leaving it registered.
+        // service, prints the missing folder and completes, leaving it registered (nothing to unregister it with).
         [Fact]
-        public void APathDirThatDoesNotExistRegistersNothingAndStopsTheUninstallAfterTheStop()
+        public void APathDirThatDoesNotExistRegistersNothingAndUninstallCompletesAfterTheStop()
         {
             string missing = Path.Combine(state, "missing");
             var (rc, output) = InstallUtil("/PathDir=" + missing);
@@ -108,8 +108,8 @@ namespace Tests
             // a registered service, running without a host of its own
             File.WriteAllText(Path.Combine(state, "services", "waservice.txt"), "ServiceName=WAService\nStatus=Running\n");
             (rc, output) = InstallUtil("/u /PathDir=" + missing);
-            Assert.Equal(1, rc);
-            Assert.Contains("System.Exception: The installation directory " + missing + " does not exist!", output);
+            Assert.True(rc == 0, output);
+            Assert.Contains("exception The installation directory " + missing + " does not exist!", output);
             Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("WAService").Status);
         }
 

@@ -116,6 +116,7 @@ namespace CustomInstall
             string oldVal = System.Environment.GetEnvironmentVariable("Path",EnvironmentVariableTarget.Machine);
             // Read the installation DIR from the context Parameters
             string dir = Context.Parameters["PathDir"];
+            try{
             // Check
             if (!Directory.Exists(dir))
                 throw new Exception("The installation directory " + dir + " does not exist!");
@@ -132,7 +133,6 @@ namespace CustomInstall
             // Wait for ends
             proCMD.WaitForExit();
             // Remove the installation directory from the Path variable
-            try{
             // The index of the whole entry, not of a longer entry that starts with dir.
             int idx = (";" + oldVal + ";").IndexOf(";" + dir + ";", StringComparison.CurrentCultureIgnoreCase);
 
@@ -166,7 +166,8 @@ namespace CustomInstall
             }
             finally{
 
-                // Always runs so the base uninstall completes even if Path cleanup throws.
+                // Always runs so the base uninstall completes even if the folder is missing or Path
+                // cleanup throws.
                 base.Uninstall(stateSaver); 
             }
             
