@@ -58,9 +58,9 @@ namespace Tests
         }
 
         [Fact]
-        public void MissingAttachmentSendsNothing()
+        public void MissingAttachmentSendsNothingAndTellsTheCaller()
         {
-            Message(Path.Combine(mailDir, "missing.txt")).SendEmail();
+            Assert.Throws<FileNotFoundException>(() => Message(Path.Combine(mailDir, "missing.txt")).SendEmail());
             Thread.Sleep(500);
             Assert.Empty(Directory.GetFiles(mailDir, "*.eml"));
         }

@@ -79,7 +79,7 @@ namespace WirelessWizard
             try
             {
                 // Runs inside the outer try, so a null, missing or unreadable attachment path
-                // lands in the general handler below and the mail is never sent.
+                // lands in the general handler below, which passes it on; the mail is not sent.
                 System.Net.Mail.Attachment attachment = new Attachment(m_attachment);
                 mail.Attachments.Add(attachment);
 
@@ -102,11 +102,12 @@ namespace WirelessWizard
             }
             catch (Exception ex)
             {
-                // Catch-all: every failure is only written to the console, so the caller gets no
-                // signal that sending failed.
+                // Catch-all: every failure is written to the console and passed on, so the caller
+                // knows that sending failed.
                 Console.WriteLine("Unknown Exception occurred {0}", ex.Message);
                 Console.WriteLine("Here is the Full Message output");
                 Console.WriteLine("{0}", ex.ToString());
+                throw;
             }
         }
     }
