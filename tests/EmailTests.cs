@@ -55,6 +55,10 @@ namespace Tests
             Assert.Contains(Path.GetFileName(file), mail);
             Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(file)), mail);
             File.Delete(file);
+
+            // a message with no attachment set goes as it is
+            Message(null).SendEmail();
+            Assert.Equal(2, Directory.GetFiles(mailDir, "*.eml").Length);
         }
 
         [Fact]

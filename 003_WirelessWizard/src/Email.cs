@@ -78,10 +78,11 @@ namespace WirelessWizard
 
             try
             {
-                // Runs inside the outer try, so a null, missing or unreadable attachment path
-                // lands in the general handler below, which passes it on; the mail is not sent.
-                System.Net.Mail.Attachment attachment = new Attachment(m_attachment);
-                mail.Attachments.Add(attachment);
+                // A message without an attachment is sent as it is. Runs inside the outer try, so a
+                // missing or unreadable attachment path lands in the general handler below, which
+                // passes it on; the mail is not sent.
+                if (m_attachment != null)
+                    mail.Attachments.Add(new Attachment(m_attachment));
 
                 // Only HttpException is caught here; SmtpException and every other send failure
                 // falls through to the outer handler instead.
