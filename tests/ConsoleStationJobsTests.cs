@@ -232,6 +232,11 @@ namespace Tests
                 Click(c.W, "WWPassPreset");
                 Assert.Equal(rows.Select(r => r.SSID), c.Wlan.DTWlanSetting.Rows.Cast<DataSetWlanSettings.DTWlanSettingRow>().Select(r => r.SSID));
                 Set(c.W, "bUpdatingAP", false);
+
+                // OK refused (no switch time chosen), then the dialog closed with its close box: nothing changes
+                var said = WhenDialog<PresetPassPhrase>(() => Click(c.W, "WWPassPreset"), d => Ctl<Button>(d, "m_okButton").PerformClick());
+                Assert.Contains(said, s => s.StartsWith("Invalid Time"));
+                Assert.Equal(rows.Select(r => r.SSID), c.Wlan.DTWlanSetting.Rows.Cast<DataSetWlanSettings.DTWlanSettingRow>().Select(r => r.SSID));
             }
         }
 

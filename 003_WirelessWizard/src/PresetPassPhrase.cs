@@ -655,9 +655,10 @@ namespace WirelessWizard {
         }
 
         private void m_okButton_Click(object sender, EventArgs e) {
-            m_bCancelled = false;
-            // On invalid input the dialog stays open so the user can correct it.
-            if (Validate_Input())
+            // On invalid input the dialog stays open so the user can correct it, and stays
+            // cancelled until OK is pressed on valid input.
+            m_bCancelled = !Validate_Input();
+            if (!m_bCancelled)
                 Close();
         }
 
