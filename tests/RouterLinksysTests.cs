@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using CustomExceptions;
 using LinksysRouter = Routers.LinksysRouter;
 using RouterServer = Routers.RouterServer;
@@ -36,8 +39,9 @@ namespace Tests
         }
 
         // The job 005 runs on each access point: open it, read its wireless settings and clients, switch SSID and
-        // pass phrase together (SetWpaPskWithSSID) and read them back.
-        static void OpenChangeReadBack(string model, Func<string, string, string, CNetworkDevice> create, bool onlyWirelessClients)
+        // pass phrase together (SetWpaPskWithSSID) and read them back; then what more a model's test asks.
+        static void OpenChangeReadBack(string model, Func<string, string, string, CNetworkDevice> create, bool onlyWirelessClients,
+            Action<CNetworkDevice, Device> more = null)
         {
             using (Device d = new Device(model))
             {
@@ -72,13 +76,26 @@ namespace Tests
                 Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, bss.AuthType);
                 Assert.Equal(EncryptionType.TKIPOrAESCCMP, bss.EncryptionState);
                 Assert.Equal("Pass-2Phrase", bss.WpaPskKeyValue.PSKKey);
+                if (more != null) more(dev, d);
             }
+        }
+
+        // The router goes away once a setter has read it, before the setter posts (PreparePost notes the time of its
+        // read a second before the post): the setter throws the failure instead of waiting for ever.
+        static void LostRouter(CNetworkDevice dev, Device d)
+        {
+            FieldInfo read = dev.GetType().GetField("lastLoginTime", BindingFlags.NonPublic | BindingFlags.Instance);
+            object before = read.GetValue(dev);
+            Task set = Task.Run(() => ((IApBss)dev).SSID = "lobby");
+            Assert.True(SpinWait.SpinUntil(() => !read.GetValue(dev).Equals(before), 30000));
+            d.Server.Dispose();
+            Assert.IsType<WebException>(Assert.Throws<AggregateException>(() => set.Wait(30000)).InnerException);
         }
 
         [Fact]
         public void WRT54GLOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false);
+            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false, LostRouter);
         }
 
         [Fact]

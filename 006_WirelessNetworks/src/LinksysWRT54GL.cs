@@ -1588,26 +1588,37 @@ namespace WirelessNetworks
         /// <summary>
         /// Completes the upload started by BeginGetRequestStream: writes postString as ASCII to the
         /// request body, closes it and signals allDone so the waiting setter can read the response.
+        /// A request that fails here (router unreachable, connection refused) still signals allDone;
+        /// the setter's own GetResponse then throws the WebException to its caller.
         /// Because postString and allDone are instance fields, only one post may be in flight per
         /// instance; a second concurrent setter would overwrite the body before this callback reads
         /// it.
         /// </summary>
         private void generic_Callback(IAsyncResult asynchronousResult)
         {
-            RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
-            System.Net.HttpWebRequest myHttpWebRequest = myRequestState.request;
+            try
+            {
+                RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
+                System.Net.HttpWebRequest myHttpWebRequest = myRequestState.request;
 
-            // End the operation
-            System.IO.Stream streamResponse = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+                // End the operation
+                System.IO.Stream streamResponse = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
+                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
 
-            // Convert the string into an array of bytes.
-            byte[] buffer = encoding.GetBytes(this.postString);
+                // Convert the string into an array of bytes.
+                byte[] buffer = encoding.GetBytes(this.postString);
 
-            // Write the content to the request stream.
-            streamResponse.Write(buffer, 0, postString.Length);
-            streamResponse.Close();
-            allDone.Set();
+                // Write the content to the request stream.
+                streamResponse.Write(buffer, 0, postString.Length);
+                streamResponse.Close();
+            }
+            catch (WebException)
+            {
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher) // WPA-PSK == WPA-Personal == PSK-Personal == WPA-PSK
