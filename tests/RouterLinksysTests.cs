@@ -113,7 +113,7 @@ namespace Tests
         [Fact]
         public void WRT610NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false);
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false, LostRouter);
         }
 
         [Fact]

@@ -1573,25 +1573,34 @@ namespace WirelessNetworks
         /// <summary>
         /// This runs on a thread-pool thread. It reads the shared postString and processName
         /// fields, so only one post may be in flight per instance. The caller blocks on allDone
-        /// until this signals.
+        /// until this signals, which it does also when the request fails (device unreachable,
+        /// connection dropped); the caller's own GetResponse then throws that WebException.
         /// </summary>
         private void generic_Callback(IAsyncResult asynchronousResult)
         {
-            RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
-            HttpWebRequest myHttpWebRequest2 = myRequestState.request;
+            try
+            {
+                RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
+                HttpWebRequest myHttpWebRequest2 = myRequestState.request;
 
-            Stream newStream = myHttpWebRequest2.EndGetRequestStream(asynchronousResult);
+                Stream newStream = myHttpWebRequest2.EndGetRequestStream(asynchronousResult);
 
-            // Encode the data using ASCII encoding.
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-            byte[] byte1 = encoding.GetBytes(postString);
+                // Encode the data using ASCII encoding.
+                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+                byte[] byte1 = encoding.GetBytes(postString);
 
-            // Write our encoded data to the datastream.
-            newStream.Write(byte1, 0, postString.Length);
+                // Write our encoded data to the datastream.
+                newStream.Write(byte1, 0, postString.Length);
 
-            newStream.Close();
-
-            allDone.Set();
+                newStream.Close();
+            }
+            catch (WebException)
+            {
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
