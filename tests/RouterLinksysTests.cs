@@ -122,14 +122,26 @@ namespace Tests
             OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false);
         }
 
+        // A WRT51AB busy with a change: while Busy it answers every post with an error status.
+        class BusyLinksysWRT51AB : Routers.LinksysWRT51AB
+        {
+            public bool Busy;
+            public override Routers.RouterResponse Handle(Routers.RouterRequest r)
+            {
+                return Busy && r.Method == "POST" ? new Routers.RouterResponse { Status = 503 } : base.Handle(r);
+            }
+        }
+
         // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and
-        // to forwarding, and an address added to and dropped from the forward list (pages of 10, written back by POST).
+        // to forwarding, and an address added to and dropped from the forward list (pages of 10, written back by POST);
+        // a switch the busy device answers with an error status is reported.
         [Fact]
         public void WRT51ABReadsRadiusAndKeepsTheForwardList()
         {
-            using (Device d = new Device("LinksysWRT51AB"))
+            RouterServer.Models["BusyLinksysWRT51AB"] = () => new BusyLinksysWRT51AB();
+            using (Device d = new Device("BusyLinksysWRT51AB"))
             {
-                Routers.LinksysWRT51AB router = (Routers.LinksysWRT51AB)d.Server[d.Port];
+                BusyLinksysWRT51AB router = (BusyLinksysWRT51AB)d.Server[d.Port];
                 WirelessNetworks.LinksysWRT51AB ap = new WirelessNetworks.LinksysWRT51AB(d.Address, router.User, router.Password);
                 ap.Open();
                 Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
@@ -153,6 +165,10 @@ namespace Tests
                 ap.GetMACFilteringInfo();
                 Assert.False(ap.ForwardList.Contains(mac));
                 Assert.Equal(1, ap.ForwardList.Count);
+
+                ap.IsUsingMACFiltering = false;
+                router.Busy = true;
+                Assert.Throws<CDeviceCfgException>(() => ap.IsUsingMACFiltering = true);
             }
         }
 

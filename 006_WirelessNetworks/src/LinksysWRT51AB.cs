@@ -225,13 +225,21 @@ namespace WirelessNetworks
                 }
 
                 FlipIsUsingMACFiltering();
+
+                GetMACFilteringInfo(); // read it back to verify
+
+                if (!useMACFiltering.Equals(value))
+                {
+                    throw new CDeviceCfgException("Could not set MAC Filtering to " + value.ToString() + ", the current MAC filtering status is " + useMACFiltering.ToString());
+                }
             }
         }
 
         /// <summary>
         /// Posts the Filters form with macA inverted and waits on allDone until the callback has
-        /// sent it and received a reply. Reset re-arms the event for the next call. The one-second
-        /// sleep gives the device time to apply the change before the next read.
+        /// sent it and received a reply, or has failed to. Reset re-arms the event for the next
+        /// call. The one-second sleep gives the device time to apply the change before the next
+        /// read, which verifies it.
         /// </summary>
         private void FlipIsUsingMACFiltering()
         {
@@ -252,37 +260,48 @@ namespace WirelessNetworks
 
         private void flip_mac_Callback(IAsyncResult asynchronousResult)
         {
-            processName = "Linksys AP Flip MAC Filtering";
-            RequestState state = (RequestState)asynchronousResult.AsyncState;
-            HttpWebRequest request = state.request;
-
-            Stream requeststream = request.EndGetRequestStream(asynchronousResult);
-            // IsUsingMACFiltering is the getter, so this re-reads the device state in the middle
-            // of the callback and posts its inverse. A current value of 1 posts macA=0, and 0
-            // posts 1. The other filter fields are posted with fixed values, so applying this form
-            // also resets them on the device.
-            string postData = "Save=yes&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&ip=0&ipNot=1&macA="
-                + (IsUsingMACFiltering ? "0" : "1")
-                + "&macNota=1&blockWANRequest=1&IPSecPassThru=1&PPTPPassThru=1&Remote=0&remotePort=8080&mtuEnable=0&mtuSize=1400&Submit=+Apply";
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-            byte[] bytes = encoding.GetBytes(postData);
-            // The byte count is the character count, which only matches because ASCII encodes one
-            // byte per character. Non-ASCII text in postData would break this.
-            requeststream.Write(bytes, 0, postData.Length);
-            requeststream.Close();
-
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            int retry = 0;
-            // After the first reply, up to 15 more attempts are made one second apart. Only 302
-            // Found or 200 OK ends the loop early. Either way allDone is set afterwards, so the
-            // waiting thread continues even when no success status was seen.
-            while ((response.StatusCode != HttpStatusCode.Found) && (response.StatusCode != HttpStatusCode.OK) && (retry < 15))
+            try
             {
-                Thread.Sleep(1000);
-                retry++;
-                response = (HttpWebResponse)request.GetResponse();
+                processName = "Linksys AP Flip MAC Filtering";
+                RequestState state = (RequestState)asynchronousResult.AsyncState;
+                HttpWebRequest request = state.request;
+
+                Stream requeststream = request.EndGetRequestStream(asynchronousResult);
+                // IsUsingMACFiltering is the getter, so this re-reads the device state in the middle
+                // of the callback and posts its inverse. A current value of 1 posts macA=0, and 0
+                // posts 1. The other filter fields are posted with fixed values, so applying this form
+                // also resets them on the device.
+                string postData = "Save=yes&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&ip=0&ipNot=1&macA="
+                    + (IsUsingMACFiltering ? "0" : "1")
+                    + "&macNota=1&blockWANRequest=1&IPSecPassThru=1&PPTPPassThru=1&Remote=0&remotePort=8080&mtuEnable=0&mtuSize=1400&Submit=+Apply";
+                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+                byte[] bytes = encoding.GetBytes(postData);
+                // The byte count is the character count, which only matches because ASCII encodes one
+                // byte per character. Non-ASCII text in postData would break this.
+                requeststream.Write(bytes, 0, postData.Length);
+                requeststream.Close();
+
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                int retry = 0;
+                // After the first reply, up to 15 more attempts are made one second apart. Only 302
+                // Found or 200 OK ends the loop early. Either way allDone is set afterwards, so the
+                // waiting thread continues even when no success status was seen; an error status
+                // throws and ends the callback there.
+                while ((response.StatusCode != HttpStatusCode.Found) && (response.StatusCode != HttpStatusCode.OK) && (retry < 15))
+                {
+                    Thread.Sleep(1000);
+                    retry++;
+                    response = (HttpWebResponse)request.GetResponse();
+                }
             }
-            allDone.Set();
+            catch (Exception)
+            {
+                // a failed post (unreachable device, error status) or read; the setter's read-back reports it
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         public bool IsUsingMACFilterForwarding
@@ -352,32 +371,42 @@ namespace WirelessNetworks
 
         private void flip_macFilterForwarding_Callback(IAsyncResult asynchronousResult)
         {
-            processName = "Linksys AP Flip MAC Filtering";
-            RequestState state = (RequestState)asynchronousResult.AsyncState;
-            HttpWebRequest request = state.request;
-
-            Stream requeststream = request.EndGetRequestStream(asynchronousResult);
-            // Unlike the filtering flip, this posts the cached flags as they are. macA keeps its
-            // current state and macNota carries the current forwarding flag.
-            string postData = "Save=yes&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&ip=0&ipNot=1&macA="
-                + (useMACFiltering ? "1" : "0")
-                + "&macNota="
-                + (macFilterForwarding ? "1" : "0")
-                + "&blockWANRequest=1&IPSecPassThru=1&PPTPPassThru=1&Remote=0&remotePort=8080&mtuEnable=0&mtuSize=1400&Submit=+Apply";
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-            byte[] bytes = encoding.GetBytes(postData);
-            requeststream.Write(bytes, 0, postData.Length);
-            requeststream.Close();
-
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            int retry = 0;
-            while ((response.StatusCode != HttpStatusCode.Found) && (response.StatusCode != HttpStatusCode.OK) && (retry < 15))
+            try
             {
-                Thread.Sleep(1000);
-                retry++;
-                response = (HttpWebResponse)request.GetResponse();
+                processName = "Linksys AP Flip MAC Filtering";
+                RequestState state = (RequestState)asynchronousResult.AsyncState;
+                HttpWebRequest request = state.request;
+
+                Stream requeststream = request.EndGetRequestStream(asynchronousResult);
+                // Unlike the filtering flip, this posts the cached flags as they are. macA keeps its
+                // current state and macNota carries the current forwarding flag.
+                string postData = "Save=yes&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&ip=0&ipNot=1&macA="
+                    + (useMACFiltering ? "1" : "0")
+                    + "&macNota="
+                    + (macFilterForwarding ? "1" : "0")
+                    + "&blockWANRequest=1&IPSecPassThru=1&PPTPPassThru=1&Remote=0&remotePort=8080&mtuEnable=0&mtuSize=1400&Submit=+Apply";
+                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+                byte[] bytes = encoding.GetBytes(postData);
+                requeststream.Write(bytes, 0, postData.Length);
+                requeststream.Close();
+
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                int retry = 0;
+                while ((response.StatusCode != HttpStatusCode.Found) && (response.StatusCode != HttpStatusCode.OK) && (retry < 15))
+                {
+                    Thread.Sleep(1000);
+                    retry++;
+                    response = (HttpWebResponse)request.GetResponse();
+                }
             }
-            allDone.Set();
+            catch (Exception)
+            {
+                // a failed post (unreachable device, error status); the setter's read-back reports it
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         #region Obsolete properties
