@@ -153,6 +153,7 @@ namespace Tests
                 Assert.Equal(router.RadiusSecret, ap.radius.SecretKey);
 
                 Assert.False(ap.IsUsingMACFiltering);
+                ap.IsUsingMACFilterForwarding = true;
                 ap.IsUsingMACFiltering = true;
                 ap.IsUsingMACFilterForwarding = true;
                 Assert.True(ap.IsUsingMACFiltering);

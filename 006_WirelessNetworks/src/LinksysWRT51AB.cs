@@ -756,9 +756,8 @@ namespace WirelessNetworks
             }
         }
         /// <summary>
-        /// Always re-reads filter status. The mode and MAC list are refreshed only while filtering
-        /// is on. When it is off, macFilterForwarding and macList keep whatever a previous read
-        /// left in them.
+        /// Always re-reads filter status and mode. The MAC list is refreshed only while filtering
+        /// is on. When it is off, macList keeps whatever a previous read left in it.
         /// </summary>
         public void GetMACFilteringInfo()
         {
@@ -770,11 +769,10 @@ namespace WirelessNetworks
             }
 
             FindFilterStatus(content_str);
+            FindIsUsingMACFilterForwarding(content_str);
 
             if (useMACFiltering)
             {
-                FindIsUsingMACFilterForwarding(content_str);
-
                 string content_str_mac = GetMyContent("http://" + ipAddress + "/FilterMAC.htm");
                 FindMACList(content_str_mac);
                 // FindMACList reads every page into macList, and then ReArrangeMACList writes the
