@@ -155,7 +155,7 @@ namespace Tests
                 Assert.False(ap.IsUsingMACFiltering);
                 ap.IsUsingMACFilterForwarding = true;
                 ap.IsUsingMACFiltering = true;
-                ap.IsUsingMACFilterForwarding = true;
+                Assert.True(ap.IsUsingMACFilterForwarding);
                 Assert.True(ap.IsUsingMACFiltering);
 
                 MACAddress mac = new MACAddress("00:1B:63:A1:02:03");

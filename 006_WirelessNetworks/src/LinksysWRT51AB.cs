@@ -269,11 +269,13 @@ namespace WirelessNetworks
                 Stream requeststream = request.EndGetRequestStream(asynchronousResult);
                 // IsUsingMACFiltering is the getter, so this re-reads the device state in the middle
                 // of the callback and posts its inverse. A current value of 1 posts macA=0, and 0
-                // posts 1. The other filter fields are posted with fixed values, so applying this form
-                // also resets them on the device.
+                // posts 1. macNota keeps the mode just read (0 forwarding, 1 blocking). The other
+                // filter fields are posted with fixed values, so applying this form also resets them
+                // on the device.
                 string postData = "Save=yes&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&filter_proto=0&filter_port_start=0&filter_port_end=0&ip=0&ipNot=1&macA="
                     + (IsUsingMACFiltering ? "0" : "1")
-                    + "&macNota=1&blockWANRequest=1&IPSecPassThru=1&PPTPPassThru=1&Remote=0&remotePort=8080&mtuEnable=0&mtuSize=1400&Submit=+Apply";
+                    + "&macNota=" + (macFilterForwarding ? "0" : "1")
+                    + "&blockWANRequest=1&IPSecPassThru=1&PPTPPassThru=1&Remote=0&remotePort=8080&mtuEnable=0&mtuSize=1400&Submit=+Apply";
                 System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
                 byte[] bytes = encoding.GetBytes(postData);
                 // The byte count is the character count, which only matches because ASCII encodes one
