@@ -166,6 +166,8 @@ namespace Tests
                 ap.GetMACFilteringInfo();
                 Assert.False(ap.ForwardList.Contains(mac));
                 Assert.Equal(1, ap.ForwardList.Count);
+                Assert.True(ap.DropMacFilterForward(new MACAddress("00:16:CB:0A:0B:0C")));
+                Assert.Equal(0, ap.ForwardList.Count);
 
                 ap.IsUsingMACFiltering = false;
                 router.Busy = true;

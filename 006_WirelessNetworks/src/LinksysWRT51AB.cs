@@ -1076,20 +1076,17 @@ namespace WirelessNetworks
         /// <summary>
         /// Writes macList back to the device packed from page 0, 10 entries per page. For example,
         /// 23 entries post page 0 with 10, page 1 with 10 and page 2 with 3 followed by empty
-        /// slots. Pages past the last one written are not posted, so entries left on them by the
-        /// device stay in place.
+        /// slots. A list that ends on a full page (or is empty) also posts the next page empty, so
+        /// an entry a drop moved off that page does not stay behind on the device. Pages past the
+        /// last one written are not posted, so entries left on them by the device stay in place.
         /// </summary>
         private void ReArrangeMACList()
         {
-            if (macList.Count == 0)
-            {
-                return;
-            }
             string content_str;
             int entries = macList.Count;
             int visitID = 0;
 
-            while (entries > 0)
+            while (entries >= 0)
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + ipAddress + "/FilterMAC.htm");
                 request.Referer = "http://" + ipAddress + "/FilterMAC.htm";
