@@ -92,10 +92,23 @@ namespace Tests
             Assert.IsType<WebException>(Assert.Throws<AggregateException>(() => set.Wait(30000)).InnerException);
         }
 
+        // The MAC forward list the console keeps: addresses added to the list, written to the device and read back;
+        // then the router goes away (LostRouter).
+        static void KeepsTheForwardList(CNetworkDevice dev, Device d)
+        {
+            IMacFilter mf = (IMacFilter)dev;
+            MACAddress a = new MACAddress("00:1B:63:A1:02:03");
+            Assert.True(mf.AddMacFilterForwardToList(a));
+            mf.UpdateMacFilterForwarding();
+            Assert.True(mf.IsUsingMACFilterForwarding);
+            Assert.Equal(new[] { a }, mf.ForwardList.macs.Cast<MACAddress>());
+            LostRouter(dev, d);
+        }
+
         [Fact]
         public void WRT54GLOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false, LostRouter);
+            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false, KeepsTheForwardList);
         }
 
         [Fact]
@@ -113,7 +126,7 @@ namespace Tests
         [Fact]
         public void WRT610NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false, LostRouter);
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false, KeepsTheForwardList);
         }
 
         [Fact]

@@ -1755,6 +1755,7 @@ namespace WirelessNetworks
             req.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             req.Method = "POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = "application/x-www-form-urlencoded";
             req.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             req.PreAuthenticate = true;

@@ -1751,6 +1751,7 @@ namespace WirelessNetworks
 
             PreparePost();
 
+            request.Credentials = netCredential;
             request.ContentType = "application/x-www-form-urlencoded";
             request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             request.PreAuthenticate = true;
