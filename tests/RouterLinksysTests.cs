@@ -97,11 +97,12 @@ namespace Tests
         static void KeepsTheForwardList(CNetworkDevice dev, Device d)
         {
             IMacFilter mf = (IMacFilter)dev;
-            MACAddress a = new MACAddress("00:1B:63:A1:02:03");
+            MACAddress a = new MACAddress("00:1B:63:A1:02:03"), b = new MACAddress("00:16:CB:0A:0B:0C");
             Assert.True(mf.AddMacFilterForwardToList(a));
+            Assert.True(mf.AddMacFilterForwardToList(b));
             mf.UpdateMacFilterForwarding();
             Assert.True(mf.IsUsingMACFilterForwarding);
-            Assert.Equal(new[] { a }, mf.ForwardList.macs.Cast<MACAddress>());
+            Assert.Equal(new[] { a, b }, mf.ForwardList.macs.Cast<MACAddress>());
             LostRouter(dev, d);
         }
 

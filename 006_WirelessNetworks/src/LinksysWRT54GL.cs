@@ -1712,12 +1712,16 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Changes only the local list; UpdateMacFilterForwarding must be called to write it.
-        /// Re-reading the device first discards any unsaved local additions. A duplicate counts as
-        /// success, and a full list of 24 returns false.
+        /// The device list is read first only while the local list is empty, so earlier additions
+        /// not yet written are kept. A duplicate counts as success, and a full list of 24 returns
+        /// false.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();
+            if (this.macList.count == 0)
+            {
+                GetMACFilteringInfo();
+            }
             if (this.macList.Contains(macAddress))
             {
                 return true;

@@ -1711,12 +1711,13 @@ namespace WirelessNetworks
 
         /// <summary>
         /// The address is added only to the local list, which must be pushed with
-        /// UpdateMacFilterForwarding. Re-reading first discards any local edits that have not been
-        /// pushed yet.
+        /// UpdateMacFilterForwarding. The device list is read first only while the local list is
+        /// empty, so earlier additions that have not been pushed yet are kept.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();  // updates both useMACFiltering and useMACFilterForwarding
+            if (macList.count == 0)
+                GetMACFilteringInfo();  // updates both useMACFiltering and useMACFilterForwarding
 
             if (macList.Contains(macAddress))
                 return true;
