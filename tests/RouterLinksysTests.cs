@@ -92,8 +92,8 @@ namespace Tests
             Assert.IsType<WebException>(Assert.Throws<AggregateException>(() => set.Wait(30000)).InnerException);
         }
 
-        // The MAC forward list the console keeps: addresses added to the list, written to the device and read back;
-        // then the router goes away (LostRouter).
+        // The MAC forward list the console keeps: addresses added to the list, written to the device and read back,
+        // then filtering switched off; then the router goes away (LostRouter).
         static void KeepsTheForwardList(CNetworkDevice dev, Device d)
         {
             IMacFilter mf = (IMacFilter)dev;
@@ -103,6 +103,8 @@ namespace Tests
             mf.UpdateMacFilterForwarding();
             Assert.True(mf.IsUsingMACFilterForwarding);
             Assert.Equal(new[] { a, b }, mf.ForwardList.macs.Cast<MACAddress>());
+            mf.DisableMacFForwarding();
+            Assert.False(mf.IsUsingMACFiltering);
             LostRouter(dev, d);
         }
 

@@ -901,6 +901,7 @@ namespace WirelessNetworks
             req.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             req.Method = "POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = "application/x-www-form-urlencoded";
             req.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             req.PreAuthenticate = true;
@@ -918,9 +919,15 @@ namespace WirelessNetworks
             allDone.WaitOne();
             allDone.Reset();
 
-            // The response is never read; the request is aborted once the body has been sent, and
-            // the pause follows as in the other posts.
-            req.Abort();
+            System.Net.HttpWebResponse resp = (System.Net.HttpWebResponse)req.GetResponse();
+            System.IO.Stream resStream = resp.GetResponseStream();
+            System.IO.StreamReader sr = new System.IO.StreamReader(resStream);
+            sr.ReadToEnd();
+
+            resStream.Close();
+            sr.Close();
+            resp.Close();
+
             Thread.Sleep(1000);
         }
         /// <summary>

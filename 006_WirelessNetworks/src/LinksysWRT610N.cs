@@ -932,6 +932,7 @@ namespace WirelessNetworks
 
             PreparePost();
 
+            request.Credentials = netCredential;
             request.ContentType = "application/x-www-form-urlencoded";
             request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             request.PreAuthenticate = true;
@@ -948,9 +949,18 @@ namespace WirelessNetworks
 
             allDone.Reset();
 
-             request.Abort();
+            // Get the response
+            HttpWebResponse result = (HttpWebResponse)request.GetResponse();
+            Stream resStream = result.GetResponseStream();
+            StreamReader read = new StreamReader(resStream);
 
-             Thread.Sleep(1000);
+            read.ReadToEnd();
+
+            resStream.Close();
+            read.Close();
+            result.Close();
+
+            Thread.Sleep(1000);
         }
 
         // Any address in the MAC list
