@@ -92,8 +92,9 @@ namespace Tests
             Assert.IsType<WebException>(Assert.Throws<AggregateException>(() => set.Wait(30000)).InnerException);
         }
 
-        // The MAC forward list the console keeps: addresses added to the list, written to the device and read back,
-        // then filtering switched off; then the router goes away (LostRouter).
+        // The MAC forward list the console keeps: addresses added to the list, written to the device and read back
+        // (as a block list too once the device blocks them), then filtering switched off; then the router goes away
+        // (LostRouter).
         static void KeepsTheForwardList(CNetworkDevice dev, Device d)
         {
             IMacFilter mf = (IMacFilter)dev;
@@ -103,6 +104,9 @@ namespace Tests
             mf.UpdateMacFilterForwarding();
             Assert.True(mf.IsUsingMACFilterForwarding);
             Assert.Equal(new[] { a, b }, mf.ForwardList.macs.Cast<MACAddress>());
+            ((LinksysRouter)d.Server[d.Port]).MacFilter.AllowDeny = 1;     // the list turned into a block list on the device
+            MACList blocked = (MACList)dev.GetType().GetProperty("BlockList").GetValue(dev);
+            Assert.Equal(new[] { a, b }, blocked.macs.Cast<MACAddress>());
             mf.DisableMacFForwarding();
             Assert.False(mf.IsUsingMACFiltering);
             LostRouter(dev, d);
@@ -184,6 +188,8 @@ namespace Tests
                 Assert.Equal(1, ap.ForwardList.Count);
                 Assert.True(ap.DropMacFilterForward(new MACAddress("00:16:CB:0A:0B:0C")));
                 Assert.Equal(0, ap.ForwardList.Count);
+                router.MacNota = 1;
+                Assert.Equal(0, ap.BlockList.Count);
 
                 ap.IsUsingMACFiltering = false;
                 router.Busy = true;

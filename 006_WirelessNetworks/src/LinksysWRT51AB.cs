@@ -413,8 +413,8 @@ namespace WirelessNetworks
 
         #region Obsolete properties
         /// <summary>
-        /// Both list properties return the cached macList without refreshing it. BlockList returns
-        /// null in forwarding mode, and ForwardList returns null in blocking mode.
+        /// Both list properties read the filter state and list from the device first. BlockList
+        /// returns null in forwarding mode, and ForwardList returns null in blocking mode.
         /// </summary>
         public MACList BlockList
         {
@@ -429,6 +429,8 @@ namespace WirelessNetworks
                 {
                     throw new CDeviceWebAccessException("Block List not updated: Device not accessible.");
                 }
+
+                GetMACFilteringInfo();
 
                 if (macFilterForwarding)
                 {
@@ -451,6 +453,8 @@ namespace WirelessNetworks
                 {
                     throw new CDeviceWebAccessException("Forward List not updated: Device not accessible.");
                 }
+
+                GetMACFilteringInfo();
 
                 if (!macFilterForwarding)
                 {

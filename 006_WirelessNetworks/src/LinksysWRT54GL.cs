@@ -956,8 +956,9 @@ namespace WirelessNetworks
                     throw new CDeviceWebAccessException("MAC filtering info not updated: Device not accessible.");
                 }
 
-                // Returns null in forward mode; otherwise the cached list from the last MAC filter
-                // read is returned without a new read.
+                // update filter info
+                GetMACFilteringInfo();
+                // Returns null in forward mode.
                 if (this.useMACFilterForwarding)
                 {
                     return null;

@@ -977,8 +977,9 @@ namespace WirelessNetworks
                 if (status == NetworkDeviceStatus.OffLine || status == NetworkDeviceStatus.OnLine)
                     throw new CDeviceWebAccessException("MAC filtering info not updated: Device not accessible.");
 
-                // This returns the list cached by the last parse without re-reading the device. It
-                // is null whenever forwarding was last seen as on.
+                GetMACFilteringInfo();
+
+                // Null means a whitelist is active.
                 if (useMACFilterForwarding)
                     return null;
                 
