@@ -80,42 +80,39 @@ namespace Tests
             }
         }
 
-        // The router goes away once a setter has read it, before the setter posts (PreparePost notes the time of its
-        // read a second before the post): the setter throws the failure instead of waiting for ever.
-        static void LostRouter(CNetworkDevice dev, Device d)
+        // An SSID and a pass phrase with characters a form gives a meaning to; two addresses added to the MAC filter's
+        // forward list and posted together, filtering switched off again; then the router goes away once a setter has
+        // read it, before the setter posts (PreparePost notes the time of its read a second before the post): the
+        // setter throws the failure instead of waiting for ever.
+        static void NamesFilterAndLostRouter(CNetworkDevice dev, Device d)
         {
+            IApBss bss = (IApBss)dev;
+            bss.SSID = "office ap+2";
+            Assert.Equal("office ap+2", bss.SSID);
+
+            IMacFilter filter = (IMacFilter)dev;
+            MACAddress laptop = new MACAddress("00:1B:63:A1:02:03"), desktop = new MACAddress("00:16:CB:0A:0B:0C");
+            Assert.True(filter.AddMacFilterForwardToList(laptop));
+            Assert.True(filter.AddMacFilterForwardToList(desktop));
+            filter.UpdateMacFilterForwarding();
+            Assert.True(filter.IsUsingMACFilterForwarding);
+            Assert.Equal(new[] { laptop, desktop }, filter.ForwardList.macs.Cast<MACAddress>());
+            filter.DisableMacFForwarding();
+            Assert.False(filter.IsUsingMACFiltering);
+
             FieldInfo read = dev.GetType().GetField("lastLoginTime", BindingFlags.NonPublic | BindingFlags.Instance);
             object before = read.GetValue(dev);
-            Task set = Task.Run(() => ((IApBss)dev).SSID = "lobby");
+            Task set = Task.Run(() => bss.SSID = "lobby");
             Assert.True(SpinWait.SpinUntil(() => !read.GetValue(dev).Equals(before), 30000));
             d.Server.Dispose();
             Assert.IsType<WebException>(Assert.Throws<AggregateException>(() => set.Wait(30000)).InnerException);
         }
 
-        // The MAC forward list the console keeps: addresses added to the list, written to the device and read back
-        // (as a block list too once the device blocks them), then filtering switched off; then the router goes away
-        // (LostRouter).
-        static void KeepsTheForwardList(CNetworkDevice dev, Device d)
-        {
-            IMacFilter mf = (IMacFilter)dev;
-            MACAddress a = new MACAddress("00:1B:63:A1:02:03"), b = new MACAddress("00:16:CB:0A:0B:0C");
-            Assert.True(mf.AddMacFilterForwardToList(a));
-            Assert.True(mf.AddMacFilterForwardToList(b));
-            mf.UpdateMacFilterForwarding();
-            Assert.True(mf.IsUsingMACFilterForwarding);
-            Assert.Equal(new[] { a, b }, mf.ForwardList.macs.Cast<MACAddress>());
-            ((LinksysRouter)d.Server[d.Port]).MacFilter.AllowDeny = 1;     // the list turned into a block list on the device
-            MACList blocked = (MACList)dev.GetType().GetProperty("BlockList").GetValue(dev);
-            Assert.Equal(new[] { a, b }, blocked.macs.Cast<MACAddress>());
-            mf.DisableMacFForwarding();
-            Assert.False(mf.IsUsingMACFiltering);
-            LostRouter(dev, d);
-        }
-
         [Fact]
         public void WRT54GLOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false, KeepsTheForwardList);
+            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false,
+                (dev, d) => { ReadsTheBlockList(dev, d); NamesFilterAndLostRouter(dev, d); });
         }
 
         [Fact]
@@ -133,13 +130,29 @@ namespace Tests
         [Fact]
         public void WRT610NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false, KeepsTheForwardList);
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false,
+                (dev, d) => { ReadsTheBlockList(dev, d); NamesFilterAndLostRouter(dev, d); });
         }
 
         [Fact]
         public void WRT54G2OpensChangesAndReadsBack()
         {
             OpenChangeReadBack("LinksysWRT54G2", (ip, user, pass) => new LinksysWRT54G2(ip, user, pass), false);
+        }
+
+        // The block list the device holds, read after it changed there (a MAC filter switched on to block); then the
+        // filter switched off there and read again, which leaves the driver's list empty.
+        static void ReadsTheBlockList(CNetworkDevice dev, Device d)
+        {
+            Routers.MacFilter filter = ((LinksysRouter)d.Server[d.Port]).MacFilter;
+            filter.Enabled = true;
+            filter.AllowDeny = 1;
+            filter.RuleEnabled[0] = true;
+            filter.RuleMac[0] = "00:1B:63:A1:02:03";
+            MACList blocked = (MACList)dev.GetType().GetProperty("BlockList").GetValue(dev);
+            Assert.Equal(new[] { new MACAddress("00:1B:63:A1:02:03") }, blocked.macs.Cast<MACAddress>());
+            filter.Enabled = false;
+            Assert.False(((IMacFilter)dev).IsUsingMACFiltering);
         }
 
         // A WRT51AB busy with a change: while Busy it answers every post with an error status.

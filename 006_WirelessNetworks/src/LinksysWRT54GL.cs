@@ -369,9 +369,9 @@ namespace WirelessNetworks
             req.ContentType = "application/x-www-form-urlencoded";
 
             this.processName = "Linksys WRT54GL set SSID";
-            // The new SSID is appended without URL encoding, so characters such as '&', '=', '+'
-            // or '%' in the name change what the router receives.
-            this.postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&change_action=&next_page=&wl_ssid=" + this.newSSID;
+            // The new SSID is URL-encoded, so characters such as '&', '=', '+' or '%' in the name
+            // reach the router as given.
+            this.postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&change_action=&next_page=&wl_ssid=" + Uri.EscapeDataString(this.newSSID);
 
                 // The body is written on a thread-pool thread by generic_Callback; WaitOne blocks
                 // until it has been written and closed, and Reset rearms the event for the next

@@ -355,7 +355,7 @@ namespace WirelessNetworks
             myRequestState.request = request;
             processName = "Linksys WRT610N set SSID";
             postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&change_action=&next_page=&commit=1&wl0_ssid=" +
-                            newSSID;
+                            Uri.EscapeDataString(newSSID);
 
             request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
