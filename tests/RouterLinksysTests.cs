@@ -130,8 +130,14 @@ namespace Tests
         [Fact]
         public void WRT610NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false,
-                (dev, d) => { ReadsTheBlockList(dev, d); NamesFilterAndLostRouter(dev, d); });
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false, (dev, d) =>
+            {
+                IApBss bss = (IApBss)dev;
+                Assert.True(bss.SetWpaPsk(new WPAPSKKey(true, "Pass+2 Phrase%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.Equal("Pass+2 Phrase%", bss.WpaPskKeyValue.PSKKey);
+                ReadsTheBlockList(dev, d);
+                NamesFilterAndLostRouter(dev, d);
+            });
         }
 
         [Fact]

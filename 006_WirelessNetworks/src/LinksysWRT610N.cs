@@ -1693,12 +1693,11 @@ namespace WirelessNetworks
                 cm = "tkip%2Baes";
             }
             processName = "Linksys WRT610N set WPA PSK";
-            // The key is inserted without URL encoding, so characters such as '&', '+' or '=' in a
-            // passphrase would change how the form is split. It is sent twice, as wsc_nwkey0 and
-            // as wl0_wpa_psk.
+            // The key is URL-encoded, so characters such as '&', '+' or '=' in a passphrase reach
+            // the device as given. It is sent twice, as wsc_nwkey0 and as wl0_wpa_psk.
             postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&security_mode_last=&wl_wep_last=&wait_time=3&wsc_nwkey0=" +
-                newPskKey.PSKKey + "&wl0_security_mode=" + (newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal") + "&wl0_crypto="
-                + cm + "&wl0_wpa_psk=" + newPskKey.PSKKey + "&wl0_wpa_gtk_rekey=3600";
+                Uri.EscapeDataString(newPskKey.PSKKey) + "&wl0_security_mode=" + (newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal") + "&wl0_crypto="
+                + cm + "&wl0_wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey) + "&wl0_wpa_gtk_rekey=3600";
 		    
             request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
