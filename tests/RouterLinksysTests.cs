@@ -89,6 +89,8 @@ namespace Tests
             IApBss bss = (IApBss)dev;
             bss.SSID = "office ap+2";
             Assert.Equal("office ap+2", bss.SSID);
+            Assert.True(bss.SetWpaPsk(new WPAPSKKey(true, "Pass+2 Phrase%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+            Assert.Equal("Pass+2 Phrase%", bss.WpaPskKeyValue.PSKKey);
 
             IMacFilter filter = (IMacFilter)dev;
             MACAddress laptop = new MACAddress("00:1B:63:A1:02:03"), desktop = new MACAddress("00:16:CB:0A:0B:0C");
@@ -130,14 +132,8 @@ namespace Tests
         [Fact]
         public void WRT610NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false, (dev, d) =>
-            {
-                IApBss bss = (IApBss)dev;
-                Assert.True(bss.SetWpaPsk(new WPAPSKKey(true, "Pass+2 Phrase%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
-                Assert.Equal("Pass+2 Phrase%", bss.WpaPskKeyValue.PSKKey);
-                ReadsTheBlockList(dev, d);
-                NamesFilterAndLostRouter(dev, d);
-            });
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false,
+                (dev, d) => { ReadsTheBlockList(dev, d); NamesFilterAndLostRouter(dev, d); });
         }
 
         [Fact]

@@ -1696,11 +1696,11 @@ namespace WirelessNetworks
             }
 
         this.processName = "Linksys WRT54GL set WPA PSK";
-        // The passphrase is appended without URL encoding, so characters such as '&', '+' or '%'
-        // change what the router receives. The group key rekey interval is always sent as 3600.
+        // The passphrase is URL-encoded, so characters such as '&', '+' or '%' reach the router as
+        // given. The group key rekey interval is always sent as 3600.
         this.postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&security_mode_last=&wl_wep_last=&security_mode2="
             + (this.newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal")
-        + "&wl_crypto=" + tempStr + "&wl_wpa_psk=" + this.newPskKey.PSKKey + "&wl_wpa_gtk_rekey=3600";
+        + "&wl_crypto=" + tempStr + "&wl_wpa_psk=" + Uri.EscapeDataString(this.newPskKey.PSKKey) + "&wl_wpa_gtk_rekey=3600";
 
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
             allDone.WaitOne();
