@@ -1174,11 +1174,9 @@ namespace WirelessNetworks
             }
             else
             {
-                // When the channel variable is missing this shows a modal dialog and returns,
-                // leaving channelNumber and frequency at their previous values, so getters return
-                // stale data instead of throwing.
-                MessageBox.Show("Did not find auto channel setting information on Linksys WRT54GL!", "Alert", MessageBoxButtons.OK);
-                return;
+                // A missing channel variable is reported as the other parse failures are, so that
+                // getters never return the previous channelNumber and frequency as read.
+                throw new CDeviceCfgException("Did not find auto channel setting information on Linksys WRT54GL!");
             }
 
             // Channel 0 leaves frequency unchanged, so no frequency is derived from it.

@@ -1161,13 +1161,11 @@ namespace WirelessNetworks
                     throw new CDeviceCfgException("wrong searching pattern in finding channel number");
                 }
             }
-            else   // Special case is AUTO channel choose, which should be 0
+            else   // AUTO channel choose is 0 above; no channel variable at all is a page that did not parse
             {
-                // When the channel variable is missing, a modal message box blocks the calling
-                // thread, and channelNumber keeps whatever it held before. The ChannelNumber
-                // setter then compares against that stale value.
-                System.Windows.Forms.MessageBox.Show("Did not find auto channel setting information on Linksys WRT610N!", "Alert", System.Windows.Forms.MessageBoxButtons.OK);
-                return;
+                // Reported as the other parse failures are, so that channelNumber is never a stale
+                // value that the getter returns or the ChannelNumber setter compares against.
+                throw new CDeviceCfgException("Did not find auto channel setting information on Linksys WRT610N!");
             }
 
             if (channelNumber == 0)
