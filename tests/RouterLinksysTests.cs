@@ -113,7 +113,8 @@ namespace Tests
         [Fact]
         public void WRT54GLOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false);
+            OpenChangeReadBack("LinksysWRT54GL", (ip, user, pass) => new LinksysWRT54GL(ip, user, pass), false,
+                (dev, d) => { ReadsTheBlockList(dev, d); NamesFilterAndLostRouter(dev, d); });
         }
 
         [Fact]
@@ -131,7 +132,8 @@ namespace Tests
         [Fact]
         public void WRT610NOpensChangesAndReadsBack()
         {
-            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false);
+            OpenChangeReadBack("LinksysWRT610N", (ip, user, pass) => new LinksysWRT610N(ip, user, pass), false,
+                (dev, d) => { ReadsTheBlockList(dev, d); NamesFilterAndLostRouter(dev, d); });
         }
 
         [Fact]
@@ -149,14 +151,41 @@ namespace Tests
             });
         }
 
+        // The block list the device holds, read after it changed there (a MAC filter switched on to block); then the
+        // filter switched off there and read again, which leaves the driver's list empty.
+        static void ReadsTheBlockList(CNetworkDevice dev, Device d)
+        {
+            Routers.MacFilter filter = ((LinksysRouter)d.Server[d.Port]).MacFilter;
+            filter.Enabled = true;
+            filter.AllowDeny = 1;
+            filter.RuleEnabled[0] = true;
+            filter.RuleMac[0] = "00:1B:63:A1:02:03";
+            MACList blocked = (MACList)dev.GetType().GetProperty("BlockList").GetValue(dev);
+            Assert.Equal(new[] { new MACAddress("00:1B:63:A1:02:03") }, blocked.macs.Cast<MACAddress>());
+            filter.Enabled = false;
+            Assert.False(((IMacFilter)dev).IsUsingMACFiltering);
+        }
+
+        // A WRT51AB busy with a change: while Busy it answers every post with an error status.
+        class BusyLinksysWRT51AB : Routers.LinksysWRT51AB
+        {
+            public bool Busy;
+            public override Routers.RouterResponse Handle(Routers.RouterRequest r)
+            {
+                return Busy && r.Method == "POST" ? new Routers.RouterResponse { Status = 503 } : base.Handle(r);
+            }
+        }
+
         // The MAC filter / RADIUS driver: firmware and RADIUS server read from the device, filtering switched on and
-        // to forwarding, and an address added to and dropped from the forward list (pages of 10, written back by POST).
+        // to forwarding, and an address added to and dropped from the forward list (pages of 10, written back by POST);
+        // a switch the busy device answers with an error status is reported.
         [Fact]
         public void WRT51ABReadsRadiusAndKeepsTheForwardList()
         {
-            using (Device d = new Device("LinksysWRT51AB"))
+            RouterServer.Models["BusyLinksysWRT51AB"] = () => new BusyLinksysWRT51AB();
+            using (Device d = new Device("BusyLinksysWRT51AB"))
             {
-                Routers.LinksysWRT51AB router = (Routers.LinksysWRT51AB)d.Server[d.Port];
+                BusyLinksysWRT51AB router = (BusyLinksysWRT51AB)d.Server[d.Port];
                 WirelessNetworks.LinksysWRT51AB ap = new WirelessNetworks.LinksysWRT51AB(d.Address, router.User, router.Password);
                 ap.Open();
                 Assert.Equal(NetworkDeviceStatus.HttpAccessible, ap.Status);
@@ -168,8 +197,9 @@ namespace Tests
                 Assert.Equal(router.RadiusSecret, ap.radius.SecretKey);
 
                 Assert.False(ap.IsUsingMACFiltering);
-                ap.IsUsingMACFiltering = true;
                 ap.IsUsingMACFilterForwarding = true;
+                ap.IsUsingMACFiltering = true;
+                Assert.True(ap.IsUsingMACFilterForwarding);
                 Assert.True(ap.IsUsingMACFiltering);
 
                 MACAddress mac = new MACAddress("00:1B:63:A1:02:03");
@@ -180,6 +210,14 @@ namespace Tests
                 ap.GetMACFilteringInfo();
                 Assert.False(ap.ForwardList.Contains(mac));
                 Assert.Equal(1, ap.ForwardList.Count);
+                Assert.True(ap.DropMacFilterForward(new MACAddress("00:16:CB:0A:0B:0C")));
+                Assert.Equal(0, ap.ForwardList.Count);
+                router.MacNota = 1;
+                Assert.Equal(0, ap.BlockList.Count);
+
+                ap.IsUsingMACFiltering = false;
+                router.Busy = true;
+                Assert.Throws<CDeviceCfgException>(() => ap.IsUsingMACFiltering = true);
             }
         }
 

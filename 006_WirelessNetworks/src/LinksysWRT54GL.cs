@@ -369,9 +369,9 @@ namespace WirelessNetworks
             req.ContentType = "application/x-www-form-urlencoded";
 
             this.processName = "Linksys WRT54GL set SSID";
-            // The new SSID is appended without URL encoding, so characters such as '&', '=', '+'
-            // or '%' in the name change what the router receives.
-            this.postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&change_action=&next_page=&wl_ssid=" + this.newSSID;
+            // The new SSID is URL-encoded, so characters such as '&', '=', '+' or '%' in the name
+            // reach the router as given.
+            this.postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&change_action=&next_page=&wl_ssid=" + Uri.EscapeDataString(this.newSSID);
 
                 // The body is written on a thread-pool thread by generic_Callback; WaitOne blocks
                 // until it has been written and closed, and Reset rearms the event for the next
@@ -901,6 +901,7 @@ namespace WirelessNetworks
             req.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             req.Method = "POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = "application/x-www-form-urlencoded";
             req.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             req.PreAuthenticate = true;
@@ -918,9 +919,15 @@ namespace WirelessNetworks
             allDone.WaitOne();
             allDone.Reset();
 
-            // The response is never read; the request is aborted once the body has been sent, and
-            // the pause follows as in the other posts.
-            req.Abort();
+            System.Net.HttpWebResponse resp = (System.Net.HttpWebResponse)req.GetResponse();
+            System.IO.Stream resStream = resp.GetResponseStream();
+            System.IO.StreamReader sr = new System.IO.StreamReader(resStream);
+            sr.ReadToEnd();
+
+            resStream.Close();
+            sr.Close();
+            resp.Close();
+
             Thread.Sleep(1000);
         }
         /// <summary>
@@ -949,8 +956,9 @@ namespace WirelessNetworks
                     throw new CDeviceWebAccessException("MAC filtering info not updated: Device not accessible.");
                 }
 
-                // Returns null in forward mode; otherwise the cached list from the last MAC filter
-                // read is returned without a new read.
+                // update filter info
+                GetMACFilteringInfo();
+                // Returns null in forward mode.
                 if (this.useMACFilterForwarding)
                 {
                     return null;
@@ -1166,11 +1174,9 @@ namespace WirelessNetworks
             }
             else
             {
-                // When the channel variable is missing this shows a modal dialog and returns,
-                // leaving channelNumber and frequency at their previous values, so getters return
-                // stale data instead of throwing.
-                MessageBox.Show("Did not find auto channel setting information on Linksys WRT54GL!", "Alert", MessageBoxButtons.OK);
-                return;
+                // A missing channel variable is reported as the other parse failures are, so that
+                // getters never return the previous channelNumber and frequency as read.
+                throw new CDeviceCfgException("Did not find auto channel setting information on Linksys WRT54GL!");
             }
 
             // Channel 0 leaves frequency unchanged, so no frequency is derived from it.
@@ -1588,26 +1594,37 @@ namespace WirelessNetworks
         /// <summary>
         /// Completes the upload started by BeginGetRequestStream: writes postString as ASCII to the
         /// request body, closes it and signals allDone so the waiting setter can read the response.
+        /// A request that fails here (router unreachable, connection refused) still signals allDone;
+        /// the setter's own GetResponse then throws the WebException to its caller.
         /// Because postString and allDone are instance fields, only one post may be in flight per
         /// instance; a second concurrent setter would overwrite the body before this callback reads
         /// it.
         /// </summary>
         private void generic_Callback(IAsyncResult asynchronousResult)
         {
-            RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
-            System.Net.HttpWebRequest myHttpWebRequest = myRequestState.request;
+            try
+            {
+                RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
+                System.Net.HttpWebRequest myHttpWebRequest = myRequestState.request;
 
-            // End the operation
-            System.IO.Stream streamResponse = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+                // End the operation
+                System.IO.Stream streamResponse = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
+                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
 
-            // Convert the string into an array of bytes.
-            byte[] buffer = encoding.GetBytes(this.postString);
+                // Convert the string into an array of bytes.
+                byte[] buffer = encoding.GetBytes(this.postString);
 
-            // Write the content to the request stream.
-            streamResponse.Write(buffer, 0, postString.Length);
-            streamResponse.Close();
-            allDone.Set();
+                // Write the content to the request stream.
+                streamResponse.Write(buffer, 0, postString.Length);
+                streamResponse.Close();
+            }
+            catch (WebException)
+            {
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher) // WPA-PSK == WPA-Personal == PSK-Personal == WPA-PSK
@@ -1677,11 +1694,11 @@ namespace WirelessNetworks
             }
 
         this.processName = "Linksys WRT54GL set WPA PSK";
-        // The passphrase is appended without URL encoding, so characters such as '&', '+' or '%'
-        // change what the router receives. The group key rekey interval is always sent as 3600.
+        // The passphrase is URL-encoded, so characters such as '&', '+' or '%' reach the router as
+        // given. The group key rekey interval is always sent as 3600.
         this.postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&security_mode_last=&wl_wep_last=&security_mode2="
             + (this.newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal")
-        + "&wl_crypto=" + tempStr + "&wl_wpa_psk=" + this.newPskKey.PSKKey + "&wl_wpa_gtk_rekey=3600";
+        + "&wl_crypto=" + tempStr + "&wl_wpa_psk=" + Uri.EscapeDataString(this.newPskKey.PSKKey) + "&wl_wpa_gtk_rekey=3600";
 
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
             allDone.WaitOne();
@@ -1701,12 +1718,16 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Changes only the local list; UpdateMacFilterForwarding must be called to write it.
-        /// Re-reading the device first discards any unsaved local additions. A duplicate counts as
-        /// success, and a full list of 24 returns false.
+        /// The device list is read first only while the local list is empty, so earlier additions
+        /// not yet written are kept. A duplicate counts as success, and a full list of 24 returns
+        /// false.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();
+            if (this.macList.count == 0)
+            {
+                GetMACFilteringInfo();
+            }
             if (this.macList.Contains(macAddress))
             {
                 return true;
@@ -1744,6 +1765,7 @@ namespace WirelessNetworks
             req.Referer = "http://" + ipAddress + "/Advanced/MAC_Address_Filter.shtml";
             req.Method = "POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = "application/x-www-form-urlencoded";
             req.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             req.PreAuthenticate = true;

@@ -355,7 +355,7 @@ namespace WirelessNetworks
             myRequestState.request = request;
             processName = "Linksys WRT610N set SSID";
             postString = "submit_button=Wireless_Basic&action=Apply&submit_type=&change_action=&next_page=&commit=1&wl0_ssid=" +
-                            newSSID;
+                            Uri.EscapeDataString(newSSID);
 
             request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
@@ -932,6 +932,7 @@ namespace WirelessNetworks
 
             PreparePost();
 
+            request.Credentials = netCredential;
             request.ContentType = "application/x-www-form-urlencoded";
             request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             request.PreAuthenticate = true;
@@ -948,9 +949,18 @@ namespace WirelessNetworks
 
             allDone.Reset();
 
-             request.Abort();
+            // Get the response
+            HttpWebResponse result = (HttpWebResponse)request.GetResponse();
+            Stream resStream = result.GetResponseStream();
+            StreamReader read = new StreamReader(resStream);
 
-             Thread.Sleep(1000);
+            read.ReadToEnd();
+
+            resStream.Close();
+            read.Close();
+            result.Close();
+
+            Thread.Sleep(1000);
         }
 
         // Any address in the MAC list
@@ -967,8 +977,9 @@ namespace WirelessNetworks
                 if (status == NetworkDeviceStatus.OffLine || status == NetworkDeviceStatus.OnLine)
                     throw new CDeviceWebAccessException("MAC filtering info not updated: Device not accessible.");
 
-                // This returns the list cached by the last parse without re-reading the device. It
-                // is null whenever forwarding was last seen as on.
+                GetMACFilteringInfo();
+
+                // Null means a whitelist is active.
                 if (useMACFilterForwarding)
                     return null;
                 
@@ -1150,13 +1161,11 @@ namespace WirelessNetworks
                     throw new CDeviceCfgException("wrong searching pattern in finding channel number");
                 }
             }
-            else   // Special case is AUTO channel choose, which should be 0
+            else   // AUTO channel choose is 0 above; no channel variable at all is a page that did not parse
             {
-                // When the channel variable is missing, a modal message box blocks the calling
-                // thread, and channelNumber keeps whatever it held before. The ChannelNumber
-                // setter then compares against that stale value.
-                System.Windows.Forms.MessageBox.Show("Did not find auto channel setting information on Linksys WRT610N!", "Alert", System.Windows.Forms.MessageBoxButtons.OK);
-                return;
+                // Reported as the other parse failures are, so that channelNumber is never a stale
+                // value that the getter returns or the ChannelNumber setter compares against.
+                throw new CDeviceCfgException("Did not find auto channel setting information on Linksys WRT610N!");
             }
 
             if (channelNumber == 0)
@@ -1573,25 +1582,34 @@ namespace WirelessNetworks
         /// <summary>
         /// This runs on a thread-pool thread. It reads the shared postString and processName
         /// fields, so only one post may be in flight per instance. The caller blocks on allDone
-        /// until this signals.
+        /// until this signals, which it does also when the request fails (device unreachable,
+        /// connection dropped); the caller's own GetResponse then throws that WebException.
         /// </summary>
         private void generic_Callback(IAsyncResult asynchronousResult)
         {
-            RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
-            HttpWebRequest myHttpWebRequest2 = myRequestState.request;
+            try
+            {
+                RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
+                HttpWebRequest myHttpWebRequest2 = myRequestState.request;
 
-            Stream newStream = myHttpWebRequest2.EndGetRequestStream(asynchronousResult);
+                Stream newStream = myHttpWebRequest2.EndGetRequestStream(asynchronousResult);
 
-            // Encode the data using ASCII encoding.
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-            byte[] byte1 = encoding.GetBytes(postString);
+                // Encode the data using ASCII encoding.
+                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+                byte[] byte1 = encoding.GetBytes(postString);
 
-            // Write our encoded data to the datastream.
-            newStream.Write(byte1, 0, postString.Length);
+                // Write our encoded data to the datastream.
+                newStream.Write(byte1, 0, postString.Length);
 
-            newStream.Close();
-
-            allDone.Set();
+                newStream.Close();
+            }
+            catch (WebException)
+            {
+            }
+            finally
+            {
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
@@ -1673,12 +1691,11 @@ namespace WirelessNetworks
                 cm = "tkip%2Baes";
             }
             processName = "Linksys WRT610N set WPA PSK";
-            // The key is inserted without URL encoding, so characters such as '&', '+' or '=' in a
-            // passphrase would change how the form is split. It is sent twice, as wsc_nwkey0 and
-            // as wl0_wpa_psk.
+            // The key is URL-encoded, so characters such as '&', '+' or '=' in a passphrase reach
+            // the device as given. It is sent twice, as wsc_nwkey0 and as wl0_wpa_psk.
             postString = "submit_button=WL_WPATable&change_action=&submit_type=&action=Apply&security_mode_last=&wl_wep_last=&wait_time=3&wsc_nwkey0=" +
-                newPskKey.PSKKey + "&wl0_security_mode=" + (newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal") + "&wl0_crypto="
-                + cm + "&wl0_wpa_psk=" + newPskKey.PSKKey + "&wl0_wpa_gtk_rekey=3600";
+                Uri.EscapeDataString(newPskKey.PSKKey) + "&wl0_security_mode=" + (newPskMode == PSKMode.WPAPSK ? "wpa_personal" : "wpa2_personal") + "&wl0_crypto="
+                + cm + "&wl0_wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey) + "&wl0_wpa_gtk_rekey=3600";
 		    
             request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
@@ -1702,12 +1719,13 @@ namespace WirelessNetworks
 
         /// <summary>
         /// The address is added only to the local list, which must be pushed with
-        /// UpdateMacFilterForwarding. Re-reading first discards any local edits that have not been
-        /// pushed yet.
+        /// UpdateMacFilterForwarding. The device list is read first only while the local list is
+        /// empty, so earlier additions that have not been pushed yet are kept.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();  // updates both useMACFiltering and useMACFilterForwarding
+            if (macList.count == 0)
+                GetMACFilteringInfo();  // updates both useMACFiltering and useMACFilterForwarding
 
             if (macList.Contains(macAddress))
                 return true;
@@ -1742,6 +1760,7 @@ namespace WirelessNetworks
 
             PreparePost();
 
+            request.Credentials = netCredential;
             request.ContentType = "application/x-www-form-urlencoded";
             request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             request.PreAuthenticate = true;
