@@ -74,6 +74,15 @@ namespace Tests
                 c.Click("menuItemRemoveNetwork");
                 Assert.Contains(c.Messages, m => m.Contains("Are you sure you want to remove the subnetwork?"));
                 Assert.Empty(root.Nodes);
+
+                // with the tree scrolled down, a new network still goes under the root
+                c.Select(root);
+                for (int i = 0; i < 40; i++)
+                    c.Click("menuItemNewNetwork");
+                c.Tree.TopNode = root.LastNode;
+                Assert.NotSame(root, c.Tree.TopNode);
+                c.Click("menuItemNewNetwork");
+                Assert.Equal(41, root.Nodes.Count);
             }
         }
 

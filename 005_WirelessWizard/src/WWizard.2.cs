@@ -611,8 +611,8 @@ namespace WirelessWizard
             // checks in SelectedNodesChanged.
             TreeNode subnetTreeNode = new TreeNode(subNetworkName, 1, 1);
             subnetTreeNode.Tag = new CSubNetworks(subNetworkName);
-            // New networks always go under the tree's top node.
-            treeViewWizard.TopNode.Nodes.Add(subnetTreeNode);
+            // New networks always go under the tree's root node.
+            treeViewWizard.Nodes[0].Nodes.Add(subnetTreeNode);
         }
 
         private void WWRemoveNetworks(object sender, System.EventArgs e)
