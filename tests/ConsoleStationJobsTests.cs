@@ -139,8 +139,9 @@ namespace Tests
         static TC Ctl<TC>(object form, string name) => (TC)Get(form, name);
 
         // The Tools > Pass-phrase preset dialog filled as a user does: a switch time ten minutes ahead, WPA2-PSK
-        // with AES, periodic update every day with `keys` settings ahead, a typed key and SSID or generated ones.
-        static DateTime Preset(Console c, int keys, string ssid, string key, string header = null)
+        // (WPA/WPA2 mixed unless `wpa2`) with AES, periodic update every day with `keys` settings ahead, a typed key
+        // and SSID or generated ones.
+        static DateTime Preset(Console c, int keys, string ssid, string key, string header = null, bool wpa2 = true)
         {
             DateTime at = DateTime.Now.AddMinutes(10);
             at = at.AddTicks(-(at.Ticks % TimeSpan.TicksPerSecond));
@@ -154,7 +155,7 @@ namespace Tests
                 if (ssid != null) Ctl<TextBox>(d, "m_ssidTextBox").Text = ssid;
                 Ctl<CheckBox>(d, "checkBoxAutoPassPhrase").Checked = key == null;
                 if (key != null) Ctl<TextBox>(d, "m_keyTextbox").Text = key;
-                Ctl<RadioButton>(d, "radioButtonWpa2Psk").Checked = true;
+                Ctl<RadioButton>(d, wpa2 ? "radioButtonWpa2Psk" : "radioButtonWpaWpa2").Checked = true;
                 Ctl<RadioButton>(d, "radioButtonAes").Checked = true;
                 Ctl<CheckBox>(d, "checkBoxAutoDate").Checked = true;
                 Ctl<NumericUpDown>(d, "numericUpDownAutoDays").Value = 1;
@@ -276,6 +277,24 @@ namespace Tests
                 Click(c.W, "wwTimeTick");
                 Assert.True((bool)Get(c.W, "bConfirmedWirelessUpdateSuccessful"));
                 Assert.False((bool)Get(c.W, "needVerifyConnectedSSIDAfterSwitch"));
+            }
+        }
+
+        [Fact]
+        public void ASwitchThatAnApReportsAsFailedAdvancesNeitherTheScheduleNorTheClientCounters()
+        {
+            using (var c = new Console())
+            {
+                var client = Allow(c, StationMac, "0.0.0.0");
+                Preset(c, 2, "NextNet", "next-pass-phrase", wpa2: false);   // WPA/WPA2 mixed: the AP reads back WPA2 alone
+                client.ValidFutureKeys = 2;
+                DateTime due = DateTime.Now.AddSeconds(5);
+                Set(c.W, "passPhraseSwitchTime", due);
+                Click(c.W, "wwTimeTick");
+                Assert.True(((Thread)Get(c.W, "myApUpdatingThread")).Join(60000));
+
+                Assert.Contains("There is error in updating AP settings", c.Log);
+                Assert.Equal((due, 2), ((DateTime)Get(c.W, "passPhraseSwitchTime"), client.ValidFutureKeys));
             }
         }
 

@@ -559,8 +559,7 @@ namespace WirelessWizard
 
                         if (passPhraseSwitchSSID != null && passPhraseSwitchSSID.Length > 0)
                         {
-                           // A false return is only logged; bStatus stays true for such an AP,
-                           // unlike an exception.
+                           // A false return fails the switch, as an exception does.
                            if (apControl.SetWpaPskWithSSID(passPhraseSwitchSSID, new WPAPSKKey(true, passPhraseSwitchKey), pskModeToUse, cipherModeToUse) == true)
                            {
                               bHavePerformedUpdating = true;
@@ -569,6 +568,7 @@ namespace WirelessWizard
                            else
                            {
                               m_log.Write("There is error in updating AP settings");
+                              bStatus = false;
                            }
                         }
                         else
