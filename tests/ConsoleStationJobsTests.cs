@@ -238,14 +238,18 @@ namespace Tests
 
         // ---- 2. the scheduled switch ----
 
+        // this PC reaches the APs over the wireless interface of the WLAN stand-in, joined to the old network
+        static void JoinedToOfficeNet()
+        {
+            File.WriteAllText(Path.Combine(HostState, "wlan.txt"), "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter\n"
+                + "profile\tOfficeNet\tOfficeNet\tESS\tWPA2PSK\tAES\tcurrent-office-key\n"
+                + "connection\tOfficeNet\tOfficeNet\tWPA2PSK\tAES\n");
+        }
+
         [Fact]
         public void AtTheSwitchTimeTheTimerSetsEveryApAndMovesThisPcsWlanProfile()
         {
-            // this PC reaches the APs over the wireless interface of the WLAN stand-in, joined to the old network
-            string iface = "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter";
-            File.WriteAllText(Path.Combine(HostState, "wlan.txt"), iface + "\n"
-                + "profile\tOfficeNet\tOfficeNet\tESS\tWPA2PSK\tAES\tcurrent-office-key\n"
-                + "connection\tOfficeNet\tOfficeNet\tWPA2PSK\tAES\n");
+            JoinedToOfficeNet();
             using (var c = new Console(aps: 2))
             {
                 DateTime at = Preset(c, 2, "NextNet", "next-pass-phrase");
@@ -301,9 +305,11 @@ namespace Tests
         [Fact]
         public void TheApThisPcIsJoinedToComesLastAndIsNotSwitchedWhenItsModelSetsSsidAndKeyApart()
         {
+            JoinedToOfficeNet();
             using (var c = new Console())
             {
                 Preset(c, 2, "NextNet", "next-pass-phrase");
+                Set(c.W, "bHavePerformedUpdating", true);   // as an earlier switch leaves it
                 // the AP lists this PC's wireless adapter among its clients
                 c.Aps[0].Leases.Add(new DhcpClient("console", "127.0.0.1", "00:1B:2C:3D:4E:5F", "1 day 00:00:00", true));
                 Set(c.W, "bUsingWirelessConnectionToAP", true);
@@ -315,6 +321,11 @@ namespace Tests
 
                 Assert.Equal(("OfficeNet", "current-office-key"), (c.Aps[0].Ssid, c.Aps[0].Psk));
                 Assert.Contains("The AP requires setting SSID and encryption settings separately", c.Log);
+                // so the stored setting and this PC's profile stay on the AP's, and the switch counts as failed
+                var cur = (DataSetWlanSettings.DTCurrentSettingsRow)c.Wlan.DTCurrentSettings.Rows[0];
+                Assert.Equal(("OfficeNet", "current-office-key"), (cur.SSID, cur.Key));
+                Assert.DoesNotContain("NextNet", File.ReadAllText(Path.Combine(HostState, "wlan.txt")));
+                Assert.Contains("Not able to update APs with new settings", c.Log);
             }
         }
 

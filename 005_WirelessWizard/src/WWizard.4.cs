@@ -518,6 +518,7 @@ namespace WirelessWizard
       {
          bool bStatus = true;
          TreeNode updateNode = null;
+         bHavePerformedUpdating = false;
          // The SSID currently used by this machine must be known so its profile can be replaced
          // after the switch.
          if (bUsingWirelessConnectionToAP && currentConnectedSSID.Length == 0)
@@ -600,14 +601,18 @@ namespace WirelessWizard
                {
                   m_log.Warn("The AP requires setting SSID and encryption settings separately, We are NOT supporting such AP currently.");
                   m_log.Warn("Please use AP in the supported list for this application");
+                  bStatus = false;
+               }
+               // The local AP counts as updated only when it took the new SSID and key.
+               else if (apControl.SetWpaPskWithSSID(passPhraseSwitchSSID, new WPAPSKKey(true, passPhraseSwitchKey), pskModeToUse, cipherModeToUse) == true)
+               {
+                  bHavePerformedUpdating = true;
                }
                else
                {
-                  apControl.SetWpaPskWithSSID(passPhraseSwitchSSID, new WPAPSKKey(true, passPhraseSwitchKey), pskModeToUse, cipherModeToUse);
+                  m_log.Write("There is error in updating AP settings");
+                  bStatus = false;
                }
-               // The local AP counts as updated even when its type needs SSID and key set
-               // separately and nothing was sent to it.
-               bHavePerformedUpdating = true;
             }
             catch (Exception e)
             {
