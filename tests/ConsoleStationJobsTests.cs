@@ -139,9 +139,9 @@ namespace Tests
         static TC Ctl<TC>(object form, string name) => (TC)Get(form, name);
 
         // The Tools > Pass-phrase preset dialog filled as a user does: a switch time ten minutes ahead, WPA2-PSK
-        // (WPA/WPA2 mixed unless `wpa2`) with AES, periodic update every day with `keys` settings ahead, a typed key
-        // and SSID or generated ones.
-        static DateTime Preset(Console c, int keys, string ssid, string key, string header = null, bool wpa2 = true)
+        // (WPA/WPA2 mixed unless `wpa2`) with AES, periodic update every day (unless not `periodic`) with `keys`
+        // settings ahead, a typed key and SSID or generated ones.
+        static DateTime Preset(Console c, int keys, string ssid, string key, string header = null, bool wpa2 = true, bool periodic = true)
         {
             DateTime at = DateTime.Now.AddMinutes(10);
             at = at.AddTicks(-(at.Ticks % TimeSpan.TicksPerSecond));
@@ -157,7 +157,7 @@ namespace Tests
                 if (key != null) Ctl<TextBox>(d, "m_keyTextbox").Text = key;
                 Ctl<RadioButton>(d, wpa2 ? "radioButtonWpa2Psk" : "radioButtonWpaWpa2").Checked = true;
                 Ctl<RadioButton>(d, "radioButtonAes").Checked = true;
-                Ctl<CheckBox>(d, "checkBoxAutoDate").Checked = true;
+                Ctl<CheckBox>(d, "checkBoxAutoDate").Checked = periodic;
                 Ctl<NumericUpDown>(d, "numericUpDownAutoDays").Value = 1;
                 Ctl<NumericUpDown>(d, "numericUpDownHours").Value = 0;
                 Ctl<NumericUpDown>(d, "numericUpDownMinutes").Value = 0;
@@ -214,6 +214,10 @@ namespace Tests
                 Assert.Contains("<Key>" + rows[3].Key + "</Key>", (string)Get(c.W, "futurePresetString"));
                 Assert.False(client.KeyUpdated);
                 Assert.True((bool)Get(c.W, "needToDoPresetting"));
+
+                // a later preset without periodic update has no settings ahead: none of the earlier ones stay to push
+                Preset(c, 3, "GuestNet", "other-pass-phrase", periodic: false);
+                Assert.Equal("", (string)Get(c.W, "futurePresetString"));
             }
         }
 

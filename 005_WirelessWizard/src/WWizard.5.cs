@@ -157,6 +157,7 @@ namespace WirelessWizard
             else
             {
                 this.passPhraseSwitchTimeFuture = DateTime.MinValue;
+                this.futurePresetString = "";
             }
 
             foreach (DataSetClientInfo.DTAllowedClientsRow row in dsClients.DTAllowedClients)
