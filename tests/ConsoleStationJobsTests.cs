@@ -375,10 +375,12 @@ namespace Tests
             }
         }
 
+        // the station on the AP, which reports its MAC in upper case; the client row holds it in lower case
+        const string StationOnApMac = "02:00:00:00:00:0A";
         static DataSetClientInfo.DTAllowedClientsRow StationOnAp(Console c)
         {
-            c.Aps[0].Leases.Add(new DhcpClient("station1", "127.0.0.1", StationMac, "1 day 00:00:00", true));
-            var row = Allow(c, StationMac, "0.0.0.0");
+            c.Aps[0].Leases.Add(new DhcpClient("station1", "127.0.0.1", StationOnApMac, "1 day 00:00:00", true));
+            var row = Allow(c, StationOnApMac.ToLowerInvariant(), "0.0.0.0");
             Preset(c, 2, "GuestNet", "typed-pass-phrase");
             return row;
         }
@@ -398,7 +400,7 @@ namespace Tests
                 // the station stored them: the first setting to switch to, and the whole list
                 Assert.Equal("GuestNet", station.Stored("key9", "PLACEHOLDER_IV_2"));
                 Assert.Equal("typed-pass-phrase", station.Stored("key6", "PLACEHOLDER_IV_1"));
-                Assert.Contains("<MacAddress>" + StationMac + "</MacAddress>", station.Stored("key17", "PLACEHOLDER_IV_2"));
+                Assert.Contains("<MacAddress>" + StationOnApMac + "</MacAddress>", station.Stored("key17", "PLACEHOLDER_IV_2"));
             }
         }
 

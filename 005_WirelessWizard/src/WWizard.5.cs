@@ -205,7 +205,7 @@ namespace WirelessWizard
         {
             foreach (DataSetClientInfo.DTAllowedClientsRow row in dsClients.DTAllowedClients)
             {
-                if (mac1.CompareTo(row.MacAddress) == 0)
+                if (mac1.Equals(row.MacAddress, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return row.IPAddress;
                 }
@@ -291,7 +291,7 @@ namespace WirelessWizard
                                     bool bMacFound = false;
                                     foreach (DataSetClientInfo.DTAllowedClientsRow row in dsClients.DTAllowedClients)
                                     {
-                                        if (newMacToCompare.CompareTo(row.MacAddress) == 0)
+                                        if (row.MacAddress.Equals(newMacToCompare, StringComparison.CurrentCultureIgnoreCase))
                                         {
                                             updateRow = row;
                                             updateRow.AssociatedAP = apName;
@@ -519,7 +519,7 @@ namespace WirelessWizard
             bool bFound = false;
             foreach (DataSetClientInfo.DTAllowedClientsRow row in dsClients.DTAllowedClients)
             {
-                if (mac1.CompareTo(row.MacAddress) == 0)
+                if (mac1.Equals(row.MacAddress, StringComparison.CurrentCultureIgnoreCase))
                 {
                     bFound = true;
                     if ((ip1 != null) && (ip1.CompareTo("0.0.0.0") != 0))
