@@ -333,6 +333,19 @@ namespace Tests
             }
         }
 
+        // The check of the saved setting against the APs that ends the start's loading (CheckWlanSettings).
+        [Fact]
+        public void AfterARestartTheSwitchIsDueAtTheTimeOfTheSavedNextSetting()
+        {
+            using (var c = new Console())
+            {
+                DateTime at = Preset(c, 2, "NextNet", "next-pass-phrase");
+                Set(c.W, "passPhraseSwitchTime", DateTime.MinValue);   // as a new start leaves it
+                ConsoleForm.CloseDialogsWhile(() => Call(c.W, "CheckWlanSettings"));
+                Assert.Equal((at, at.AddDays(1)), ((DateTime)Get(c.W, "passPhraseSwitchTime"), (DateTime)Get(c.W, "passPhraseSwitchTimeFuture")));
+            }
+        }
+
         // ---- 3. future settings sent to the stations ----
 
         // waservice.exe as the station, with the registry values its installer leaves

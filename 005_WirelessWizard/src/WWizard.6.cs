@@ -339,6 +339,8 @@ namespace WirelessWizard
 							passPhraseSwitchTime = earlist;
 							myWlanSetting.SwitchTime = earlist;
 						}
+						else
+							passPhraseSwitchTime = myWlanSetting.SwitchTime;
 
 						cipherModeToUseString = myWlanSetting.Cipher;
 						if (cipherModeToUseString == null || cipherModeToUseString.Length == 0)
