@@ -50,8 +50,11 @@ namespace Tests
             public readonly LinksysRouter[] Aps;
             readonly string cfg = Path.GetTempFileName();
             readonly bool listening;
+            // "caption: text" of each dialog the check of the APs' settings showed at the load
+            public readonly System.Collections.Generic.List<string> Said;
 
-            public Console(int aps = 1, bool listen = false)
+            // first: changes the first AP's state before the console loads
+            public Console(int aps = 1, bool listen = false, Action<LinksysRouter> first = null)
             {
                 Form = ConsoleForm.Create(listening = listen);
                 W = Form.Form;
@@ -88,6 +91,7 @@ namespace Tests
                     ap.SubNetRow = sub;
                     ns.AP.AddAPRow(ap);
                 }
+                first?.Invoke(Aps[0]);
                 Routers.Start();
                 ns.WriteXml(cfg);
                 // a first start: no settings saved in the program's folder (where WWAutoSaveSettings writes)
@@ -100,7 +104,7 @@ namespace Tests
                 Call(W, "LoadAcctFromFile", cfg + ".none");
                 Call(W, "LoadWlanFromFile", cfg + ".none");
                 // and the check of the APs' settings it ends with (its message boxes closed)
-                ConsoleForm.CloseDialogsWhile(() => Call(W, "CheckWlanSettings"));
+                Said = ConsoleForm.CloseDialogsWhile(() => Call(W, "CheckWlanSettings"));
             }
 
             public DataSetClientInfo Clients => W.dsClients;
@@ -343,6 +347,19 @@ namespace Tests
                 Set(c.W, "passPhraseSwitchTime", DateTime.MinValue);   // as a new start leaves it
                 ConsoleForm.CloseDialogsWhile(() => Call(c.W, "CheckWlanSettings"));
                 Assert.Equal((at, at.AddDays(1)), ((DateTime)Get(c.W, "passPhraseSwitchTime"), (DateTime)Get(c.W, "passPhraseSwitchTimeFuture")));
+            }
+        }
+
+        [Fact]
+        public void AnApWithoutAKeyToReadIsReportedAndTheNextApIsStillChecked()
+        {
+            // the first AP has no WPA key to read, the second has
+            using (var c = new Console(aps: 2, first: ap => ap.SecurityMode = "disabled"))
+            {
+                // the APs' settings differ, so the check brings them to one setting
+                Assert.True(((Thread)Get(c.W, "myApUpdatingThread")).Join(60000));
+                Assert.Contains(c.Said, m => m.Contains("not able to read the WPA PSK encryption key on AP1"));
+                Assert.DoesNotContain(c.Said, m => m.Contains("Encountered problem") || m.Contains("Did not find any AP"));
             }
         }
 

@@ -117,7 +117,7 @@ namespace WirelessWizard
 								WPAPSKKey ap = AP.WpaPskKeyValue;
 								if (ap!= null)
 								{
-									if (checkPass == string.Empty)
+									if (string.IsNullOrEmpty(checkPass))
 									{
 										checkPass = AP.WpaPskKeyValue.PSKKey;
 									}
