@@ -50,8 +50,11 @@ namespace Tests
             public readonly LinksysRouter[] Aps;
             readonly string cfg = Path.GetTempFileName();
             readonly bool listening;
+            // "caption: text" of each dialog the check of the APs' settings showed at the load
+            public readonly System.Collections.Generic.List<string> Said;
 
-            public Console(int aps = 1, bool listen = false)
+            // first: changes the first AP's state before the console loads
+            public Console(int aps = 1, bool listen = false, Action<LinksysRouter> first = null)
             {
                 Form = ConsoleForm.Create(listening = listen);
                 W = Form.Form;
@@ -88,6 +91,7 @@ namespace Tests
                     ap.SubNetRow = sub;
                     ns.AP.AddAPRow(ap);
                 }
+                first?.Invoke(Aps[0]);
                 Routers.Start();
                 ns.WriteXml(cfg);
                 // a first start: no settings saved in the program's folder (where WWAutoSaveSettings writes)
@@ -100,7 +104,7 @@ namespace Tests
                 Call(W, "LoadAcctFromFile", cfg + ".none");
                 Call(W, "LoadWlanFromFile", cfg + ".none");
                 // and the check of the APs' settings it ends with (its message boxes closed)
-                ConsoleForm.CloseDialogsWhile(() => Call(W, "CheckWlanSettings"));
+                Said = ConsoleForm.CloseDialogsWhile(() => Call(W, "CheckWlanSettings"));
             }
 
             public DataSetClientInfo Clients => W.dsClients;
@@ -139,8 +143,9 @@ namespace Tests
         static TC Ctl<TC>(object form, string name) => (TC)Get(form, name);
 
         // The Tools > Pass-phrase preset dialog filled as a user does: a switch time ten minutes ahead, WPA2-PSK
-        // with AES, periodic update every day with `keys` settings ahead, a typed key and SSID or generated ones.
-        static DateTime Preset(Console c, int keys, string ssid, string key, string header = null)
+        // (WPA/WPA2 mixed unless `wpa2`) with AES, periodic update every day (unless not `periodic`) with `keys`
+        // settings ahead, a typed key and SSID or generated ones.
+        static DateTime Preset(Console c, int keys, string ssid, string key, string header = null, bool wpa2 = true, bool periodic = true)
         {
             DateTime at = DateTime.Now.AddMinutes(10);
             at = at.AddTicks(-(at.Ticks % TimeSpan.TicksPerSecond));
@@ -154,9 +159,9 @@ namespace Tests
                 if (ssid != null) Ctl<TextBox>(d, "m_ssidTextBox").Text = ssid;
                 Ctl<CheckBox>(d, "checkBoxAutoPassPhrase").Checked = key == null;
                 if (key != null) Ctl<TextBox>(d, "m_keyTextbox").Text = key;
-                Ctl<RadioButton>(d, "radioButtonWpa2Psk").Checked = true;
+                Ctl<RadioButton>(d, wpa2 ? "radioButtonWpa2Psk" : "radioButtonWpaWpa2").Checked = true;
                 Ctl<RadioButton>(d, "radioButtonAes").Checked = true;
-                Ctl<CheckBox>(d, "checkBoxAutoDate").Checked = true;
+                Ctl<CheckBox>(d, "checkBoxAutoDate").Checked = periodic;
                 Ctl<NumericUpDown>(d, "numericUpDownAutoDays").Value = 1;
                 Ctl<NumericUpDown>(d, "numericUpDownHours").Value = 0;
                 Ctl<NumericUpDown>(d, "numericUpDownMinutes").Value = 0;
@@ -213,6 +218,10 @@ namespace Tests
                 Assert.Contains("<Key>" + rows[3].Key + "</Key>", (string)Get(c.W, "futurePresetString"));
                 Assert.False(client.KeyUpdated);
                 Assert.True((bool)Get(c.W, "needToDoPresetting"));
+
+                // a later preset without periodic update has no settings ahead: none of the earlier ones stay to push
+                Preset(c, 3, "GuestNet", "other-pass-phrase", periodic: false);
+                Assert.Equal("", (string)Get(c.W, "futurePresetString"));
             }
         }
 
@@ -242,14 +251,18 @@ namespace Tests
 
         // ---- 2. the scheduled switch ----
 
+        // this PC reaches the APs over the wireless interface of the WLAN stand-in, joined to the old network
+        static void JoinedToOfficeNet()
+        {
+            File.WriteAllText(Path.Combine(HostState, "wlan.txt"), "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter\n"
+                + "profile\tOfficeNet\tOfficeNet\tESS\tWPA2PSK\tAES\tcurrent-office-key\n"
+                + "connection\tOfficeNet\tOfficeNet\tWPA2PSK\tAES\n");
+        }
+
         [Fact]
         public void AtTheSwitchTimeTheTimerSetsEveryApAndMovesThisPcsWlanProfile()
         {
-            // this PC reaches the APs over the wireless interface of the WLAN stand-in, joined to the old network
-            string iface = "interface\t{5C1E7B3A-2F4D-4E8B-9A61-0D3C8F2B7E14}\t00:1B:2C:3D:4E:5F\tWireless Network Adapter";
-            File.WriteAllText(Path.Combine(HostState, "wlan.txt"), iface + "\n"
-                + "profile\tOfficeNet\tOfficeNet\tESS\tWPA2PSK\tAES\tcurrent-office-key\n"
-                + "connection\tOfficeNet\tOfficeNet\tWPA2PSK\tAES\n");
+            JoinedToOfficeNet();
             using (var c = new Console(aps: 2))
             {
                 DateTime at = Preset(c, 2, "NextNet", "next-pass-phrase");
@@ -285,11 +298,31 @@ namespace Tests
         }
 
         [Fact]
-        public void TheApThisPcIsJoinedToComesLastAndIsNotSwitchedWhenItsModelSetsSsidAndKeyApart()
+        public void ASwitchThatAnApReportsAsFailedAdvancesNeitherTheScheduleNorTheClientCounters()
         {
             using (var c = new Console())
             {
+                var client = Allow(c, StationMac, "0.0.0.0");
+                Preset(c, 2, "NextNet", "next-pass-phrase", wpa2: false);   // WPA/WPA2 mixed: the AP reads back WPA2 alone
+                client.ValidFutureKeys = 2;
+                DateTime due = DateTime.Now.AddSeconds(5);
+                Set(c.W, "passPhraseSwitchTime", due);
+                Click(c.W, "wwTimeTick");
+                Assert.True(((Thread)Get(c.W, "myApUpdatingThread")).Join(60000));
+
+                Assert.Contains("There is error in updating AP settings", c.Log);
+                Assert.Equal((due, 2), ((DateTime)Get(c.W, "passPhraseSwitchTime"), client.ValidFutureKeys));
+            }
+        }
+
+        [Fact]
+        public void TheApThisPcIsJoinedToComesLastAndIsNotSwitchedWhenItsModelSetsSsidAndKeyApart()
+        {
+            JoinedToOfficeNet();
+            using (var c = new Console())
+            {
                 Preset(c, 2, "NextNet", "next-pass-phrase");
+                Set(c.W, "bHavePerformedUpdating", true);   // as an earlier switch leaves it
                 // the AP lists this PC's wireless adapter among its clients
                 c.Aps[0].Leases.Add(new DhcpClient("console", "127.0.0.1", "00:1B:2C:3D:4E:5F", "1 day 00:00:00", true));
                 Set(c.W, "bUsingWirelessConnectionToAP", true);
@@ -301,6 +334,37 @@ namespace Tests
 
                 Assert.Equal(("OfficeNet", "current-office-key"), (c.Aps[0].Ssid, c.Aps[0].Psk));
                 Assert.Contains("The AP requires setting SSID and encryption settings separately", c.Log);
+                // so the stored setting and this PC's profile stay on the AP's, and the switch counts as failed
+                var cur = (DataSetWlanSettings.DTCurrentSettingsRow)c.Wlan.DTCurrentSettings.Rows[0];
+                Assert.Equal(("OfficeNet", "current-office-key"), (cur.SSID, cur.Key));
+                Assert.DoesNotContain("NextNet", File.ReadAllText(Path.Combine(HostState, "wlan.txt")));
+                Assert.Contains("Not able to update APs with new settings", c.Log);
+            }
+        }
+
+        // The check of the saved setting against the APs that ends the start's loading (CheckWlanSettings).
+        [Fact]
+        public void AfterARestartTheSwitchIsDueAtTheTimeOfTheSavedNextSetting()
+        {
+            using (var c = new Console())
+            {
+                DateTime at = Preset(c, 2, "NextNet", "next-pass-phrase");
+                Set(c.W, "passPhraseSwitchTime", DateTime.MinValue);   // as a new start leaves it
+                ConsoleForm.CloseDialogsWhile(() => Call(c.W, "CheckWlanSettings"));
+                Assert.Equal((at, at.AddDays(1)), ((DateTime)Get(c.W, "passPhraseSwitchTime"), (DateTime)Get(c.W, "passPhraseSwitchTimeFuture")));
+            }
+        }
+
+        [Fact]
+        public void AnApWithoutAKeyToReadIsReportedAndTheNextApIsStillChecked()
+        {
+            // the first AP has no WPA key to read, the second has
+            using (var c = new Console(aps: 2, first: ap => ap.SecurityMode = "disabled"))
+            {
+                // the APs' settings differ, so the check brings them to one setting
+                Assert.True(((Thread)Get(c.W, "myApUpdatingThread")).Join(60000));
+                Assert.Contains(c.Said, m => m.Contains("not able to read the WPA PSK encryption key on AP1"));
+                Assert.DoesNotContain(c.Said, m => m.Contains("Encountered problem") || m.Contains("Did not find any AP"));
             }
         }
 
@@ -346,10 +410,12 @@ namespace Tests
             }
         }
 
+        // the station on the AP, which reports its MAC in upper case; the client row holds it in lower case
+        const string StationOnApMac = "02:00:00:00:00:0A";
         static DataSetClientInfo.DTAllowedClientsRow StationOnAp(Console c)
         {
-            c.Aps[0].Leases.Add(new DhcpClient("station1", "127.0.0.1", StationMac, "1 day 00:00:00", true));
-            var row = Allow(c, StationMac, "0.0.0.0");
+            c.Aps[0].Leases.Add(new DhcpClient("station1", "127.0.0.1", StationOnApMac, "1 day 00:00:00", true));
+            var row = Allow(c, StationOnApMac.ToLowerInvariant(), "0.0.0.0");
             Preset(c, 2, "GuestNet", "typed-pass-phrase");
             return row;
         }
@@ -369,7 +435,7 @@ namespace Tests
                 // the station stored them: the first setting to switch to, and the whole list
                 Assert.Equal("GuestNet", station.Stored("key9", "PLACEHOLDER_IV_2"));
                 Assert.Equal("typed-pass-phrase", station.Stored("key6", "PLACEHOLDER_IV_1"));
-                Assert.Contains("<MacAddress>" + StationMac + "</MacAddress>", station.Stored("key17", "PLACEHOLDER_IV_2"));
+                Assert.Contains("<MacAddress>" + StationOnApMac + "</MacAddress>", station.Stored("key17", "PLACEHOLDER_IV_2"));
             }
         }
 

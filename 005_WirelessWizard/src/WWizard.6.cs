@@ -117,7 +117,7 @@ namespace WirelessWizard
 								WPAPSKKey ap = AP.WpaPskKeyValue;
 								if (ap!= null)
 								{
-									if (checkPass == string.Empty)
+									if (string.IsNullOrEmpty(checkPass))
 									{
 										checkPass = AP.WpaPskKeyValue.PSKKey;
 									}
@@ -339,6 +339,8 @@ namespace WirelessWizard
 							passPhraseSwitchTime = earlist;
 							myWlanSetting.SwitchTime = earlist;
 						}
+						else
+							passPhraseSwitchTime = myWlanSetting.SwitchTime;
 
 						cipherModeToUseString = myWlanSetting.Cipher;
 						if (cipherModeToUseString == null || cipherModeToUseString.Length == 0)
