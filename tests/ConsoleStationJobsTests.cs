@@ -427,7 +427,7 @@ namespace Tests
         [Fact]
         public void TheAccessListenerRefusesWrongPasswordsAndSkipsMalformedRequests()
         {
-            using (var c = new Console(listen: true))
+            using (var c = new Console(aps: 0, listen: true))
             {
                 Account(c, "station1", "secret-1");
                 var known = Allow(c, StationMac, "0.0.0.0", keyUpdated: true);
@@ -442,8 +442,9 @@ namespace Tests
                 Assert.Equal(("0.0.0.0", true), (known.IPAddress, known.KeyUpdated));
                 Assert.Contains("rejected since there is no match", c.Log);
                 Assert.Contains("Received incorrect request of user/password string", c.Log);
-                // the listener still serves
-                Assert.StartsWith("SUCCESS", Ask("<USER>station1</USER><PASSWORD>secret-1</PASSWORD><MACADDRESS>02:00:00:00:00:02</MACADDRESS>"));
+                // the listener still serves; with no AP there is no profile to send: the connection is closed, the error logged
+                Assert.Equal("SUCCESS", Ask("<USER>station1</USER><PASSWORD>secret-1</PASSWORD><MACADDRESS>02:00:00:00:00:02</MACADDRESS>"));
+                Assert.Contains("Error in processing the request", c.Log);
             }
         }
 

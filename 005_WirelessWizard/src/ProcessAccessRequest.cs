@@ -78,26 +78,33 @@ namespace WirelessWizard
                 strBuilder.Append(Convert.ToChar(receiveBuffer[i]));
             }
             comm = strBuilder.ToString();
-            if (comm.EndsWith("</MACADDRESS>", StringComparison.CurrentCultureIgnoreCase))
+            try
             {
-                Console.WriteLine("Receiving command is: " + comm);
-                //reset string builder
-                strBuilder.Remove(0, strBuilder.Length);
-                CommandProcess(comm, ref socket);
+                if (comm.EndsWith("</MACADDRESS>", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    Console.WriteLine("Receiving command is: " + comm);
+                    //reset string builder
+                    strBuilder.Remove(0, strBuilder.Length);
+                    CommandProcess(comm, ref socket);
+                }
+                else if (comm.StartsWith("What time is it?", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    Console.WriteLine("Receiving command is: " + comm);
+                    //reset string builder
+                    strBuilder.Remove(0, strBuilder.Length);
+                    CommandProcessTime(comm, ref socket);
+                }
+                else if (comm.StartsWith("Setting update requesting", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    Console.WriteLine("Receiving command is: " + comm);
+                    //reset string builder
+                    strBuilder.Remove(0, strBuilder.Length);
+                    CommandProcessRequest(comm, ref socket);
+                }
             }
-            else if (comm.StartsWith("What time is it?", StringComparison.CurrentCultureIgnoreCase))
+            catch (Exception e)
             {
-                Console.WriteLine("Receiving command is: " + comm);
-                //reset string builder
-                strBuilder.Remove(0, strBuilder.Length);
-                CommandProcessTime(comm, ref socket);
-            }
-            else if (comm.StartsWith("Setting update requesting", StringComparison.CurrentCultureIgnoreCase))
-            {
-                Console.WriteLine("Receiving command is: " + comm);
-                //reset string builder
-                strBuilder.Remove(0, strBuilder.Length);
-                CommandProcessRequest(comm, ref socket);
+                theWizard.WizardLog.Write("Error in processing the request, the connection is closed: " + e.Message);
             }
             socket.Close();
             connections--;	
