@@ -409,7 +409,7 @@ namespace Tests
             }
         }
 
-        // Error paths the console checks: an AP that does not answer, an empty SSID, an empty tree.
+        // Error paths the console checks: an AP that does not answer, an empty SSID, a malformed MAC address, an empty tree.
         [Fact]
         public void ApThatDoesNotAnswerIsReportedAndLeftAlone()
         {
@@ -465,6 +465,11 @@ namespace Tests
                 Assert.Contains("Nothing will be performed since the psk key is not supplied.", c.LogText);
                 Assert.Equal("linksys", c.Ap(0).Ssid);
                 Assert.Equal("disabled", c.Ap(0).SecurityMode);
+
+                // a malformed MAC address to add ends its job and frees the AP
+                c.Answer<AddMacAddressInfoForm>(f => Rig.Fill(f, "textBoxAddress", "00:1B:63"));
+                c.Click("menuCaddMacAddressToList");
+                c.WaitFor(() => c.Idle);
             }
         }
 

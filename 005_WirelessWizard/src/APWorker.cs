@@ -1232,11 +1232,11 @@ namespace WirelessWizard
 		public bool				bAddToBlockingList;
 		public void CaddMacToList()
 		{
-			// The address is parsed once, outside the try, so a parse exception escapes this
-			// method without the node list being released.
-			MACAddress macAddr = new MACAddress(macAddressToAdd);
 			try
 			{
+				// The address is parsed once, inside the try, so a malformed address ends the
+				// method through the catch below and the node list is still released.
+				MACAddress macAddr = new MACAddress(macAddressToAdd);
 				foreach(MWTreeNodeWrapper node in APnodes)
 				{
 					IAccessPoint	ap0 = (IAccessPoint)node.Node.Tag;
