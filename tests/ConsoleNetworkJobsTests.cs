@@ -466,10 +466,11 @@ namespace Tests
                 Assert.Equal("linksys", c.Ap(0).Ssid);
                 Assert.Equal("disabled", c.Ap(0).SecurityMode);
 
-                // a malformed MAC address to add ends its job and frees the AP
+                // a malformed MAC address to add ends its job with a message and frees the AP
                 c.Answer<AddMacAddressInfoForm>(f => Rig.Fill(f, "textBoxAddress", "00:1B:63"));
                 c.Click("menuCaddMacAddressToList");
                 c.WaitFor(() => c.Idle);
+                Assert.Contains(c.Messages, m => m.Contains("Not a MAC address: 00:1B:63"));
             }
         }
 

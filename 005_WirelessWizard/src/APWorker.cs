@@ -1174,7 +1174,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in disabling MAC filtering: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1220,7 +1221,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in enabling MAC filter blocking: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1304,7 +1306,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in adding MAC address to MAC filter list: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1393,7 +1396,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in collecting MAC addresses: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1467,7 +1471,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in dropping MAC addresses from MAC filter list: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
