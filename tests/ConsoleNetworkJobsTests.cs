@@ -425,6 +425,9 @@ namespace Tests
                 c.Click("buttonQuery");
                 c.WaitFor(() => c.Idle && c.LogText.Contains("Exception in retrieving information"));
                 Assert.False(c.Grid().ContainsKey("SSID String"));
+                c.Click("menuQencryption");
+                c.WaitFor(() => c.Idle);
+                Assert.Contains("Exception in retrieving information. Encryption State not updated: Device not accessible.", c.LogText);
 
                 c.Answer<ChannelFreqInfoForm>(f => { Rig.Ctl<ComboBox>(f, "comboBoxChannels").SelectedIndex = 2; Rig.Ok(f); });
                 c.Click("menuCchannel");

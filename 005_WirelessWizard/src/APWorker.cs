@@ -47,7 +47,7 @@ namespace WirelessWizard
 
 		/// <summary>
 		/// When toGrid is false, values stays null. Any path that calls AddAVtoDS then throws a
-		/// NullReferenceException, and in the Q* methods the empty catch swallows it.
+		/// NullReferenceException, and in the Q* methods the catch logs it.
 		/// </summary>
 		public APWorker(WWizard wz, Log logging, bool toGrid, AttributeValue av)
 		{
@@ -205,8 +205,8 @@ namespace WirelessWizard
 		}
 
 		/// <summary>
-		/// The single-property queries all share one pattern. The first exception is swallowed
-		/// silently and skips every remaining node. The node list is released only in log mode, so
+		/// The single-property queries all share one pattern. The first exception is logged
+		/// as APQuery logs it and skips every remaining node. The node list is released only in log mode, so
 		/// in grid mode the caller keeps ownership of the nodes and can run several queries over
 		/// the same list.
 		/// </summary>
@@ -239,7 +239,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -298,7 +301,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -336,7 +342,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{ 
 				if(!returnValues)
@@ -374,7 +383,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -433,7 +445,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -488,7 +503,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -551,7 +569,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -615,7 +636,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				RemoveAPNodes();
@@ -646,7 +670,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch {}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -681,7 +708,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch {}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
