@@ -261,6 +261,20 @@ namespace Tests
                 Assert.Equal("wpa_personal", b.SecurityMode);
                 Assert.Equal("tkip", b.Crypto);
                 Assert.Equal("alpha-key-123", b.Psk);
+                // WPA-PSK and WPA2-PSK with AES are copied with their key too
+                foreach (string mode in new[] { "wpa2_personal", "wpa_personal" })
+                {
+                    a.SecurityMode = mode;
+                    a.Crypto = "aes";
+                    a.Psk = mode + "-key";
+                    c.Select(nodeA);
+                    c.Click("menuCopyProfile");
+                    c.WaitFor(() => c.Idle);
+                    c.Select(nodeB);
+                    c.Click("menuPasteProfile");
+                    c.WaitFor(() => c.Idle);
+                    Assert.Equal((mode, "aes", mode + "-key"), (b.SecurityMode, b.Crypto, b.Psk));
+                }
 
                 string file = Path.Combine(c.Dir, "guest.pro");
                 c.Answer<CreateSSIDProfile>(f => Rig.Fill(f, "textBoxSSID", "Guest", "radioButtonBroadcastYes", true, "radioButtonWpa2Psk", true, "textBoxKey", "guest-key-77"));

@@ -1666,8 +1666,8 @@ namespace WirelessWizard
 				profileCopied.EncType	= ssid.EncryptionState;
 				profileCopied.IsBroadcastingSSID = ssid.IsSSIDBroadcasting;
 						
-				// A key is captured only for wpa_tkip_psk. For any other PSK type, only SSID,
-				// modes and the broadcast flag are copied.
+				// A key is captured for WPA-PSK and WPA2-PSK with TKIP, AES or both. For any other
+				// type, only SSID, modes and the broadcast flag are copied.
 				if(ssid.AuthType.CompareTo(AuthenticationType.OpenSystem) == 0)
 				{
 					if(ssid.EncryptionState.CompareTo(EncryptionType.WEP40Only)==0 || ssid.EncryptionState.CompareTo(EncryptionType.WEP128Only)==0)
@@ -1675,10 +1675,10 @@ namespace WirelessWizard
 						MessageBox.Show("No support for WEP configurations!");
 					}
 				}
-				else if(ssid.AuthType.CompareTo(AuthenticationType.WPAPSK)==0)
+				else if(ssid.AuthType.CompareTo(AuthenticationType.WPAPSK)==0 || ssid.AuthType.CompareTo(AuthenticationType.WPA2PSK)==0)
 				{
-					// For WPA-PSK ...
-					if(ssid.EncryptionState.CompareTo(EncryptionType.TKIPOnly)==0 || ssid.EncryptionState.CompareTo(EncryptionType.WEP128Only)==0)
+					// For WPA-PSK and WPA2-PSK ...
+					if(ssid.EncryptionState.CompareTo(EncryptionType.TKIPOnly)==0 || ssid.EncryptionState.CompareTo(EncryptionType.AESCCMP)==0 || ssid.EncryptionState.CompareTo(EncryptionType.TKIPOrAESCCMP)==0)
 					{
 						profileCopied.UseWPA_PSK_TKIP = true;
 						profileCopied.WPA_PSK_Key		= ssid.WpaPskKeyValue;
