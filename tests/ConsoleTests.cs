@@ -33,6 +33,11 @@ namespace Tests
                 Assert.NotNull(tree.SelNodes);
                 Assert.Equal("Query", c.Get<Button>("buttonQuery").Text);
                 Assert.NotEmpty(c.Get<ListBox>("listBoxLogs").Items);
+
+                // the log file closed, a line still reaches the list without an error box
+                Log log = c.Get<Log>("m_log");
+                log.Close_Log_File();
+                Assert.Empty(ConsoleForm.CloseDialogsWhile(() => log.Write("after close")));
             }
         }
 

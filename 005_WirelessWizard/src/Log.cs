@@ -364,8 +364,14 @@ OUTSIDE:
 
         public void Close_Log_File()
         {
-            m_streamWriter.Flush();
-            m_streamWriter.Close();
+            lock (this)
+            {
+                if (m_streamWriter == null)
+                    return;
+                m_streamWriter.Flush();
+                m_streamWriter.Close();
+                m_streamWriter = null;
+            }
         }
     }
 
