@@ -34,8 +34,13 @@ namespace Tests
                 Assert.Equal("Query", c.Get<Button>("buttonQuery").Text);
                 Assert.NotEmpty(c.Get<ListBox>("listBoxLogs").Items);
 
-                // the log file closed, a line still reaches the list without an error box
+                // a second start in the same folder while the first holds the log file: a warning, no exception
                 Log log = c.Get<Log>("m_log");
+                string cwd = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = c.WorkDir;
+                try { Assert.Contains(ConsoleForm.CloseDialogsWhile(() => c.Call("InitLog")), m => m.Contains("Error opening log file")); }
+                finally { Environment.CurrentDirectory = cwd; }
+                // the log file closed, a line still reaches the list without an error box
                 log.Close_Log_File();
                 Assert.Empty(ConsoleForm.CloseDialogsWhile(() => log.Write("after close")));
             }

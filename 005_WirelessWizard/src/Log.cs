@@ -74,6 +74,16 @@ namespace WirelessWizard
                 eText = e.Message;
                 goto INSIDE;
             }
+            catch (System.UnauthorizedAccessException e)
+            {
+                eText = e.Message;
+                goto INSIDE;
+            }
+            catch (System.IO.IOException e)
+            {
+                eText = e.Message;
+                goto INSIDE;
+            }
 
             goto OUTSIDE;
 INSIDE:
