@@ -261,8 +261,9 @@ namespace Tests
                 Assert.Equal("wpa_personal", b.SecurityMode);
                 Assert.Equal("tkip", b.Crypto);
                 Assert.Equal("alpha-key-123", b.Psk);
-                // WPA-PSK and WPA2-PSK with AES are copied with their key too
-                foreach (string mode in new[] { "wpa2_personal", "wpa_personal" })
+                // WPA-PSK and WPA2-PSK with AES are copied with their key too; B is left on WPA2-PSK with AES and
+                // another key, which the guest profile's key below replaces
+                foreach (string mode in new[] { "wpa_personal", "wpa2_personal" })
                 {
                     a.SecurityMode = mode;
                     a.Crypto = "aes";

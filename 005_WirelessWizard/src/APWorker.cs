@@ -1558,12 +1558,12 @@ namespace WirelessWizard
 						AuthenticationType	curAuthType = ssid.AuthType;
 						EncryptionType		curEncType	= ssid.EncryptionState;
 						
-						// The security settings are written only when the authentication type or
-						// the encryption type differs from the profile, so pasting onto a device
-						// that already matches rewrites nothing but the broadcast flag. The key is
-						// never compared, so a device with the same modes but a different WPA key
-						// keeps its own key.
-						if(curAuthType.CompareTo(profileToBePasted.AuthType) != 0 || curEncType.CompareTo(profileToBePasted.EncType) != 0)
+						// The security settings are written when the authentication type or the
+						// encryption type differs from the profile, or when the profile carries a
+						// WPA key, so a device with the same modes but a different key takes the
+						// profile's key. Pasting a profile without a key onto a device that already
+						// matches rewrites nothing but the broadcast flag.
+						if(curAuthType.CompareTo(profileToBePasted.AuthType) != 0 || curEncType.CompareTo(profileToBePasted.EncType) != 0 || profileToBePasted.WPA_PSK_Key != null)
 						{
 							if(profileToBePasted.AuthType == AuthenticationType.OpenSystem)
 							{
