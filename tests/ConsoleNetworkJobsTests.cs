@@ -270,6 +270,21 @@ namespace Tests
                 Assert.Equal("wpa_personal", b.SecurityMode);
                 Assert.Equal("tkip", b.Crypto);
                 Assert.Equal("alpha-key-123", b.Psk);
+                // WPA-PSK and WPA2-PSK with AES are copied with their key too; B is left on WPA2-PSK with AES and
+                // another key, which the guest profile's key below replaces
+                foreach (string mode in new[] { "wpa_personal", "wpa2_personal" })
+                {
+                    a.SecurityMode = mode;
+                    a.Crypto = "aes";
+                    a.Psk = mode + "-key";
+                    c.Select(nodeA);
+                    c.Click("menuCopyProfile");
+                    c.WaitFor(() => c.Idle);
+                    c.Select(nodeB);
+                    c.Click("menuPasteProfile");
+                    c.WaitFor(() => c.Idle);
+                    Assert.Equal((mode, "aes", mode + "-key"), (b.SecurityMode, b.Crypto, b.Psk));
+                }
 
                 string file = Path.Combine(c.Dir, "guest.pro");
                 c.Answer<CreateSSIDProfile>(f => Rig.Fill(f, "textBoxSSID", "Guest", "radioButtonBroadcastYes", true, "radioButtonWpa2Psk", true, "textBoxKey", "guest-key-77"));
@@ -418,7 +433,7 @@ namespace Tests
             }
         }
 
-        // Error paths the console checks: an AP that does not answer, an empty SSID, an empty tree.
+        // Error paths the console checks: an AP that does not answer, an empty SSID, a malformed MAC address, an empty tree.
         [Fact]
         public void ApThatDoesNotAnswerIsReportedAndLeftAlone()
         {
@@ -434,6 +449,9 @@ namespace Tests
                 c.Click("buttonQuery");
                 c.WaitFor(() => c.Idle && c.LogText.Contains("Exception in retrieving information"));
                 Assert.False(c.Grid().ContainsKey("SSID String"));
+                c.Click("menuQencryption");
+                c.WaitFor(() => c.Idle);
+                Assert.Contains("Exception in retrieving information. Encryption State not updated: Device not accessible.", c.LogText);
 
                 c.Answer<ChannelFreqInfoForm>(f => { Rig.Ctl<ComboBox>(f, "comboBoxChannels").SelectedIndex = 2; Rig.Ok(f); });
                 c.Click("menuCchannel");
@@ -474,6 +492,12 @@ namespace Tests
                 Assert.Contains("Nothing will be performed since the psk key is not supplied.", c.LogText);
                 Assert.Equal("linksys", c.Ap(0).Ssid);
                 Assert.Equal("disabled", c.Ap(0).SecurityMode);
+
+                // a malformed MAC address to add ends its job with a message and frees the AP
+                c.Answer<AddMacAddressInfoForm>(f => Rig.Fill(f, "textBoxAddress", "00:1B:63"));
+                c.Click("menuCaddMacAddressToList");
+                c.WaitFor(() => c.Idle);
+                Assert.Contains(c.Messages, m => m.Contains("Not a MAC address: 00:1B:63"));
             }
         }
 

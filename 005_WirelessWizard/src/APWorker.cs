@@ -47,7 +47,7 @@ namespace WirelessWizard
 
 		/// <summary>
 		/// When toGrid is false, values stays null. Any path that calls AddAVtoDS then throws a
-		/// NullReferenceException, and in the Q* methods the empty catch swallows it.
+		/// NullReferenceException, and in the Q* methods the catch logs it.
 		/// </summary>
 		public APWorker(WWizard wz, Log logging, bool toGrid, AttributeValue av)
 		{
@@ -205,8 +205,8 @@ namespace WirelessWizard
 		}
 
 		/// <summary>
-		/// The single-property queries all share one pattern. The first exception is swallowed
-		/// silently and skips every remaining node. The node list is released only in log mode, so
+		/// The single-property queries all share one pattern. The first exception is logged
+		/// as APQuery logs it and skips every remaining node. The node list is released only in log mode, so
 		/// in grid mode the caller keeps ownership of the nodes and can run several queries over
 		/// the same list.
 		/// </summary>
@@ -239,7 +239,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -298,7 +301,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -336,7 +342,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{ 
 				if(!returnValues)
@@ -374,7 +383,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -433,7 +445,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -488,7 +503,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -551,7 +569,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -615,7 +636,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch{}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				RemoveAPNodes();
@@ -646,7 +670,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch {}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -681,7 +708,10 @@ namespace WirelessWizard
 					}
 				}
 			}
-			catch {}
+			catch(Exception ex)
+			{
+				mylog.Error("Exception in retrieving information. " + ex.Message);
+			}
 			finally
 			{
 				if(!returnValues)
@@ -1174,7 +1204,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in disabling MAC filtering: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1220,7 +1251,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in enabling MAC filter blocking: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1232,11 +1264,11 @@ namespace WirelessWizard
 		public bool				bAddToBlockingList;
 		public void CaddMacToList()
 		{
-			// The address is parsed once, outside the try, so a parse exception escapes this
-			// method without the node list being released.
-			MACAddress macAddr = new MACAddress(macAddressToAdd);
 			try
 			{
+				// The address is parsed once, inside the try, so a malformed address ends the
+				// method through the catch below and the node list is still released.
+				MACAddress macAddr = new MACAddress(macAddressToAdd);
 				foreach(MWTreeNodeWrapper node in APnodes)
 				{
 					IAccessPoint	ap0 = (IAccessPoint)node.Node.Tag;
@@ -1304,7 +1336,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in adding MAC address to MAC filter list: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1393,7 +1426,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in collecting MAC addresses: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1467,7 +1501,8 @@ namespace WirelessWizard
 			}
 			catch(Exception ex)
 			{
-				ex.ToString();
+				MessageBox.Show("exception in dropping MAC addresses from MAC filter list: " + ex.Message,
+					"Exception",MessageBoxButtons.OK);
 			}
 			finally
 			{
@@ -1523,12 +1558,12 @@ namespace WirelessWizard
 						AuthenticationType	curAuthType = ssid.AuthType;
 						EncryptionType		curEncType	= ssid.EncryptionState;
 						
-						// The security settings are written only when the authentication type or
-						// the encryption type differs from the profile, so pasting onto a device
-						// that already matches rewrites nothing but the broadcast flag. The key is
-						// never compared, so a device with the same modes but a different WPA key
-						// keeps its own key.
-						if(curAuthType.CompareTo(profileToBePasted.AuthType) != 0 || curEncType.CompareTo(profileToBePasted.EncType) != 0)
+						// The security settings are written when the authentication type or the
+						// encryption type differs from the profile, or when the profile carries a
+						// WPA key, so a device with the same modes but a different key takes the
+						// profile's key. Pasting a profile without a key onto a device that already
+						// matches rewrites nothing but the broadcast flag.
+						if(curAuthType.CompareTo(profileToBePasted.AuthType) != 0 || curEncType.CompareTo(profileToBePasted.EncType) != 0 || profileToBePasted.WPA_PSK_Key != null)
 						{
 							if(profileToBePasted.AuthType == AuthenticationType.OpenSystem)
 							{
@@ -1631,8 +1666,8 @@ namespace WirelessWizard
 				profileCopied.EncType	= ssid.EncryptionState;
 				profileCopied.IsBroadcastingSSID = ssid.IsSSIDBroadcasting;
 						
-				// A key is captured only for wpa_tkip_psk. For any other PSK type, only SSID,
-				// modes and the broadcast flag are copied.
+				// A key is captured for WPA-PSK and WPA2-PSK with TKIP, AES or both. For any other
+				// type, only SSID, modes and the broadcast flag are copied.
 				if(ssid.AuthType.CompareTo(AuthenticationType.OpenSystem) == 0)
 				{
 					if(ssid.EncryptionState.CompareTo(EncryptionType.WEP40Only)==0 || ssid.EncryptionState.CompareTo(EncryptionType.WEP128Only)==0)
@@ -1640,10 +1675,10 @@ namespace WirelessWizard
 						MessageBox.Show("No support for WEP configurations!");
 					}
 				}
-				else if(ssid.AuthType.CompareTo(AuthenticationType.WPAPSK)==0)
+				else if(ssid.AuthType.CompareTo(AuthenticationType.WPAPSK)==0 || ssid.AuthType.CompareTo(AuthenticationType.WPA2PSK)==0)
 				{
-					// For WPA-PSK ...
-					if(ssid.EncryptionState.CompareTo(EncryptionType.TKIPOnly)==0 || ssid.EncryptionState.CompareTo(EncryptionType.WEP128Only)==0)
+					// For WPA-PSK and WPA2-PSK ...
+					if(ssid.EncryptionState.CompareTo(EncryptionType.TKIPOnly)==0 || ssid.EncryptionState.CompareTo(EncryptionType.AESCCMP)==0 || ssid.EncryptionState.CompareTo(EncryptionType.TKIPOrAESCCMP)==0)
 					{
 						profileCopied.UseWPA_PSK_TKIP = true;
 						profileCopied.WPA_PSK_Key		= ssid.WpaPskKeyValue;

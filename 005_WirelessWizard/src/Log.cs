@@ -74,6 +74,16 @@ namespace WirelessWizard
                 eText = e.Message;
                 goto INSIDE;
             }
+            catch (System.UnauthorizedAccessException e)
+            {
+                eText = e.Message;
+                goto INSIDE;
+            }
+            catch (System.IO.IOException e)
+            {
+                eText = e.Message;
+                goto INSIDE;
+            }
 
             goto OUTSIDE;
 INSIDE:
@@ -364,8 +374,14 @@ OUTSIDE:
 
         public void Close_Log_File()
         {
-            m_streamWriter.Flush();
-            m_streamWriter.Close();
+            lock (this)
+            {
+                if (m_streamWriter == null)
+                    return;
+                m_streamWriter.Flush();
+                m_streamWriter.Close();
+                m_streamWriter = null;
+            }
         }
     }
 
