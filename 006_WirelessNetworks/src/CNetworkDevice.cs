@@ -501,10 +501,10 @@ namespace WirelessNetworks
                             //if already more than two minutes., refresh the start time and the maximum. 
                             if ((DateTime.Now - start).TotalSeconds > 120)
                             {
-                                // After more than 120 seconds, maximum is raised back to at least
-                                // 6 and the clock restarts. A device that stays unreachable
-                                // therefore keeps this loop going in further rounds.
-                                maximum = (maximum > 6) ? maximum : 6;
+                                // After more than 120 seconds, maximum is cut to at most 6 and
+                                // the clock restarts, so slow pings to a device that stays
+                                // unreachable still end the loop within six more rounds.
+                                maximum = (maximum < 6) ? maximum : 6;
                                 start = DateTime.Now;
                             }
 
