@@ -43,6 +43,17 @@ namespace Tests
             Assert.IsType<CDeviceInvalidAccessException>(read.Result);
         }
 
+        // The drivers' page scanner reads a number that ends the text, e.g. a line ending in a channel.
+        [Fact]
+        public void NextNumberIsReadUpToTheEndOfTheText()
+        {
+            CNetworkDevice ap = new DLinkDIR655("127.0.0.1:9", "admin", "pw");
+            int at = 0;
+            Assert.Equal(11, ap.GetNextNumber("channel 11", ref at));
+            at = 0;
+            Assert.Equal(6, ap.GetNextNumber("channel 6", ref at));
+        }
+
         // The console keeps the key inside a profile saved with BinaryFormatter, and the drivers skip
         // a post when the key on the device equals the one asked for.
         [Fact]

@@ -406,8 +406,8 @@ namespace WirelessNetworks
         {
             char c = char.Parse(str.Substring(s11, 1));
 
-            // Both loops stop one short of the last character, so the final character of str is
-            // never examined and the index never runs past the end.
+            // Both loops stop on the last character, so the index never runs past the end; a
+            // digit there is taken into the number below.
             while (!(c >= '0' && c <= '9') && s11 < str.Length-1)
             {
                 s11++;
@@ -420,8 +420,13 @@ namespace WirelessNetworks
                 s11++;
                 c = char.Parse(str.Substring(s11, 1));
             }
+            if (c >= '0' && c <= '9')
+            {
+                s11++;
+            }
             // When no digits are collected, this returns -1 instead of throwing. For example, with
-            // "ch 11 x" and s11 = 0, this returns 11 and leaves s11 on the space after it, at 5.
+            // "ch 11 x" and s11 = 0, this returns 11 and leaves s11 on the space after it, at 5;
+            // with "ch 11" it returns 11 and leaves s11 at the end of the string.
             int length = s11 - j;
             if (length == 0)
             {
