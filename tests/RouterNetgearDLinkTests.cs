@@ -181,6 +181,25 @@ namespace Tests
             }
         }
 
+        // A device that answers every request with an error status: the D-Link's login check fails (the driver asks
+        // whether to try again, No, and says so), and the post that follows is refused, which the setter reports.
+        [Fact]
+        public void DLinkReportsAPostTheDeviceRefuses()
+        {
+            foreach (Type model in new[] { typeof(WirelessNetworks.DLinkDIR625) })
+            {
+                int port = Run.FreePort();
+                var device = new HttpListener();
+                device.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                device.Start();
+                Task.Run(() => { while (true) { HttpListenerContext c = device.GetContext(); c.Response.StatusCode = 500; c.Response.Close(); } });
+                IMacFilter ap = (IMacFilter)Activator.CreateInstance(model, "127.0.0.1:" + port, "admin", "pw");
+                ConsoleForm.CloseDialogsWhile(() => Assert.Throws<CDeviceCfgException>(() => ap.DisableMacFForwarding()),
+                    f => f.DialogResult = System.Windows.Forms.DialogResult.No);
+                device.Stop();
+            }
+        }
+
         // The D-Link checks the login hash against its password: with a wrong one the driver gets the login page
         // for every page it asks for, reads no firmware, finds no settings, and its posts change nothing.
         [Fact]

@@ -965,6 +965,10 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			request.Abort();
+			if (rs.response == null)
+			{
+				throw new CDeviceCfgException("Could not disable MAC filtering: the device did not accept the change.");
+			}
 
 			System.Threading.Thread.Sleep(1000);// give some time to let web page update
 		}
@@ -1857,38 +1861,49 @@ namespace WirelessNetworks
 		/// <summary>
 		/// Shared request-stream callback. It writes postString as ASCII, reads the response, and
 		/// then signals allDone so the blocked setter can continue. postString and allDone are
-		/// shared instance state, so only one set operation may be in flight at a time.
+		/// shared instance state, so only one set operation may be in flight at a time. An error
+		/// status, a timeout or a lost connection is caught here, so allDone is always set; the
+		/// request state's response then stays null, which tells the setter that the post failed.
 		/// </summary>
 		private void generic_Callback(IAsyncResult asynchronousResult)
 		{
 			RequestState currentState = (RequestState) asynchronousResult.AsyncState;
 			HttpWebRequest currentRequest = currentState.request; 
-			Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
-
-			//Convert the string into an array of bytes
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] bytes = encoding.GetBytes(postString);
- 
-			//Write the bytes into the stream
-			streamResponse.Write(bytes, 0, postString.Length);
-			streamResponse.Close();
-
-			//Get response
-			HttpWebResponse response = (HttpWebResponse)currentRequest.GetResponse();
-			int trial=0;
-			// Retries up to 15 times, one second apart, until the device answers 302 Found or 200
-			// OK. Either code counts as accepted. On any other code after the retries run out, the
-			// loop ends and the waiting thread is released anyway.
-			while (response.StatusCode != HttpStatusCode.Found &&  //statusCode 302 is redirect, not requested!
-				response.StatusCode != HttpStatusCode.OK  &&
-				trial < 15 )
+			try
 			{
-				System.Threading.Thread.Sleep(1000);
-				trial ++;
-				response = (HttpWebResponse)currentRequest.GetResponse();
-			}
+				Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
 
-			allDone.Set();
+				//Convert the string into an array of bytes
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] bytes = encoding.GetBytes(postString);
+ 
+				//Write the bytes into the stream
+				streamResponse.Write(bytes, 0, postString.Length);
+				streamResponse.Close();
+
+				//Get response
+				HttpWebResponse response = (HttpWebResponse)currentRequest.GetResponse();
+				int trial=0;
+				// Retries up to 15 times, one second apart, until the device answers 302 Found or 200
+				// OK. Either code counts as accepted. On any other code after the retries run out, the
+				// loop ends and the waiting thread is released anyway.
+				while (response.StatusCode != HttpStatusCode.Found &&  //statusCode 302 is redirect, not requested!
+					response.StatusCode != HttpStatusCode.OK  &&
+					trial < 15 )
+				{
+					System.Threading.Thread.Sleep(1000);
+					trial ++;
+					response = (HttpWebResponse)currentRequest.GetResponse();
+				}
+				currentState.response = response;
+			}
+			catch
+			{
+			}
+			finally
+			{
+				allDone.Set();
+			}
 		}
 
 		public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
@@ -2081,6 +2096,10 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			request.Abort();
+			if (rs.response == null)
+			{
+				throw new CDeviceCfgException("Could not update the MAC filter list: the device did not accept the change.");
+			}
 
 			System.Threading.Thread.Sleep(1000);// give some time to let web page update
 		}
