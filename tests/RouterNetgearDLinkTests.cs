@@ -186,7 +186,7 @@ namespace Tests
         [Fact]
         public void DLinkReportsAPostTheDeviceRefuses()
         {
-            foreach (Type model in new[] { typeof(WirelessNetworks.DLinkDIR625) })
+            foreach (Type model in new[] { typeof(WirelessNetworks.DLinkDIR625), typeof(WirelessNetworks.DLinkDIR655) })
             {
                 int port = Run.FreePort();
                 var device = new HttpListener();

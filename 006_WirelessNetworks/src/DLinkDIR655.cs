@@ -472,7 +472,7 @@ namespace WirelessNetworks
 
 			
 			// The POST runs on a thread-pool callback, and this thread blocks until the callback
-			// sets allDone. If the callback throws before Set, WaitOne never returns.
+			// sets allDone, which it does in finally whatever the post meets.
 			allDone.WaitOne();
 			allDone.Reset();
 			
@@ -1042,6 +1042,10 @@ namespace WirelessNetworks
 			allDone.Reset();
 			
 			request.Abort();
+			if(myRequestState.response == null)
+			{
+				throw new CDeviceCfgException("Could not disable MAC filtering: the device did not accept the change.");
+			}
 			Thread.Sleep(1000);
 		}
 		
@@ -1954,36 +1958,48 @@ namespace WirelessNetworks
 
 			HttpWebRequest myHttpWebRequest = myRequestState.request;
 
-			// End the operation
-			Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
-
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] byte1 = encoding.GetBytes(postString);
-
-			// Write to the request stream.
-			postStream.Write(byte1, 0, postString.Length);
-			postStream.Close();
-
-
-			//Get response. 
-			HttpWebResponse httpWebResponse
-			  = (HttpWebResponse)myHttpWebRequest.GetResponse();
-
-			int attempt_count = 0;
-			// Retries up to 15 times, one second apart, until the status is 302 or 200. A non-2xx
-			// status normally makes GetResponse throw instead, which skips allDone.Set.
-			while(httpWebResponse.StatusCode != System.Net.HttpStatusCode.Found
-			      && httpWebResponse.StatusCode != System.Net.HttpStatusCode.OK
-			      && attempt_count < 15)
+			try
 			{
-				Thread.Sleep(1000);
-				++attempt_count;
-				httpWebResponse
-			  = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				// End the operation
+				Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
+
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] byte1 = encoding.GetBytes(postString);
+
+				// Write to the request stream.
+				postStream.Write(byte1, 0, postString.Length);
+				postStream.Close();
+
+
+				//Get response. 
+				HttpWebResponse httpWebResponse
+				  = (HttpWebResponse)myHttpWebRequest.GetResponse();
+
+				int attempt_count = 0;
+				// Retries up to 15 times, one second apart, until the status is 302 or 200. A non-2xx
+				// status normally makes GetResponse throw instead; that, a timeout or a lost connection
+				// is caught below and leaves the request state's response null, which tells the setter
+				// that the post failed.
+				while(httpWebResponse.StatusCode != System.Net.HttpStatusCode.Found
+				      && httpWebResponse.StatusCode != System.Net.HttpStatusCode.OK
+				      && attempt_count < 15)
+				{
+					Thread.Sleep(1000);
+					++attempt_count;
+					httpWebResponse
+				  = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				}
+				myRequestState.response = httpWebResponse;
 			}
-			  // Signal the main application thread that
-			  // the operation is complete.
-			allDone.Set();
+			catch
+			{
+			}
+			finally
+			{
+				  // Signal the main application thread that
+				  // the operation is complete.
+				allDone.Set();
+			}
 
 			
 		}
@@ -2189,6 +2205,10 @@ namespace WirelessNetworks
 			allDone.Reset();
 			
 			request.Abort();
+			if(myRequestState.response == null)
+			{
+				throw new CDeviceCfgException("Could not update the MAC filter list: the device did not accept the change.");
+			}
 			Thread.Sleep(1000);
 		}
 		
