@@ -183,6 +183,7 @@ namespace Tests
 
         // A device that answers every request with an error status: the D-Link's login check fails (the driver asks
         // whether to try again, No, and says so), and the post that follows is refused, which the setter reports.
+        // The same when the device is gone by the time of the post (stopped at the first question).
         [Fact]
         public void DLinkReportsAPostTheDeviceRefuses()
         {
@@ -196,7 +197,9 @@ namespace Tests
                 IMacFilter ap = (IMacFilter)Activator.CreateInstance(model, "127.0.0.1:" + port, "admin", "pw");
                 ConsoleForm.CloseDialogsWhile(() => Assert.Throws<CDeviceCfgException>(() => ap.DisableMacFForwarding()),
                     f => f.DialogResult = System.Windows.Forms.DialogResult.No);
-                device.Stop();
+                ConsoleForm.CloseDialogsWhile(() => Assert.False(((ISetByWireless)ap).SetWpaPskWithSSID("office",
+                    new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES)),
+                    f => { f.DialogResult = System.Windows.Forms.DialogResult.No; device.Stop(); });
             }
         }
 

@@ -1814,7 +1814,8 @@ namespace WirelessNetworks
 			processName = "Change setting for SSID and Authentication/Encryptions on Dlink-625";
 
 			// The SSID and key change is posted through the disconnect-tolerant callback, so no
-			// response is required. The method returns true without reading the settings back.
+			// response is required. The method returns true without reading the settings back once
+			// the post is written, and false when it could not be sent.
 			request.BeginGetRequestStream(new AsyncCallback(CallbackWithDisconnect), rs);
 			
 			//Wait until the send has finished
@@ -1823,31 +1824,34 @@ namespace WirelessNetworks
 			request.Abort();
 
 			System.Threading.Thread.Sleep(1000);// give some time to let web page update
-			return true;
+			return rs.streamResponse != null;
 		}
 
 
 		/// <summary>
-		/// Used when the POST changes the SSID or security. Any error while reading the response is
-		/// swallowed, and allDone is always set in finally so the caller never blocks forever.
+		/// Used when the POST changes the SSID or security. Any error while sending the post or
+		/// reading the response is swallowed, and allDone is always set in finally so the caller
+		/// never blocks forever. The request stream is kept in the request state once the post is
+		/// written, which tells the caller that it went out.
 		/// </summary>
 		private void CallbackWithDisconnect(IAsyncResult asynchronousResult)
 		{
 			RequestState currentState = (RequestState) asynchronousResult.AsyncState;
 			HttpWebRequest currentRequest = currentState.request; 
-			Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
-
-			//Convert the string into an array of bytes
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] bytes = encoding.GetBytes(postString);
- 
-			//Write the bytes into the stream
-			streamResponse.Write(bytes, 0, postString.Length);
-			streamResponse.Close();
-
-			//Get response
 			try
 			{
+				Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
+
+				//Convert the string into an array of bytes
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] bytes = encoding.GetBytes(postString);
+ 
+				//Write the bytes into the stream
+				streamResponse.Write(bytes, 0, postString.Length);
+				streamResponse.Close();
+				currentState.streamResponse = streamResponse;
+
+				//Get response
 				HttpWebResponse re = (HttpWebResponse) currentRequest.GetResponse();
 			}
 			catch

@@ -1912,9 +1912,9 @@ namespace WirelessNetworks
 			
 			request.Abort();
 			Thread.Sleep(1000);
-			// Always returns true. The new settings are not read back, because the connection is
-			// expected to drop.
-			return true;//proly no way for dlink
+			// Returns true once the post is written, false when it could not be sent. The new
+			// settings are not read back, because the connection is expected to drop.
+			return myRequestState.streamResponse != null;//proly no way for dlink
 		}
 		
 		private void CallbackWithDisconnect(IAsyncResult asynchronousResult)
@@ -1925,19 +1925,23 @@ namespace WirelessNetworks
 
 			HttpWebRequest myHttpWebRequest = myRequestState.request;
 
-			// End the operation
-			Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
-
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] byte1 = encoding.GetBytes(postString);
-
-			// Write to the request stream.
-			postStream.Write(byte1, 0, postString.Length);
-			postStream.Close();
-
-			//Get response. 
+			// An error while sending the post or reading the response is swallowed, and allDone is
+			// always set. The request stream is kept in the request state once the post is written,
+			// which tells the caller that it went out.
 			try
 			{
+				// End the operation
+				Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
+
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] byte1 = encoding.GetBytes(postString);
+
+				// Write to the request stream.
+				postStream.Write(byte1, 0, postString.Length);
+				postStream.Close();
+				myRequestState.streamResponse = postStream;
+
+				//Get response. 
 					myHttpWebRequest.GetResponse();
 			}
 			catch
