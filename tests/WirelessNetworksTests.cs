@@ -54,6 +54,26 @@ namespace Tests
             Assert.Equal(6, ap.GetNextNumber("channel 6", ref at));
         }
 
+        // Verify asks for a page asynchronously; an error status makes its response callback ask whether to try
+        // again, and No ends the check as not matching instead of throwing on the pool thread.
+        [Fact]
+        public void VerifyOfAPageAnsweredWithAnErrorIsFalse()
+        {
+            var device = new System.Net.HttpListener();
+            string page = "http://127.0.0.1:" + Run.FreePort() + "/";
+            device.Prefixes.Add(page);
+            device.Start();
+            Task.Run(() => { while (true) { var c = device.GetContext(); c.Response.StatusCode = 500; c.Response.Close(); } });
+            ConsoleForm.CloseDialogsWhile(() => Assert.False(new Probe().Check(page)), f => f.DialogResult = System.Windows.Forms.DialogResult.No);
+            device.Stop();
+        }
+
+        class Probe : DLinkDIR655
+        {
+            public Probe() : base("127.0.0.1:9", "admin", "pw") { }
+            public bool Check(string page) { return Verify(page, "html", "", "", ""); }
+        }
+
         // The console keeps the key inside a profile saved with BinaryFormatter, and the drivers skip
         // a post when the key on the device equals the one asked for.
         [Fact]

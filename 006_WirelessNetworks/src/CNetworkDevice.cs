@@ -930,7 +930,9 @@ namespace WirelessNetworks
                     {
                         continue;
                     }
-                    throw e;
+                    // No breaks out to set allDone: Verify then matches its empty content and
+                    // returns false.
+                    break;
                 }
                 catch (Exception e)
                 {
@@ -1004,7 +1006,7 @@ namespace WirelessNetworks
                         {
                             continue;
                         }
-                        throw e;
+                        break;
                     }
                 }
                 catch (Exception e)
