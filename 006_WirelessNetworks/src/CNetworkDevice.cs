@@ -1071,9 +1071,14 @@ namespace WirelessNetworks
                     MessageBoxButtons buttons = MessageBoxButtons.OK;
                     MessageBox.Show(text, caption, buttons);
                 }
-                // allDone is set on timeout even if the state is not a request, so the waiting
-                // caller always resumes. stringContent is then whatever was read before the abort.
-                allDone.Set();
+                else
+                {
+                    // The abort above makes the request's RespCallback end with a WebException, and
+                    // that callback sets allDone; setting it for a request here as well would leave
+                    // a signal that the next Verify, after its reset, takes for its own response.
+                    // Only a state that is not a request is released here.
+                    allDone.Set();
+                }
             }
         }
 
@@ -1133,8 +1138,9 @@ namespace WirelessNetworks
                     t_RequestState.request = request;
 
                     // The request is asynchronous, but this thread blocks on allDone until
-                    // RespCallback, ReadCallBack or TimeoutCallback sets it. It must not be the
-                    // thread those callbacks need.
+                    // RespCallback or ReadCallBack sets it (on a timeout, TimeoutCallback aborts
+                    // the request and RespCallback sets it). It must not be the thread those
+                    // callbacks need.
                     IAsyncResult t_Result = (IAsyncResult)request.BeginGetResponse(new AsyncCallback(RespCallback), t_RequestState);
                     ThreadPool.RegisterWaitForSingleObject(t_Result.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), request, defaultTimeout, true);
                     
