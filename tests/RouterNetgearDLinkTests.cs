@@ -111,7 +111,7 @@ namespace Tests
         public void DLinkDIR655OpensChangesAndReadsBack()
         {
             int port;
-            using (Serve("DLinkDIR655", out port))
+            using (Routers.RouterServer server = Serve("DLinkDIR655", out port))
             {
                 var ap = new WirelessNetworks.DLinkDIR655("127.0.0.1:" + port, "admin", "pw");
                 ap.Open();
@@ -146,6 +146,8 @@ namespace Tests
                 ap.UpdateMacFilterForwarding();
                 Assert.True(ap.IsUsingMACFilterForwarding);
                 Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(ap.ForwardList.macs));
+                ((Routers.DLinkDIR655)server[port]).MacFilter.AllowDeny = 1;    // the list now denies
+                Assert.False(ap.IsUsingMACFilterForwarding);
             }
         }
 
@@ -178,6 +180,9 @@ namespace Tests
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
                 Assert.True(ap.SetNoEncryption());
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                ap.UpdateMacFilterForwarding();
+                Assert.True(ap.IsUsingMACFilterForwarding);
             }
         }
 

@@ -1583,7 +1583,9 @@ namespace WirelessNetworks
 		
 		/// <summary>
 		/// Reads whether filtering is on and which mode it uses. Allow/deny value 0 is taken as
-		/// forwarding (allow list) and 1 as blocking. Any other combination throws.
+		/// forwarding (allow list) and 1 as blocking. Any other combination throws. Each setting is a
+		/// pair of radios of one id on the page (disable before enable, allow before deny), so the
+		/// checked radio of each pair is read.
 		/// </summary>
 		private void GetMACFilterStatus(string str)
 		{
@@ -1595,6 +1597,7 @@ namespace WirelessNetworks
 			pos = str.IndexOf("id=\"mac_filter_enabled\"", start, index);
 			if (pos > -1)
 			{
+				pos = str.LastIndexOf("id=\"mac_filter_enabled\"", str.IndexOf("checked=\"checked\"", pos));
 				int end_pos = str.IndexOf("value=\"false\"", pos, 100);
 				if (end_pos > pos)
 				{
@@ -1616,6 +1619,7 @@ namespace WirelessNetworks
 					pos = str.IndexOf("id=\"mac_allow_deny\"", end_pos, len - end_pos);
 					if (pos > end_pos)
 					{
+						pos = str.LastIndexOf("id=\"mac_allow_deny\"", str.IndexOf("checked=\"checked\"", pos));
 						//value = "0"
 						int value_pos = str.IndexOf("value=\"0\"", pos, 100);
 						if (value_pos > pos)

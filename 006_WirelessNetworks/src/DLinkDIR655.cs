@@ -1684,6 +1684,8 @@ namespace WirelessNetworks
 				int temp_idx = str.IndexOf("id=\"mac_filter_enabled\"",startIdx,tempLen);
 				if(temp_idx > -1)
 				{
+					// Both radios carry this id, disable first: read the one that is checked.
+					temp_idx = str.LastIndexOf("id=\"mac_filter_enabled\"", str.IndexOf("checked=\"checked\"", temp_idx));
 					int val_opt_idx = str.IndexOf("value=\"false\"",temp_idx,100);
 					//radio configuration value="false" selected
 					if(val_opt_idx > temp_idx)
@@ -1705,6 +1707,8 @@ namespace WirelessNetworks
 						int temp_idx2 = str.IndexOf("id=\"mac_allow_deny\"",val_opt_idx,strLength-val_opt_idx);
 						if(temp_idx2 > val_opt_idx)
 						{
+							// Allow comes before deny: read the radio that is checked.
+							temp_idx2 = str.LastIndexOf("id=\"mac_allow_deny\"", str.IndexOf("checked=\"checked\"", temp_idx2));
 							val_opt_idx = str.IndexOf("value=\"0\"",temp_idx2,100);
 							//fwd selected
 							if(val_opt_idx > temp_idx2)

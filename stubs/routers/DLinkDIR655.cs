@@ -3,7 +3,8 @@
 // Advanced/MAC_Address_Filter.shtml, wifi_assoc.xml and dhcp_clients.xml, rendered from the settings below; the forms
 // posted to Basic/Wireless.shtml and Advanced/MAC_Address_Filter.shtml change them. Pages are served only to a client
 // address whose last login hash matched the password; any other request gets the login page.
-// Also here: the D-Link MAC filter page, which the Netgear models serve as well (their drivers ask for the same page).
+// Also here: the D-Link MAC filter page, which the Netgear and Linksys models serve as well (their drivers ask for the
+// same page), there with a plain field in place of each pair of radios.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -20,14 +21,28 @@ namespace Routers
         public readonly bool[] RuleEnabled = new bool[Slots];
         public readonly string[] RuleMac = new string[Slots];
 
-        /// <summary>The form as the page shows it; each control on its own padded line.</summary>
-        public string Render()
+        /// <summary>
+        /// The form as the page shows it; each control on its own padded line. The D-Link page (radios) shows on/off
+        /// and allow/deny as pairs of radios of one id, disable before enable and allow before deny, the chosen one
+        /// checked; otherwise each is one field holding its value.
+        /// </summary>
+        public string Render(bool radios = false)
         {
             var sb = new StringBuilder();
             sb.Append("<form id=\"mainform\" method=\"post\" action=\"/Advanced/MAC_Address_Filter.shtml\">\n");
-            sb.Append(Row("<input type=\"hidden\" id=\"mac_filter_enabled\" value=\"" + (Enabled ? "true" : "false") +
-                "\" name=\"config.mac_filter_enabled\"/>"));
-            sb.Append(Row("<input type=\"hidden\" id=\"mac_allow_deny\" value=\"" + AllowDeny + "\" name=\"config.mac_allow_deny\"/>"));
+            if (radios)
+            {
+                sb.Append(Radio("mac_filter_enabled", "false", !Enabled, "Disable MAC Address Filtering"));
+                sb.Append(Radio("mac_filter_enabled", "true", Enabled, "Enable MAC Address Filtering"));
+                sb.Append(Radio("mac_allow_deny", "0", AllowDeny == 0, "Allow"));
+                sb.Append(Radio("mac_allow_deny", "1", AllowDeny == 1, "Deny"));
+            }
+            else
+            {
+                sb.Append(Row("<input type=\"hidden\" id=\"mac_filter_enabled\" value=\"" + (Enabled ? "true" : "false") +
+                    "\" name=\"config.mac_filter_enabled\"/>"));
+                sb.Append(Row("<input type=\"hidden\" id=\"mac_allow_deny\" value=\"" + AllowDeny + "\" name=\"config.mac_allow_deny\"/>"));
+            }
             for (int i = 0; i < Slots; i++)
             {
                 sb.Append(Row("<input type=\"hidden\" id=\"enabled_" + i + "\" value=\"" + (RuleEnabled[i] ? "true" : "false") +
@@ -52,6 +67,12 @@ namespace Routers
                 RuleEnabled[i] = r[rule + "used"] == "1" && r[rule + "enabled"] == "true";
                 RuleMac[i] = r[rule + "mac_addr"] ?? "";
             }
+        }
+
+        static string Radio(string id, string value, bool chosen, string title)
+        {
+            return Row("<input type=\"radio\" id=\"" + id + "\" value=\"" + value + "\" name=\"config." + id + "\" title=\"" + title +
+                "\" class=\"radio\"" + (chosen ? " checked=\"checked\"" : "") + " />" + title);
         }
 
         /// <summary>One control per line, padded so that no driver's search window reaches the next one.</summary>
@@ -117,7 +138,7 @@ namespace Routers
                 case "/status/device_info.shtml": return Page(DeviceInfo());
                 case "/basic/wireless.shtml": return Page(Wireless());
                 case "/basic/network.shtml": return Page(Network());
-                case "/advanced/mac_address_filter.shtml": return Page(Head("ADVANCED | NETWORK FILTER") + MacFilter.Render());
+                case "/advanced/mac_address_filter.shtml": return Page(Head("ADVANCED | NETWORK FILTER") + MacFilter.Render(true));
                 case "/wifi_assoc.xml": return Xml(Associations());
                 case "/dhcp_clients.xml": return Xml(DhcpClients());
             }
