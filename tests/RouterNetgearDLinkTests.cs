@@ -142,6 +142,8 @@ namespace Tests
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
                 Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
                 ap.UpdateMacFilterForwarding();
                 Assert.True(ap.IsUsingMACFilterForwarding);
@@ -179,6 +181,9 @@ namespace Tests
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "correct horse"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.SetNoEncryption());
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
                 ap.UpdateMacFilterForwarding();

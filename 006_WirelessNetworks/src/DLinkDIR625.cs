@@ -1918,9 +1918,10 @@ namespace WirelessNetworks
 		{
 			string str = GetDlinkWebContent("http://" + ipAddress + "/Basic/Wireless.shtml" ,"http://"+ipAddress);
 			GetSecuritySettings(str);
-			// The early exit applies only when the device is in mixed WPA/WPA2 PSK mode. It
-			// compares key objects rather than key strings.
-			if (authenticationState.Equals(AuthenticationType.WPAPSKorWPA2PSK) &&
+			// The early exit applies only when the device already has the requested mode, cipher
+			// and key. It compares key objects rather than key strings.
+			if (AuthenticationTypeStringConverter.AuthenticationTypeString[(int)authenticationState].CompareTo(PSKModeStringConverter.PSKModeString[(int)psk_mode]) == 0 &&
+				encryptionState == (cipher == CipherMode.TKIP ? EncryptionType.TKIPOnly : cipher == CipherMode.AES ? EncryptionType.AESCCMP : EncryptionType.TKIPOrAESCCMP) &&
 				wpaPskKey.Equals(psk))
 			{
 				return true;

@@ -2019,9 +2019,12 @@ namespace WirelessNetworks
 					
 			GetSecuritySettings(reply);
 			
-			// The early return is taken only for the mixed WPA/WPA2 mode; any other requested mode
-			// always rewrites. wpaPskKey may be null here if no PSK mode has been parsed yet.
-			if(authenticationState.Equals(AuthenticationType.WPAPSKorWPA2PSK) == true
+			// The early return is taken only when the device already has the requested mode, cipher
+			// and key. The mode is checked first, so wpaPskKey, null until a PSK mode has been
+			// parsed, is compared only once the device is in a PSK mode.
+			if(AuthenticationTypeStringConverter.AuthenticationTypeString[(int)authenticationState].CompareTo(
+			                                                           PSKModeStringConverter.PSKModeString[(int)psk_mode]) == 0
+			   && encryptionState == (cipher == CipherMode.TKIP ? EncryptionType.TKIPOnly : cipher == CipherMode.AES ? EncryptionType.AESCCMP : EncryptionType.TKIPOrAESCCMP)
 			   && wpaPskKey.Equals(psk) == true)
 			{
 				return true;
