@@ -170,14 +170,14 @@ namespace Tests
                 Assert.Single(ap.GetAssociationMacAddresses());
                 Assert.Equal(2, ap.GetDhcpClients().Count);
 
-                Assert.True(ap.SetWpaPskWithSSID("office", new WPAPSKKey(true, "correct horse"), PSKMode.WPAPSK, CipherMode.TKIP));
-                Assert.Equal("office", ap.SSID);
+                Assert.True(ap.SetWpaPskWithSSID("Cafe+Bar", new WPAPSKKey(true, "correct horse"), PSKMode.WPAPSK, CipherMode.TKIP));
+                Assert.Equal("Cafe+Bar", ap.SSID);
                 Assert.Equal(AuthenticationType.WPAPSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOnly, ap.EncryptionState);
                 Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
 
                 // The setters read the page back and throw when it does not show the change.
-                ap.SSID = "office-2";
+                ap.SSID = "office 2+1";
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;

@@ -430,8 +430,8 @@ namespace WirelessNetworks
 		private void SetSSID(string id)
 		{
 		
-			// The new value is kept in newSSID and copied into postString unencoded. Characters
-			// reserved in form encoding, such as '&', '=' or '+', would change the posted fields.
+			// The new value is kept in newSSID and copied into postString URL-encoded, so characters
+			// reserved in form encoding, such as '&', '=' or '+', arrive as given.
 			newSSID = id;
 			HttpWebRequest req;
 			req = (HttpWebRequest) WebRequest.Create("http://" + ipAddress + "/Basic/Wireless.shtml");
@@ -444,7 +444,7 @@ namespace WirelessNetworks
 			RequestState rs = new RequestState();
 			rs.request = req;
 			processName = "D-link DIR625 set SSID";
-			postString = "config.wireless%5B0%5D.ssid_profiles%5B0%5D.ssid=" + newSSID ;
+			postString = "config.wireless%5B0%5D.ssid_profiles%5B0%5D.ssid=" + Uri.EscapeDataString(newSSID) ;
 
 			// The request is sent on a callback thread while this thread blocks on allDone. Reset
 			// must follow WaitOne so the next set operation waits again instead of passing
@@ -1807,7 +1807,7 @@ namespace WirelessNetworks
 			//1,new_ssid 2, authentication type 3, encryption mode 4, PSK Key
 			postString =   @"config.wireless%5B0%5D.ssid_profiles%5B0%5D.auth=1" +
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.ssid=" + 
-				newSSID + @"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wepon=false" +
+				Uri.EscapeDataString(newSSID) + @"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wepon=false" +
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.ieee8021x_enabled=false" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_enabled=true" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_mode=" + wpamode +
