@@ -170,19 +170,19 @@ namespace Tests
                 Assert.Single(ap.GetAssociationMacAddresses());
                 Assert.Equal(2, ap.GetDhcpClients().Count);
 
-                Assert.True(ap.SetWpaPskWithSSID("Cafe+Bar", new WPAPSKKey(true, "correct horse"), PSKMode.WPAPSK, CipherMode.TKIP));
+                Assert.True(ap.SetWpaPskWithSSID("Cafe+Bar", new WPAPSKKey(true, "correct+horse"), PSKMode.WPAPSK, CipherMode.TKIP));
                 Assert.Equal("Cafe+Bar", ap.SSID);
                 Assert.Equal(AuthenticationType.WPAPSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOnly, ap.EncryptionState);
-                Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
+                Assert.Equal("correct+horse", ap.WpaPskKeyValue.PSKKey);
 
                 // The setters read the page back and throw when it does not show the change.
                 ap.SSID = "office 2+1";
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
-                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "correct horse"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
-                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.SetNoEncryption());
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));

@@ -1814,7 +1814,7 @@ namespace WirelessNetworks
 	              @"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_cipher=" + cipherStr + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_rekey_time=3600"  +				 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_psk=" + 
-				this.newPskKey.PSKKey;
+				Uri.EscapeDataString(this.newPskKey.PSKKey);
 			processName = "Change setting for SSID and Authentication/Encryptions on Dlink-625";
 
 			// The SSID and key change is posted through the disconnect-tolerant callback, so no
@@ -1984,8 +1984,7 @@ namespace WirelessNetworks
 			{
 				cipher = "2";
 			}
-			// The passphrase and SSID are appended without URL encoding. The rekey time is fixed
-			// at 3600 seconds.
+			// The passphrase is appended URL-encoded. The rekey time is fixed at 3600 seconds.
 			postString =  @"config.wireless%5B0%5D.ssid_profiles%5B0%5D.auth=1" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wepon=false" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.ieee8021x_enabled=false" + 
@@ -1993,7 +1992,7 @@ namespace WirelessNetworks
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_mode=" + wpamode +
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_cipher=" + cipher + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_rekey_time=3600" +
-				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_psk=" + this.newPskKey.PSKKey;
+				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_psk=" + Uri.EscapeDataString(this.newPskKey.PSKKey);
 
 			request.BeginGetRequestStream(new AsyncCallback(generic_Callback), rs);
 			
