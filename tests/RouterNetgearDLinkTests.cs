@@ -141,8 +141,8 @@ namespace Tests
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
-                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
-                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
                 ap.UpdateMacFilterForwarding();

@@ -2103,7 +2103,7 @@ namespace WirelessNetworks
 					"&config.wireless.wpa_mode=" + wpa_mode.ToString() +
 						"&config.wireless.wpa_cipher=" + cipher_type.ToString() +
 							"&config.wireless.wpa_rekey_time=3600" +
-								"&config.wireless.wpa_psk=" + newPskKey.PSKKey;
+								"&config.wireless.wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey);
 			
 			request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
