@@ -131,11 +131,11 @@ namespace Tests
                 Assert.Equal("desktop", ((MacIPAddressPair)leases[1]).HostName);
                 Assert.Equal("0016cb0a0b0c", ((MacIPAddressPair)leases[1]).MacAddress);
 
-                Assert.True(ap.SetWpaPskWithSSID("office", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
-                Assert.Equal("office", ap.SSID);
+                Assert.True(ap.SetWpaPskWithSSID("Cafe+Bar", new WPAPSKKey(true, "correct+horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal("Cafe+Bar", ap.SSID);
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
-                Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
+                Assert.Equal("correct+horse", ap.WpaPskKeyValue.PSKKey);
 
                 // The setters read the page back and throw when it does not show the change.
                 ap.ChannelNumber = 11;

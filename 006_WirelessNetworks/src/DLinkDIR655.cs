@@ -1896,14 +1896,14 @@ namespace WirelessNetworks
 				cipher_type = 3;
 			}
 			
-			// The SSID and key go into the form body without URL encoding, so characters such as &
-			// or = would break the field boundaries.
-			postString = "config.wireless.auth=1&config.wireless.SSID=" + newSSID
+			// The SSID and key go into the form body URL-encoded, so characters such as & or = keep
+			// to their fields.
+			postString = "config.wireless.auth=1&config.wireless.SSID=" + Uri.EscapeDataString(newSSID)
 				+ "&config.wireless.wepon=false&config.wireless.ieee8021x_enabled=false&config.wireless.wpa_enabled=true" +
 					"&config.wireless.wpa_mode=" + wpa_mode.ToString() +
 						"&config.wireless.wpa_cipher=" + cipher_type.ToString() +
 							"&config.wireless.wpa_rekey_time=3600" +
-								"&config.wireless.wpa_psk=" + newPskKey.PSKKey;
+								"&config.wireless.wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey);
 				
 			processName = "Change setting for SSID and Authentication/Encryptions on Dlink-655";
 			
