@@ -138,6 +138,7 @@ namespace Tests
                 Assert.Equal("correct+horse", ap.WpaPskKeyValue.PSKKey);
 
                 // The setters read the page back and throw when it does not show the change.
+                ap.SSID = "office 2+1";
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;

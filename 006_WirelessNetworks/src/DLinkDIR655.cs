@@ -466,7 +466,7 @@ namespace WirelessNetworks
 			
 			
 			processName = "D-link DIR655 set SSID";
-			postString = "config.wireless.SSID=" + newSSID;
+			postString = "config.wireless.SSID=" + Uri.EscapeDataString(newSSID);
 			
 			request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
