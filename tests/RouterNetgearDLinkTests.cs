@@ -146,9 +146,11 @@ namespace Tests
                 Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
                 ap.UpdateMacFilterForwarding();
                 Assert.True(ap.IsUsingMACFilterForwarding);
-                Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(ap.ForwardList.macs));
+                Assert.Equal(new MACAddress("001F665341E0"), ap.ForwardList[0]);
+                Assert.Equal(2, ap.ForwardList.count);
                 ((Routers.DLinkDIR655)server[port]).MacFilter.AllowDeny = 1;    // the list now denies
                 Assert.False(ap.IsUsingMACFilterForwarding);
             }
@@ -187,8 +189,10 @@ namespace Tests
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.SetNoEncryption());
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
                 ap.UpdateMacFilterForwarding();
                 Assert.True(ap.IsUsingMACFilterForwarding);
+                Assert.Equal(2, ap.ForwardList.count);
             }
         }
 

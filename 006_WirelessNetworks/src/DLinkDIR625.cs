@@ -2005,12 +2005,16 @@ namespace WirelessNetworks
 		}
 
 		/// <summary>
-		/// Changes only the local list, after refreshing it from the device. Nothing is sent until
-		/// UpdateMacFilterForwarding. A duplicate counts as success, and a full list returns false.
+		/// Changes only the local list, read from the device only while it is empty, so an
+		/// earlier addition not yet sent is kept. Nothing is sent until UpdateMacFilterForwarding.
+		/// A duplicate counts as success, and a full list returns false.
 		/// </summary>
 		public bool AddMacFilterForwardToList(MACAddress macAddress)
 		{
-			GetMACFilteringInfo();
+			if (this.macList.count == 0)
+			{
+				GetMACFilteringInfo();
+			}
 			if (this.macList.Contains(macAddress))
 			{
 				return true;

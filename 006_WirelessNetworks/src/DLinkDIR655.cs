@@ -2117,9 +2117,11 @@ namespace WirelessNetworks
 		
 		public bool AddMacFilterForwardToList(MACAddress macAddress)
 		{
-			GetMACFilteringInfo();
-			// This only changes the local list; UpdateMacFilterForwarding must be called to post
-			// it. Returns false when the list already holds maxCount entries.
+			if(macList.count == 0)
+				GetMACFilteringInfo();
+			// This only changes the local list, read from the device only while it is empty, so
+			// an earlier addition not yet posted is kept; UpdateMacFilterForwarding must be called
+			// to post it. Returns false when the list already holds maxCount entries.
 			if(macList.Contains(macAddress))
 			{
 				return true;
