@@ -111,7 +111,7 @@ namespace Tests
         public void DLinkDIR655OpensChangesAndReadsBack()
         {
             int port;
-            using (Serve("DLinkDIR655", out port))
+            using (Routers.RouterServer server = Serve("DLinkDIR655", out port))
             {
                 var ap = new WirelessNetworks.DLinkDIR655("127.0.0.1:" + port, "admin", "pw");
                 ap.Open();
@@ -131,21 +131,28 @@ namespace Tests
                 Assert.Equal("desktop", ((MacIPAddressPair)leases[1]).HostName);
                 Assert.Equal("0016cb0a0b0c", ((MacIPAddressPair)leases[1]).MacAddress);
 
-                Assert.True(ap.SetWpaPskWithSSID("office", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
-                Assert.Equal("office", ap.SSID);
+                Assert.True(ap.SetWpaPskWithSSID("Cafe+Bar", new WPAPSKKey(true, "correct+horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal("Cafe+Bar", ap.SSID);
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
-                Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
+                Assert.Equal("correct+horse", ap.WpaPskKeyValue.PSKKey);
 
                 // The setters read the page back and throw when it does not show the change.
+                ap.SSID = "office 2+1";
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
-                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
                 ap.UpdateMacFilterForwarding();
                 Assert.True(ap.IsUsingMACFilterForwarding);
-                Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(ap.ForwardList.macs));
+                Assert.Equal(new MACAddress("001F665341E0"), ap.ForwardList[0]);
+                Assert.Equal(2, ap.ForwardList.count);
+                ((Routers.DLinkDIR655)server[port]).MacFilter.AllowDeny = 1;    // the list now denies
+                Assert.False(ap.IsUsingMACFilterForwarding);
             }
         }
 
@@ -166,18 +173,48 @@ namespace Tests
                 Assert.Single(ap.GetAssociationMacAddresses());
                 Assert.Equal(2, ap.GetDhcpClients().Count);
 
-                Assert.True(ap.SetWpaPskWithSSID("office", new WPAPSKKey(true, "correct horse"), PSKMode.WPAPSK, CipherMode.TKIP));
-                Assert.Equal("office", ap.SSID);
+                Assert.True(ap.SetWpaPskWithSSID("Cafe+Bar", new WPAPSKKey(true, "correct+horse"), PSKMode.WPAPSK, CipherMode.TKIP));
+                Assert.Equal("Cafe+Bar", ap.SSID);
                 Assert.Equal(AuthenticationType.WPAPSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOnly, ap.EncryptionState);
-                Assert.Equal("correct horse", ap.WpaPskKeyValue.PSKKey);
+                Assert.Equal("correct+horse", ap.WpaPskKeyValue.PSKKey);
 
                 // The setters read the page back and throw when it does not show the change.
-                ap.SSID = "office-2";
+                ap.SSID = "office 2+1";
                 ap.ChannelNumber = 11;
                 ap.IsSSIDBroadcasting = false;
                 ap.WirelessPower = PowerStatus.Off;
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.SetNoEncryption());
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
+                ap.UpdateMacFilterForwarding();
+                Assert.True(ap.IsUsingMACFilterForwarding);
+                Assert.Equal(2, ap.ForwardList.count);
+            }
+        }
+
+        // A device that answers every request with an error status: the D-Link's login check fails (the driver asks
+        // whether to try again, No, and says so), and the post that follows is refused, which the setter reports.
+        // The same when the device is gone by the time of the post (stopped at the first question).
+        [Fact]
+        public void DLinkReportsAPostTheDeviceRefuses()
+        {
+            foreach (Type model in new[] { typeof(WirelessNetworks.DLinkDIR625), typeof(WirelessNetworks.DLinkDIR655) })
+            {
+                int port = Run.FreePort();
+                var device = new HttpListener();
+                device.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                device.Start();
+                Task.Run(() => { while (true) { HttpListenerContext c = device.GetContext(); c.Response.StatusCode = 500; c.Response.Close(); } });
+                IMacFilter ap = (IMacFilter)Activator.CreateInstance(model, "127.0.0.1:" + port, "admin", "pw");
+                ConsoleForm.CloseDialogsWhile(() => Assert.Throws<CDeviceCfgException>(() => ap.DisableMacFForwarding()),
+                    f => f.DialogResult = System.Windows.Forms.DialogResult.No);
+                ConsoleForm.CloseDialogsWhile(() => Assert.False(((ISetByWireless)ap).SetWpaPskWithSSID("office",
+                    new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES)),
+                    f => { f.DialogResult = System.Windows.Forms.DialogResult.No; device.Stop(); });
             }
         }
 

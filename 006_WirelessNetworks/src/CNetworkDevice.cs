@@ -406,8 +406,8 @@ namespace WirelessNetworks
         {
             char c = char.Parse(str.Substring(s11, 1));
 
-            // Both loops stop one short of the last character, so the final character of str is
-            // never examined and the index never runs past the end.
+            // Both loops stop on the last character, so the index never runs past the end; a
+            // digit there is taken into the number below.
             while (!(c >= '0' && c <= '9') && s11 < str.Length-1)
             {
                 s11++;
@@ -420,8 +420,13 @@ namespace WirelessNetworks
                 s11++;
                 c = char.Parse(str.Substring(s11, 1));
             }
+            if (c >= '0' && c <= '9')
+            {
+                s11++;
+            }
             // When no digits are collected, this returns -1 instead of throwing. For example, with
-            // "ch 11 x" and s11 = 0, this returns 11 and leaves s11 on the space after it, at 5.
+            // "ch 11 x" and s11 = 0, this returns 11 and leaves s11 on the space after it, at 5;
+            // with "ch 11" it returns 11 and leaves s11 at the end of the string.
             int length = s11 - j;
             if (length == 0)
             {
@@ -501,10 +506,10 @@ namespace WirelessNetworks
                             //if already more than two minutes., refresh the start time and the maximum. 
                             if ((DateTime.Now - start).TotalSeconds > 120)
                             {
-                                // After more than 120 seconds, maximum is raised back to at least
-                                // 6 and the clock restarts. A device that stays unreachable
-                                // therefore keeps this loop going in further rounds.
-                                maximum = (maximum > 6) ? maximum : 6;
+                                // After more than 120 seconds, maximum is cut to at most 6 and
+                                // the clock restarts, so slow pings to a device that stays
+                                // unreachable still end the loop within six more rounds.
+                                maximum = (maximum < 6) ? maximum : 6;
                                 start = DateTime.Now;
                             }
 
@@ -925,7 +930,9 @@ namespace WirelessNetworks
                     {
                         continue;
                     }
-                    throw e;
+                    // No breaks out to set allDone: Verify then matches its empty content and
+                    // returns false.
+                    break;
                 }
                 catch (Exception e)
                 {
@@ -999,7 +1006,7 @@ namespace WirelessNetworks
                         {
                             continue;
                         }
-                        throw e;
+                        break;
                     }
                 }
                 catch (Exception e)
@@ -1064,9 +1071,14 @@ namespace WirelessNetworks
                     MessageBoxButtons buttons = MessageBoxButtons.OK;
                     MessageBox.Show(text, caption, buttons);
                 }
-                // allDone is set on timeout even if the state is not a request, so the waiting
-                // caller always resumes. stringContent is then whatever was read before the abort.
-                allDone.Set();
+                else
+                {
+                    // The abort above makes the request's RespCallback end with a WebException, and
+                    // that callback sets allDone; setting it for a request here as well would leave
+                    // a signal that the next Verify, after its reset, takes for its own response.
+                    // Only a state that is not a request is released here.
+                    allDone.Set();
+                }
             }
         }
 
@@ -1126,8 +1138,9 @@ namespace WirelessNetworks
                     t_RequestState.request = request;
 
                     // The request is asynchronous, but this thread blocks on allDone until
-                    // RespCallback, ReadCallBack or TimeoutCallback sets it. It must not be the
-                    // thread those callbacks need.
+                    // RespCallback or ReadCallBack sets it (on a timeout, TimeoutCallback aborts
+                    // the request and RespCallback sets it). It must not be the thread those
+                    // callbacks need.
                     IAsyncResult t_Result = (IAsyncResult)request.BeginGetResponse(new AsyncCallback(RespCallback), t_RequestState);
                     ThreadPool.RegisterWaitForSingleObject(t_Result.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), request, defaultTimeout, true);
                     

@@ -430,8 +430,8 @@ namespace WirelessNetworks
 		private void SetSSID(string id)
 		{
 		
-			// The new value is kept in newSSID and copied into postString unencoded. Characters
-			// reserved in form encoding, such as '&', '=' or '+', would change the posted fields.
+			// The new value is kept in newSSID and copied into postString URL-encoded, so characters
+			// reserved in form encoding, such as '&', '=' or '+', arrive as given.
 			newSSID = id;
 			HttpWebRequest req;
 			req = (HttpWebRequest) WebRequest.Create("http://" + ipAddress + "/Basic/Wireless.shtml");
@@ -444,7 +444,7 @@ namespace WirelessNetworks
 			RequestState rs = new RequestState();
 			rs.request = req;
 			processName = "D-link DIR625 set SSID";
-			postString = "config.wireless%5B0%5D.ssid_profiles%5B0%5D.ssid=" + newSSID ;
+			postString = "config.wireless%5B0%5D.ssid_profiles%5B0%5D.ssid=" + Uri.EscapeDataString(newSSID) ;
 
 			// The request is sent on a callback thread while this thread blocks on allDone. Reset
 			// must follow WaitOne so the next set operation waits again instead of passing
@@ -965,6 +965,10 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			request.Abort();
+			if (rs.response == null)
+			{
+				throw new CDeviceCfgException("Could not disable MAC filtering: the device did not accept the change.");
+			}
 
 			System.Threading.Thread.Sleep(1000);// give some time to let web page update
 		}
@@ -1579,7 +1583,9 @@ namespace WirelessNetworks
 		
 		/// <summary>
 		/// Reads whether filtering is on and which mode it uses. Allow/deny value 0 is taken as
-		/// forwarding (allow list) and 1 as blocking. Any other combination throws.
+		/// forwarding (allow list) and 1 as blocking. Any other combination throws. Each setting is a
+		/// pair of radios of one id on the page (disable before enable, allow before deny), so the
+		/// checked radio of each pair is read.
 		/// </summary>
 		private void GetMACFilterStatus(string str)
 		{
@@ -1591,6 +1597,7 @@ namespace WirelessNetworks
 			pos = str.IndexOf("id=\"mac_filter_enabled\"", start, index);
 			if (pos > -1)
 			{
+				pos = str.LastIndexOf("id=\"mac_filter_enabled\"", str.IndexOf("checked=\"checked\"", pos));
 				int end_pos = str.IndexOf("value=\"false\"", pos, 100);
 				if (end_pos > pos)
 				{
@@ -1612,6 +1619,7 @@ namespace WirelessNetworks
 					pos = str.IndexOf("id=\"mac_allow_deny\"", end_pos, len - end_pos);
 					if (pos > end_pos)
 					{
+						pos = str.LastIndexOf("id=\"mac_allow_deny\"", str.IndexOf("checked=\"checked\"", pos));
 						//value = "0"
 						int value_pos = str.IndexOf("value=\"0\"", pos, 100);
 						if (value_pos > pos)
@@ -1799,18 +1807,19 @@ namespace WirelessNetworks
 			//1,new_ssid 2, authentication type 3, encryption mode 4, PSK Key
 			postString =   @"config.wireless%5B0%5D.ssid_profiles%5B0%5D.auth=1" +
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.ssid=" + 
-				newSSID + @"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wepon=false" +
+				Uri.EscapeDataString(newSSID) + @"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wepon=false" +
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.ieee8021x_enabled=false" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_enabled=true" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_mode=" + wpamode +
 	              @"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_cipher=" + cipherStr + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_rekey_time=3600"  +				 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_psk=" + 
-				this.newPskKey.PSKKey;
+				Uri.EscapeDataString(this.newPskKey.PSKKey);
 			processName = "Change setting for SSID and Authentication/Encryptions on Dlink-625";
 
 			// The SSID and key change is posted through the disconnect-tolerant callback, so no
-			// response is required. The method returns true without reading the settings back.
+			// response is required. The method returns true without reading the settings back once
+			// the post is written, and false when it could not be sent.
 			request.BeginGetRequestStream(new AsyncCallback(CallbackWithDisconnect), rs);
 			
 			//Wait until the send has finished
@@ -1819,31 +1828,34 @@ namespace WirelessNetworks
 			request.Abort();
 
 			System.Threading.Thread.Sleep(1000);// give some time to let web page update
-			return true;
+			return rs.streamResponse != null;
 		}
 
 
 		/// <summary>
-		/// Used when the POST changes the SSID or security. Any error while reading the response is
-		/// swallowed, and allDone is always set in finally so the caller never blocks forever.
+		/// Used when the POST changes the SSID or security. Any error while sending the post or
+		/// reading the response is swallowed, and allDone is always set in finally so the caller
+		/// never blocks forever. The request stream is kept in the request state once the post is
+		/// written, which tells the caller that it went out.
 		/// </summary>
 		private void CallbackWithDisconnect(IAsyncResult asynchronousResult)
 		{
 			RequestState currentState = (RequestState) asynchronousResult.AsyncState;
 			HttpWebRequest currentRequest = currentState.request; 
-			Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
-
-			//Convert the string into an array of bytes
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] bytes = encoding.GetBytes(postString);
- 
-			//Write the bytes into the stream
-			streamResponse.Write(bytes, 0, postString.Length);
-			streamResponse.Close();
-
-			//Get response
 			try
 			{
+				Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
+
+				//Convert the string into an array of bytes
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] bytes = encoding.GetBytes(postString);
+ 
+				//Write the bytes into the stream
+				streamResponse.Write(bytes, 0, postString.Length);
+				streamResponse.Close();
+				currentState.streamResponse = streamResponse;
+
+				//Get response
 				HttpWebResponse re = (HttpWebResponse) currentRequest.GetResponse();
 			}
 			catch
@@ -1857,47 +1869,59 @@ namespace WirelessNetworks
 		/// <summary>
 		/// Shared request-stream callback. It writes postString as ASCII, reads the response, and
 		/// then signals allDone so the blocked setter can continue. postString and allDone are
-		/// shared instance state, so only one set operation may be in flight at a time.
+		/// shared instance state, so only one set operation may be in flight at a time. An error
+		/// status, a timeout or a lost connection is caught here, so allDone is always set; the
+		/// request state's response then stays null, which tells the setter that the post failed.
 		/// </summary>
 		private void generic_Callback(IAsyncResult asynchronousResult)
 		{
 			RequestState currentState = (RequestState) asynchronousResult.AsyncState;
 			HttpWebRequest currentRequest = currentState.request; 
-			Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
-
-			//Convert the string into an array of bytes
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] bytes = encoding.GetBytes(postString);
- 
-			//Write the bytes into the stream
-			streamResponse.Write(bytes, 0, postString.Length);
-			streamResponse.Close();
-
-			//Get response
-			HttpWebResponse response = (HttpWebResponse)currentRequest.GetResponse();
-			int trial=0;
-			// Retries up to 15 times, one second apart, until the device answers 302 Found or 200
-			// OK. Either code counts as accepted. On any other code after the retries run out, the
-			// loop ends and the waiting thread is released anyway.
-			while (response.StatusCode != HttpStatusCode.Found &&  //statusCode 302 is redirect, not requested!
-				response.StatusCode != HttpStatusCode.OK  &&
-				trial < 15 )
+			try
 			{
-				System.Threading.Thread.Sleep(1000);
-				trial ++;
-				response = (HttpWebResponse)currentRequest.GetResponse();
-			}
+				Stream streamResponse = currentRequest.EndGetRequestStream(asynchronousResult);
 
-			allDone.Set();
+				//Convert the string into an array of bytes
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] bytes = encoding.GetBytes(postString);
+ 
+				//Write the bytes into the stream
+				streamResponse.Write(bytes, 0, postString.Length);
+				streamResponse.Close();
+
+				//Get response
+				HttpWebResponse response = (HttpWebResponse)currentRequest.GetResponse();
+				int trial=0;
+				// Retries up to 15 times, one second apart, until the device answers 302 Found or 200
+				// OK. Either code counts as accepted. On any other code after the retries run out, the
+				// loop ends and the waiting thread is released anyway.
+				while (response.StatusCode != HttpStatusCode.Found &&  //statusCode 302 is redirect, not requested!
+					response.StatusCode != HttpStatusCode.OK  &&
+					trial < 15 )
+				{
+					System.Threading.Thread.Sleep(1000);
+					trial ++;
+					response = (HttpWebResponse)currentRequest.GetResponse();
+				}
+				currentState.response = response;
+			}
+			catch
+			{
+			}
+			finally
+			{
+				allDone.Set();
+			}
 		}
 
 		public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
 		{
 			string str = GetDlinkWebContent("http://" + ipAddress + "/Basic/Wireless.shtml" ,"http://"+ipAddress);
 			GetSecuritySettings(str);
-			// The early exit applies only when the device is in mixed WPA/WPA2 PSK mode. It
-			// compares key objects rather than key strings.
-			if (authenticationState.Equals(AuthenticationType.WPAPSKorWPA2PSK) &&
+			// The early exit applies only when the device already has the requested mode, cipher
+			// and key. It compares key objects rather than key strings.
+			if (AuthenticationTypeStringConverter.AuthenticationTypeString[(int)authenticationState].CompareTo(PSKModeStringConverter.PSKModeString[(int)psk_mode]) == 0 &&
+				encryptionState == (cipher == CipherMode.TKIP ? EncryptionType.TKIPOnly : cipher == CipherMode.AES ? EncryptionType.AESCCMP : EncryptionType.TKIPOrAESCCMP) &&
 				wpaPskKey.Equals(psk))
 			{
 				return true;
@@ -1960,8 +1984,7 @@ namespace WirelessNetworks
 			{
 				cipher = "2";
 			}
-			// The passphrase and SSID are appended without URL encoding. The rekey time is fixed
-			// at 3600 seconds.
+			// The passphrase is appended URL-encoded. The rekey time is fixed at 3600 seconds.
 			postString =  @"config.wireless%5B0%5D.ssid_profiles%5B0%5D.auth=1" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wepon=false" + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.ieee8021x_enabled=false" + 
@@ -1969,7 +1992,7 @@ namespace WirelessNetworks
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_mode=" + wpamode +
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_cipher=" + cipher + 
 				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_rekey_time=3600" +
-				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_psk=" + this.newPskKey.PSKKey;
+				@"&config.wireless%5B0%5D.ssid_profiles%5B0%5D.wpa_psk=" + Uri.EscapeDataString(this.newPskKey.PSKKey);
 
 			request.BeginGetRequestStream(new AsyncCallback(generic_Callback), rs);
 			
@@ -1982,12 +2005,16 @@ namespace WirelessNetworks
 		}
 
 		/// <summary>
-		/// Changes only the local list, after refreshing it from the device. Nothing is sent until
-		/// UpdateMacFilterForwarding. A duplicate counts as success, and a full list returns false.
+		/// Changes only the local list, read from the device only while it is empty, so an
+		/// earlier addition not yet sent is kept. Nothing is sent until UpdateMacFilterForwarding.
+		/// A duplicate counts as success, and a full list returns false.
 		/// </summary>
 		public bool AddMacFilterForwardToList(MACAddress macAddress)
 		{
-			GetMACFilteringInfo();
+			if (this.macList.count == 0)
+			{
+				GetMACFilteringInfo();
+			}
 			if (this.macList.Contains(macAddress))
 			{
 				return true;
@@ -2081,6 +2108,10 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			request.Abort();
+			if (rs.response == null)
+			{
+				throw new CDeviceCfgException("Could not update the MAC filter list: the device did not accept the change.");
+			}
 
 			System.Threading.Thread.Sleep(1000);// give some time to let web page update
 		}

@@ -466,13 +466,13 @@ namespace WirelessNetworks
 			
 			
 			processName = "D-link DIR655 set SSID";
-			postString = "config.wireless.SSID=" + newSSID;
+			postString = "config.wireless.SSID=" + Uri.EscapeDataString(newSSID);
 			
 			request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
 			
 			// The POST runs on a thread-pool callback, and this thread blocks until the callback
-			// sets allDone. If the callback throws before Set, WaitOne never returns.
+			// sets allDone, which it does in finally whatever the post meets.
 			allDone.WaitOne();
 			allDone.Reset();
 			
@@ -1042,6 +1042,10 @@ namespace WirelessNetworks
 			allDone.Reset();
 			
 			request.Abort();
+			if(myRequestState.response == null)
+			{
+				throw new CDeviceCfgException("Could not disable MAC filtering: the device did not accept the change.");
+			}
 			Thread.Sleep(1000);
 		}
 		
@@ -1680,6 +1684,8 @@ namespace WirelessNetworks
 				int temp_idx = str.IndexOf("id=\"mac_filter_enabled\"",startIdx,tempLen);
 				if(temp_idx > -1)
 				{
+					// Both radios carry this id, disable first: read the one that is checked.
+					temp_idx = str.LastIndexOf("id=\"mac_filter_enabled\"", str.IndexOf("checked=\"checked\"", temp_idx));
 					int val_opt_idx = str.IndexOf("value=\"false\"",temp_idx,100);
 					//radio configuration value="false" selected
 					if(val_opt_idx > temp_idx)
@@ -1701,6 +1707,8 @@ namespace WirelessNetworks
 						int temp_idx2 = str.IndexOf("id=\"mac_allow_deny\"",val_opt_idx,strLength-val_opt_idx);
 						if(temp_idx2 > val_opt_idx)
 						{
+							// Allow comes before deny: read the radio that is checked.
+							temp_idx2 = str.LastIndexOf("id=\"mac_allow_deny\"", str.IndexOf("checked=\"checked\"", temp_idx2));
 							val_opt_idx = str.IndexOf("value=\"0\"",temp_idx2,100);
 							//fwd selected
 							if(val_opt_idx > temp_idx2)
@@ -1888,14 +1896,14 @@ namespace WirelessNetworks
 				cipher_type = 3;
 			}
 			
-			// The SSID and key go into the form body without URL encoding, so characters such as &
-			// or = would break the field boundaries.
-			postString = "config.wireless.auth=1&config.wireless.SSID=" + newSSID
+			// The SSID and key go into the form body URL-encoded, so characters such as & or = keep
+			// to their fields.
+			postString = "config.wireless.auth=1&config.wireless.SSID=" + Uri.EscapeDataString(newSSID)
 				+ "&config.wireless.wepon=false&config.wireless.ieee8021x_enabled=false&config.wireless.wpa_enabled=true" +
 					"&config.wireless.wpa_mode=" + wpa_mode.ToString() +
 						"&config.wireless.wpa_cipher=" + cipher_type.ToString() +
 							"&config.wireless.wpa_rekey_time=3600" +
-								"&config.wireless.wpa_psk=" + newPskKey.PSKKey;
+								"&config.wireless.wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey);
 				
 			processName = "Change setting for SSID and Authentication/Encryptions on Dlink-655";
 			
@@ -1908,9 +1916,9 @@ namespace WirelessNetworks
 			
 			request.Abort();
 			Thread.Sleep(1000);
-			// Always returns true. The new settings are not read back, because the connection is
-			// expected to drop.
-			return true;//proly no way for dlink
+			// Returns true once the post is written, false when it could not be sent. The new
+			// settings are not read back, because the connection is expected to drop.
+			return myRequestState.streamResponse != null;//proly no way for dlink
 		}
 		
 		private void CallbackWithDisconnect(IAsyncResult asynchronousResult)
@@ -1921,19 +1929,23 @@ namespace WirelessNetworks
 
 			HttpWebRequest myHttpWebRequest = myRequestState.request;
 
-			// End the operation
-			Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
-
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] byte1 = encoding.GetBytes(postString);
-
-			// Write to the request stream.
-			postStream.Write(byte1, 0, postString.Length);
-			postStream.Close();
-
-			//Get response. 
+			// An error while sending the post or reading the response is swallowed, and allDone is
+			// always set. The request stream is kept in the request state once the post is written,
+			// which tells the caller that it went out.
 			try
 			{
+				// End the operation
+				Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
+
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] byte1 = encoding.GetBytes(postString);
+
+				// Write to the request stream.
+				postStream.Write(byte1, 0, postString.Length);
+				postStream.Close();
+				myRequestState.streamResponse = postStream;
+
+				//Get response. 
 					myHttpWebRequest.GetResponse();
 			}
 			catch
@@ -1954,36 +1966,48 @@ namespace WirelessNetworks
 
 			HttpWebRequest myHttpWebRequest = myRequestState.request;
 
-			// End the operation
-			Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
-
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] byte1 = encoding.GetBytes(postString);
-
-			// Write to the request stream.
-			postStream.Write(byte1, 0, postString.Length);
-			postStream.Close();
-
-
-			//Get response. 
-			HttpWebResponse httpWebResponse
-			  = (HttpWebResponse)myHttpWebRequest.GetResponse();
-
-			int attempt_count = 0;
-			// Retries up to 15 times, one second apart, until the status is 302 or 200. A non-2xx
-			// status normally makes GetResponse throw instead, which skips allDone.Set.
-			while(httpWebResponse.StatusCode != System.Net.HttpStatusCode.Found
-			      && httpWebResponse.StatusCode != System.Net.HttpStatusCode.OK
-			      && attempt_count < 15)
+			try
 			{
-				Thread.Sleep(1000);
-				++attempt_count;
-				httpWebResponse
-			  = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				// End the operation
+				Stream postStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult);
+
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] byte1 = encoding.GetBytes(postString);
+
+				// Write to the request stream.
+				postStream.Write(byte1, 0, postString.Length);
+				postStream.Close();
+
+
+				//Get response. 
+				HttpWebResponse httpWebResponse
+				  = (HttpWebResponse)myHttpWebRequest.GetResponse();
+
+				int attempt_count = 0;
+				// Retries up to 15 times, one second apart, until the status is 302 or 200. A non-2xx
+				// status normally makes GetResponse throw instead; that, a timeout or a lost connection
+				// is caught below and leaves the request state's response null, which tells the setter
+				// that the post failed.
+				while(httpWebResponse.StatusCode != System.Net.HttpStatusCode.Found
+				      && httpWebResponse.StatusCode != System.Net.HttpStatusCode.OK
+				      && attempt_count < 15)
+				{
+					Thread.Sleep(1000);
+					++attempt_count;
+					httpWebResponse
+				  = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				}
+				myRequestState.response = httpWebResponse;
 			}
-			  // Signal the main application thread that
-			  // the operation is complete.
-			allDone.Set();
+			catch
+			{
+			}
+			finally
+			{
+				  // Signal the main application thread that
+				  // the operation is complete.
+				allDone.Set();
+			}
 
 			
 		}
@@ -1995,9 +2019,12 @@ namespace WirelessNetworks
 					
 			GetSecuritySettings(reply);
 			
-			// The early return is taken only for the mixed WPA/WPA2 mode; any other requested mode
-			// always rewrites. wpaPskKey may be null here if no PSK mode has been parsed yet.
-			if(authenticationState.Equals(AuthenticationType.WPAPSKorWPA2PSK) == true
+			// The early return is taken only when the device already has the requested mode, cipher
+			// and key. The mode is checked first, so wpaPskKey, null until a PSK mode has been
+			// parsed, is compared only once the device is in a PSK mode.
+			if(AuthenticationTypeStringConverter.AuthenticationTypeString[(int)authenticationState].CompareTo(
+			                                                           PSKModeStringConverter.PSKModeString[(int)psk_mode]) == 0
+			   && encryptionState == (cipher == CipherMode.TKIP ? EncryptionType.TKIPOnly : cipher == CipherMode.AES ? EncryptionType.AESCCMP : EncryptionType.TKIPOrAESCCMP)
 			   && wpaPskKey.Equals(psk) == true)
 			{
 				return true;
@@ -2076,7 +2103,7 @@ namespace WirelessNetworks
 					"&config.wireless.wpa_mode=" + wpa_mode.ToString() +
 						"&config.wireless.wpa_cipher=" + cipher_type.ToString() +
 							"&config.wireless.wpa_rekey_time=3600" +
-								"&config.wireless.wpa_psk=" + newPskKey.PSKKey;
+								"&config.wireless.wpa_psk=" + Uri.EscapeDataString(newPskKey.PSKKey);
 			
 			request.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState);
 
@@ -2090,9 +2117,11 @@ namespace WirelessNetworks
 		
 		public bool AddMacFilterForwardToList(MACAddress macAddress)
 		{
-			GetMACFilteringInfo();
-			// This only changes the local list; UpdateMacFilterForwarding must be called to post
-			// it. Returns false when the list already holds maxCount entries.
+			if(macList.count == 0)
+				GetMACFilteringInfo();
+			// This only changes the local list, read from the device only while it is empty, so
+			// an earlier addition not yet posted is kept; UpdateMacFilterForwarding must be called
+			// to post it. Returns false when the list already holds maxCount entries.
 			if(macList.Contains(macAddress))
 			{
 				return true;
@@ -2189,6 +2218,10 @@ namespace WirelessNetworks
 			allDone.Reset();
 			
 			request.Abort();
+			if(myRequestState.response == null)
+			{
+				throw new CDeviceCfgException("Could not update the MAC filter list: the device did not accept the change.");
+			}
 			Thread.Sleep(1000);
 		}
 		
