@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using MWCommon;
@@ -290,6 +292,13 @@ namespace Tests
                 Assert.Equal("wpa_personal", a.SecurityMode);
                 Assert.Equal("tkip", a.Crypto);
                 Assert.Equal("wpa-key-4567", a.Psk);
+
+                // a file that holds another type is not read as a profile
+                string other = Path.Combine(c.Dir, "other.pro");
+                using (FileStream s = File.Create(other))
+                    new BinaryFormatter().Serialize(s, new APProfile());
+                c.AnswerFile(other);
+                Assert.Throws<SerializationException>(() => c.Click("menuLoadProfile"));
             }
         }
 

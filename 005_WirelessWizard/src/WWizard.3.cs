@@ -1030,12 +1030,27 @@ namespace WirelessWizard
                 //Read the contents of the file into a stream
                 FileStream fileStream = new FileStream(openFileDialog1.FileName, System.IO.FileMode.Open);
                 BinaryFormatter binaryF = new BinaryFormatter();
+                binaryF.Binder = new ProfileBinder();
                 profileTemplate = (SSIDProfile)binaryF.Deserialize(fileStream);
                 fileStream.Close();
             }
 
             ApplyProfile(profileTemplate);
 
+        }
+
+        // a profile file holds an SSIDProfile, its WPAPSKKey and enum values: no other type is read from it
+        private sealed class ProfileBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type t in new Type[] { typeof(SSIDProfile), typeof(WPAPSKKey), typeof(AuthenticationType), typeof(EncryptionType) })
+                {
+                    if (t.FullName == typeName)
+                        return t;
+                }
+                throw new System.Runtime.Serialization.SerializationException("Not a profile: " + typeName);
+            }
         }
 
         // call apworker to apply a SSIDprofile to selected AP nodes
