@@ -293,6 +293,13 @@ namespace Tests
                 Assert.Equal("tkip", a.Crypto);
                 Assert.Equal("wpa-key-4567", a.Psk);
 
+                // cancelling the file dialog applies no profile, not the one loaded before
+                a.Broadcast = false;
+                c.AnswerFile(null);
+                c.Click("menuLoadProfile");
+                c.WaitFor(() => c.Idle);
+                Assert.False(a.Broadcast);
+
                 // a file that holds another type is not read as a profile
                 string other = Path.Combine(c.Dir, "other.pro");
                 using (FileStream s = File.Create(other))
@@ -777,7 +784,7 @@ namespace Tests
                 answers.Add(new KeyValuePair<Type, Action<Form>>(typeof(T), f => a((T)f)));
             }
 
-            /// <summary>The next file dialog that opens gets this path and its Open/Save button.</summary>
+            /// <summary>The next file dialog that opens gets this path and its Open/Save button (Cancel if null).</summary>
             public void AnswerFile(string file)
             {
                 answers.Add(new KeyValuePair<Type, Action<Form>>(typeof(FileDialog), f => ChooseFile(f, file)));
@@ -813,6 +820,11 @@ namespace Tests
             public static void ChooseFile(Form f, string file)
             {
                 List<Control> all = All(f).ToList();
+                if (file == null)
+                {
+                    ((Button)all.First(x => x is Button && x.Text == "Cancel")).PerformClick();
+                    return;
+                }
                 all.First(x => x.GetType() == typeof(ComboBox) && !x.Text.Contains("*")).Text = file;
                 ((Button)all.First(x => x is Button && (x.Text == "Save" || x.Text == "Open"))).PerformClick();
             }

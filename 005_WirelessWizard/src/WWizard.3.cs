@@ -1033,9 +1033,9 @@ namespace WirelessWizard
                 binaryF.Binder = new ProfileBinder();
                 profileTemplate = (SSIDProfile)binaryF.Deserialize(fileStream);
                 fileStream.Close();
-            }
 
-            ApplyProfile(profileTemplate);
+                ApplyProfile(profileTemplate);
+            }
 
         }
 
