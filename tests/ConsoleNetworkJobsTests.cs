@@ -300,6 +300,16 @@ namespace Tests
                 c.WaitFor(() => c.Idle);
                 Assert.False(a.Broadcast);
 
+                // the WEP key formats make WEP profiles
+                foreach (string wep in new[] { "radioButtonWep64Ascii", "radioButtonWepHex" })
+                {
+                    c.Answer<CreateSSIDProfile>(f => Rig.Fill(f, "textBoxSSID", "Guest", wep, true));
+                    c.AnswerFile(file);
+                    c.Click("menuCreateProfile");
+                    using (FileStream s = File.OpenRead(file))
+                        Assert.Equal(EncryptionType.WEP40or128, ((SSIDProfile)new BinaryFormatter().Deserialize(s)).EncType);
+                }
+
                 // a file that holds another type is not read as a profile
                 string other = Path.Combine(c.Dir, "other.pro");
                 using (FileStream s = File.Create(other))

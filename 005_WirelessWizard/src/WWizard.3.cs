@@ -890,12 +890,12 @@ namespace WirelessWizard
 
                 case AuthEncry.WEP64ASCII:
                     p.AuthType = AuthenticationType.OpenSystem;
-                    p.EncType = EncryptionType.TKIPOnly;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WEPHEX:
                     p.AuthType = AuthenticationType.OpenSystem;
-                    p.EncType = EncryptionType.AESCCMP;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WPAPSK:
