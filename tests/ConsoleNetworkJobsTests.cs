@@ -109,6 +109,8 @@ namespace Tests
                 c.Select(node);
                 BasicSettingInfoForm shown = null;
                 string ip = null;
+                var gridThreads = new List<Thread>();
+                c.Get<DataGridView>("dataGridView1").VisibleChanged += (s, e) => { lock (gridThreads) gridThreads.Add(Thread.CurrentThread); };
                 c.Answer<BasicSettingInfoForm>(f =>
                 {
                     shown = f;
@@ -121,6 +123,9 @@ namespace Tests
                 c.WaitFor(() => c.Grid().ContainsKey("Access Point Firmware"));
                 Assert.Equal(c.Address(0), c.Grid()["IP Address"]);
                 Assert.Equal("v4.30.7", c.Grid()["Access Point Firmware"]);
+                c.WaitFor(() => { lock (gridThreads) return gridThreads.Count >= 2; });   // hidden and shown again
+                lock (gridThreads)
+                    Assert.All(gridThreads, t => Assert.Same(Thread.CurrentThread, t));
             }
         }
 

@@ -481,7 +481,8 @@ namespace WirelessWizard
             info.ipAddress      = networkDevice.IPAddress;
             info.ssid           = apConfig.SSID;
 
-            UpdateDSwithInfo(info);
+            // this runs on its own thread: the grid is updated on the form's thread
+            Invoke(new MethodInvoker(delegate { UpdateDSwithInfo(info); }));
 
 
         }
