@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using MWCommon;
@@ -116,6 +118,8 @@ namespace Tests
                 c.Select(node);
                 BasicSettingInfoForm shown = null;
                 string ip = null;
+                var gridThreads = new List<Thread>();
+                c.Get<DataGridView>("dataGridView1").VisibleChanged += (s, e) => { lock (gridThreads) gridThreads.Add(Thread.CurrentThread); };
                 c.Answer<BasicSettingInfoForm>(f =>
                 {
                     shown = f;
@@ -128,6 +132,9 @@ namespace Tests
                 c.WaitFor(() => c.Grid().ContainsKey("Access Point Firmware"));
                 Assert.Equal(c.Address(0), c.Grid()["IP Address"]);
                 Assert.Equal("v4.30.7", c.Grid()["Access Point Firmware"]);
+                c.WaitFor(() => { lock (gridThreads) return gridThreads.Count >= 2; });   // hidden and shown again
+                lock (gridThreads)
+                    Assert.All(gridThreads, t => Assert.Same(Thread.CurrentThread, t));
             }
         }
 
@@ -314,6 +321,30 @@ namespace Tests
                 Assert.Equal("wpa_personal", a.SecurityMode);
                 Assert.Equal("tkip", a.Crypto);
                 Assert.Equal("wpa-key-4567", a.Psk);
+
+                // cancelling the file dialog applies no profile, not the one loaded before
+                a.Broadcast = false;
+                c.AnswerFile(null);
+                c.Click("menuLoadProfile");
+                c.WaitFor(() => c.Idle);
+                Assert.False(a.Broadcast);
+
+                // the WEP key formats make WEP profiles
+                foreach (string wep in new[] { "radioButtonWep64Ascii", "radioButtonWepHex" })
+                {
+                    c.Answer<CreateSSIDProfile>(f => Rig.Fill(f, "textBoxSSID", "Guest", wep, true));
+                    c.AnswerFile(file);
+                    c.Click("menuCreateProfile");
+                    using (FileStream s = File.OpenRead(file))
+                        Assert.Equal(EncryptionType.WEP40or128, ((SSIDProfile)new BinaryFormatter().Deserialize(s)).EncType);
+                }
+
+                // a file that holds another type is not read as a profile
+                string other = Path.Combine(c.Dir, "other.pro");
+                using (FileStream s = File.Create(other))
+                    new BinaryFormatter().Serialize(s, new APProfile());
+                c.AnswerFile(other);
+                Assert.Throws<SerializationException>(() => c.Click("menuLoadProfile"));
             }
         }
 
@@ -801,7 +832,7 @@ namespace Tests
                 answers.Add(new KeyValuePair<Type, Action<Form>>(typeof(T), f => a((T)f)));
             }
 
-            /// <summary>The next file dialog that opens gets this path and its Open/Save button.</summary>
+            /// <summary>The next file dialog that opens gets this path and its Open/Save button (Cancel if null).</summary>
             public void AnswerFile(string file)
             {
                 answers.Add(new KeyValuePair<Type, Action<Form>>(typeof(FileDialog), f => ChooseFile(f, file)));
@@ -837,6 +868,11 @@ namespace Tests
             public static void ChooseFile(Form f, string file)
             {
                 List<Control> all = All(f).ToList();
+                if (file == null)
+                {
+                    ((Button)all.First(x => x is Button && x.Text == "Cancel")).PerformClick();
+                    return;
+                }
                 all.First(x => x.GetType() == typeof(ComboBox) && !x.Text.Contains("*")).Text = file;
                 ((Button)all.First(x => x is Button && (x.Text == "Save" || x.Text == "Open"))).PerformClick();
             }

@@ -481,7 +481,8 @@ namespace WirelessWizard
             info.ipAddress      = networkDevice.IPAddress;
             info.ssid           = apConfig.SSID;
 
-            UpdateDSwithInfo(info);
+            // this runs on its own thread: the grid is updated on the form's thread
+            Invoke(new MethodInvoker(delegate { UpdateDSwithInfo(info); }));
 
 
         }
@@ -890,12 +891,12 @@ namespace WirelessWizard
 
                 case AuthEncry.WEP64ASCII:
                     p.AuthType = AuthenticationType.OpenSystem;
-                    p.EncType = EncryptionType.TKIPOnly;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WEPHEX:
                     p.AuthType = AuthenticationType.OpenSystem;
-                    p.EncType = EncryptionType.AESCCMP;
+                    p.EncType = EncryptionType.WEP40or128;
                     break;
 
                 case AuthEncry.WPAPSK:
@@ -1030,12 +1031,27 @@ namespace WirelessWizard
                 //Read the contents of the file into a stream
                 FileStream fileStream = new FileStream(openFileDialog1.FileName, System.IO.FileMode.Open);
                 BinaryFormatter binaryF = new BinaryFormatter();
+                binaryF.Binder = new ProfileBinder();
                 profileTemplate = (SSIDProfile)binaryF.Deserialize(fileStream);
                 fileStream.Close();
+
+                ApplyProfile(profileTemplate);
             }
 
-            ApplyProfile(profileTemplate);
+        }
 
+        // a profile file holds an SSIDProfile, its WPAPSKKey and enum values: no other type is read from it
+        private sealed class ProfileBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type t in new Type[] { typeof(SSIDProfile), typeof(WPAPSKKey), typeof(AuthenticationType), typeof(EncryptionType) })
+                {
+                    if (t.FullName == typeName)
+                        return t;
+                }
+                throw new System.Runtime.Serialization.SerializationException("Not a profile: " + typeName);
+            }
         }
 
         // call apworker to apply a SSIDprofile to selected AP nodes
