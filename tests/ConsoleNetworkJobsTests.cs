@@ -85,6 +85,12 @@ namespace Tests
                 Assert.NotSame(root, c.Tree.TopNode);
                 c.Click("menuItemNewNetwork");
                 Assert.Equal(41, root.Nodes.Count);
+                // and saving it saves every network
+                string saved = Path.Combine(c.Dir, "scrolled.xml");
+                c.Console.Call("WWSaveNetworkSettings", saved);
+                var ns = new EncDec.NetSetting();
+                ns.ReadXml(saved);
+                Assert.Equal(41, ns.SubNet.Rows.Count);
             }
         }
 

@@ -706,7 +706,7 @@ namespace WirelessWizard
             NetSetting networkSettingsDoc = new NetSetting();
 
 
-            TreeNode nodeWork = treeViewWizard.TopNode;
+            TreeNode nodeWork = treeViewWizard.Nodes[0];
 
             if (nodeWork.GetNodeCount(false) == 0)
             {
