@@ -566,7 +566,15 @@ namespace Tests
             using (var c = new Console())
             {
                 c.Aps[0].Leases.Add(new DhcpClient("station1", "127.0.0.1", StationMac, "1 day 00:00:00", true));
-                Call(c.W, "AssociationReportEx");
+                // run from the window (its handle made) as its menu item runs it, on a thread of its own: the grid is hidden
+                // and shown on the form's thread
+                Assert.NotEqual(IntPtr.Zero, c.W.Handle);
+                var gridThreads = new System.Collections.Generic.List<Thread>();
+                Ctl<DataGridView>(c.W, "dataGridView1").VisibleChanged += (s, e) => { lock (gridThreads) gridThreads.Add(Thread.CurrentThread); };
+                Click(c.W, "WWAssociationReport");
+                for (DateTime end = DateTime.Now.AddSeconds(30); gridThreads.Count < 2 && DateTime.Now < end; Thread.Sleep(20))
+                    Application.DoEvents();
+                Assert.Equal(new[] { Thread.CurrentThread, Thread.CurrentThread }, gridThreads);
 
                 var table = ((DataSetAssociationInformation)Get(c.W, "dsAssoc")).DataTableAssocation;
                 var rows = table.Rows.Cast<DataSetAssociationInformation.DataTableAssocationRow>().Select(r => (r.SSID, r.IPAddress, r.MacAddress)).ToArray();

@@ -696,13 +696,17 @@ namespace WirelessWizard
             {
                 if (dsAssoc.DataTableAssocation.Count == 0)
                     return;
-                dataGridView1.Visible = false;
-                dataGridView1.DataSource = (object)(dsAssoc.DataTableAssocation);
-                dataGridView1.PerformLayout();
-                dataGridView1.UpdateRowHeightInfo(0, true);
-                dataGridView1.Visible = true;
-                dataGridView1.Refresh();
-                labelDataGrid.Text = "Associated clients information";
+                // this runs on its own thread: the grid is updated on the form's thread
+                Invoke(new MethodInvoker(delegate
+                {
+                    dataGridView1.Visible = false;
+                    dataGridView1.DataSource = (object)(dsAssoc.DataTableAssocation);
+                    dataGridView1.PerformLayout();
+                    dataGridView1.UpdateRowHeightInfo(0, true);
+                    dataGridView1.Visible = true;
+                    dataGridView1.Refresh();
+                    labelDataGrid.Text = "Associated clients information";
+                }));
             }
             catch (Exception exc)
             {
