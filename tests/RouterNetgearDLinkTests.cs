@@ -107,6 +107,29 @@ namespace Tests
             }
         }
 
+        // A router busy with a change answers the next post with an error status: the driver ends the post, and the
+        // key setter reports it, though the mode and SSID it reads back are the ones it asked for.
+        class BusyNetgearWGT624 : Routers.NetgearWGT624
+        {
+            public override Routers.RouterResponse Handle(Routers.RouterRequest r)
+            {
+                return r.Method == "POST" ? new Routers.RouterResponse { Status = 503 } : base.Handle(r);
+            }
+        }
+
+        [Fact]
+        public void NetgearPostAnsweredWithAnErrorFails()
+        {
+            Routers.RouterServer.Models["BusyNetgearWGT624"] = () => new BusyNetgearWGT624 { Security = "WPA2-PSK" };
+            int wgt;
+            using (Serve("BusyNetgearWGT624", out wgt))
+            {
+                var ap = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + wgt, "admin", "pw");
+                ap.Open();
+                Assert.False(ap.SetWpaPskWithSSID("NETGEAR", new WPAPSKKey(true, "new key"), PSKMode.WPA2PSK, CipherMode.AES));
+            }
+        }
+
         [Fact]
         public void DLinkDIR655OpensChangesAndReadsBack()
         {

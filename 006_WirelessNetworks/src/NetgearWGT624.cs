@@ -948,6 +948,10 @@ namespace WirelessNetworks
 
             allDone.Reset();
             req.Abort();//to close the connection
+            if (myState.response == null)
+            {
+                throw new CDeviceCfgException(@"Could not disable MAC filtering: the device did not take the post");
+            }
 
             Thread.Sleep(10000);//give sometime to device reboot
 
@@ -1475,9 +1479,9 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Runs on a thread-pool thread once the request stream is ready. It writes the shared
-        /// postString, waits for the reply and then sets allDone, which releases the caller blocked
-        /// in WaitOne. So postString must be fully built before BeginGetRequestStream is called,
-        /// and only one post may be in flight at a time.
+        /// postString, waits for the reply, keeps it in the request state and then sets allDone,
+        /// which releases the caller blocked in WaitOne. So postString must be fully built before
+        /// BeginGetRequestStream is called, and only one post may be in flight at a time.
         /// </summary>
         private void generic_Callback(IAsyncResult asynchronousResult)
         {
@@ -1485,34 +1489,42 @@ namespace WirelessNetworks
 
             HttpWebRequest webRequest = myRequestState.request;
 
-            // End the Asynchronous request.
-            Stream streamResponse = webRequest.EndGetRequestStream(asynchronousResult);
-
-            // Convert the POST data into a byte array.
-            ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] postBytes = encoding.GetBytes(postString);
-
-            // Write POST data into the stream and close it when done.
-            streamResponse.Write(postBytes, 0, postString.Length);
-            streamResponse.Close();
-
-
-            HttpWebResponse httpWebResponse;
-            httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
-            int n = 0;
-            // A reply other than 302 Found or 200 OK is asked for again once a second, at most 15
-            // more times (about 15 s), and then given up on silently. Either way allDone is set,
-            // so the caller never waits forever on a non-success status.
-            while (httpWebResponse.StatusCode != HttpStatusCode.Found && httpWebResponse.StatusCode != HttpStatusCode.OK && n < 15)
+            try
             {
-                Thread.Sleep(1000);
-                ++n;
-                httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
-            }
+                // End the Asynchronous request.
+                Stream streamResponse = webRequest.EndGetRequestStream(asynchronousResult);
 
-            // If anything above throws, this line is never reached and the caller stays blocked in
-            // allDone.WaitOne().
-            allDone.Set();
+                // Convert the POST data into a byte array.
+                ASCIIEncoding encoding = new ASCIIEncoding();
+                byte[] postBytes = encoding.GetBytes(postString);
+
+                // Write POST data into the stream and close it when done.
+                streamResponse.Write(postBytes, 0, postString.Length);
+                streamResponse.Close();
+
+
+                HttpWebResponse httpWebResponse;
+                httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                int n = 0;
+                // A reply other than 302 Found or 200 OK is asked for again once a second, at most 15
+                // more times (about 15 s), and then given up on silently.
+                while (httpWebResponse.StatusCode != HttpStatusCode.Found && httpWebResponse.StatusCode != HttpStatusCode.OK && n < 15)
+                {
+                    Thread.Sleep(1000);
+                    ++n;
+                    httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                }
+                myRequestState.response = httpWebResponse;
+            }
+            catch (WebException)
+            {
+                // A failed connection or an error status leaves the response null for the poster.
+            }
+            finally
+            {
+                // allDone is set in every case, so the caller never stays blocked in WaitOne.
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPskWithSSID(string ssid1, WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
@@ -1537,7 +1549,10 @@ namespace WirelessNetworks
             newPskMode = psk_mode;
             newSSID = ssid2;
 
-            SetPSK();
+            if (SetPSK() == false)
+            {
+                return false;//the device did not take the post
+            }
 
             //wait until device reset ssid in some models
             Thread.Sleep(10000);
@@ -1563,7 +1578,7 @@ namespace WirelessNetworks
             return true;
         }
 
-        private void SetPSK()
+        private bool SetPSK()
         {
             string authentication = string.Empty;
 
@@ -1621,6 +1636,7 @@ namespace WirelessNetworks
             req.Abort();//to close the connection
 
             Thread.Sleep(11000);//give sometime to device reboot
+            return myState.response != null;
         }
 
         /// <summary>
@@ -1716,6 +1732,10 @@ namespace WirelessNetworks
 
             allDone.Reset();
             req.Abort();//to close the connection
+            if (myState.response == null)
+            {
+                throw new CDeviceCfgException(@"Could not update the MAC filter list: the device did not take the post");
+            }
 
             Thread.Sleep(10000);//give sometime to device reboot
 
