@@ -117,16 +117,30 @@ namespace Tests
             }
         }
 
+        class BusyNetgearWPN824 : Routers.NetgearWPN824
+        {
+            public override Routers.RouterResponse Handle(Routers.RouterRequest r)
+            {
+                return r.Method == "POST" ? new Routers.RouterResponse { Status = 503 } : base.Handle(r);
+            }
+        }
+
         [Fact]
         public void NetgearPostAnsweredWithAnErrorFails()
         {
             Routers.RouterServer.Models["BusyNetgearWGT624"] = () => new BusyNetgearWGT624 { Security = "WPA2-PSK" };
-            int wgt;
+            Routers.RouterServer.Models["BusyNetgearWPN824"] = () => new BusyNetgearWPN824 { SecType = 4 };
+            int wgt, wpn;
             using (Serve("BusyNetgearWGT624", out wgt))
+            using (Serve("BusyNetgearWPN824", out wpn))
             {
                 var ap = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + wgt, "admin", "pw");
+                var other = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + wpn, "admin", "pw");
                 ap.Open();
+                other.Open();
+                Task<bool> otherSet = Task.Run(() => other.SetWpaPskWithSSID("NETGEAR", new WPAPSKKey(true, "new key"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.False(ap.SetWpaPskWithSSID("NETGEAR", new WPAPSKKey(true, "new key"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.False(otherSet.Result);
             }
         }
 

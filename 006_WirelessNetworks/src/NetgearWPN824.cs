@@ -421,8 +421,8 @@ namespace WirelessNetworks
 
 		/// <summary>
 		/// Stores the requested values in fields for SetPSK, posts them, waits, and then reads back
-		/// the security mode and the SSID. It returns false rather than throwing when either one
-		/// differs.
+		/// the security mode and the SSID. It returns false rather than throwing when the device did
+		/// not take the post or either one differs.
 		/// </summary>
 		private bool SetWpaPskSSID(string ssid, WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
 		{
@@ -431,7 +431,8 @@ namespace WirelessNetworks
 			newPskMode = psk_mode;
 			newSSID = ssid;
 
-			SetPSK();
+			if(!SetPSK())
+				return false;
 
 			System.Threading.Thread.Sleep(10000);
 
@@ -454,7 +455,7 @@ namespace WirelessNetworks
 			return true;
 		}
 
-		private void SetPSK()
+		private bool SetPSK()
 		{
 			HttpWebRequest myHttpWebRequest2;
 			string sec_type = string.Empty;
@@ -513,6 +514,7 @@ namespace WirelessNetworks
 			myHttpWebRequest2.Abort();
 
 			Thread.Sleep(10000);
+			return myRequestState2.response != null;
 		}
 
 		// The functions here are specific to Netgear WPN824v3
@@ -789,6 +791,8 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			myHttpWebRequest2.Abort();
+			if(myRequestState2.response == null)
+				throw new CDeviceCfgException("Could not disable MAC filtering: the device did not take the post");
 
 			Thread.Sleep(10000);
 			
@@ -1350,40 +1354,52 @@ namespace WirelessNetworks
 
 		/// <summary>
 		/// Completion callback shared by every POST here: writes the current postString, then polls
-		/// GetResponse up to 15 times, one second apart, until the device answers OK or Found. It
-		/// always sets allDone, so the caller's WaitOne returns even when all retries are used up.
+		/// GetResponse up to 15 times, one second apart, until the device answers OK or Found, and
+		/// keeps the answer in the request state. It always sets allDone, so the caller's WaitOne
+		/// returns even when the connection fails or the device answers with an error status.
 		/// </summary>
 		private void generic_Callback(IAsyncResult asynchronousResult)
 		{
 			RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
 
-			// End the Asynchronous request.
-			HttpWebRequest myHttpWebRequest = myRequestState.request;
-			Stream requestStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult); 
-
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] bytes = encoding.GetBytes(postString);
-
-			// The count passed is the string length, which equals the byte count only because
-			// ASCII encoding yields one byte per character.
-			requestStream.Write(bytes, 0, postString.Length);
-			requestStream.Close();
-
-			// Wait until the device accepts the post
-			HttpWebResponse response = (HttpWebResponse)myHttpWebRequest.GetResponse();
-			int retries = 0;
-			// A redirect (Found) counts as accepted just like OK. After 15 retries the last
-			// response is kept without raising an error, so the caller learns of failure only when
-			// it reads the page back.
-			while(response.StatusCode != HttpStatusCode.Found && response.StatusCode != HttpStatusCode.OK && retries < 15)
+			try
 			{
-				Thread.Sleep(1000);
-				retries++;
-				response = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				// End the Asynchronous request.
+				HttpWebRequest myHttpWebRequest = myRequestState.request;
+				Stream requestStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult); 
+
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] bytes = encoding.GetBytes(postString);
+
+				// The count passed is the string length, which equals the byte count only because
+				// ASCII encoding yields one byte per character.
+				requestStream.Write(bytes, 0, postString.Length);
+				requestStream.Close();
+
+				// Wait until the device accepts the post
+				HttpWebResponse response = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				int retries = 0;
+				// A redirect (Found) counts as accepted just like OK. After 15 retries the last
+				// response is kept without raising an error, so the caller learns of failure only when
+				// it reads the page back.
+				while(response.StatusCode != HttpStatusCode.Found && response.StatusCode != HttpStatusCode.OK && retries < 15)
+				{
+					Thread.Sleep(1000);
+					retries++;
+					response = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				}
+				myRequestState.response = response;
 			}
-			// The caller resets the event after WaitOne, so each POST must be followed by a Reset
-			// before the next BeginGetRequestStream.
-			allDone.Set();
+			catch(WebException)
+			{
+				// A failed connection or an error status leaves the response null for the poster.
+			}
+			finally
+			{
+				// The caller resets the event after WaitOne, so each POST must be followed by a Reset
+				// before the next BeginGetRequestStream.
+				allDone.Set();
+			}
 		}
 
 		/// <summary>
@@ -1476,6 +1492,8 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			myHttpWebRequest2.Abort();
+			if(myRequestState2.response == null)
+				throw new CDeviceCfgException("Could not update the MAC filter list: the device did not take the post");
 
 			Thread.Sleep(10000);
 		}
