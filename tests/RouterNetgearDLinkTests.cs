@@ -20,8 +20,8 @@ namespace Tests
             return Routers.RouterServer.Start("--user", "admin", "--password", "pw", model + "=" + port);
         }
 
-        // The driver's setters sleep 10 to 15 s after each post, so the two forms of the router (wireless and
-        // advanced) are changed at once through two instances of the driver.
+        // The driver's setters sleep 10 to 15 s after each post, so the forms of the router (wireless, and advanced
+        // with the MAC filter) are changed at once through two instances of the driver.
         [Fact]
         public void NetgearWGT624OpensChangesAndReadsBack()
         {
@@ -50,6 +50,11 @@ namespace Tests
                 {
                     adv.IsSSIDBroadcasting = false;
                     adv.WirelessPower = PowerStatus.Off;
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                    adv.UpdateMacFilterForwarding();
+                    Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(adv.ForwardList.macs));
+                    adv.DisableMacFForwarding();
+                    Assert.False(adv.IsUsingMACFiltering);
                 });
                 ap.SSID = "office";
                 ap.ChannelNumber = 6;

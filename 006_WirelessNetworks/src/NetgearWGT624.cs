@@ -930,6 +930,7 @@ namespace WirelessNetworks
             req.Referer = @"http://" + ipAddress + @"/Advanced/MAC_Address_Filter.shtml";
             req.Method = @"POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = @"application/x-www-form-urlencoded";
 
             RequestState myState = new RequestState();
@@ -1688,6 +1689,7 @@ namespace WirelessNetworks
             req.Referer = @"http://" + ipAddress + @"/Advanced/MAC_Address_Filter.shtml";
             req.Method = @"POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = @"application/x-www-form-urlencoded";
 
             RequestState myState = new RequestState();

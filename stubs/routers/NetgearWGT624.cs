@@ -1,8 +1,8 @@
 // Stand-in for the web server of a Netgear WGT624v4 router: RST_status.htm, the wireless settings pages
 // (WLG_wireless.htm, WLG_wireless1.htm, WLG_wireless2.htm), WLG_adv.htm, LAN_lan.htm and DEV_device.htm, rendered from
 // the settings below; the forms posted to wireless.cgi and wlg_adv.cgi change them. Every request must carry HTTP
-// Basic credentials (a 401 challenge first), except the D-Link style MAC filter form, which the driver posts without
-// any; that filter page (sdfads.asp, Advanced/MAC_Address_Filter.shtml) is the one the driver asks for.
+// Basic credentials (a 401 challenge first); the D-Link style MAC filter page (sdfads.asp, a form posted to
+// Advanced/MAC_Address_Filter.shtml) is the one the driver asks for.
 using System.Collections.Generic;
 using System.Text;
 
@@ -28,7 +28,7 @@ namespace Routers
 
         public override string BasicRealm(RouterRequest r)
         {
-            return r.Method == "POST" && r.Path == "/Advanced/MAC_Address_Filter.shtml" ? null : "NETGEAR WGT624v4";
+            return "NETGEAR WGT624v4";
         }
 
         public override RouterResponse Handle(RouterRequest r)
