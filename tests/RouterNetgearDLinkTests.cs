@@ -97,6 +97,9 @@ namespace Tests
                     adv.WirelessPower = PowerStatus.Off;
                     Assert.True(adv.IsSSIDBroadcasting);
                     adv.IsSSIDBroadcasting = false;
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                    adv.UpdateMacFilterForwarding();
+                    Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(adv.ForwardList.macs));
                 });
                 ap.SSID = "office";
                 ap.ChannelNumber = 6;

@@ -1,8 +1,7 @@
 // Stand-in for the web server of a Netgear WPN824v3 router: cgi-bin/info.html, cgi-bin/wlan.html and
 // cgi-bin/wladv.html, rendered from the settings below; the forms posted to cgi-bin/setobject.cgi?<page> change them and
-// answer with that page. Every request must carry HTTP Basic credentials (a 401 challenge first), except the D-Link
-// style MAC filter form, which the driver posts without any; that filter page (sdfads.asp,
-// Advanced/MAC_Address_Filter.shtml) is the one the driver asks for.
+// answer with that page. Every request must carry HTTP Basic credentials (a 401 challenge first); the D-Link style
+// MAC filter page (sdfads.asp, a form posted to Advanced/MAC_Address_Filter.shtml) is the one the driver asks for.
 
 namespace Routers
 {
@@ -20,7 +19,7 @@ namespace Routers
 
         public override string BasicRealm(RouterRequest r)
         {
-            return r.Method == "POST" && r.Path == "/Advanced/MAC_Address_Filter.shtml" ? null : "NETGEAR WPN824v3";
+            return "NETGEAR WPN824v3";
         }
 
         public override RouterResponse Handle(RouterRequest r)
