@@ -100,6 +100,8 @@ namespace Tests
                     Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
                     adv.UpdateMacFilterForwarding();
                     Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(adv.ForwardList.macs));
+                    adv.DisableMacFForwarding();
+                    Assert.False(adv.IsUsingMACFiltering);
                 });
                 ap.SSID = "office";
                 ap.ChannelNumber = 6;

@@ -780,6 +780,7 @@ namespace WirelessNetworks
 			myHttpWebRequest2.Referer = "http://"+ipAddress+"/Advanced/MAC_Address_Filter.shtml";
 			myHttpWebRequest2.Method="POST";
 			PreparePost();
+			myHttpWebRequest2.Credentials = netCredential;
 			myHttpWebRequest2.ContentType = "application/x-www-form-urlencoded";
 			RequestState myRequestState2= new RequestState();
 			myRequestState2.request = myHttpWebRequest2;
