@@ -51,8 +51,9 @@ namespace Tests
                     adv.IsSSIDBroadcasting = false;
                     adv.WirelessPower = PowerStatus.Off;
                     Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
                     adv.UpdateMacFilterForwarding();
-                    Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(adv.ForwardList.macs));
+                    Assert.Equal(2, adv.ForwardList.count);
                     adv.DisableMacFForwarding();
                     Assert.False(adv.IsUsingMACFiltering);
                 });
@@ -98,8 +99,9 @@ namespace Tests
                     Assert.True(adv.IsSSIDBroadcasting);
                     adv.IsSSIDBroadcasting = false;
                     Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
                     adv.UpdateMacFilterForwarding();
-                    Assert.Equal(new MACAddress("001F665341E0"), Assert.Single(adv.ForwardList.macs));
+                    Assert.Equal(2, adv.ForwardList.count);
                     adv.DisableMacFForwarding();
                     Assert.False(adv.IsUsingMACFiltering);
                 });

@@ -1641,12 +1641,16 @@ namespace WirelessNetworks
         }
 
         /// <summary>
-        /// Only changes the local list. UpdateMacFilterForwarding must be called to send it. Adding
-        /// a duplicate counts as success, and a full list returns false.
+        /// Only changes the local list. UpdateMacFilterForwarding must be called to send it. The
+        /// device's list is read only while the local list is empty, so earlier additions stay.
+        /// Adding a duplicate counts as success, and a full list returns false.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();
+            if (macList.count == 0)
+            {
+                GetMACFilteringInfo();
+            }
             if (macList.Contains(macAddress) == true)
             {
                 return true;

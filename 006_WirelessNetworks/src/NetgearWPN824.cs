@@ -1404,12 +1404,14 @@ namespace WirelessNetworks
 		}
 
 		/// <summary>
-		/// Changes only the local list. UpdateMacFilterForwarding must be called to post it.
+		/// Changes only the local list. UpdateMacFilterForwarding must be called to post it. The
+		/// device's list is read only while the local list is empty, so earlier additions stay.
 		/// Returns false when the list is full and true when the address is already present.
 		/// </summary>
 		public bool AddMacFilterForwardToList(MACAddress macAddress)
 		{
-			GetMACFilteringInfo();
+			if(macList.count == 0)
+				GetMACFilteringInfo();
 
 			if(macList.Contains(macAddress))
 				return true;
