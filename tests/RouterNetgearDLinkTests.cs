@@ -46,6 +46,10 @@ namespace Tests
 
                 var adv = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
                 adv.Open();
+                var fresh = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
+                fresh.Open();
+                // A driver that has read nothing yet posts back the settings the router has.
+                adv.ChannelNumber = 6;
                 Task advanced = Task.Run(() =>
                 {
                     adv.IsSSIDBroadcasting = false;
@@ -58,18 +62,18 @@ namespace Tests
                     Assert.False(adv.IsUsingMACFiltering);
                 });
                 ap.SSID = "office";
-                ap.ChannelNumber = 6;
                 Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
+                Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
+                // The driver reads no key back (WpaPskKeyValue is null): the router holds the one it was sent.
+                Assert.Equal("correct horse", ((Routers.NetgearWGT624)server[port]).Passphrase);
+                Assert.True(fresh.SetNoEncryption());
                 advanced.Wait();
 
                 Assert.Equal("office-2", ap.SSID);
                 Assert.Equal(6, ap.ChannelNumber);
-                Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
-                Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
                 Assert.False(ap.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.Off, ap.WirelessPower);
-                // The driver reads no key back (WpaPskKeyValue is null): the router holds the one it was sent.
-                Assert.Equal("correct horse", ((Routers.NetgearWGT624)server[port]).Passphrase);
             }
         }
 

@@ -447,7 +447,8 @@ namespace WirelessNetworks
                 else
                 {
                     string str = GetMyContent(@"http://" + ipAddress + @"/WLG_wireless2.htm");
-                    GetChannelNumber(str);//refresh ssid info first
+                    GetChannelNumber(str);
+                    GetSSID(str);//refresh ssid info first, the post resends it
 
                     if (channelNumber != value)
                     {
@@ -1436,6 +1437,7 @@ namespace WirelessNetworks
                 return true; //already done
             }
 
+            ssid = SSID;//refresh ssid, the post resends it
             OpenNoEncryption();
 
             //Now check whether the settings actually took effect
