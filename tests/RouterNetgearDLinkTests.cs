@@ -62,6 +62,7 @@ namespace Tests
                     Assert.False(adv.IsUsingMACFiltering);
                 });
                 ap.SSID = "office";
+                Assert.Equal(AuthenticationType.OpenSystem, ap.AuthType);
                 Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);

@@ -57,6 +57,7 @@ namespace WirelessNetworks
         private bool bUseDhcp = false;
         private MACList macList = new MACList(24);
         private string ssid;
+        private string securityType;//the form's security_type for the secuType last read
         private string newSSID;
         private PSKMode newPskMode;
         private CipherMode newCipherMode;
@@ -307,6 +308,7 @@ namespace WirelessNetworks
                     {
                         //enter a new ssid
                         channelNumber = ChannelNumber;//refresh channel in case it is auto, should not be
+                        authenticationState = AuthType;//refresh security, the post resends it
                         SetSSID(value);
                     }
                     else
@@ -351,7 +353,7 @@ namespace WirelessNetworks
             // start the asynchronous request
             postString = @"ssid=" + newSSID +
                 @"&w_channel=" + str_chan +
-                @"&opmode=g+and+b&security_type=AUTO-PSK&passphrase=**********&Apply=Apply";
+                @"&opmode=g+and+b&security_type=" + securityType + @"&passphrase=**********&Apply=Apply";
 
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
@@ -452,6 +454,7 @@ namespace WirelessNetworks
 
                     if (channelNumber != value)
                     {
+                        authenticationState = AuthType;//refresh security, the post resends it
                         SetChannel(value);
                     }
                     else
@@ -496,7 +499,7 @@ namespace WirelessNetworks
             // start the asynchronous request
             postString = @"ssid=" + ssid +
                 @"&w_channel=" + chanStr +
-                @"&opmode=g+and+b&security_type=AUTO-PSK&passphrase=**********&Apply=Apply";
+                @"&opmode=g+and+b&security_type=" + securityType + @"&passphrase=**********&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
             // keep the main thread from continuing while the asynchronous
@@ -1229,6 +1232,9 @@ namespace WirelessNetworks
                 if (fqEnd > tagnamePos)
                 {
                     strtmp = str.Substring(tagnamePos + taglen, fqEnd - tagnamePos - taglen);
+                    // The form names open "Disable" and the automatic mode "AUTO-PSK"; the other
+                    // values are posted back as the page shows them.
+                    securityType = strtmp.Replace("None", "Disable").Replace("WPA-AUTO-PSK", "AUTO-PSK");
 
                     if (strtmp.Contains("None") == true)
                     {
