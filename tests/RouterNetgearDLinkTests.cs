@@ -48,6 +48,8 @@ namespace Tests
                 adv.Open();
                 var fresh = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
                 fresh.Open();
+                var keyOnly = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
+                keyOnly.Open();
                 // A driver that has read nothing yet posts back the settings the router has.
                 adv.ChannelNumber = 6;
                 Task advanced = Task.Run(() =>
@@ -68,6 +70,7 @@ namespace Tests
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
                 // The driver reads no key back (WpaPskKeyValue is null): the router holds the one it was sent.
                 Assert.Equal("correct horse", ((Routers.NetgearWGT624)server[port]).Passphrase);
+                Assert.True(keyOnly.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.True(fresh.SetNoEncryption());
                 advanced.Wait();
 
@@ -98,6 +101,8 @@ namespace Tests
 
                 var adv = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + port, "admin", "pw");
                 adv.Open();
+                // A driver that has read no SSID yet sends the router's back with the key.
+                Assert.True(adv.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
                 Task advanced = Task.Run(() =>
                 {
                     adv.WirelessPower = PowerStatus.Off;

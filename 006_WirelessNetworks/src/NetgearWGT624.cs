@@ -1543,7 +1543,7 @@ namespace WirelessNetworks
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
         {
-            return SetWpaPskSSID(ssid, psk, psk_mode, cipher);
+            return SetWpaPskSSID(SSID, psk, psk_mode, cipher);//the post resends the ssid as read
         }
 
         /// <summary>

@@ -414,9 +414,8 @@ namespace WirelessNetworks
 
 		public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
 		{
-			// Reuses the SSID cached by the last read, so the current network name is sent along
-			// with the new key. If nothing has been read yet, ssid is null.
-			return SetWpaPskSSID(ssid, psk, psk_mode, cipher);
+			// Reads the SSID first, so the current network name is sent along with the new key.
+			return SetWpaPskSSID(SSID, psk, psk_mode, cipher);
 		}
 
 		/// <summary>
