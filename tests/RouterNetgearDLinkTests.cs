@@ -63,18 +63,18 @@ namespace Tests
                     adv.DisableMacFForwarding();
                     Assert.False(adv.IsUsingMACFiltering);
                 });
-                ap.SSID = "office";
+                ap.SSID = "office+1";
                 Assert.Equal(AuthenticationType.OpenSystem, ap.AuthType);
-                Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.True(ap.SetWpaPskWithSSID("office 2+", new WPAPSKKey(true, "correct horse&battery+staple"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
                 // The driver reads no key back (WpaPskKeyValue is null): the router holds the one it was sent.
-                Assert.Equal("correct horse", ((Routers.NetgearWGT624)server[port]).Passphrase);
+                Assert.Equal("correct horse&battery+staple", ((Routers.NetgearWGT624)server[port]).Passphrase);
                 Assert.True(keyOnly.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.True(fresh.SetNoEncryption());
                 advanced.Wait();
 
-                Assert.Equal("office-2", ap.SSID);
+                Assert.Equal("office 2+", ap.SSID);
                 Assert.Equal(6, ap.ChannelNumber);
                 Assert.False(ap.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.Off, ap.WirelessPower);

@@ -351,7 +351,7 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624v3 set SSID";
             // start the asynchronous request
-            postString = @"ssid=" + newSSID +
+            postString = @"ssid=" + Uri.EscapeDataString(newSSID) +
                 @"&w_channel=" + str_chan +
                 @"&opmode=g+and+b&security_type=" + securityType + @"&passphrase=**********&Apply=Apply";
 
@@ -497,7 +497,7 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624v3 set channel";
             // start the asynchronous request
-            postString = @"ssid=" + ssid +
+            postString = @"ssid=" + Uri.EscapeDataString(ssid) +
                 @"&w_channel=" + chanStr +
                 @"&opmode=g+and+b&security_type=" + securityType + @"&passphrase=**********&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
@@ -1472,7 +1472,7 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624 set wireless open and no encryption";
             // start the asynchronous request
-            postString = @"ssid=" + ssid + @"&security_type=Disable&Apply=Apply";
+            postString = @"ssid=" + Uri.EscapeDataString(ssid) + @"&security_type=Disable&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
             // keep the main thread from continuing while the asynchronous
@@ -1629,10 +1629,10 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624 set WPA PSK";
             // start the asynchronous request
-            postString = @"ssid=" + newSSID +
+            postString = @"ssid=" + Uri.EscapeDataString(newSSID) +
                 @"&w_channel=" + str_chan +
                 @"&security_type=" + authentication +
-                @"&passphrase=" + newPskKey.PSKKey +
+                @"&passphrase=" + Uri.EscapeDataString(newPskKey.PSKKey) +
                 @"&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
