@@ -115,17 +115,17 @@ namespace Tests
                     adv.DisableMacFForwarding();
                     Assert.False(adv.IsUsingMACFiltering);
                 });
-                ap.SSID = "office";
+                ap.SSID = "office+1";
                 ap.ChannelNumber = 6;
-                Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPskWithSSID("office 2+", new WPAPSKKey(true, "correct horse&battery+staple"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
                 advanced.Wait();
 
-                Assert.Equal("office-2", ap.SSID);
+                Assert.Equal("office 2+", ap.SSID);
                 Assert.Equal(6, ap.ChannelNumber);
                 Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOrAESCCMP, ap.EncryptionState);
                 Assert.False(ap.IsSSIDBroadcasting);
-                Assert.Equal("correct horse", ((Routers.NetgearWPN824)server[port]).Passphrase);
+                Assert.Equal("correct horse&battery+staple", ((Routers.NetgearWPN824)server[port]).Passphrase);
             }
         }
 

@@ -493,15 +493,15 @@ namespace WirelessNetworks
 
 
 			processName = "Netgear WPN824 set WPA PSK";
-			// The SSID and passphrase are concatenated without URL encoding. sec_wpaphrase_len is
+			// The SSID and passphrase are URL-encoded. sec_wpaphrase_len is
 			// the passphrase's character count; for example, a 12-character phrase sends 12.
 			postString = "submit_flag=wlan&generate_flag=&old_length=&sec_wpaphrase_len=" + 
 				newPskKey.PSKKey.Length + 
 				"&hidden_sec_type=" + sec_type +
 				"&wep_press_flag=&wpa1_press_flag=" + wpaPress +
 				"&wpa2_press_flag="+ wpa2_press +"&wpas_press_flag="+ wep_press +
-				"&wlan_ssid="+ newSSID + "&wlan_mode=3&sec_type="+ sec_type +
-				"&sec_wpaphrase="+ newPskKey.PSKKey;
+				"&wlan_ssid="+ Uri.EscapeDataString(newSSID) + "&wlan_mode=3&sec_type="+ sec_type +
+				"&sec_wpaphrase="+ Uri.EscapeDataString(newPskKey.PSKKey);
 
 			// postString and processName are instance fields read by generic_Callback, so they
 			// must be assigned before this call, and only one POST may be in flight at a time.
@@ -1648,7 +1648,7 @@ namespace WirelessNetworks
 			
 			processName = "Netgear WPN824v3 set SSID";
 
-			postString = "submit_flag=wlan&generate_flag=&old_length=&wlan_ssid=" + newSSID;
+			postString = "submit_flag=wlan&generate_flag=&old_length=&wlan_ssid=" + Uri.EscapeDataString(newSSID);
 			
 			myHttpWebRequest2.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState2);
 			allDone.WaitOne();
