@@ -78,6 +78,9 @@ namespace Tests
                 Assert.Equal(6, ap.ChannelNumber);
                 Assert.False(ap.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.Off, ap.WirelessPower);
+                // Picking the channel itself with the radio off, the router shows no channel in use.
+                ((Routers.NetgearWGT624)server[port]).Channel = ((Routers.NetgearWGT624)server[port]).ChannelInUse = 0;
+                Assert.Equal(0, ap.ChannelNumber);
             }
         }
 

@@ -1141,8 +1141,8 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Reads the hidden initChannel field. A value of "00" means the router picks the channel
-        /// itself, so the text of the first selected option is used instead. Leading zeros are then
-        /// stripped, so "06" becomes 6 and "11" stays 11.
+        /// itself, so the text of the first selected option is used instead, if there is one. Leading
+        /// zeros are then stripped, so "06" becomes 6, "11" stays 11 and "00" becomes 0.
         /// </summary>
         private void GetChannelNumber(string str)
         {
@@ -1174,8 +1174,8 @@ namespace WirelessNetworks
                     }
 
                     // Zero-padded values such as "01" through "09" come from the form, and the
-                    // padding is removed before int.Parse.
-                    while (intStr.StartsWith("0"))
+                    // padding is removed before int.Parse; the last digit stays.
+                    while (intStr.Length > 1 && intStr.StartsWith("0"))
                     {
                         intStr = intStr.Remove(0, 1);
                     }
