@@ -56,6 +56,8 @@ namespace Tests
                 {
                     adv.IsSSIDBroadcasting = false;
                     adv.WirelessPower = PowerStatus.Off;
+                    Assert.False(adv.IsSSIDBroadcasting);
+                    adv.IsSSIDBroadcasting = true;
                     Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
                     Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
                     adv.UpdateMacFilterForwarding();
@@ -76,7 +78,7 @@ namespace Tests
 
                 Assert.Equal("office 2+", ap.SSID);
                 Assert.Equal(6, ap.ChannelNumber);
-                Assert.False(ap.IsSSIDBroadcasting);
+                Assert.True(ap.IsSSIDBroadcasting);
                 Assert.Equal(PowerStatus.Off, ap.WirelessPower);
                 // Picking the channel itself with the radio off, the router shows no channel in use.
                 ((Routers.NetgearWGT624)server[port]).Channel = ((Routers.NetgearWGT624)server[port]).ChannelInUse = 0;
@@ -84,7 +86,8 @@ namespace Tests
             }
         }
 
-        // As for the WGT624. Switching the radio keeps the broadcast setting the driver had not read before.
+        // As for the WGT624. Switching the radio keeps the broadcast setting the driver had not read before, and
+        // switching the broadcast keeps the radio off.
         [Fact]
         public void NetgearWPN824OpensChangesAndReadsBack()
         {
@@ -128,6 +131,7 @@ namespace Tests
                 Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOrAESCCMP, ap.EncryptionState);
                 Assert.False(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.Off, ap.WirelessPower);
                 Assert.Equal("correct horse&battery+staple", ((Routers.NetgearWPN824)server[port]).Passphrase);
             }
         }

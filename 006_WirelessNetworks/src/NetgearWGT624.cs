@@ -636,6 +636,7 @@ namespace WirelessNetworks
                 {
                     string str = GetMyContent(@"http://" + ipAddress + @"/WLG_adv.htm");
                     GetSSIDBroadcasting(str);
+                    GetPowerStatus(str);//the post resends the radio state as read
 
                     if (ssidBroadcasting.Equals(value) == false)
                     {
@@ -678,18 +679,19 @@ namespace WirelessNetworks
             // The adv form sends checkboxes only when they are ticked; leaving ssid_bc out turns
             // broadcasting off. The post is built from the cached ssidBroadcasting that the setter
             // just read, so the current state is flipped rather than the argument being sent.
+            // enable_ap follows the radio state the setter read, so the radio stays as it was.
             // Fragmentation and RTS thresholds and the preamble and XR options are resubmitted
             // with fixed values.
             if (ssidBroadcasting)
             {
-                postString =
-                    @"enable_ap=enable_ap&frag=2346&rts=2346" +
+                postString = ((wirelessPowerStatus == PowerStatus.Off) ? @"" : @"enable_ap=enable_ap&") +
+                    @"frag=2346&rts=2346" +
                     @"&enable_shortpreamble=enable_shortpreamble&enable_xr=enable_xr&Apply=Apply";
             }
             else
             {
-                postString =
-                    @"enable_ap=enable_ap&ssid_bc=ssid_bc&frag=2346&rts=2346" +
+                postString = ((wirelessPowerStatus == PowerStatus.Off) ? @"" : @"enable_ap=enable_ap&") +
+                    @"ssid_bc=ssid_bc&frag=2346&rts=2346" +
                     @"&enable_shortpreamble=enable_shortpreamble&enable_xr=enable_xr&Apply=Apply";
             }
 

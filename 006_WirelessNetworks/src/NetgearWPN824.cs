@@ -316,6 +316,7 @@ namespace WirelessNetworks
 				{
 					string str = this.GetMyContent("http://"+ipAddress+"/cgi-bin/wladv.html");
 					GetSSIDBroadcasting(str);
+					GetPowerStatus(str);
 
 					if (!ssidBroadcasting.Equals(value))
 						SetSSIDBroadcastingStatus(value);
@@ -1680,10 +1681,15 @@ namespace WirelessNetworks
 			processName = "Netgear WPN824 set SSID Broadcasting";
 
 			// Posts the opposite of the cached broadcast state instead of the requested value.
-			// This relies on the setter having just read the state and found that it differs.
-			postString = "submit_flag=wlan_adv&wds_change_ip=still_lanip&enable_router=1&enable_ssid_broadcast=" + 
+			// This relies on the setter having just read the state and found that it differs. The
+			// radio state the setter read is posted back, so the radio stays as it was.
+			postString = "submit_flag=wlan_adv&wds_change_ip=still_lanip&enable_router=" +
+				((wirelessPowerStatus == PowerStatus.Off) ? "0" : "1") +
+				"&enable_ssid_broadcast=" + 
 				((ssidBroadcasting) ? "0" : "1") +
-				"&endis_router=1&endis_ssid_broadcast=" + 
+				"&endis_router=" +
+				((wirelessPowerStatus == PowerStatus.Off) ? "0" : "1") +
+				"&endis_ssid_broadcast=" + 
 				((ssidBroadcasting) ? "0" : "1");
 			
 			myHttpWebRequest2.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState2);
