@@ -20,8 +20,8 @@ namespace Tests
             return Routers.RouterServer.Start("--user", "admin", "--password", "pw", model + "=" + port);
         }
 
-        // The driver's setters sleep 10 to 15 s after each post, so the two forms of the router (wireless and
-        // advanced) are changed at once through two instances of the driver.
+        // The driver's setters sleep 10 to 15 s after each post, so the forms of the router (wireless, and advanced
+        // with the MAC filter) are changed at once through two instances of the driver.
         [Fact]
         public void NetgearWGT624OpensChangesAndReadsBack()
         {
@@ -46,28 +46,48 @@ namespace Tests
 
                 var adv = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
                 adv.Open();
+                var fresh = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
+                fresh.Open();
+                var keyOnly = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + port, "admin", "pw");
+                keyOnly.Open();
+                // A driver that has read nothing yet posts back the settings the router has.
+                adv.ChannelNumber = 6;
                 Task advanced = Task.Run(() =>
                 {
                     adv.IsSSIDBroadcasting = false;
                     adv.WirelessPower = PowerStatus.Off;
+                    Assert.False(adv.IsSSIDBroadcasting);
+                    adv.IsSSIDBroadcasting = true;
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
+                    adv.UpdateMacFilterForwarding();
+                    Assert.Equal(2, adv.ForwardList.count);
+                    adv.DisableMacFForwarding();
+                    Assert.False(adv.IsUsingMACFiltering);
                 });
-                ap.SSID = "office";
-                ap.ChannelNumber = 6;
-                Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPA2PSK, CipherMode.AES));
-                advanced.Wait();
-
-                Assert.Equal("office-2", ap.SSID);
-                Assert.Equal(6, ap.ChannelNumber);
+                ap.SSID = "office+1";
+                Assert.Equal(AuthenticationType.OpenSystem, ap.AuthType);
+                Assert.True(ap.SetWpaPskWithSSID("office 2+", new WPAPSKKey(true, "correct horse&battery+staple"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.AESCCMP, ap.EncryptionState);
-                Assert.False(ap.IsSSIDBroadcasting);
-                Assert.Equal(PowerStatus.Off, ap.WirelessPower);
                 // The driver reads no key back (WpaPskKeyValue is null): the router holds the one it was sent.
-                Assert.Equal("correct horse", ((Routers.NetgearWGT624)server[port]).Passphrase);
+                Assert.Equal("correct horse&battery+staple", ((Routers.NetgearWGT624)server[port]).Passphrase);
+                Assert.True(keyOnly.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.True(fresh.SetNoEncryption());
+                advanced.Wait();
+
+                Assert.Equal("office 2+", ap.SSID);
+                Assert.Equal(6, ap.ChannelNumber);
+                Assert.True(ap.IsSSIDBroadcasting);
+                Assert.Equal(PowerStatus.Off, ap.WirelessPower);
+                // Picking the channel itself with the radio off, the router shows no channel in use.
+                ((Routers.NetgearWGT624)server[port]).Channel = ((Routers.NetgearWGT624)server[port]).ChannelInUse = 0;
+                Assert.Equal(0, ap.ChannelNumber);
             }
         }
 
-        // As for the WGT624. Switching the radio keeps the broadcast setting the driver had not read before.
+        // As for the WGT624. Switching the radio keeps the broadcast setting the driver had not read before, and
+        // switching the broadcast keeps the radio off.
         [Fact]
         public void NetgearWPN824OpensChangesAndReadsBack()
         {
@@ -87,23 +107,69 @@ namespace Tests
 
                 var adv = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + port, "admin", "pw");
                 adv.Open();
+                // A driver that has read no SSID yet sends the router's back with the key.
+                Assert.True(adv.SetWpaPsk(new WPAPSKKey(true, "battery staple"), PSKMode.WPA2PSK, CipherMode.AES));
                 Task advanced = Task.Run(() =>
                 {
                     adv.WirelessPower = PowerStatus.Off;
                     Assert.True(adv.IsSSIDBroadcasting);
                     adv.IsSSIDBroadcasting = false;
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
+                    adv.UpdateMacFilterForwarding();
+                    Assert.Equal(2, adv.ForwardList.count);
+                    adv.DisableMacFForwarding();
+                    Assert.False(adv.IsUsingMACFiltering);
                 });
-                ap.SSID = "office";
+                ap.SSID = "office+1";
                 ap.ChannelNumber = 6;
-                Assert.True(ap.SetWpaPskWithSSID("office-2", new WPAPSKKey(true, "correct horse"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
+                Assert.True(ap.SetWpaPskWithSSID("office 2+", new WPAPSKKey(true, "correct horse&battery+staple"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
                 advanced.Wait();
 
-                Assert.Equal("office-2", ap.SSID);
+                Assert.Equal("office 2+", ap.SSID);
                 Assert.Equal(6, ap.ChannelNumber);
                 Assert.Equal(AuthenticationType.WPAPSKorWPA2PSK, ap.AuthType);
                 Assert.Equal(EncryptionType.TKIPOrAESCCMP, ap.EncryptionState);
                 Assert.False(ap.IsSSIDBroadcasting);
-                Assert.Equal("correct horse", ((Routers.NetgearWPN824)server[port]).Passphrase);
+                Assert.Equal(PowerStatus.Off, ap.WirelessPower);
+                Assert.Equal("correct horse&battery+staple", ((Routers.NetgearWPN824)server[port]).Passphrase);
+            }
+        }
+
+        // A router busy with a change answers the next post with an error status: the driver ends the post, and the
+        // key setter reports it, though the mode and SSID it reads back are the ones it asked for.
+        class BusyNetgearWGT624 : Routers.NetgearWGT624
+        {
+            public override Routers.RouterResponse Handle(Routers.RouterRequest r)
+            {
+                return r.Method == "POST" ? new Routers.RouterResponse { Status = 503 } : base.Handle(r);
+            }
+        }
+
+        class BusyNetgearWPN824 : Routers.NetgearWPN824
+        {
+            public override Routers.RouterResponse Handle(Routers.RouterRequest r)
+            {
+                return r.Method == "POST" ? new Routers.RouterResponse { Status = 503 } : base.Handle(r);
+            }
+        }
+
+        [Fact]
+        public void NetgearPostAnsweredWithAnErrorFails()
+        {
+            Routers.RouterServer.Models["BusyNetgearWGT624"] = () => new BusyNetgearWGT624 { Security = "WPA2-PSK" };
+            Routers.RouterServer.Models["BusyNetgearWPN824"] = () => new BusyNetgearWPN824 { SecType = 4 };
+            int wgt, wpn;
+            using (Serve("BusyNetgearWGT624", out wgt))
+            using (Serve("BusyNetgearWPN824", out wpn))
+            {
+                var ap = new WirelessNetworks.NetgearWGT624("127.0.0.1:" + wgt, "admin", "pw");
+                var other = new WirelessNetworks.NetgearWPN824("127.0.0.1:" + wpn, "admin", "pw");
+                ap.Open();
+                other.Open();
+                Task<bool> otherSet = Task.Run(() => other.SetWpaPskWithSSID("NETGEAR", new WPAPSKKey(true, "new key"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.False(ap.SetWpaPskWithSSID("NETGEAR", new WPAPSKKey(true, "new key"), PSKMode.WPA2PSK, CipherMode.AES));
+                Assert.False(otherSet.Result);
             }
         }
 

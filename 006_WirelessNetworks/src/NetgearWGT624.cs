@@ -57,6 +57,7 @@ namespace WirelessNetworks
         private bool bUseDhcp = false;
         private MACList macList = new MACList(24);
         private string ssid;
+        private string securityType;//the form's security_type for the secuType last read
         private string newSSID;
         private PSKMode newPskMode;
         private CipherMode newCipherMode;
@@ -307,6 +308,7 @@ namespace WirelessNetworks
                     {
                         //enter a new ssid
                         channelNumber = ChannelNumber;//refresh channel in case it is auto, should not be
+                        authenticationState = AuthType;//refresh security, the post resends it
                         SetSSID(value);
                     }
                     else
@@ -349,9 +351,9 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624v3 set SSID";
             // start the asynchronous request
-            postString = @"ssid=" + newSSID +
+            postString = @"ssid=" + Uri.EscapeDataString(newSSID) +
                 @"&w_channel=" + str_chan +
-                @"&opmode=g+and+b&security_type=AUTO-PSK&passphrase=**********&Apply=Apply";
+                @"&opmode=g+and+b&security_type=" + securityType + @"&passphrase=**********&Apply=Apply";
 
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
@@ -447,10 +449,12 @@ namespace WirelessNetworks
                 else
                 {
                     string str = GetMyContent(@"http://" + ipAddress + @"/WLG_wireless2.htm");
-                    GetChannelNumber(str);//refresh ssid info first
+                    GetChannelNumber(str);
+                    GetSSID(str);//refresh ssid info first, the post resends it
 
                     if (channelNumber != value)
                     {
+                        authenticationState = AuthType;//refresh security, the post resends it
                         SetChannel(value);
                     }
                     else
@@ -493,9 +497,9 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624v3 set channel";
             // start the asynchronous request
-            postString = @"ssid=" + ssid +
+            postString = @"ssid=" + Uri.EscapeDataString(ssid) +
                 @"&w_channel=" + chanStr +
-                @"&opmode=g+and+b&security_type=AUTO-PSK&passphrase=**********&Apply=Apply";
+                @"&opmode=g+and+b&security_type=" + securityType + @"&passphrase=**********&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
             // keep the main thread from continuing while the asynchronous
@@ -632,6 +636,7 @@ namespace WirelessNetworks
                 {
                     string str = GetMyContent(@"http://" + ipAddress + @"/WLG_adv.htm");
                     GetSSIDBroadcasting(str);
+                    GetPowerStatus(str);//the post resends the radio state as read
 
                     if (ssidBroadcasting.Equals(value) == false)
                     {
@@ -674,18 +679,19 @@ namespace WirelessNetworks
             // The adv form sends checkboxes only when they are ticked; leaving ssid_bc out turns
             // broadcasting off. The post is built from the cached ssidBroadcasting that the setter
             // just read, so the current state is flipped rather than the argument being sent.
+            // enable_ap follows the radio state the setter read, so the radio stays as it was.
             // Fragmentation and RTS thresholds and the preamble and XR options are resubmitted
             // with fixed values.
             if (ssidBroadcasting)
             {
-                postString =
-                    @"enable_ap=enable_ap&frag=2346&rts=2346" +
+                postString = ((wirelessPowerStatus == PowerStatus.Off) ? @"" : @"enable_ap=enable_ap&") +
+                    @"frag=2346&rts=2346" +
                     @"&enable_shortpreamble=enable_shortpreamble&enable_xr=enable_xr&Apply=Apply";
             }
             else
             {
-                postString =
-                    @"enable_ap=enable_ap&ssid_bc=ssid_bc&frag=2346&rts=2346" +
+                postString = ((wirelessPowerStatus == PowerStatus.Off) ? @"" : @"enable_ap=enable_ap&") +
+                    @"ssid_bc=ssid_bc&frag=2346&rts=2346" +
                     @"&enable_shortpreamble=enable_shortpreamble&enable_xr=enable_xr&Apply=Apply";
             }
 
@@ -930,6 +936,7 @@ namespace WirelessNetworks
             req.Referer = @"http://" + ipAddress + @"/Advanced/MAC_Address_Filter.shtml";
             req.Method = @"POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = @"application/x-www-form-urlencoded";
 
             RequestState myState = new RequestState();
@@ -948,6 +955,10 @@ namespace WirelessNetworks
 
             allDone.Reset();
             req.Abort();//to close the connection
+            if (myState.response == null)
+            {
+                throw new CDeviceCfgException(@"Could not disable MAC filtering: the device did not take the post");
+            }
 
             Thread.Sleep(10000);//give sometime to device reboot
 
@@ -1132,8 +1143,8 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Reads the hidden initChannel field. A value of "00" means the router picks the channel
-        /// itself, so the text of the first selected option is used instead. Leading zeros are then
-        /// stripped, so "06" becomes 6 and "11" stays 11.
+        /// itself, so the text of the first selected option is used instead, if there is one. Leading
+        /// zeros are then stripped, so "06" becomes 6, "11" stays 11 and "00" becomes 0.
         /// </summary>
         private void GetChannelNumber(string str)
         {
@@ -1165,8 +1176,8 @@ namespace WirelessNetworks
                     }
 
                     // Zero-padded values such as "01" through "09" come from the form, and the
-                    // padding is removed before int.Parse.
-                    while (intStr.StartsWith("0"))
+                    // padding is removed before int.Parse; the last digit stays.
+                    while (intStr.Length > 1 && intStr.StartsWith("0"))
                     {
                         intStr = intStr.Remove(0, 1);
                     }
@@ -1223,6 +1234,9 @@ namespace WirelessNetworks
                 if (fqEnd > tagnamePos)
                 {
                     strtmp = str.Substring(tagnamePos + taglen, fqEnd - tagnamePos - taglen);
+                    // The form names open "Disable" and the automatic mode "AUTO-PSK"; the other
+                    // values are posted back as the page shows them.
+                    securityType = strtmp.Replace("None", "Disable").Replace("WPA-AUTO-PSK", "AUTO-PSK");
 
                     if (strtmp.Contains("None") == true)
                     {
@@ -1431,6 +1445,7 @@ namespace WirelessNetworks
                 return true; //already done
             }
 
+            ssid = SSID;//refresh ssid, the post resends it
             OpenNoEncryption();
 
             //Now check whether the settings actually took effect
@@ -1459,7 +1474,7 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624 set wireless open and no encryption";
             // start the asynchronous request
-            postString = @"ssid=" + ssid + @"&security_type=Disable&Apply=Apply";
+            postString = @"ssid=" + Uri.EscapeDataString(ssid) + @"&security_type=Disable&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
             // keep the main thread from continuing while the asynchronous
@@ -1475,9 +1490,9 @@ namespace WirelessNetworks
 
         /// <summary>
         /// Runs on a thread-pool thread once the request stream is ready. It writes the shared
-        /// postString, waits for the reply and then sets allDone, which releases the caller blocked
-        /// in WaitOne. So postString must be fully built before BeginGetRequestStream is called,
-        /// and only one post may be in flight at a time.
+        /// postString, waits for the reply, keeps it in the request state and then sets allDone,
+        /// which releases the caller blocked in WaitOne. So postString must be fully built before
+        /// BeginGetRequestStream is called, and only one post may be in flight at a time.
         /// </summary>
         private void generic_Callback(IAsyncResult asynchronousResult)
         {
@@ -1485,34 +1500,42 @@ namespace WirelessNetworks
 
             HttpWebRequest webRequest = myRequestState.request;
 
-            // End the Asynchronous request.
-            Stream streamResponse = webRequest.EndGetRequestStream(asynchronousResult);
-
-            // Convert the POST data into a byte array.
-            ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] postBytes = encoding.GetBytes(postString);
-
-            // Write POST data into the stream and close it when done.
-            streamResponse.Write(postBytes, 0, postString.Length);
-            streamResponse.Close();
-
-
-            HttpWebResponse httpWebResponse;
-            httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
-            int n = 0;
-            // A reply other than 302 Found or 200 OK is asked for again once a second, at most 15
-            // more times (about 15 s), and then given up on silently. Either way allDone is set,
-            // so the caller never waits forever on a non-success status.
-            while (httpWebResponse.StatusCode != HttpStatusCode.Found && httpWebResponse.StatusCode != HttpStatusCode.OK && n < 15)
+            try
             {
-                Thread.Sleep(1000);
-                ++n;
-                httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
-            }
+                // End the Asynchronous request.
+                Stream streamResponse = webRequest.EndGetRequestStream(asynchronousResult);
 
-            // If anything above throws, this line is never reached and the caller stays blocked in
-            // allDone.WaitOne().
-            allDone.Set();
+                // Convert the POST data into a byte array.
+                ASCIIEncoding encoding = new ASCIIEncoding();
+                byte[] postBytes = encoding.GetBytes(postString);
+
+                // Write POST data into the stream and close it when done.
+                streamResponse.Write(postBytes, 0, postString.Length);
+                streamResponse.Close();
+
+
+                HttpWebResponse httpWebResponse;
+                httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                int n = 0;
+                // A reply other than 302 Found or 200 OK is asked for again once a second, at most 15
+                // more times (about 15 s), and then given up on silently.
+                while (httpWebResponse.StatusCode != HttpStatusCode.Found && httpWebResponse.StatusCode != HttpStatusCode.OK && n < 15)
+                {
+                    Thread.Sleep(1000);
+                    ++n;
+                    httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                }
+                myRequestState.response = httpWebResponse;
+            }
+            catch (WebException)
+            {
+                // A failed connection or an error status leaves the response null for the poster.
+            }
+            finally
+            {
+                // allDone is set in every case, so the caller never stays blocked in WaitOne.
+                allDone.Set();
+            }
         }
 
         public bool SetWpaPskWithSSID(string ssid1, WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
@@ -1522,7 +1545,7 @@ namespace WirelessNetworks
 
         public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
         {
-            return SetWpaPskSSID(ssid, psk, psk_mode, cipher);
+            return SetWpaPskSSID(SSID, psk, psk_mode, cipher);//the post resends the ssid as read
         }
 
         /// <summary>
@@ -1537,7 +1560,10 @@ namespace WirelessNetworks
             newPskMode = psk_mode;
             newSSID = ssid2;
 
-            SetPSK();
+            if (SetPSK() == false)
+            {
+                return false;//the device did not take the post
+            }
 
             //wait until device reset ssid in some models
             Thread.Sleep(10000);
@@ -1563,7 +1589,7 @@ namespace WirelessNetworks
             return true;
         }
 
-        private void SetPSK()
+        private bool SetPSK()
         {
             string authentication = string.Empty;
 
@@ -1605,10 +1631,10 @@ namespace WirelessNetworks
 
             processName = "Netgear WGT624 set WPA PSK";
             // start the asynchronous request
-            postString = @"ssid=" + newSSID +
+            postString = @"ssid=" + Uri.EscapeDataString(newSSID) +
                 @"&w_channel=" + str_chan +
                 @"&security_type=" + authentication +
-                @"&passphrase=" + newPskKey.PSKKey +
+                @"&passphrase=" + Uri.EscapeDataString(newPskKey.PSKKey) +
                 @"&Apply=Apply";
             req.BeginGetRequestStream(new AsyncCallback(generic_Callback), myState);
 
@@ -1621,15 +1647,20 @@ namespace WirelessNetworks
             req.Abort();//to close the connection
 
             Thread.Sleep(11000);//give sometime to device reboot
+            return myState.response != null;
         }
 
         /// <summary>
-        /// Only changes the local list. UpdateMacFilterForwarding must be called to send it. Adding
-        /// a duplicate counts as success, and a full list returns false.
+        /// Only changes the local list. UpdateMacFilterForwarding must be called to send it. The
+        /// device's list is read only while the local list is empty, so earlier additions stay.
+        /// Adding a duplicate counts as success, and a full list returns false.
         /// </summary>
         public bool AddMacFilterForwardToList(MACAddress macAddress)
         {
-            GetMACFilteringInfo();
+            if (macList.count == 0)
+            {
+                GetMACFilteringInfo();
+            }
             if (macList.Contains(macAddress) == true)
             {
                 return true;
@@ -1672,6 +1703,7 @@ namespace WirelessNetworks
             req.Referer = @"http://" + ipAddress + @"/Advanced/MAC_Address_Filter.shtml";
             req.Method = @"POST";
             PreparePost();
+            req.Credentials = netCredential;
             req.ContentType = @"application/x-www-form-urlencoded";
 
             RequestState myState = new RequestState();
@@ -1716,6 +1748,10 @@ namespace WirelessNetworks
 
             allDone.Reset();
             req.Abort();//to close the connection
+            if (myState.response == null)
+            {
+                throw new CDeviceCfgException(@"Could not update the MAC filter list: the device did not take the post");
+            }
 
             Thread.Sleep(10000);//give sometime to device reboot
 

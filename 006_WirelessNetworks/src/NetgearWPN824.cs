@@ -316,6 +316,7 @@ namespace WirelessNetworks
 				{
 					string str = this.GetMyContent("http://"+ipAddress+"/cgi-bin/wladv.html");
 					GetSSIDBroadcasting(str);
+					GetPowerStatus(str);
 
 					if (!ssidBroadcasting.Equals(value))
 						SetSSIDBroadcastingStatus(value);
@@ -414,15 +415,14 @@ namespace WirelessNetworks
 
 		public bool SetWpaPsk(WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
 		{
-			// Reuses the SSID cached by the last read, so the current network name is sent along
-			// with the new key. If nothing has been read yet, ssid is null.
-			return SetWpaPskSSID(ssid, psk, psk_mode, cipher);
+			// Reads the SSID first, so the current network name is sent along with the new key.
+			return SetWpaPskSSID(SSID, psk, psk_mode, cipher);
 		}
 
 		/// <summary>
 		/// Stores the requested values in fields for SetPSK, posts them, waits, and then reads back
-		/// the security mode and the SSID. It returns false rather than throwing when either one
-		/// differs.
+		/// the security mode and the SSID. It returns false rather than throwing when the device did
+		/// not take the post or either one differs.
 		/// </summary>
 		private bool SetWpaPskSSID(string ssid, WPAPSKKey psk, PSKMode psk_mode, CipherMode cipher)
 		{
@@ -431,7 +431,8 @@ namespace WirelessNetworks
 			newPskMode = psk_mode;
 			newSSID = ssid;
 
-			SetPSK();
+			if(!SetPSK())
+				return false;
 
 			System.Threading.Thread.Sleep(10000);
 
@@ -454,7 +455,7 @@ namespace WirelessNetworks
 			return true;
 		}
 
-		private void SetPSK()
+		private bool SetPSK()
 		{
 			HttpWebRequest myHttpWebRequest2;
 			string sec_type = string.Empty;
@@ -493,15 +494,15 @@ namespace WirelessNetworks
 
 
 			processName = "Netgear WPN824 set WPA PSK";
-			// The SSID and passphrase are concatenated without URL encoding. sec_wpaphrase_len is
+			// The SSID and passphrase are URL-encoded. sec_wpaphrase_len is
 			// the passphrase's character count; for example, a 12-character phrase sends 12.
 			postString = "submit_flag=wlan&generate_flag=&old_length=&sec_wpaphrase_len=" + 
 				newPskKey.PSKKey.Length + 
 				"&hidden_sec_type=" + sec_type +
 				"&wep_press_flag=&wpa1_press_flag=" + wpaPress +
 				"&wpa2_press_flag="+ wpa2_press +"&wpas_press_flag="+ wep_press +
-				"&wlan_ssid="+ newSSID + "&wlan_mode=3&sec_type="+ sec_type +
-				"&sec_wpaphrase="+ newPskKey.PSKKey;
+				"&wlan_ssid="+ Uri.EscapeDataString(newSSID) + "&wlan_mode=3&sec_type="+ sec_type +
+				"&sec_wpaphrase="+ Uri.EscapeDataString(newPskKey.PSKKey);
 
 			// postString and processName are instance fields read by generic_Callback, so they
 			// must be assigned before this call, and only one POST may be in flight at a time.
@@ -513,6 +514,7 @@ namespace WirelessNetworks
 			myHttpWebRequest2.Abort();
 
 			Thread.Sleep(10000);
+			return myRequestState2.response != null;
 		}
 
 		// The functions here are specific to Netgear WPN824v3
@@ -778,6 +780,7 @@ namespace WirelessNetworks
 			myHttpWebRequest2.Referer = "http://"+ipAddress+"/Advanced/MAC_Address_Filter.shtml";
 			myHttpWebRequest2.Method="POST";
 			PreparePost();
+			myHttpWebRequest2.Credentials = netCredential;
 			myHttpWebRequest2.ContentType = "application/x-www-form-urlencoded";
 			RequestState myRequestState2= new RequestState();
 			myRequestState2.request = myHttpWebRequest2;
@@ -789,6 +792,8 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			myHttpWebRequest2.Abort();
+			if(myRequestState2.response == null)
+				throw new CDeviceCfgException("Could not disable MAC filtering: the device did not take the post");
 
 			Thread.Sleep(10000);
 			
@@ -1350,49 +1355,63 @@ namespace WirelessNetworks
 
 		/// <summary>
 		/// Completion callback shared by every POST here: writes the current postString, then polls
-		/// GetResponse up to 15 times, one second apart, until the device answers OK or Found. It
-		/// always sets allDone, so the caller's WaitOne returns even when all retries are used up.
+		/// GetResponse up to 15 times, one second apart, until the device answers OK or Found, and
+		/// keeps the answer in the request state. It always sets allDone, so the caller's WaitOne
+		/// returns even when the connection fails or the device answers with an error status.
 		/// </summary>
 		private void generic_Callback(IAsyncResult asynchronousResult)
 		{
 			RequestState myRequestState = (RequestState)asynchronousResult.AsyncState;
 
-			// End the Asynchronous request.
-			HttpWebRequest myHttpWebRequest = myRequestState.request;
-			Stream requestStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult); 
-
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			byte[] bytes = encoding.GetBytes(postString);
-
-			// The count passed is the string length, which equals the byte count only because
-			// ASCII encoding yields one byte per character.
-			requestStream.Write(bytes, 0, postString.Length);
-			requestStream.Close();
-
-			// Wait until the device accepts the post
-			HttpWebResponse response = (HttpWebResponse)myHttpWebRequest.GetResponse();
-			int retries = 0;
-			// A redirect (Found) counts as accepted just like OK. After 15 retries the last
-			// response is kept without raising an error, so the caller learns of failure only when
-			// it reads the page back.
-			while(response.StatusCode != HttpStatusCode.Found && response.StatusCode != HttpStatusCode.OK && retries < 15)
+			try
 			{
-				Thread.Sleep(1000);
-				retries++;
-				response = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				// End the Asynchronous request.
+				HttpWebRequest myHttpWebRequest = myRequestState.request;
+				Stream requestStream = myHttpWebRequest.EndGetRequestStream(asynchronousResult); 
+
+				ASCIIEncoding encoding = new ASCIIEncoding();
+				byte[] bytes = encoding.GetBytes(postString);
+
+				// The count passed is the string length, which equals the byte count only because
+				// ASCII encoding yields one byte per character.
+				requestStream.Write(bytes, 0, postString.Length);
+				requestStream.Close();
+
+				// Wait until the device accepts the post
+				HttpWebResponse response = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				int retries = 0;
+				// A redirect (Found) counts as accepted just like OK. After 15 retries the last
+				// response is kept without raising an error, so the caller learns of failure only when
+				// it reads the page back.
+				while(response.StatusCode != HttpStatusCode.Found && response.StatusCode != HttpStatusCode.OK && retries < 15)
+				{
+					Thread.Sleep(1000);
+					retries++;
+					response = (HttpWebResponse)myHttpWebRequest.GetResponse();
+				}
+				myRequestState.response = response;
 			}
-			// The caller resets the event after WaitOne, so each POST must be followed by a Reset
-			// before the next BeginGetRequestStream.
-			allDone.Set();
+			catch(WebException)
+			{
+				// A failed connection or an error status leaves the response null for the poster.
+			}
+			finally
+			{
+				// The caller resets the event after WaitOne, so each POST must be followed by a Reset
+				// before the next BeginGetRequestStream.
+				allDone.Set();
+			}
 		}
 
 		/// <summary>
-		/// Changes only the local list. UpdateMacFilterForwarding must be called to post it.
+		/// Changes only the local list. UpdateMacFilterForwarding must be called to post it. The
+		/// device's list is read only while the local list is empty, so earlier additions stay.
 		/// Returns false when the list is full and true when the address is already present.
 		/// </summary>
 		public bool AddMacFilterForwardToList(MACAddress macAddress)
 		{
-			GetMACFilteringInfo();
+			if(macList.count == 0)
+				GetMACFilteringInfo();
 
 			if(macList.Contains(macAddress))
 				return true;
@@ -1435,6 +1454,7 @@ namespace WirelessNetworks
 			myHttpWebRequest2.Referer = "http://"+ipAddress+"/Advanced/MAC_Address_Filter.shtml";
 			myHttpWebRequest2.Method="POST";
 			PreparePost();
+			myHttpWebRequest2.Credentials = netCredential;
 			myHttpWebRequest2.ContentType = "application/x-www-form-urlencoded";
 			RequestState myRequestState2= new RequestState();
 			myRequestState2.request = myHttpWebRequest2;
@@ -1476,6 +1496,8 @@ namespace WirelessNetworks
 			allDone.WaitOne();
 			allDone.Reset();
 			myHttpWebRequest2.Abort();
+			if(myRequestState2.response == null)
+				throw new CDeviceCfgException("Could not update the MAC filter list: the device did not take the post");
 
 			Thread.Sleep(10000);
 		}
@@ -1627,7 +1649,7 @@ namespace WirelessNetworks
 			
 			processName = "Netgear WPN824v3 set SSID";
 
-			postString = "submit_flag=wlan&generate_flag=&old_length=&wlan_ssid=" + newSSID;
+			postString = "submit_flag=wlan&generate_flag=&old_length=&wlan_ssid=" + Uri.EscapeDataString(newSSID);
 			
 			myHttpWebRequest2.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState2);
 			allDone.WaitOne();
@@ -1659,10 +1681,15 @@ namespace WirelessNetworks
 			processName = "Netgear WPN824 set SSID Broadcasting";
 
 			// Posts the opposite of the cached broadcast state instead of the requested value.
-			// This relies on the setter having just read the state and found that it differs.
-			postString = "submit_flag=wlan_adv&wds_change_ip=still_lanip&enable_router=1&enable_ssid_broadcast=" + 
+			// This relies on the setter having just read the state and found that it differs. The
+			// radio state the setter read is posted back, so the radio stays as it was.
+			postString = "submit_flag=wlan_adv&wds_change_ip=still_lanip&enable_router=" +
+				((wirelessPowerStatus == PowerStatus.Off) ? "0" : "1") +
+				"&enable_ssid_broadcast=" + 
 				((ssidBroadcasting) ? "0" : "1") +
-				"&endis_router=1&endis_ssid_broadcast=" + 
+				"&endis_router=" +
+				((wirelessPowerStatus == PowerStatus.Off) ? "0" : "1") +
+				"&endis_ssid_broadcast=" + 
 				((ssidBroadcasting) ? "0" : "1");
 			
 			myHttpWebRequest2.BeginGetRequestStream(new AsyncCallback(generic_Callback), myRequestState2);
