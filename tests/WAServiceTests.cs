@@ -30,6 +30,7 @@ namespace Tests
         static object Field(string name) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         static void SetField(string name, object v) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, v);
         static void Call(string name) => Svc.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        static void Tick() => Svc.GetMethod("OnNextCheck", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
 
         // a station as the installer leaves it: Password, UserName, ARQ and the empty setting values
         internal static void FreshStation()
@@ -194,6 +195,21 @@ namespace Tests
             {
                 File.Delete(arp);
             }
+        }
+
+        // a check that fails (a station without its Password) ends in the timer callback: thrown on the timer's
+        // thread it would end the service's process
+        [Fact]
+        public void TimerCallbackEndsAFailedCheck()
+        {
+            FreshStation();
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
+                k.DeleteValue("Password");
+            SetField("bServiceStarted", false);
+            SetField("bTimeSyncSuccessful", true);
+            SetField("lastTimeSync", DateTime.Now);
+            SetField("lastCheckAssociationMatch", DateTime.Now);
+            Tick();
         }
 
         // the service's setting listener, started as OnStart starts it, on its own thread for the whole class

@@ -274,7 +274,6 @@ namespace WAService
 				{
 					WaLogWrite("Exception recvd, message: " + e.Message + " stack info: " + e.StackTrace);
 				}
-				throw e;
 			}
 		}
 		
