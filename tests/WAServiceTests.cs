@@ -212,6 +212,16 @@ namespace Tests
             Tick();
         }
 
+        // a station without the time sync request value (ARQ) has no request pending
+        [Fact]
+        public void TimeSyncRequestCheckTakesAMissingARQAsNone()
+        {
+            FreshStation();
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
+                k.DeleteValue("ARQ");
+            Call("CheckARQ");
+        }
+
         // the service's setting listener, started as OnStart starts it, on its own thread for the whole class
         public sealed class Listener : IDisposable
         {

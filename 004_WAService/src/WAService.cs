@@ -672,7 +672,7 @@ namespace WAService
 		static private void CheckARQ()
 		{
 			RegistryKey WAService = Registry.LocalMachine.OpenSubKey( "SYSTEM\\CurrentControlSet\\Services\\WAService", true );
-			int arq = (int)WAService.GetValue("ARQ");
+			int arq = (int)WAService.GetValue("ARQ", 0);
 			
 			if (arq > 0)
 			{
