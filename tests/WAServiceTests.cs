@@ -338,24 +338,29 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void KeySwitchPutsTheDueSettingOnTheWlanAndMovesTheNextOneForward()
+        // as the listener stores a received setting due at 'due' (key17 holds the whole settings document, if any)
+        static void StoreSetting(string ssid, DateTime due, string xml)
         {
-            DateTime due = DateTime.Now.AddMinutes(-1);
-            string xml = WAServiceTests.ConsoleSettings(2, due).Replace("02:00:00:00:00:01", WlanMac);
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
             {
                 k.SetValue("Password", WAServiceTests.Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
                 k.SetValue("MacAddress", WlanMac);
-                // as the listener stores a received setting
                 k.SetValue("key6", WAServiceTests.Enc("psk-of-net-0", Key, "PLACEHOLDER_IV_1"));
-                k.SetValue("key9", WAServiceTests.Enc("TemporaryNet0", Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key9", WAServiceTests.Enc(ssid, Key, "PLACEHOLDER_IV_2"));
                 k.SetValue("key11", WAServiceTests.Enc(due.ToString(), Key, "PLACEHOLDER_IV_2"));
-                k.SetValue("key17", WAServiceTests.Enc(xml, Key, "PLACEHOLDER_IV_2"));
+                if (xml != null)
+                    k.SetValue("key17", WAServiceTests.Enc(xml, Key, "PLACEHOLDER_IV_2"));
                 k.SetValue("Authentication", "WPA2PSK");
                 k.SetValue("Cipher", "AES");
                 k.Flush();
             }
+        }
+
+        [Fact]
+        public void KeySwitchPutsTheDueSettingOnTheWlanAndMovesTheNextOneForward()
+        {
+            DateTime due = DateTime.Now.AddMinutes(-1);
+            StoreSetting("TemporaryNet0", due, WAServiceTests.ConsoleSettings(2, due).Replace("02:00:00:00:00:01", WlanMac));
             StartService();
             Assert.True(Within(30, () => ListenerAnswers() && new ServiceController("WAService").Status == ServiceControllerStatus.Running));
             string wlan = Path.Combine(state, "wlan.txt");
@@ -371,6 +376,23 @@ namespace Tests
                 Assert.DoesNotContain("TemporaryNet0", WAServiceTests.Dec((string)k.GetValue("key17"), Key, "PLACEHOLDER_IV_2"));
                 Assert.Equal("<ssid>TemporaryNet0</ssid>", k.GetValue("key31"));
             }
+        }
+
+        // a due setting stored without future settings (key17): the switch completes and the service goes on to listen
+        [Theory]
+        [InlineData("TemporaryNet0", null)]
+        public void KeySwitchOnASettingWithoutFutureSettingsCompletes(string ssid, string associated)
+        {
+            string wlan = Path.Combine(state, "wlan.txt");
+            if (associated != null)
+                File.AppendAllText(wlan, "profile\t" + associated + "\t" + associated + "\tESS\tWPA2PSK\tAES\told-psk-1\nconnection\t" + associated + "\t" + associated + "\tWPA2PSK\tAES\n");
+            StoreSetting(ssid, DateTime.Now.AddMinutes(-1), null);
+            StartService();
+            Assert.True(Within(30, ListenerAnswers));
+            Assert.Contains("connection\t" + ssid + "\t" + ssid + "\t", File.ReadAllText(wlan));
+            StopService();
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+                Assert.Equal("<ssid>" + ssid + "</ssid>", k.GetValue("key31"));
         }
     }
 }

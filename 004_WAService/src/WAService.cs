@@ -1127,7 +1127,7 @@ namespace WAService
 
 			SetConfigNow(auth, cipher, k11, s11, next);
 
-			if (futureSettingReg.Length == 0)
+			if (futureSettingReg == null || futureSettingReg.Length == 0)
 				return;
 			
 			// there is a wZC item then Check effective time in all the other settings, take off the ones
