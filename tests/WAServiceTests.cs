@@ -378,9 +378,11 @@ namespace Tests
             }
         }
 
-        // a due setting stored without future settings (key17): the switch completes and the service goes on to listen
+        // a due setting stored without future settings (key17), also one whose network name is shorter than seven
+        // characters while the WLAN is associated: the switch completes and the service goes on to listen
         [Theory]
         [InlineData("TemporaryNet0", null)]
+        [InlineData("Net1", "Home")]
         public void KeySwitchOnASettingWithoutFutureSettingsCompletes(string ssid, string associated)
         {
             string wlan = Path.Combine(state, "wlan.txt");

@@ -1361,7 +1361,7 @@ namespace WAService
 
 			
 			// add old setting to the search list, add new setting to search list
-			if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, 7)))
+			if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, Math.Min(7, ssid.Length))))
 			{
 				AddToSearchList(associatedssid);
 			}
@@ -1378,7 +1378,7 @@ namespace WAService
 			
 			if (currentProfileName == null || currentProfileName.Length == 0)
 			{
-				if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, 7)))
+				if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, Math.Min(7, ssid.Length))))
 				{
 					oldProfileName = associatedssid;
 				}
