@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using EncDec;
 using Microsoft.Win32;
 using System.ServiceProcess;
@@ -210,6 +211,36 @@ namespace Tests
             SetField("lastTimeSync", DateTime.Now);
             SetField("lastCheckAssociationMatch", DateTime.Now);
             Tick();
+        }
+
+        // a tick while the last check still waits for the console's time (a console that takes the request and does not
+        // answer) does not start a second check beside it
+        [Fact]
+        public void TimerTickSkipsWhileTheLastCheckRuns()
+        {
+            FreshStation();
+            ConsoleAt("127.0.0.1");
+            SetField("bServiceStarted", false);
+            SetField("bTimeSyncSuccessful", false);
+            SetField("lastTimeSync", DateTime.MinValue);
+            var console = new TcpListener(IPAddress.Loopback, 13763);
+            console.Start();
+            Task first = Task.Run(() => Tick());
+            try
+            {
+                using (console.AcceptTcpClient())
+                {
+                    Assert.True(Task.Run(() => Tick()).Wait(1000));
+                    Assert.False(console.Pending());
+                    // the console does not answer: the check gives up at its read timeout
+                    Assert.True(first.Wait(15000));
+                }
+            }
+            finally
+            {
+                console.Stop();
+                first.Wait(10000);
+            }
         }
 
         // a station without the time sync request value (ARQ) has no request pending

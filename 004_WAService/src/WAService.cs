@@ -91,6 +91,7 @@ namespace WAService
 		
 		private static Object locker = new object();
 		private static Object locker2 = new object();
+		private static Object checkLocker = new object();
 		
 		private SettingListener listener;
 		
@@ -259,6 +260,9 @@ namespace WAService
 		
 		static private void OnNextCheck(Object state)
 		{
+			// a check that outlasts the timer period is not run over by the next tick
+			if (!Monitor.TryEnter(checkLocker))
+				return;
 			try
 			{
 				if (bServiceStarted)
@@ -274,6 +278,10 @@ namespace WAService
 				{
 					WaLogWrite("Exception recvd, message: " + e.Message + " stack info: " + e.StackTrace);
 				}
+			}
+			finally
+			{
+				Monitor.Exit(checkLocker);
 			}
 		}
 		
@@ -1493,7 +1501,8 @@ namespace WAService
 				}
 
 				strm = tcp.GetStream();
-				
+				// a console that takes the request and never answers ends the check here, not in a wait without end
+				strm.ReadTimeout = 10000;
 				
 				string msg = "What time is it?<USER>" + username + "</USER><PASSWORD>" + password + "</PASSWORD>";
 				
