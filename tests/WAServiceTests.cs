@@ -91,7 +91,12 @@ namespace Tests
             FreshStation();
             string xml = ConsoleSettings(2, new DateTime(2031, 1, 2, 3, 4, 5));
 
-            Assert.Equal("SUCCESS", Send("<BeginWlanSettingStrings>" + xml + "<EndWlanSettingStrings>"));
+            // a client ahead of the console that connects and sends nothing holds the listener only until its receive timeout
+            using (var silent = new TcpClient())
+            {
+                silent.Connect(IPAddress.Loopback, 13764);
+                Assert.Equal("SUCCESS", Send("<BeginWlanSettingStrings>" + xml + "<EndWlanSettingStrings>"));
+            }
 
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
             {

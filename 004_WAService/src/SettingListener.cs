@@ -160,7 +160,7 @@ namespace WAService
 								}	
 								else
 								{
-                                   continue;
+                                   throw new Exception("Socket timed out! nothing received.");
 								} 								
 							}
 
