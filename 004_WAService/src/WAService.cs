@@ -222,6 +222,10 @@ namespace WAService
 				Thread.Sleep(1000);
 			}
 			
+			// the wait below for the wireless autoconfig service takes up to three minutes at boot, longer than the
+			// service control manager waits for a service to start
+			RequestAdditionalTime(4*60*1000);
+			
 			try
 			{
 				if (bDebug)

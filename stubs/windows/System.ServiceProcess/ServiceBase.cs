@@ -27,6 +27,11 @@ namespace System.ServiceProcess
         {
         }
 
+        // The host waits for OnStart however long it takes (it plays no start timeout), so there is nothing to extend.
+        public void RequestAdditionalTime(int milliseconds)
+        {
+        }
+
         public static void Run(ServiceBase[] services)
         {
             WinHost.HostState.RegisterWirelessAdapter();
