@@ -350,6 +350,16 @@ namespace Tests
             lock (errors) Assert.DoesNotContain("Service WAService", errors.ToString());
         }
 
+        // presses a button of the installer's key dialog; EnterKey types a key and presses OK
+        static void Press(System.Windows.Forms.Form f, string button) =>
+            typeof(WAService.Password).GetMethod(button + "_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+
+        static void EnterKey(System.Windows.Forms.Form f, string key)
+        {
+            ((System.Windows.Forms.TextBox)typeof(WAService.Password).GetField("m_passwordBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f)).Text = key;
+            Press(f, "m_okButton");
+        }
+
         [Fact]
         public void InstallerRegistersTheServiceAndWritesTheKeyEnteredInItsDialog()
         {
@@ -357,10 +367,7 @@ namespace Tests
             installer.Context = new InstallContext(null, new[] { "/assemblypath=" + Exe });
             var shown = ConsoleForm.CloseDialogsWhile(() => installer.Install(new Hashtable()), f =>
             {
-                if (!(f is WAService.Password)) return;
-                var box = (System.Windows.Forms.TextBox)typeof(WAService.Password).GetField("m_passwordBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-                box.Text = Key;
-                typeof(WAService.Password).GetMethod("m_okButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+                if (f is WAService.Password) EnterKey(f, Key);
             });
 
             Assert.Single(shown);
@@ -372,6 +379,26 @@ namespace Tests
                 Assert.Equal(0, k.GetValue("ARQ"));
                 Assert.Equal("", k.GetValue("key11"));
             }
+        }
+
+        // Cancel in the key dialog: the install stops, the dialog does not come back and no key is written
+        [Fact]
+        public void InstallerCancelledInItsKeyDialogStopsWithoutAKey()
+        {
+            var installer = new WAService.ProjectInstaller();
+            installer.Context = new InstallContext(null, new[] { "/assemblypath=" + Exe });
+            int dialogs = 0;
+            Assert.ThrowsAny<Exception>(() => ConsoleForm.CloseDialogsWhile(() => installer.Install(new Hashtable()), f =>
+            {
+                if (!(f is WAService.Password)) return;
+                if (dialogs++ > 0)
+                    EnterKey(f, Key);   // shown again: answered, so that the install ends
+                else
+                    Press(f, "m_cancelButton");
+            }));
+            Assert.Equal(1, dialogs);
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+                Assert.Null(k.GetValue("Password"));
         }
 
         // as the listener stores a received setting due at 'due' (key17 holds the whole settings document, if any)

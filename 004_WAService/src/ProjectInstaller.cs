@@ -89,6 +89,8 @@ namespace WAService
 					succeed=true;
 					break;
 				}
+				if(pd.Cancelled)
+					throw new System.Exception("No key was entered, the installation is cancelled.");
 			}
 		
 			if(succeed == true)
