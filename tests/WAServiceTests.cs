@@ -381,7 +381,8 @@ namespace Tests
             }
         }
 
-        // Cancel in the key dialog: the install stops, the dialog does not come back and no key is written
+        // a key too short (refused on OK), then Cancel in the key dialog: the install stops, the dialog does not come
+        // back and no key is written
         [Fact]
         public void InstallerCancelledInItsKeyDialogStopsWithoutAKey()
         {
@@ -394,7 +395,10 @@ namespace Tests
                 if (dialogs++ > 0)
                     EnterKey(f, Key);   // shown again: answered, so that the install ends
                 else
+                {
+                    EnterKey(f, "abc");
                     Press(f, "m_cancelButton");
+                }
             }));
             Assert.Equal(1, dialogs);
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))

@@ -39,7 +39,7 @@ namespace WAService
 		private bool Validate_Password()
 		{
 
-			m_password=m_passwordBox.Text;
+			m_password=m_passwordBox.Text.Length >7 ? m_passwordBox.Text : string.Empty;
 
 			if(m_password.Length >7)
 			  return true;
