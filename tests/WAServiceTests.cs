@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using EncDec;
 using Microsoft.Win32;
 using System.ServiceProcess;
@@ -30,6 +31,7 @@ namespace Tests
         static object Field(string name) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         static void SetField(string name, object v) => Svc.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, v);
         static void Call(string name) => Svc.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        static void Tick() => Svc.GetMethod("OnNextCheck", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
 
         // a station as the installer leaves it: Password, UserName, ARQ and the empty setting values
         internal static void FreshStation()
@@ -89,7 +91,12 @@ namespace Tests
             FreshStation();
             string xml = ConsoleSettings(2, new DateTime(2031, 1, 2, 3, 4, 5));
 
-            Assert.Equal("SUCCESS", Send("<BeginWlanSettingStrings>" + xml + "<EndWlanSettingStrings>"));
+            // a client ahead of the console that connects and sends nothing holds the listener only until its receive timeout
+            using (var silent = new TcpClient())
+            {
+                silent.Connect(IPAddress.Loopback, 13764);
+                Assert.Equal("SUCCESS", Send("<BeginWlanSettingStrings>" + xml + "<EndWlanSettingStrings>"));
+            }
 
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
             {
@@ -196,6 +203,61 @@ namespace Tests
             }
         }
 
+        // a check that fails (a station without its Password) ends in the timer callback: thrown on the timer's
+        // thread it would end the service's process
+        [Fact]
+        public void TimerCallbackEndsAFailedCheck()
+        {
+            FreshStation();
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
+                k.DeleteValue("Password");
+            SetField("bServiceStarted", false);
+            SetField("bTimeSyncSuccessful", true);
+            SetField("lastTimeSync", DateTime.Now);
+            SetField("lastCheckAssociationMatch", DateTime.Now);
+            Tick();
+        }
+
+        // a tick while the last check still waits for the console's time (a console that takes the request and does not
+        // answer) does not start a second check beside it
+        [Fact]
+        public void TimerTickSkipsWhileTheLastCheckRuns()
+        {
+            FreshStation();
+            ConsoleAt("127.0.0.1");
+            SetField("bServiceStarted", false);
+            SetField("bTimeSyncSuccessful", false);
+            SetField("lastTimeSync", DateTime.MinValue);
+            var console = new TcpListener(IPAddress.Loopback, 13763);
+            console.Start();
+            Task first = Task.Run(() => Tick());
+            try
+            {
+                using (console.AcceptTcpClient())
+                {
+                    Assert.True(Task.Run(() => Tick()).Wait(1000));
+                    Assert.False(console.Pending());
+                    // the console does not answer: the check gives up at its read timeout
+                    Assert.True(first.Wait(15000));
+                }
+            }
+            finally
+            {
+                console.Stop();
+                first.Wait(10000);
+            }
+        }
+
+        // a station without the time sync request value (ARQ) has no request pending
+        [Fact]
+        public void TimeSyncRequestCheckTakesAMissingARQAsNone()
+        {
+            FreshStation();
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath, true))
+                k.DeleteValue("ARQ");
+            Call("CheckARQ");
+        }
+
         // the service's setting listener, started as OnStart starts it, on its own thread for the whole class
         public sealed class Listener : IDisposable
         {
@@ -288,6 +350,16 @@ namespace Tests
             lock (errors) Assert.DoesNotContain("Service WAService", errors.ToString());
         }
 
+        // presses a button of the installer's key dialog; EnterKey types a key and presses OK
+        static void Press(System.Windows.Forms.Form f, string button) =>
+            typeof(WAService.Password).GetMethod(button + "_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+
+        static void EnterKey(System.Windows.Forms.Form f, string key)
+        {
+            ((System.Windows.Forms.TextBox)typeof(WAService.Password).GetField("m_passwordBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f)).Text = key;
+            Press(f, "m_okButton");
+        }
+
         [Fact]
         public void InstallerRegistersTheServiceAndWritesTheKeyEnteredInItsDialog()
         {
@@ -295,10 +367,7 @@ namespace Tests
             installer.Context = new InstallContext(null, new[] { "/assemblypath=" + Exe });
             var shown = ConsoleForm.CloseDialogsWhile(() => installer.Install(new Hashtable()), f =>
             {
-                if (!(f is WAService.Password)) return;
-                var box = (System.Windows.Forms.TextBox)typeof(WAService.Password).GetField("m_passwordBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-                box.Text = Key;
-                typeof(WAService.Password).GetMethod("m_okButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+                if (f is WAService.Password) EnterKey(f, Key);
             });
 
             Assert.Single(shown);
@@ -312,24 +381,53 @@ namespace Tests
             }
         }
 
+        // a key too short (refused on OK), then Cancel in the key dialog: the install stops, the dialog does not come
+        // back and no key is written
         [Fact]
-        public void KeySwitchPutsTheDueSettingOnTheWlanAndMovesTheNextOneForward()
+        public void InstallerCancelledInItsKeyDialogStopsWithoutAKey()
         {
-            DateTime due = DateTime.Now.AddMinutes(-1);
-            string xml = WAServiceTests.ConsoleSettings(2, due).Replace("02:00:00:00:00:01", WlanMac);
+            var installer = new WAService.ProjectInstaller();
+            installer.Context = new InstallContext(null, new[] { "/assemblypath=" + Exe });
+            int dialogs = 0;
+            Assert.ThrowsAny<Exception>(() => ConsoleForm.CloseDialogsWhile(() => installer.Install(new Hashtable()), f =>
+            {
+                if (!(f is WAService.Password)) return;
+                if (dialogs++ > 0)
+                    EnterKey(f, Key);   // shown again: answered, so that the install ends
+                else
+                {
+                    EnterKey(f, "abc");
+                    Press(f, "m_cancelButton");
+                }
+            }));
+            Assert.Equal(1, dialogs);
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+                Assert.Null(k.GetValue("Password"));
+        }
+
+        // as the listener stores a received setting due at 'due' (key17 holds the whole settings document, if any)
+        static void StoreSetting(string ssid, DateTime due, string xml)
+        {
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(RegPath))
             {
                 k.SetValue("Password", WAServiceTests.Enc(Key, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_IV_1"));
                 k.SetValue("MacAddress", WlanMac);
-                // as the listener stores a received setting
                 k.SetValue("key6", WAServiceTests.Enc("psk-of-net-0", Key, "PLACEHOLDER_IV_1"));
-                k.SetValue("key9", WAServiceTests.Enc("TemporaryNet0", Key, "PLACEHOLDER_IV_2"));
+                k.SetValue("key9", WAServiceTests.Enc(ssid, Key, "PLACEHOLDER_IV_2"));
                 k.SetValue("key11", WAServiceTests.Enc(due.ToString(), Key, "PLACEHOLDER_IV_2"));
-                k.SetValue("key17", WAServiceTests.Enc(xml, Key, "PLACEHOLDER_IV_2"));
+                if (xml != null)
+                    k.SetValue("key17", WAServiceTests.Enc(xml, Key, "PLACEHOLDER_IV_2"));
                 k.SetValue("Authentication", "WPA2PSK");
                 k.SetValue("Cipher", "AES");
                 k.Flush();
             }
+        }
+
+        [Fact]
+        public void KeySwitchPutsTheDueSettingOnTheWlanAndMovesTheNextOneForward()
+        {
+            DateTime due = DateTime.Now.AddMinutes(-1);
+            StoreSetting("TemporaryNet0", due, WAServiceTests.ConsoleSettings(2, due).Replace("02:00:00:00:00:01", WlanMac));
             StartService();
             Assert.True(Within(30, () => ListenerAnswers() && new ServiceController("WAService").Status == ServiceControllerStatus.Running));
             string wlan = Path.Combine(state, "wlan.txt");
@@ -345,6 +443,25 @@ namespace Tests
                 Assert.DoesNotContain("TemporaryNet0", WAServiceTests.Dec((string)k.GetValue("key17"), Key, "PLACEHOLDER_IV_2"));
                 Assert.Equal("<ssid>TemporaryNet0</ssid>", k.GetValue("key31"));
             }
+        }
+
+        // a due setting stored without future settings (key17), also one whose network name is shorter than seven
+        // characters while the WLAN is associated: the switch completes and the service goes on to listen
+        [Theory]
+        [InlineData("TemporaryNet0", null)]
+        [InlineData("Net1", "Home")]
+        public void KeySwitchOnASettingWithoutFutureSettingsCompletes(string ssid, string associated)
+        {
+            string wlan = Path.Combine(state, "wlan.txt");
+            if (associated != null)
+                File.AppendAllText(wlan, "profile\t" + associated + "\t" + associated + "\tESS\tWPA2PSK\tAES\told-psk-1\nconnection\t" + associated + "\t" + associated + "\tWPA2PSK\tAES\n");
+            StoreSetting(ssid, DateTime.Now.AddMinutes(-1), null);
+            StartService();
+            Assert.True(Within(30, ListenerAnswers));
+            Assert.Contains("connection\t" + ssid + "\t" + ssid + "\t", File.ReadAllText(wlan));
+            StopService();
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(RegPath))
+                Assert.Equal("<ssid>" + ssid + "</ssid>", k.GetValue("key31"));
         }
     }
 }

@@ -91,6 +91,7 @@ namespace WAService
 		
 		private static Object locker = new object();
 		private static Object locker2 = new object();
+		private static Object checkLocker = new object();
 		
 		private SettingListener listener;
 		
@@ -221,6 +222,10 @@ namespace WAService
 				Thread.Sleep(1000);
 			}
 			
+			// the wait below for the wireless autoconfig service takes up to three minutes at boot, longer than the
+			// service control manager waits for a service to start
+			RequestAdditionalTime(4*60*1000);
+			
 			try
 			{
 				if (bDebug)
@@ -259,6 +264,9 @@ namespace WAService
 		
 		static private void OnNextCheck(Object state)
 		{
+			// a check that outlasts the timer period is not run over by the next tick
+			if (!Monitor.TryEnter(checkLocker))
+				return;
 			try
 			{
 				if (bServiceStarted)
@@ -274,7 +282,10 @@ namespace WAService
 				{
 					WaLogWrite("Exception recvd, message: " + e.Message + " stack info: " + e.StackTrace);
 				}
-				throw e;
+			}
+			finally
+			{
+				Monitor.Exit(checkLocker);
 			}
 		}
 		
@@ -673,7 +684,7 @@ namespace WAService
 		static private void CheckARQ()
 		{
 			RegistryKey WAService = Registry.LocalMachine.OpenSubKey( "SYSTEM\\CurrentControlSet\\Services\\WAService", true );
-			int arq = (int)WAService.GetValue("ARQ");
+			int arq = (int)WAService.GetValue("ARQ", 0);
 			
 			if (arq > 0)
 			{
@@ -1128,7 +1139,7 @@ namespace WAService
 
 			SetConfigNow(auth, cipher, k11, s11, next);
 
-			if (futureSettingReg.Length == 0)
+			if (futureSettingReg == null || futureSettingReg.Length == 0)
 				return;
 			
 			// there is a wZC item then Check effective time in all the other settings, take off the ones
@@ -1362,7 +1373,7 @@ namespace WAService
 
 			
 			// add old setting to the search list, add new setting to search list
-			if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, 7)))
+			if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, Math.Min(7, ssid.Length))))
 			{
 				AddToSearchList(associatedssid);
 			}
@@ -1379,7 +1390,7 @@ namespace WAService
 			
 			if (currentProfileName == null || currentProfileName.Length == 0)
 			{
-				if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, 7)))
+				if (associatedssid != null && associatedssid.Length > 0 && associatedssid.StartsWith(ssid.Substring(0, Math.Min(7, ssid.Length))))
 				{
 					oldProfileName = associatedssid;
 				}
@@ -1494,7 +1505,8 @@ namespace WAService
 				}
 
 				strm = tcp.GetStream();
-				
+				// a console that takes the request and never answers ends the check here, not in a wait without end
+				strm.ReadTimeout = 10000;
 				
 				string msg = "What time is it?<USER>" + username + "</USER><PASSWORD>" + password + "</PASSWORD>";
 				
