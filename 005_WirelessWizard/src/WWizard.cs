@@ -98,7 +98,7 @@ namespace WirelessWizard
         Color COLOR_LOG_SEL_BK = Color.PaleTurquoise;
 
         /// <summary>
-        /// The background listener's port for client access requests.
+        /// The port of the stations' setting listener (WAService), which the console sends settings to.
         /// </summary>
         public const int SETTINGLISTENERPORTNUMBER = 13764;
         
