@@ -20,6 +20,16 @@ namespace Tests
             return Routers.RouterServer.Start("--user", "admin", "--password", "pw", model + "=" + port);
         }
 
+        // Two addresses added to the MAC filter's forward list, then posted together: the router forwards both.
+        static void TwoAddressesForwardedTogether(IMacFilter filter)
+        {
+            Assert.True(filter.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
+            Assert.True(filter.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
+            filter.UpdateMacFilterForwarding();
+            Assert.True(filter.IsUsingMACFilterForwarding);
+            Assert.Equal(2, filter.ForwardList.count);
+        }
+
         // The driver's setters sleep 10 to 15 s after each post, so the forms of the router (wireless, and advanced
         // with the MAC filter) are changed at once through two instances of the driver.
         [Fact]
@@ -58,10 +68,7 @@ namespace Tests
                     adv.WirelessPower = PowerStatus.Off;
                     Assert.False(adv.IsSSIDBroadcasting);
                     adv.IsSSIDBroadcasting = true;
-                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
-                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
-                    adv.UpdateMacFilterForwarding();
-                    Assert.Equal(2, adv.ForwardList.count);
+                    TwoAddressesForwardedTogether(adv);
                     adv.DisableMacFForwarding();
                     Assert.False(adv.IsUsingMACFiltering);
                 });
@@ -114,10 +121,7 @@ namespace Tests
                     adv.WirelessPower = PowerStatus.Off;
                     Assert.True(adv.IsSSIDBroadcasting);
                     adv.IsSSIDBroadcasting = false;
-                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
-                    Assert.True(adv.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
-                    adv.UpdateMacFilterForwarding();
-                    Assert.Equal(2, adv.ForwardList.count);
+                    TwoAddressesForwardedTogether(adv);
                     adv.DisableMacFForwarding();
                     Assert.False(adv.IsUsingMACFiltering);
                 });
@@ -211,12 +215,8 @@ namespace Tests
                 Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPAandWPA2PSK, CipherMode.AESandTKIP));
                 Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
-                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
-                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
-                ap.UpdateMacFilterForwarding();
-                Assert.True(ap.IsUsingMACFilterForwarding);
+                TwoAddressesForwardedTogether(ap);
                 Assert.Equal(new MACAddress("001F665341E0"), ap.ForwardList[0]);
-                Assert.Equal(2, ap.ForwardList.count);
                 ((Routers.DLinkDIR655)server[port]).MacFilter.AllowDeny = 1;    // the list now denies
                 Assert.False(ap.IsUsingMACFilterForwarding);
             }
@@ -254,11 +254,7 @@ namespace Tests
                 Assert.True(ap.SetWpaPsk(new WPAPSKKey(true, "battery+staple 50%"), PSKMode.WPA2PSK, CipherMode.AES));
                 Assert.Equal(AuthenticationType.WPA2PSK, ap.AuthType);
                 Assert.True(ap.SetNoEncryption());
-                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:1f:66:53:41:e0")));
-                Assert.True(ap.AddMacFilterForwardToList(new MACAddress("00:16:cb:0a:0b:0c")));
-                ap.UpdateMacFilterForwarding();
-                Assert.True(ap.IsUsingMACFilterForwarding);
-                Assert.Equal(2, ap.ForwardList.count);
+                TwoAddressesForwardedTogether(ap);
             }
         }
 
@@ -270,11 +266,8 @@ namespace Tests
         {
             foreach (Type model in new[] { typeof(WirelessNetworks.DLinkDIR625), typeof(WirelessNetworks.DLinkDIR655) })
             {
-                int port = Run.FreePort();
-                var device = new HttpListener();
-                device.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                device.Start();
-                Task.Run(() => { while (true) { HttpListenerContext c = device.GetContext(); c.Response.StatusCode = 500; c.Response.Close(); } });
+                int port;
+                var device = Run.RefusingDevice(out port);
                 IMacFilter ap = (IMacFilter)Activator.CreateInstance(model, "127.0.0.1:" + port, "admin", "pw");
                 ConsoleForm.CloseDialogsWhile(() => Assert.Throws<CDeviceCfgException>(() => ap.DisableMacFForwarding()),
                     f => f.DialogResult = System.Windows.Forms.DialogResult.No);

@@ -27,6 +27,16 @@ namespace Tests
             return port;
         }
 
+        // A device on a loopback port that answers every request with 500; Stop() takes it away.
+        public static HttpListener RefusingDevice(out int port)
+        {
+            var device = new HttpListener();
+            device.Prefixes.Add("http://127.0.0.1:" + (port = FreePort()) + "/");
+            device.Start();
+            System.Threading.Tasks.Task.Run(() => { while (true) { var c = device.GetContext(); c.Response.StatusCode = 500; c.Response.Close(); } });
+            return device;
+        }
+
         // Starts a program of the build under Mono as the README does and returns what it printed.
         public static string Mono(string exe, string args, int timeoutMs = 60000)
         {

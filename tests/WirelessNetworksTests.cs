@@ -59,12 +59,9 @@ namespace Tests
         [Fact]
         public void VerifyOfAPageAnsweredWithAnErrorIsFalse()
         {
-            var device = new System.Net.HttpListener();
-            string page = "http://127.0.0.1:" + Run.FreePort() + "/";
-            device.Prefixes.Add(page);
-            device.Start();
-            Task.Run(() => { while (true) { var c = device.GetContext(); c.Response.StatusCode = 500; c.Response.Close(); } });
-            ConsoleForm.CloseDialogsWhile(() => Assert.False(new Probe().Check(page)), f => f.DialogResult = System.Windows.Forms.DialogResult.No);
+            int port;
+            var device = Run.RefusingDevice(out port);
+            ConsoleForm.CloseDialogsWhile(() => Assert.False(new Probe().Check("http://127.0.0.1:" + port + "/")), f => f.DialogResult = System.Windows.Forms.DialogResult.No);
             device.Stop();
         }
 
