@@ -820,14 +820,8 @@ namespace WirelessNetworks
             allDone.WaitOne();
             allDone.Reset();
 
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-            System.IO.Stream receiveStream = response.GetResponseStream();
-            System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream);
-            readStream.ReadToEnd();
-            receiveStream.Close();
-            readStream.Close();
-            response.Close();
+            // the answer is fetched and let go; a refused post throws here
+            request.GetResponse().Close();
 
             Thread.Sleep(1000);
         }

@@ -756,14 +756,8 @@ namespace WirelessNetworks
                 allDone.WaitOne();
                 allDone.Reset();
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Stream responsestream = response.GetResponseStream();
-                StreamReader reader2 = new StreamReader(responsestream);
-                reader2.ReadToEnd();
-
-                responsestream.Close();
-                reader2.Close();
-                response.Close();
+                // the answer is fetched and let go; a refused post throws here
+                request.GetResponse().Close();
 
                 Thread.Sleep(1000);
         }

@@ -886,14 +886,8 @@ namespace WirelessNetworks
             MacAllowAllRequest.BeginGetRequestStream(new AsyncCallback(generic_Callback), rs);
             allDone.WaitOne();
             allDone.Reset();
-            HttpWebResponse response = (HttpWebResponse)MacAllowAllRequest.GetResponse();
-            Stream readStream = response.GetResponseStream();
-            StreamReader objReader = new StreamReader(readStream);
-
-            string dataDriverReturned = objReader.ReadToEnd();
-            readStream.Close();
-            objReader.Close();
-            response.Close();
+            // the answer is fetched and let go; a refused post throws here
+            MacAllowAllRequest.GetResponse().Close();
 
             Thread.Sleep(1000);
         }

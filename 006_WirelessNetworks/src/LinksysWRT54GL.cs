@@ -919,14 +919,8 @@ namespace WirelessNetworks
             allDone.WaitOne();
             allDone.Reset();
 
-            System.Net.HttpWebResponse resp = (System.Net.HttpWebResponse)req.GetResponse();
-            System.IO.Stream resStream = resp.GetResponseStream();
-            System.IO.StreamReader sr = new System.IO.StreamReader(resStream);
-            sr.ReadToEnd();
-
-            resStream.Close();
-            sr.Close();
-            resp.Close();
+            // the answer is fetched and let go; a refused post throws here
+            req.GetResponse().Close();
 
             Thread.Sleep(1000);
         }

@@ -949,16 +949,8 @@ namespace WirelessNetworks
 
             allDone.Reset();
 
-            // Get the response
-            HttpWebResponse result = (HttpWebResponse)request.GetResponse();
-            Stream resStream = result.GetResponseStream();
-            StreamReader read = new StreamReader(resStream);
-
-            read.ReadToEnd();
-
-            resStream.Close();
-            read.Close();
-            result.Close();
+            // the answer is fetched and let go; a refused post throws here
+            request.GetResponse().Close();
 
             Thread.Sleep(1000);
         }
